@@ -1,0 +1,186 @@
+using System.IO;
+using BusinessRepository.IServices.IUserManagement;
+using DataLayer.Data;
+using DataLayer.Models.Child.User;
+using DataLayer.Models.Master.Company;
+using DataLayer.Models.Request.User;
+using DataLayer.Models.Response;
+using DataLayer.Models.Response.Drivers;
+using Microsoft.AspNetCore.DataProtection;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.AspNetCore.StaticFiles;
+using Microsoft.EntityFrameworkCore;
+
+namespace BusinessRepository.Services.Tutorial.User;
+
+public partial class User_Management : IUser_Management
+{
+private readonly MasterDBContext _truckContext;
+    private readonly UserManager<Usermodel> _userManager;
+    private readonly IWebHostEnvironment environment;
+    private readonly IHttpContextAccessor _httpContextAccessor;
+    private readonly IDataProtectionProvider _dataProtectionProvider;
+    private readonly ChildDbContextFactory _childDbContextFactory;
+    public User_Management(MasterDBContext truck_service,UserManager<Usermodel> userManager,IWebHostEnvironment environment,IHttpContextAccessor httpContextAccessor,IDataProtectionProvider dataProtectionProvider,ChildDbContextFactory childDbContextFactory){
+        _truckContext=truck_service;
+        _userManager = userManager;
+        this.environment = environment;
+        _httpContextAccessor = httpContextAccessor;
+        _dataProtectionProvider=dataProtectionProvider;
+       _childDbContextFactory=childDbContextFactory;
+    }
+
+    private static string GetImageExtension(IFormFile file)
+    {
+        var extension = Path.GetExtension(file.FileName);
+        if (string.IsNullOrEmpty(extension)
+            || !new FileExtensionContentTypeProvider().TryGetContentType("file" + extension, out var contentType)
+            || !contentType.StartsWith("image/", StringComparison.OrdinalIgnoreCase)
+            || contentType.Equals("image/svg+xml", StringComparison.OrdinalIgnoreCase))
+        {
+            throw new ArgumentException("Unsupported image file type.");
+        }
+        return extension;
+    }
+
+    public async Task<User_Creation> CreateUser(Service_Request userResponse,string domainname)
+    {
+        try{
+            
+            string imageUploadPath = null;
+            if (userResponse.profile_Image != null && userResponse.profile_Image.Length > 0)
+            {
+                imageUploadPath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
+                var uniqueFileName = Guid.NewGuid().ToString() + GetImageExtension(userResponse.profile_Image);
+                var filePath = Path.Combine(imageUploadPath, uniqueFileName);
+                Directory.CreateDirectory(imageUploadPath);
+
+                for (int i = 0; i < 3; i++) // Retry up to 3 times
+                {
+                    try
+                    {
+                        await using (var stream = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.None))
+                        {
+                            await userResponse.profile_Image.CopyToAsync(stream);
+                        }
+                        imageUploadPath = $"/Images/{uniqueFileName}";
+                        break;
+                    }
+                    catch (IOException ex) when (i < 2)
+                    {
+                        await Task.Delay(100);
+                    }
+                    catch (IOException ex) when (i == 2)
+                    {
+                        throw new IOException($"Error saving image: {ex.Message}");
+                    }
+                }
+            }
+
+            string imageUploadPath1 = null;
+            if (userResponse.profile_signature != null && userResponse.profile_signature.Length > 0)
+            {
+                imageUploadPath1 = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
+                var uniqueFileName = Guid.NewGuid().ToString() + GetImageExtension(userResponse.profile_signature);
+                var filePath = Path.Combine(imageUploadPath1, uniqueFileName);
+                Directory.CreateDirectory(imageUploadPath1);
+
+                for (int i = 0; i < 3; i++) // Retry up to 3 times
+                {
+                    try
+                    {
+                        await using (var stream = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.None))
+                        {
+                            await userResponse.profile_signature.CopyToAsync(stream);
+                        }
+                        imageUploadPath1 = $"/Images/{uniqueFileName}";
+                        break;
+                    }
+                    catch (IOException ex) when (i < 2)
+                    {
+                        await Task.Delay(100);
+                    }
+                    catch (IOException ex) when (i == 2)
+                    {
+                        throw new IOException($"Error saving image: {ex.Message}");
+                    }
+                }
+            }
+
+            var companyName = domainname + ".mom";
+            var connectionstring = await _truckContext.company.Where(c => c.domain_name == companyName).Select(c=>new{c.connection_string}).FirstOrDefaultAsync();
+
+            if(connectionstring==null){
+                throw new KeyNotFoundException("Company not found");
+            }
+
+            using (var _childDbContext = _childDbContextFactory.CreateDbContext(connectionstring.connection_string))
+            {
+               var lastIdentifier=await _childDbContext.user_creations.CountAsync(u=>u.roles==3);
+               var number=lastIdentifier;
+               var generateId = $"FM0-{number+1}";
+               var randompassword = GenerateRandomPassword();
+
+               var hashedpassword= BCrypt.Net.BCrypt.HashPassword(randompassword);
+               var trucksCreation = new User_Creation
+               {
+                firstname=userResponse.firstname,
+                email= userResponse.email,
+                phone=userResponse.phone,
+                address=userResponse.address,
+                address2=userResponse.address2,
+                city=userResponse.city,
+                state= userResponse.state,
+                zipcode=userResponse.zipcode,
+                password_hash= hashedpassword,
+                profile_Image=imageUploadPath,
+                profile_signature=imageUploadPath1,
+                roles=3,
+                status=userResponse.status,
+                created_by=userResponse.created_by,
+                created_at=DateTime.UtcNow,
+                user_refid=generateId,
+                assigned_status=false
+                };
+               _childDbContext.user_creations.Add(trucksCreation);
+               await _childDbContext.SaveChangesAsync();
+
+               var rolesByUser = new roles_by_user{
+                user_id=trucksCreation.user_id,
+                role_id=trucksCreation.roles
+               };
+               _childDbContext.Roles_By_Users.Add(rolesByUser);
+               await _childDbContext.SaveChangesAsync();
+
+               confirm_Mail(userResponse.firstname,userResponse.email,randompassword,domainname);
+               
+               var result= new User_Creation{
+                          user_id=trucksCreation.user_id,
+                          user_refid=trucksCreation.user_refid,
+                          firstname=trucksCreation.firstname,
+                          email= trucksCreation.email,
+                          phone=trucksCreation.phone,
+                          address=trucksCreation.address,
+                          address2=trucksCreation.address2,
+                          city=trucksCreation.city,
+                          state= trucksCreation.state,
+                          zipcode=trucksCreation.zipcode,
+                          profile_Image=imageUploadPath,
+                          profile_signature=imageUploadPath1,
+                          roles=trucksCreation.roles,
+                          status=trucksCreation.status,
+                          created_by=trucksCreation.created_by,
+                          created_at=trucksCreation.created_at.Value
+               };
+
+               return result;
+            }
+
+        }
+        catch(Exception e){
+            throw;
+        }
+    }
+}
