@@ -1,12 +1,13 @@
 using DataLayer.Models.Authentication.User;
 using DataLayer.Models.CheckList;
+using DataLayer.Models.Master.Company;
 using DataLayer.Models.Truck;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
 namespace DataLayer
 {
-    public class TruckDbContext : IdentityDbContext<ApplicationUser,Microsoft.AspNetCore.Identity.IdentityRole<int>,int>
+    public partial class TruckDbContext : IdentityDbContext<ApplicationUser,Microsoft.AspNetCore.Identity.IdentityRole<int>,int>
     {
         public TruckDbContext(DbContextOptions<TruckDbContext>options):base(options)
         {
@@ -17,6 +18,9 @@ namespace DataLayer
         public DbSet<Checklist_Sub_Items> Checklist_Subitems { get; set; }
         public DbSet<Checklist_Transaction> checklist_mas_transaction { get; set; }
         public DbSet<Truck_Details>Truck_Details{ get; set; }
+        public DbSet<company> company { get; set; }
+        public DbSet<company_plans> company_plans { get; set; }
+        public DbSet<plans> plans { get; set; }
 
        protected  override void OnModelCreating(ModelBuilder modelBuilder)
         {
@@ -30,11 +34,11 @@ namespace DataLayer
         }
         private static void SeedRoles(ModelBuilder modelBuilder)
         {
-            modelBuilder.Entity<IdentityRole>().HasData(
-                new IdentityRole { Id = "1", Name = "Admin", NormalizedName = "ADMIN" },
-                new IdentityRole { Id = "2", Name = "User", NormalizedName = "USER" },
-                new IdentityRole { Id = "3", Name = "ServiceCenter", NormalizedName = "SERVICECENTER" },
-                new IdentityRole { Id = "4", Name = "FleetManager", NormalizedName = "FLEETMANAGER" }
+            modelBuilder.Entity<IdentityRole<int>>().HasData(
+                new IdentityRole<int> { Id = 1, Name = "Admin", NormalizedName = "ADMIN" },
+                new IdentityRole<int> { Id = 2, Name = "User", NormalizedName = "USER" },
+                new IdentityRole<int> { Id = 3, Name = "ServiceCenter", NormalizedName = "SERVICECENTER" },
+                new IdentityRole<int> { Id = 4, Name = "FleetManager", NormalizedName = "FLEETMANAGER" }
             
             );
         }

@@ -1,0 +1,12 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace DataLayer.Models.Child.User
+{
+    // A company user (driver, fleet manager, service manager) in the company's database.
+    public class User_Creation
+    {
+        [Key]
+        public int id { get; set; }
+        public int roles { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace DataLayer.Models.Enums
+{
+    public enum Status
+    {
+        Active = 1,
+        Inactive = 2
+    }
+}
