@@ -31,6 +31,23 @@ namespace BusinessRepository
             services.AddSingleton<IChildDbContextFactory, ChildDbContextFactory>();
             services.AddScoped<ICompany_Service, Company_Service>();
             services.AddSingleton<IOTPService, OTPService>();
+            services.AddSignalR();
+            services.AddHttpContextAccessor();
+
+            // users and e-mail
+
+            // vehicles and own-driver trips
+
+            // checklists and inspections
+
+            // repairs and invoices
+
+            // notifications
+
+            // subscriptions and payments
+
+            // plans, marketplace, products, quizzes, tutorials
+
             return services;
         }
     }
