@@ -1,11 +1,15 @@
 using BusinessRepository.IServices.ICompany;
 using BusinessRepository.IServices.IData;
+using BusinessRepository.IServices.INotification;
 using BusinessRepository.IServices.Otp;
 using BusinessRepository.Services.Company;
 using BusinessRepository.Services.Data;
+using BusinessRepository.Services.Notification;
 using BusinessRepository.Services.OTP;
 using DataLayer.Data;
 using DataLayer.Models.Authentication.User;
+using FirebaseAdmin;
+using Google.Apis.Auth.OAuth2;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -43,6 +47,14 @@ namespace BusinessRepository
             // repairs and invoices
 
             // notifications
+            services.AddHttpClient<INotificationService, NotificationService>();
+            var firebase = configuration.GetSection("Firebase");
+            if (firebase["ProjectId"] != null && FirebaseApp.DefaultInstance == null)
+                FirebaseApp.Create(new AppOptions
+                {
+                    ProjectId = firebase["ProjectId"],
+                    Credential = GoogleCredential.FromFile(Path.Combine(AppContext.BaseDirectory, firebase["CredentialFile"])),
+                });
 
             // subscriptions and payments
 

@@ -23,7 +23,7 @@ namespace BusinessRepository.Services.CronJobs
             _emailNotification = emailNotification;
         }
 
-        public async Task Execute(IJobExecutionContext context)
+        public async ValueTask Execute(IJobExecutionContext context, CancellationToken cancellationToken = default)
         {
             try
             {

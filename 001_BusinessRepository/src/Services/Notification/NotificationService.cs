@@ -27,6 +27,7 @@ using System.Reflection.PortableExecutable;
 using Notification_Creation = DataLayer.Models.Child.Mob_Notification.Notification_Creation;
 using DataLayer.Models.Master.Company;
 using System.Linq.Dynamic.Core;
+using WebApplication3.Hubs;
 
 namespace BusinessRepository.Services.Notification
 {
@@ -165,12 +166,12 @@ namespace BusinessRepository.Services.Notification
                 throw new KeyNotFoundException("Company not found");
             using var _child_Dbcontext = _childDbContextFactory.CreateDbContext(entry.connection_string);
 
-            var notifications = await _child_Dbcontext.Notification_Creations_Master
+            var notifications = await _child_Dbcontext.Notification_Creations
                 .Where(n => n.to_user == toUserId)
                 .Join(
-                    _truckContext.superadmin.AsNoTracking(),
+                    _child_Dbcontext.user_creations.AsNoTracking(),
                     n => n.from_user,
-                    u => u.id,
+                    u => u.user_id,
                     (n, u) => new { n, u })
 
                 .OrderByDescending(n => n.n.notif_date)
@@ -181,8 +182,8 @@ namespace BusinessRepository.Services.Notification
                     notif_message = h.n.notif_message,
                     notif_date = h.n.notif_date,
                     is_read = h.n.is_read,
-                    firstName = h.u.name,
-                    profileimage = string.IsNullOrEmpty(h.u.profile_url) ? null : $"{baseUrl}{h.u.profile_url}",
+                    firstName = h.u.firstname,
+                    profileimage = string.IsNullOrEmpty(h.u.profile_Image) ? null : $"{baseUrl}{h.u.profile_Image}",
                 })
                 .ToListAsync();
             return notifications;

@@ -8,5 +8,8 @@ namespace DataLayer.Models.Child.User
         [Key]
         public int id { get; set; }
         public int roles { get; set; }
+        public int user_id { get; set; }
+        public string firstname { get; set; }
+        public string profile_Image { get; set; }
     }
 }
