@@ -1,9 +1,13 @@
 using BusinessRepository.IServices.ICompany;
 using BusinessRepository.IServices.IData;
 using BusinessRepository.IServices.Otp;
+using BusinessRepository.IServices.ITrip_Driver;
+using BusinessRepository.IServices.ITruck_Details;
 using BusinessRepository.Services.Company;
 using BusinessRepository.Services.Data;
 using BusinessRepository.Services.OTP;
+using BusinessRepository.Services.Trip_Driver;
+using BusinessRepository.Services.Truck_Detail;
 using DataLayer.Data;
 using DataLayer.Models.Authentication.User;
 using Microsoft.AspNetCore.Identity;
@@ -37,6 +41,8 @@ namespace BusinessRepository
             // users and e-mail
 
             // vehicles and own-driver trips
+            services.AddScoped<ITruck_Service, Truck_Service>();
+            services.AddScoped<ITrip_OwnDriver, Trip_OwnDriver>();
 
             // checklists and inspections
 

@@ -4,4 +4,8 @@ namespace DataLayer.IRepository.Clients { }
 namespace DataLayer.Models.Request.Tutorial { }
 namespace DataLayer.Models.Response.Repair { }
 namespace DataLayer.Models.Response.Users { }
-namespace DataLayer.Models.Response.vehicle { }
+namespace BusinessRepository.IServices.IUsers { }
+namespace DataLayer.DriverDetails { }
+namespace DataLayer.Interface { }
+namespace DataLayer.Models.Request.Carrier { }
+namespace DataLayer.Models.Request.Inspection { }

@@ -1,6 +1,7 @@
 using DataLayer.Models.Child.Logs;
 using DataLayer.Models.Child.Trip;
 using DataLayer.Models.Request.Carrier;
+using DataLayer.Models.Request.Company;
 using DataLayer.Models.Request.Paging;
 using DataLayer.Models.Request.Trip;
 using DataLayer.Models.Response.Company;

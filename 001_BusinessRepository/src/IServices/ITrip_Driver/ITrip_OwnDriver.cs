@@ -14,7 +14,7 @@ namespace BusinessRepository.IServices.ITrip_Driver
     public interface ITrip_OwnDriver
     {
         Task<Trip_Master> CreateTripDriver(Trip_CreatedOwn trip_CreatedOwn);
-        Task<(IEnumerable<Getall_Mobile>, int TotalRecords)> GetTripallmobile(int userid);
+        Task<(IEnumerable<Getall_Mobile>, int Totalcount)> GetTripallmobile(int userid);
         Task<TripDriverResponseDto> Getdriverdashboard(int id);
         Task<Trip_Master> UpdateVehicleStart(Trip_StartEnd trip_StartEnd);
         Task<Trip_Master> GetByTripIdNormal(int tripid);

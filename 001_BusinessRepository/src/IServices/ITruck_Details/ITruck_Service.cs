@@ -2,6 +2,7 @@ using DataLayer.DriverDetails;
 using DataLayer.Models;
 using DataLayer.Models.Child.Vehicle;
 using DataLayer.Models.Request.Carai_vehicleReq;
+using DataLayer.Models.Request.Company;
 using DataLayer.Models.Request.Paging;
 using DataLayer.Models.Request.Truck;
 using DataLayer.Models.Response.Company;
@@ -19,7 +20,7 @@ namespace BusinessRepository.IServices.ITruck_Details
         Task<Vehicle_Creation> UpdateTruck(Truck_Update_Request truck_Update_, string domainname);
         Task<bool> UpdateTruckStatus(Update_Status update_Status, string domainname);
         Task<bool> DeleteTruckAsync(int id, string domainname);
-        Task<(List<Get_Vehicle> Get_MasterAdmin, int TotalRecords)> GetTruckAsync(CompanyRequest queryParameters, string domainname);
+        Task<(List<Get_Vehicle> Vehicle, int totalcount)> GetTruckAsync(CompanyRequest queryParameters, string domainname);
         Task<Vehicle_Creation> GetByTruckIdNormal(int id, string domainname);
         Task<IEnumerable<GetVehicle_type>> GetVehicle_type();
 
@@ -27,7 +28,9 @@ namespace BusinessRepository.IServices.ITruck_Details
 
         Task<IEnumerable<Get_Vehicletrip>> Getvehicletripedit(string domainname);
         
-        Task<(int, int)> CountAssignedAndUnassignedStatusAsync(string domainname);
-        Task<(int, int, int, int, int, int, int, int)> dashboardCountAssignedAndUnassignedStatusAsync(string domainname);
+        Task<(int assigned, int unassigned)> CountAssignedAndUnassignedStatusAsync(string domainname);
+        Task<(int driverassigned, int driverunassigned,
+            int vehicleassigned, int brokencount, int tripfinished, int tripinprogress,
+            int adminusersactive, int adminusersinactive)> dashboardCountAssignedAndUnassignedStatusAsync(string domainname);
     }
 }

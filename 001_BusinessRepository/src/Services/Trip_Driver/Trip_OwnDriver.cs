@@ -25,7 +25,6 @@ using System.ComponentModel.Design;
 using System.Security.Cryptography.X509Certificates;
 using ujContext = DataLayer.Models.Master.User_Master.CaraiUser_Creation;
 using vhContext = DataLayer.Models.Master.Vehicle_Master.Vehicle_CreationCarai;
-using static BusinessRepository.Services.authenService;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;

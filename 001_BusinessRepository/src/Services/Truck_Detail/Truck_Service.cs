@@ -8,6 +8,7 @@ using DataLayer.Models.Child.Vehicle;
 using DataLayer.Models.Enum;
 using DataLayer.Models.Enums;
 using DataLayer.Models.Master.Company;
+using DataLayer.Models.Request.Company;
 using DataLayer.Models.Master.Vehicle;
 using DataLayer.Models.Request.Paging;
 using DataLayer.Models.Request.Truck;
@@ -734,12 +735,12 @@ namespace BusinessRepository.Services.Truck_Detail
             {
                 var assignedcount = await _context.User_Creation
                                           .CountAsync(u => u.assigned_status == true && 
-                                          (u.roles == Roles.Driver) && 
+                                          (u.roles == (int)Roles.Driver) && 
                                           u.status == Status.Active);
 
                 var unassignedcount = await _context.User_Creation
                                           .CountAsync(u => u.assigned_status == false && 
-                                          (u.roles == Roles.Driver) && 
+                                          (u.roles == (int)Roles.Driver) && 
                                           u.status == Status.Active);
 
                 var assignedvehiclecount = await _context.vehicle_creations
@@ -757,10 +758,10 @@ namespace BusinessRepository.Services.Truck_Detail
 
 
                 var assignedCOUNT = await _context.User_Creation
-                                   .CountAsync(u =>  u.status == Status.Active && u.roles==Roles.Cordinator);
+                                   .CountAsync(u =>  u.status == Status.Active && u.roles==(int)Roles.Cordinator);
 
                 var unassignedCOUNT = await _context.User_Creation
-                         .CountAsync(u => u.status == Status.Inactive && u.roles == Roles.Cordinator);
+                         .CountAsync(u => u.status == Status.Inactive && u.roles == (int)Roles.Cordinator);
 
                 return (driverassigned: assignedcount, driverunassigned: unassignedcount,
                     vehicleassigned: assignedvehiclecount, brokencount: unassignedvehiclecount,

@@ -16,5 +16,19 @@ namespace DataLayer.Models.Request.Truck
         public string Year { get; set; }
         public string Truck_Image { get; set; }
 
+        public int vc_id { get; set; }
+        public string vehicle_name { get; set; }
+        public int vehicle_typeid { get; set; }
+        public string license_plate { get; set; }
+        public string vin_number { get; set; }
+        public int year { get; set; }
+        public string make { get; set; }
+        public string model { get; set; }
+        public string vehicle_description { get; set; }
+        public Microsoft.AspNetCore.Http.IFormFile vehicle_image { get; set; }
+        public DataLayer.Models.Enums.Status status { get; set; }
+        public int? updated_by { get; set; }
+        public DateTime? updated_at { get; set; }
+
     }
 }

@@ -1,3 +1,4 @@
+using DataLayer.Models.Enums;
 using System.ComponentModel.DataAnnotations;
 
 namespace DataLayer.Models.Child.User
@@ -8,5 +9,7 @@ namespace DataLayer.Models.Child.User
         [Key]
         public int id { get; set; }
         public int roles { get; set; }
+        public Status status { get; set; }
+        public bool assigned_status { get; set; }
     }
 }

@@ -1,0 +1,6 @@
+namespace DataLayer.Models.Child.Logs
+{
+    public class Trip_Logs
+    {
+    }
+}

@@ -1,0 +1,18 @@
+using DataLayer.Models.Child.Inspection;
+using DataLayer.Models.Enum;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace DataLayer.Models.Child.Trip
+{
+    // A trip of a company's vehicle; a vehicle a trip references cannot be deleted.
+    public class Trip_Creation
+    {
+        [Key]
+        public int trip_id { get; set; }
+        public int? vc_id { get; set; }
+        public OrderStatus? order_status { get; set; }
+        [ForeignKey("trip_id")]
+        public ICollection<Inspection_Creation> Inspection_Creations { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace DataLayer.Models.Enum
+{
+    public enum InspectionStatus
+    {
+        ToDo = 1,
+        InProgress = 2,
+        Completed = 3
+    }
+}

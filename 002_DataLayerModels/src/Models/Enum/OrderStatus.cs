@@ -1,0 +1,12 @@
+namespace DataLayer.Models.Enum
+{
+    public enum OrderStatus
+    {
+        Initiated = 1,
+        InProgress = 2,
+        Completed = 3,
+        Breakdown = 4,
+        Finished = 5,
+        Inprogress = 6
+    }
+}

@@ -1,0 +1,13 @@
+namespace DataLayer.Models.Request.Trip
+{
+    public class Trip_CreatedOwn
+    {
+        public string trip_name { get; set; }
+        public string trip_description { get; set; }
+        public DateTime? trip_start { get; set; }
+        public DateTime? trip_end { get; set; }
+        public int vc_id { get; set; }
+        public int user_id { get; set; }
+        public int? created_by { get; set; }
+    }
+}

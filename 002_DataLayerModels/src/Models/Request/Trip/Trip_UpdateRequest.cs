@@ -1,0 +1,6 @@
+namespace DataLayer.Models.Request.Trip
+{
+    public class Trip_UpdateRequest
+    {
+    }
+}

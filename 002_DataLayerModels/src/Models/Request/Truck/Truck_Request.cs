@@ -1,0 +1,7 @@
+namespace DataLayer.Models.Request.Truck
+{
+    public class Truck_Request
+    {
+        public int TruckId { get; set; }
+    }
+}

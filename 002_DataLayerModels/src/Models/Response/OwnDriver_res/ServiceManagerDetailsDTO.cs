@@ -1,0 +1,17 @@
+namespace DataLayer.Models.Response.OwnDriver_res
+{
+    public class ServiceManagerDetailsDTO
+    {
+        public int service_id { get; set; }
+        public int carai_userid { get; set; }
+        public string Servicemanager_name { get; set; }
+        public string Servicemanager_email { get; set; }
+        public string Servicemanager_phone { get; set; }
+        public string company_name { get; set; }
+        public string company_address1 { get; set; }
+        public string company_address2 { get; set; }
+        public string company_city { get; set; }
+        public string company_state { get; set; }
+        public int? company_zipcode { get; set; }
+    }
+}

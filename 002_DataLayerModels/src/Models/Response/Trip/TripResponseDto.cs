@@ -1,0 +1,6 @@
+namespace DataLayer.Models.Response.Trip
+{
+    public class TripResponseDto
+    {
+    }
+}
