@@ -377,7 +377,7 @@ namespace BusinessRepository.Services.Trip_Driver
                 Vehicle = new Get_VehicleDash
                 {
                     vehicle_name = onetrip.Vehicle?.vehicle_name,
-                    vehicle_image = onetrip.Vehicle?.vehicle_image,
+                    vehicle_image = string.IsNullOrEmpty(onetrip.Vehicle?.vehicle_image) ? null : $"{baseUrl}{onetrip.Vehicle.vehicle_image}",
                   
                 },
 
