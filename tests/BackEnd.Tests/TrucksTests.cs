@@ -349,6 +349,8 @@ namespace BackEnd.Tests
                 driving_licenceno = "DL-1", company_name = "Pat Haulage", profile_Image = Image(bytes, "me.jpg"),
             });
             Assert.Equal(bytes, File.ReadAllBytes(Saved(updated.profile_Image)));
+            var huge = new FormFile(new MemoryStream(), 0, 104857601, "image", "huge.jpg");
+            await Assert.ThrowsAsync<InvalidOperationException>(() => _fx.Get<ITrip_OwnDriver>().UpdateCaraiUser(new Update_CaraiUser { id = user.user_id, profile_Image = huge }));
             var read = await _fx.Get<ITrip_OwnDriver>().GetByUserIdNormal(user.user_id);
             Assert.Equal(("Pat", "pat@own.test", "777", 12345, "Pat Haulage"), (read.firstname, read.email, read.phone, read.zipcode.Value, read.company_name));
 
