@@ -12,3 +12,8 @@ namespace DataLayer.Models.Child.Fines { }
 namespace DataLayer.Models.Child.IFTA { }
 namespace DataLayer.Models.Child.IFTA_dtos { }
 namespace DataLayer.Models.Child.Installation { }
+namespace BusinessRepository.IServices.IUsers { }
+namespace DataLayer.DriverDetails { }
+namespace DataLayer.Interface { }
+namespace DataLayer.Models.Request.Carrier { }
+namespace DataLayer.Models.Request.Inspection { }

@@ -1,3 +1,4 @@
+using DataLayer.Models.Enums;
 using System.ComponentModel.DataAnnotations;
 
 namespace DataLayer.Models.Child.User
@@ -11,5 +12,7 @@ namespace DataLayer.Models.Child.User
         public int user_id { get; set; }
         public string firstname { get; set; }
         public string profile_Image { get; set; }
+        public Status status { get; set; }
+        public bool assigned_status { get; set; }
     }
 }
