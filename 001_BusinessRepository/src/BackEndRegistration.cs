@@ -1,4 +1,10 @@
 using BusinessRepository.IServices.ICompany;
+using BusinessRepository.IServices.IEmailNotification;
+using BusinessRepository.IServices.ISubscribers;
+using BusinessRepository.Services.Email_Notification;
+using BusinessRepository.Services.IPayment;
+using BusinessRepository.Services.Payment;
+using BusinessRepository.Services.Subscribers;
 using BusinessRepository.IServices.IData;
 using BusinessRepository.IServices.Otp;
 using BusinessRepository.Services.Company;
@@ -6,10 +12,12 @@ using BusinessRepository.Services.Data;
 using BusinessRepository.Services.OTP;
 using DataLayer.Data;
 using DataLayer.Models.Authentication.User;
+using DataLayer.Models.Email;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 
 namespace BusinessRepository
 {
@@ -45,6 +53,16 @@ namespace BusinessRepository
             // notifications
 
             // subscriptions and payments
+            services.AddScoped<ISubscribers_Service, Subscriber_Service>();
+            services.AddScoped<IStripePayment_Service, StripePayment_Service>();
+            services.AddScoped<StripeService>();
+            services.AddScoped<Stripe.TokenService>();
+            services.AddScoped<Stripe.CustomerService>();
+            services.AddScoped<Stripe.ChargeService>();
+            if (!string.IsNullOrEmpty(configuration["Stripe:SecretKey"])) Stripe.StripeConfiguration.ApiKey = configuration["Stripe:SecretKey"];
+            // Subscriber_Service takes the e-mail service; these stand by unless "users and e-mail" above registered it.
+            services.TryAddSingleton(new Email_Configuration());
+            services.TryAddScoped<IEmail_Notification, Email_Notification_Service>();
 
             // plans, marketplace, products, quizzes, tutorials
 

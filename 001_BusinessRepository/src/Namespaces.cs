@@ -5,3 +5,4 @@ namespace DataLayer.Models.Request.Tutorial { }
 namespace DataLayer.Models.Response.Repair { }
 namespace DataLayer.Models.Response.Users { }
 namespace DataLayer.Models.Response.vehicle { }
+namespace DataLayer.Models.Master.Course { }

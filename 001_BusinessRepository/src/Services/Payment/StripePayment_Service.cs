@@ -65,7 +65,7 @@ namespace BusinessRepository.Services.Payment
             {
                 var accountService = new AccountService();
 
-                var accountListOptions = new AccountListOptions { Limit = 1 };
+                var accountListOptions = new AccountListOptions { Limit = 100 };
                 var accounts = await accountService.ListAsync(accountListOptions);
 
                 var existingAccount = accounts.Data.FirstOrDefault(acc =>
@@ -122,7 +122,7 @@ namespace BusinessRepository.Services.Payment
                 var domain = "http://localhost:4200";
                 var options = new SessionCreateOptions
                 {
-                    PaymentMethodTypes = new List<string> { "card" },
+                    AllowedPaymentMethodTypes = new List<string> { "card" },
                     LineItems = new List<SessionLineItemOptions>
             {
                 new SessionLineItemOptions
@@ -158,7 +158,7 @@ namespace BusinessRepository.Services.Payment
         {
             var options = new SetupIntentCreateOptions
             {
-                PaymentMethodTypes = new List<string> { "card" },
+                AllowedPaymentMethodTypes = new List<string> { "card" },
             };
 
             var service = new SetupIntentService();

@@ -73,7 +73,7 @@ namespace BusinessRepository.Services.Subscribers
                     Email = subscription_Create.email,
                     Name = currentUser.firstname,
                 };
-                ChargeResource payment = await TestPayment(subscription_Create.token, customerResource, (long)subscription_Create.fees, CancellationToken.None);
+                ChargeResource payment = await TestPayment(subscription_Create.token, customerResource, (long)(subscription_Create.fees * 100), CancellationToken.None);
                 if (payment == null)
 
                 {
@@ -118,7 +118,7 @@ namespace BusinessRepository.Services.Subscribers
                 Email = subscription_Create.email,
                 Name = currentUsermain.firstname,
             };
-            ChargeResource payments = await TestPayment(subscription_Create.token, customerResources, (long)subscription_Create.fees, CancellationToken.None);
+            ChargeResource payments = await TestPayment(subscription_Create.token, customerResources, (long)(subscription_Create.fees * 100), CancellationToken.None);
             if (payments == null)
 
             {
@@ -154,7 +154,7 @@ namespace BusinessRepository.Services.Subscribers
         public async Task<ChargeResource> TestPayment(string paymentToken, CreateCustomerResource resource, long amount, CancellationToken cancellationToken)
         {
             var paymentKey = await _truckDbContext.payment_Keylives.FirstOrDefaultAsync();
-            StripeConfiguration.ApiKey = paymentKey.client_keylive;
+            StripeConfiguration.ApiKey = paymentKey.stripe_keylive;
             var customerOptions = new CustomerCreateOptions
             {
                 Email = resource.Email,
@@ -239,7 +239,7 @@ namespace BusinessRepository.Services.Subscribers
                                CourseCount = _truckDbContext.Course_Creations
     .Count(course => course.courseadmin_id == x.courseAdmin.courseadmin_id && course.status == 1 && course.Is_deleted == false),
                                ProductCount = _truckDbContext.Product_Creations
-    .Count(p => p.courseadmin_id == x.courseAdmin.courseadmin_id && p.status == 1 && p.Is_deleted == false),
+    .Count(p => p.courseadmin_id == x.courseAdmin.courseadmin_id && (int)p.status == 1 && p.Is_deleted == false),
                           }
 
 
@@ -379,7 +379,7 @@ namespace BusinessRepository.Services.Subscribers
                 Email = subscription_Create.user_email,
                 Name = subscription_Create.user_firstname,
             };
-            ChargeResource payment = await TestPayment(subscription_Create.token, customerResource, (long)subscription_Create.fees, CancellationToken.None);
+            ChargeResource payment = await TestPayment(subscription_Create.token, customerResource, (long)(subscription_Create.fees * 100), CancellationToken.None);
             if (payment == null)
 
             {
@@ -469,7 +469,7 @@ namespace BusinessRepository.Services.Subscribers
                 Email = subscription_Create.user_email,
                 Name = currentUser.firstname,
             };
-            ChargeResource payment = await TestPayment(subscription_Create.token, customerResource, (long)subscription_Create.fees, CancellationToken.None);
+            ChargeResource payment = await TestPayment(subscription_Create.token, customerResource, (long)(subscription_Create.fees * 100), CancellationToken.None);
             if (payment == null)
 
             {
@@ -521,7 +521,7 @@ namespace BusinessRepository.Services.Subscribers
                 Email = subscription_Create.user_email,
                 Name = subscription_Create.user_firstname,
             };
-            ChargeResource payment = await TestPayment(subscription_Create.token, customerResource, (long)subscription_Create.fees, CancellationToken.None);
+            ChargeResource payment = await TestPayment(subscription_Create.token, customerResource, (long)(subscription_Create.fees * 100), CancellationToken.None);
             if (payment == null)
 
             {
@@ -595,7 +595,7 @@ namespace BusinessRepository.Services.Subscribers
                 Email = subscription_Create.user_email,
                 Name = currentUser.firstname,
             };
-                ChargeResource payment = await TestPayment(subscription_Create.token, customerResource, (long)subscription_Create.fees, CancellationToken.None);
+                ChargeResource payment = await TestPayment(subscription_Create.token, customerResource, (long)(subscription_Create.fees * 100), CancellationToken.None);
                 if (payment == null)
 
             {

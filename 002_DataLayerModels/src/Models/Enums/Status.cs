@@ -3,6 +3,7 @@ namespace DataLayer.Models.Enums
     public enum Status
     {
         Active = 1,
-        Inactive = 2
+        Inactive = 2,
+        Approved = 3
     }
 }

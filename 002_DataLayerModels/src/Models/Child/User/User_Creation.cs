@@ -8,5 +8,10 @@ namespace DataLayer.Models.Child.User
         [Key]
         public int id { get; set; }
         public int roles { get; set; }
+        public int user_id { get; set; }
+        public string user_refid { get; set; }
+        public string firstname { get; set; }
+        public string lastname { get; set; }
+        public string email { get; set; }
     }
 }
