@@ -224,13 +224,15 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public async Task Lists_a_users_subscriptions_with_the_providers_details_and_badge_counts()
+        public async Task Lists_a_users_own_subscriptions_with_the_providers_details_and_badge_counts()
         {
             var (adminId, _) = await AddProviderAsync(301);
             var master = _fx.Get<TruckDbContext>();
             master.Subscription_Systems.AddRange(
                 new Subscription_System { user_id = 61, course_admin_id = adminId, domain_name = "badges", course_subscribed = true, ref_id = "SUB-A" },
-                new Subscription_System { user_id = 61, course_admin_id = adminId, domain_name = "badges", course_subscribed = false, ref_id = "SUB-B" });
+                new Subscription_System { user_id = 61, course_admin_id = adminId, domain_name = "badges", course_subscribed = false, ref_id = "SUB-B" },
+                new Subscription_System { user_id = 62, course_admin_id = adminId, domain_name = "badges", course_subscribed = true, ref_id = "SUB-C" },
+                new Subscription_System { user_id = 61, course_admin_id = adminId, domain_name = "other", course_subscribed = true, ref_id = "SUB-D" });
             master.Quiz_Submissions.AddRange(new QuizSubmission { user_id = 61, Badge = "Expert" }, new QuizSubmission { user_id = 61, Badge = "Expert" },
                 new QuizSubmission { user_id = 61, Badge = "Fail" }, new QuizSubmission { user_id = 62, Badge = "Beginner" });
             await master.SaveChangesAsync();

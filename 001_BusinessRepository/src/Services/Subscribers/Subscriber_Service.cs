@@ -206,7 +206,7 @@ namespace BusinessRepository.Services.Subscribers
 
 
             var subscriptionsWithUserDetails = await _truckDbContext.Subscription_Systems
-                .Where(subscription => (subscription.user_id == user_id || subscription.domain_name == domainName) && subscription.course_subscribed==true)
+                .Where(subscription => (subscription.user_id == user_id && subscription.domain_name == domainName) && subscription.course_subscribed==true)
                 .OrderByDescending(t => t.id)
                 .Join(_truckDbContext.courseadmin,
                       subscription => subscription.course_admin_id,
