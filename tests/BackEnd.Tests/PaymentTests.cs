@@ -196,10 +196,10 @@ namespace BackEnd.Tests
 
             request.plan_type = 3;
             request.token = await CardTokenAsync(paid: true);
-            var charges = (await new ChargeService().ListAsync(new ChargeListOptions { Limit = 100 }, new RequestOptions { ApiKey = SecretKey })).Data.Count;
+            var lastCharge = (await LastChargeAsync()).Id;
             await Assert.ThrowsAsync<ArgumentException>(() => service.CreateSubscriptionmarketfleet(request, "fleet"));
             Assert.Equal(2, await _fx.Get<TruckDbContext>().Fleetdriver_Marketsubscriptions.CountAsync(s => s.domain_name == "fleet"));
-            Assert.Equal(charges, (await new ChargeService().ListAsync(new ChargeListOptions { Limit = 100 }, new RequestOptions { ApiKey = SecretKey })).Data.Count);
+            Assert.Equal(lastCharge, (await LastChargeAsync()).Id);
         }
 
         // A provider with two active courses (one inactive, one deleted), one active product, and subscriptions.
