@@ -17,3 +17,4 @@ namespace DataLayer.DriverDetails { }
 namespace DataLayer.Interface { }
 namespace DataLayer.Models.Request.Carrier { }
 namespace DataLayer.Models.Request.Inspection { }
+namespace DataLayer.Models.Master.Course { }

@@ -14,5 +14,8 @@ namespace DataLayer.Models.Child.User
         public string profile_Image { get; set; }
         public Status status { get; set; }
         public bool assigned_status { get; set; }
+        public string user_refid { get; set; }
+        public string lastname { get; set; }
+        public string email { get; set; }
     }
 }

@@ -23,5 +23,6 @@ namespace DataLayer.Models.Master.User_Master
         public bool? white_list { get; set; }
         public bool Is_deleted { get; set; }
         public DateTime? updated_at { get; set; }
+        public string lastname { get; set; }
     }
 }
