@@ -47,6 +47,12 @@ namespace BusinessRepository
             // subscriptions and payments
 
             // plans, marketplace, products, quizzes, tutorials
+            services.AddScoped<BusinessRepository.IServices.IPricingPlan_Service.IPricePlan, BusinessRepository.Services.PricingPlan_Service.PricePlan>();
+            services.AddScoped<BusinessRepository.IServices.ISubscription_Plan.ISubscriptionplan_Service, BusinessRepository.Services.Subscription_Plan.Subscriptionplan_Service>();
+            services.AddScoped<BusinessRepository.IServices.IMarketplace.IMarketplace_Service, BusinessRepository.Services.Marketplace.Marketplace_Service>();
+            services.AddScoped<BusinessRepository.IServices.IProduct.IProduct_Service, BusinessRepository.Services.Product.Product_Service>();
+            services.AddScoped<BusinessRepository.IServices.IQuiz.IQuiz_Service, BusinessRepository.Services.Quiz.Quiz_Service>();
+            services.AddScoped<BusinessRepository.IServices.ITutorial.ITutorial_Service, BusinessRepository.Services.Tutorial.Tutorial_Service>();
 
             return services;
         }

@@ -1,5 +1,6 @@
 using DataLayer.Models.Child.Vehicle;
 using DataLayer.Models.Master.subplans;
+using DataLayer.Models.Request.Company;
 using DataLayer.Models.Request.Paging;
 using DataLayer.Models.Request.Price;
 using DataLayer.Models.Request.Subscription_PlanReq;

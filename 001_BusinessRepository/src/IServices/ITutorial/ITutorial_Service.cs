@@ -1,4 +1,5 @@
 using DataLayer.Models.Master.Tutorial;
+using DataLayer.Models.Request.Company;
 using DataLayer.Models.Request.Paging;
 using DataLayer.Models.Request.Tutorial;
 using System.Collections.Generic;

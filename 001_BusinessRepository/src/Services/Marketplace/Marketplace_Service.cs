@@ -13,6 +13,7 @@ using DataLayer.Models.Enums;
 using DataLayer.Models.Master.Course_Admin;
 using DataLayer.Models.Master.Employee_.Employees__;
 using DataLayer.Models.Master.Product_;
+using DataLayer.Models.Request.Company;
 using DataLayer.Models.Request.Paging;
 using DataLayer.Models.Request.Subscriber;
 using DataLayer.Models.Response.Course;
@@ -461,7 +462,7 @@ namespace BusinessRepository.Services.Marketplace
 
 
             // status is cast to int before it is compared with 1. Each category name comes from a
-            // subquery on Course_Categories by prod_categoryid and is null when no category
+            // subquery on Product_Catagories by prod_categoryid and is null when no category
             // matches. productsCount counts all product rows, unlike TotalProductCount.
             var products = _truckDbContext.Product_Creations.Where(cc => cc.courseadmin_id == productAdminId && (int)cc.status == 1 && cc.Is_deleted == false).Select(cc => new MarketPlaceProduct
             {
@@ -470,7 +471,7 @@ namespace BusinessRepository.Services.Marketplace
                 product_image = cc.product_image,
                 prod_title = cc.prod_title,
                 product_desc = cc.product_desc,
-                prod_category = _truckDbContext.Course_Categories.Where(category => category.cour_categoryid == cc.prod_categoryid).Select(category => category.category_name).FirstOrDefault(),
+                prod_category = _truckDbContext.Product_Catagories.Where(category => category.prod_typeid == cc.prod_categoryid).Select(category => category.prod_type).FirstOrDefault(),
                 prod_id = cc.prod_id,
                 productsCount = _truckDbContext.Product_Creations.Count(product => product.courseadmin_id == productAdminId),
                 contact_email = cc.contact_email,

@@ -3,13 +3,14 @@
  * display models with discounted prices. Creating and updating join the feature lists into one
  * comma-separated string before saving. Deletion only sets Is_deleted, so every read filters on
  * that flag, except the primary-key lookups used by update, status change and delete. Discounted
- * prices are worked out again on each read and never saved. GetByPlanId, GetPricePlan and
- * GetActivePricePlansAsync each use different discount rules.
+ * prices are worked out again on each read and never saved. GetByPlanId uses different discount
+ * rules from GetPricePlan and GetActivePricePlansAsync.
  */
 using BusinessRepository.IServices.IPricingPlan_Service;
 using DataLayer;
 using DataLayer.Models.Enums;
 using DataLayer.Models.Master.Plans;
+using DataLayer.Models.Request.Paging;
 using DataLayer.Models.Request.Price;
 using DataLayer.Models.Request.Tutorial;
 using Microsoft.EntityFrameworkCore;
@@ -404,17 +405,15 @@ namespace BusinessRepository.Services.PricingPlan_Service
                     else if (plan.discount_type == discount_type.percentage &&
                              plan.discount_for == DataLayer.Models.Enums.discount_for.monthly_basis)
                     {
-                        // Unlike the percentage branches in GetPricePlan and GetByPlanId, this
-                        // stores only the discount portion amount × discount_amount / 100. It is
-                        // not subtracted from the price.
+                        // As in GetPricePlan, the result is the price the customer pays.
                         plan.discounted_amountmonth =
-                            (int)(plan.amount_month * (plan.discount_amount.Value / 100));
+                            (int)(plan.amount_month - (plan.amount_month * (plan.discount_amount.Value / 100)));
                     }
                     else if (plan.discount_type == discount_type.percentage &&
                              plan.discount_for == DataLayer.Models.Enums.discount_for.year_basis)
                     {
                         plan.discounted_amountyear =
-                            (int)(plan.amount_year * (plan.discount_amount.Value / 100));
+                            (int)(plan.amount_year - (plan.amount_year * (plan.discount_amount.Value / 100)));
                     }
                 }
             }

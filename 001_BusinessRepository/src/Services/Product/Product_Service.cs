@@ -245,7 +245,7 @@ namespace BusinessRepository.Services.Product
         }
         public async Task<List<Product_Catagory>> GetAllProductAsync()
         {
-            return await _truckDbContext.Product_Catagories.Where(vt => vt.status == Status.active).ToListAsync();
+            return await _truckDbContext.Product_Catagories.Where(vt => vt.status == Status.Active).ToListAsync();
         }
     }
 }

@@ -169,7 +169,7 @@ namespace BusinessRepository.Services.Quiz
             query = query.Where(p => p.quiz_type.ToLower().Contains(queryParameters.searchType.ToLower()));
 
             // Courseadmin id filtering and enum casting
-            query = query.Where(p => p.courseadmin_id == p.courseadmin_id);
+            query = query.Where(p => p.courseadmin_id == queryParameters.courseadminid);
 
             if (!String.IsNullOrEmpty(queryParameters.status))
             {
@@ -212,7 +212,7 @@ namespace BusinessRepository.Services.Quiz
                             status = q.status,
                             created_by = q.created_by,
                             created_at = q.created_at,
-                            course_name = q.Course_.course_name
+                            course_name = q.Course_.course_title
                         })
                         .FirstOrDefaultAsync();
 
@@ -232,7 +232,7 @@ namespace BusinessRepository.Services.Quiz
             var availableQuizCategoriesQuery = _truckDbContext.Quiz_Categories
                 .Where(qc => qc.status == Status.Active  // Active categories
                              && qc.Course_Creation.courseadmin_id == courseAdminId
-                             && qc.Course_Creation.status == Status.Active
+                             && qc.Course_Creation.status == (int)Status.Active
                              && !existingQuizTypeIds.Contains(qc.quiz_typeid));
 
             // Step 3: Project the result
@@ -241,7 +241,7 @@ namespace BusinessRepository.Services.Quiz
                 {
                     quiz_typeid = qc.quiz_typeid,
                     course_id = qc.course_id,
-                    course_name = qc.Course_Creation.course_name,
+                    course_name = qc.Course_Creation.course_title,
                     status = qc.status,
                 })
                 .ToListAsync();
@@ -256,7 +256,7 @@ namespace BusinessRepository.Services.Quiz
                     {
                         quiz_typeid = qc.quiz_categoryid,
                         course_id = qc.course_id,
-                        course_name = qc.Course_.course_name,
+                        course_name = qc.Course_.course_title,
                         status = qc.status,
                     }).ToListAsync();
 

@@ -1,5 +1,6 @@
 using BusinessRepository.IServices.ISubscription_Plan;
 using DataLayer.Models.Master.subplans;
+using DataLayer.Models.Request.Company;
 using DataLayer.Models.Request.Paging;
 using DataLayer.Models.Request.Price;
 using DataLayer.Models.Request.Subscription_PlanReq;
@@ -123,8 +124,6 @@ namespace BusinessRepository.Services.Subscription_Plan
                          : null
                  });
 
-            int totalCount = await query.CountAsync();
-
             // Sorting
             if (!string.IsNullOrWhiteSpace(queryParameters.SortColumn))
             {
@@ -164,6 +163,8 @@ namespace BusinessRepository.Services.Subscription_Plan
             {
                 query = query.Where(v => v.subscription_status == false && v.kyc_Status == DataLayer.Models.Enums.Kyc_Status.Approved);
             }
+
+            int totalCount = await query.CountAsync();
 
             var Drivers = await query
                 .Skip((queryParameters.PageNumber - 1) * queryParameters.PageSize)

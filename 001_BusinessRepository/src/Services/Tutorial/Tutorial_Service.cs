@@ -9,6 +9,7 @@
  */
 using BusinessRepository.IServices.ITutorial;
 using DataLayer.Models.Enums;
+using DataLayer.Models.Request.Company;
 using DataLayer.Models.Request.Paging;
 using Microsoft.EntityFrameworkCore;
 using DataLayer.Models.Master.Tutorial;

@@ -9,6 +9,13 @@ namespace DataLayer.Models.Request.Company
         public bool SortDescending { get; set; }
         public int PageNumber { get; set; } = 1;
         public int PageSize { get; set; } = 10;
+        public string SearchValue { get; set; }
+        public string SortColumn { get; set; }
+        public string SortDirection { get; set; }
+        public bool Unverified { get; set; }
+        public bool Verified { get; set; }
+        public bool Disable { get; set; }
+        public bool Premium { get; set; }
     }
 
     public class Company_Getid

@@ -1,0 +1,12 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace DataLayer.Models.Master.Course_Admin
+{
+    // The kind of a provider (courseadmin.cour_type).
+    public class Course_Type
+    {
+        [Key]
+        public int cour_typeid { get; set; }
+        public string type_name { get; set; }
+    }
+}
