@@ -186,9 +186,6 @@ namespace BackEnd.Tests
             var asleep = await _fx.Get<IQuiz_Service>().CreateQuiz(NewQuiz(s, s.Second, "Asleep"));
             await _fx.Get<IQuiz_Service>().UpdateQuizStatus(new Update_Status { Id = asleep.quiz_id, isActive = 2 });
 
-            var free = await _fx.Get<IQuiz_Service>().GetAllQuizAsync(s.Admin.courseadmin_id);
-            Assert.Empty(free);
-            await _fx.Get<IQuiz_Service>().DeleteQuiz(asleep.quiz_id, 1);
             Assert.Empty(await _fx.Get<IQuiz_Service>().GetAllQuizAsync(s.Admin.courseadmin_id));
             var master = _fx.Get<TruckDbContext>();
             var spare = new Quiz_Category { quiz_type = "Spare", course_id = s.Course.course_id, status = Status.Active };

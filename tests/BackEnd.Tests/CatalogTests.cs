@@ -279,7 +279,7 @@ namespace BackEnd.Tests
             var m = await SeedMarketAsync("dir");
             var sydney = await Marketplace().GetCourseAdminListAsync(new CompanyRequestmarket { SearchTerm = "dir ", CountryFilter = "Australia, New Zealand", CityFilter = "Sydney" });
             var t = sydney.Single();
-            Assert.Equal((m.Trainer.courseadmin_id, 2, 250m, (string)null), (t.courseadmin_id, t.CoursesCount, t.total_fee, t.onlineFormUrl));
+            Assert.Equal((m.Trainer.courseadmin_id, 2, (decimal?)250, (string)null), (t.courseadmin_id, t.CoursesCount, t.total_fee, t.onlineFormUrl));
 
             var auckland = (await Marketplace().GetCourseAdminListAsync(new CompanyRequestmarket { SearchTerm = "dir ", CountryFilter = "New Zealand" })).Single();
             Assert.Equal((m.Seller.courseadmin_id, "dir-TR", 2), (auckland.courseadmin_id, auckland.courseadmin_refid, auckland.ProductsCount));
@@ -307,7 +307,7 @@ namespace BackEnd.Tests
         {
             var m = await SeedMarketAsync("det");
             var detail = await Marketplace().GetCourseAdminCoursesById(m.Trainer.courseadmin_id, 77);
-            Assert.Equal((true, 2, 250m, "AUD$"), (detail.course_subscribed, detail.TotalCoursesCount, detail.total_fee, detail.course_currency));
+            Assert.Equal((true, 2, (decimal?)250, "AUD$"), (detail.course_subscribed, detail.TotalCoursesCount, detail.total_fee, detail.course_currency));
             Assert.Equal("https://development-truckingapp-backend.example/Images/t.png", detail.logo);
             Assert.Equal(1, detail.courses.Single(c => c.course_id == m.Course.course_id).question);
             Assert.Equal(0, detail.courses.Single(c => c.course_id == m.Other.course_id).question);

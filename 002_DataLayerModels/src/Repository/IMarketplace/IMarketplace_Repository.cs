@@ -18,9 +18,9 @@ namespace DataLayer.Repository.IMarketplace
             public string course_desc { get; set; }
             public string profile_Image { get; set; }
             public string profile_signature { get; set; }
-            public decimal subscription_fee { get; set; }
-            public decimal course_fee { get; set; }
-            public decimal total_fee { get; set; }
+            public decimal? subscription_fee { get; set; }
+            public decimal? course_fee { get; set; }
+            public decimal? total_fee { get; set; }
             public string stripe_ConnectedAccountId { get; set; }
             public Status status { get; set; }
             public bool course_subscribed { get; set; }
@@ -48,9 +48,9 @@ namespace DataLayer.Repository.IMarketplace
             public string course_desc { get; set; }
             public Status status { get; set; }
             public bool course_subscribed { get; set; }
-            public decimal subscription_fee { get; set; }
-            public decimal course_fee { get; set; }
-            public decimal total_fee { get; set; }
+            public decimal? subscription_fee { get; set; }
+            public decimal? course_fee { get; set; }
+            public decimal? total_fee { get; set; }
             public string logo { get; set; }
             public string profile_Image { get; set; }
             public int TotalCoursesCount { get; set; }
@@ -93,9 +93,9 @@ namespace DataLayer.Repository.IMarketplace
             public string contact_personphone { get; set; }
             public string profile_Image { get; set; }
             public string profile_signature { get; set; }
-            public decimal subscription_fee { get; set; }
-            public decimal course_fee { get; set; }
-            public decimal total_fee { get; set; }
+            public decimal? subscription_fee { get; set; }
+            public decimal? course_fee { get; set; }
+            public decimal? total_fee { get; set; }
             public string stripe_ConnectedAccountId { get; set; }
             public Status status { get; set; }
             public bool course_subscribed { get; set; }
@@ -115,9 +115,9 @@ namespace DataLayer.Repository.IMarketplace
             public string course_desc { get; set; }
             public Status status { get; set; }
             public bool course_subscribed { get; set; }
-            public decimal subscription_fee { get; set; }
-            public decimal course_fee { get; set; }
-            public decimal total_fee { get; set; }
+            public decimal? subscription_fee { get; set; }
+            public decimal? course_fee { get; set; }
+            public decimal? total_fee { get; set; }
             public string logo { get; set; }
             public string profile_Image { get; set; }
             public int TotalProductCount { get; set; }

@@ -2,7 +2,7 @@ using System.ComponentModel.DataAnnotations;
 
 namespace DataLayer.Models.Master.Course_Admin
 {
-    // The kind of a provider (courseadmin.cour_type).
+    // A kind of training provider (courseadmin.cour_type).
     public class Course_Type
     {
         [Key]

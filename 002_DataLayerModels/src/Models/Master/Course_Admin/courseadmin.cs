@@ -16,14 +16,15 @@ namespace DataLayer.Models.Master.Course_Admin
         public string contact_personemail { get; set; }
         public string contact_personphone { get; set; }
         public string cour_address { get; set; }
+        public string address { get; set; }
         public string cour_Country { get; set; }
         public string cour_city { get; set; }
         public string company_logo { get; set; }
         public string profile_Image { get; set; }
         public string profile_signature { get; set; }
         public string course_description { get; set; }
-        public decimal subscription_fee { get; set; }
-        public decimal course_fee { get; set; }
+        public decimal? subscription_fee { get; set; }
+        public decimal? course_fee { get; set; }
         public string stripe_ConnectedAccountId { get; set; }
         public string trainer_website_url { get; set; }
         public bool Is_verified { get; set; }
