@@ -212,11 +212,12 @@ namespace BackEnd.Tests
                 courseadmin_id = adminId, courseadmin_refid = "CA-" + adminId, cour_companyname = "Wheels Academy", contact_personname = "Pat",
                 contact_personemail = "pat@wheels.test", company_logo = "/Images/logo.png", subscription_fee = 49.99m, cour_type = adminId,
             });
-            var course = new Course_Creation { courseadmin_id = adminId, course_refid = "CO-1", course_title = "Air brakes", status = 1 };
+            var category = new Course_Category { category_name = "Brakes" };
+            var course = new Course_Creation { courseadmin_id = adminId, course_refid = "CO-1", course_title = "Air brakes", status = 1, Course_Category = category };
             master.Course_Creations.AddRange(course,
-                new Course_Creation { courseadmin_id = adminId, course_title = "Hazmat", status = 1 },
-                new Course_Creation { courseadmin_id = adminId, course_title = "Old", status = 2 },
-                new Course_Creation { courseadmin_id = adminId, course_title = "Gone", status = 1, Is_deleted = true });
+                new Course_Creation { courseadmin_id = adminId, course_title = "Hazmat", status = 1, Course_Category = category },
+                new Course_Creation { courseadmin_id = adminId, course_title = "Old", status = 2, Course_Category = category },
+                new Course_Creation { courseadmin_id = adminId, course_title = "Gone", status = 1, Is_deleted = true, Course_Category = category });
             master.Product_Creations.AddRange(new Product_Creation { courseadmin_id = adminId, status = Status.Active },
                 new Product_Creation { courseadmin_id = adminId, status = Status.Inactive });
             await master.SaveChangesAsync();
