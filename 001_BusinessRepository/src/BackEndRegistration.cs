@@ -41,6 +41,9 @@ namespace BusinessRepository
             // checklists and inspections
 
             // repairs and invoices
+            services.AddScoped<BusinessRepository.IServices.IAuditLog_Service, BusinessRepository.Services.AuditLog.AuditLog_Service>();
+            services.AddScoped<BusinessRepository.IServices.IRepair.IRepairComponent_Service, BusinessRepository.Services.Repair.RepairComponent_Service>();
+            services.AddScoped<BusinessRepository.IServices.IRepair.IRepair_service, BusinessRepository.Services.Repair.Repair_Service>();
 
             // notifications
 

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 
 namespace BusinessRepository.IServices.IRepair
 {
-    public interface IRepair_service
+    public partial interface IRepair_service
     {
         Task<Repair_Logs> Add_Repair_Logs(Add_Repair add_Repair, string domainname);
     }

@@ -6,6 +6,7 @@ using DataLayer.Models.Child.Repair;
 using DataLayer.Models.Master.Company;
 using DataLayer.Models.Request.Invoices;
 using DataLayer.Models.Request.Repair;
+using DataLayer.Models.Enum;
 using Microsoft.EntityFrameworkCore;
 
 namespace BusinessRepository.Services.Repair

@@ -1,6 +1,6 @@
 using BusinessRepository.IServices.IRepair;
 using BusinessRepository.Services.Notification;
-using CorePush.Google;
+
 using DataLayer.Contexts;
 using DataLayer.Models;
 using DataLayer.Models.Child.Inspection;

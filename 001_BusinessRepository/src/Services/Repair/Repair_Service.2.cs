@@ -188,6 +188,7 @@ namespace BusinessRepository.Services.Repair
             var breakdown = new Breakdown_Reason
             {
                 vc_id = breakdown_Create.vc_id,
+                trip_id = breakdown_Create.trip_id,
                 user_id = breakdown_Create.user_id,
                 datetime = breakdown_Create.datetime,
                 location = breakdown_Create.location,

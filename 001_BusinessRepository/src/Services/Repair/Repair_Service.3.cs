@@ -113,7 +113,7 @@ namespace BusinessRepository.Services.Repair
             using (var _childDbContext = _childDbContextFactory.CreateDbContext(companyQuery.connection_string))
             {
                 var repairLogs = await _childDbContext.Repair_Logs_Lists
-                                        .Where(log => log.repair_Id == repairid && log.is_active == true)
+                                        .Where(log => log.repair_id == repairid && log.is_active == true)
                                         .ToListAsync();
                 return repairLogs;
             }

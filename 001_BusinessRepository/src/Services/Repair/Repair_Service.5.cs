@@ -18,6 +18,7 @@ using DataLayer.Models.Response.Inspection;
 using DataLayer.Models.Response.Repair;
 using DataLayer.Models.Response.Reports;
 using DataLayer.Models.Response.Role_and_Authorizations;
+using DataLayer.Models.Request.Paging;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;

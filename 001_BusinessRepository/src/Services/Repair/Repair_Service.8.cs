@@ -1,6 +1,7 @@
 using BusinessRepository.IServices.IRepair;
 using DataLayer.Models.Master.Company;
 using DataLayer.Models.Request.Paging;
+using DataLayer.Models.Request.Company;
 using DataLayer.Models.Response.Repair;
 using Microsoft.EntityFrameworkCore;
 using System;

@@ -7,7 +7,6 @@ using BusinessRepository.IServices.Trip;
 using BusinessRepository.IServices.User;
 using BusinessRepository.IServices.Vehicle;
 using BusinessRepository.IServices.Inspection;
-using CorePush.Google;
 using DataLayer.Data;
 using DataLayer.IRepository;
 using DataLayer.Models;
@@ -26,6 +25,9 @@ using DataLayer.Models.Request.Fcm;
 using DataLayer.Models.Request.Inspection;
 using DataLayer.Models.Request.Repair;
 using DataLayer.Models.Request.Paging;
+using DataLayer.Models.Request.Company;
+using WebApplication3.Hubs;
+using BusinessRepository.IServices;
 using DataLayer.Models.Request.Service;
 using DataLayer.Models.Request.Trip;
 using DataLayer.Models.Response;
@@ -59,7 +61,7 @@ using BusinessRepository.Services.Notification;
 
 namespace BusinessRepository.Services.Repair
 {
-    public class Repair_Service : IRepair_service
+    public partial class Repair_Service : IRepair_service
     {
         private readonly TruckDbContext _truckContext;
         private readonly Child_dbcontext _child_Dbcontext;
@@ -67,7 +69,8 @@ namespace BusinessRepository.Services.Repair
         private readonly IChildDbContextFactory _childDbContextFactory;
         private readonly IRepairComponent_Service _repairComponent_Service;
         private readonly IHubContext<TripNotificationHub> _hubContext;
-        public Repair_Service(TruckDbContext truckDbContext, Child_dbcontext child_Dbcontext, IDatabaseConnectionService databaseConnectionService, IChildDbContextFactory childDbContextFactory, IRepairComponent_Service repairComponent_Service, IHubContext<TripNotificationHub> hubContext)
+        private readonly IAuditLog_Service _auditLog;
+        public Repair_Service(TruckDbContext truckDbContext, Child_dbcontext child_Dbcontext, IDatabaseConnectionService databaseConnectionService, IChildDbContextFactory childDbContextFactory, IRepairComponent_Service repairComponent_Service, IHubContext<TripNotificationHub> hubContext, IAuditLog_Service auditLog)
         {
             _truckContext = truckDbContext;
             _child_Dbcontext = child_Dbcontext;
@@ -75,6 +78,7 @@ namespace BusinessRepository.Services.Repair
             _childDbContextFactory = childDbContextFactory;
             _repairComponent_Service = repairComponent_Service;
             _hubContext = hubContext;
+            _auditLog = auditLog;
         }
         private const string baseUrl = "https://development-backend.example";
         #region BreakdownRepair
@@ -98,7 +102,7 @@ namespace BusinessRepository.Services.Repair
             {
                 // Check for active (incomplete) repair components of the same repair
                 var hasIncompleteRepairComponent = await _child_Dbcontext.repair_Components
-                    .Where(p => p.repair_id == repair_Create.repairid && p.status != 2)
+                    .Where(p => p.repair_id == repair_Create.repairid && (int)p.status != 2)
                     .ToListAsync();
 
                 if (hasIncompleteRepairComponent.Count > 0)
@@ -406,7 +410,7 @@ namespace BusinessRepository.Services.Repair
                 service_name = servicename,
                 componentname_id = repairSystem.componentname_id,
                 failed_Reason = repairSystem.failed_Reason,
-                status = repairSystem.status,
+                status = repairSystem.status.ToString(),
                 createDate = repairSystem.createDate,
                 startTime = string.IsNullOrEmpty(repairSystem.startTime) ? "" : DateTime.Parse(repairSystem.startTime).Timeformat(),
                 endTime = repairSystem.endTime,
@@ -478,7 +482,7 @@ namespace BusinessRepository.Services.Repair
 
             if (status != null)
             {
-                repairsQuery = repairsQuery.Where(s => s.status == status.Id);
+                repairsQuery = repairsQuery.Where(s => s.status == status.id);
             }
 
             if (!string.IsNullOrEmpty(queryParameters.searchTerm))
@@ -527,7 +531,7 @@ namespace BusinessRepository.Services.Repair
                     endTime = repairSystem.endTime,
                     createdby = repairSystem.createdby,
                     repair_officer = repairSystem.repair_officer,
-                    status = repairSystem.status,
+                    status = repairSystem.status.ToString(),
                     note = repairSystem.note,
                     image = repairSystem.image,
                     failed_Reason = repairSystem.failed_Reason
@@ -575,7 +579,7 @@ namespace BusinessRepository.Services.Repair
                 repairComponent.endTime = string.IsNullOrEmpty(repair_update.endTime) ? "" : repair_update.endTime;
                 repairComponent.service_id = repair_update.service_id;
                 repairComponent.failed_Reason = repair_update.failed_Reason;
-                repairComponent.status = repair_update.status;
+                repairComponent.status = (int)repair_update.status;
                 repairComponent.note = repair_update.note;
                 repairComponent.createdby = repair_update.userId;
                 repairComponent.repair_officer = repair_update.repair_officer;
@@ -604,7 +608,7 @@ namespace BusinessRepository.Services.Repair
             using (var _child_Dbcontext = _childDbContextFactory.CreateDbContext(connectionString.connection_string))
             {
                 var repaircomponent = await _child_Dbcontext.repair_Components
-                    .Where(p => p.repair_id == repair_id && p.status != 2)
+                    .Where(p => p.repair_id == repair_id && (int)p.status != 2)
                     .ToListAsync();
                 return repaircomponent.Count > 0;
             }
@@ -626,7 +630,7 @@ namespace BusinessRepository.Services.Repair
             }
             using var _child_Dbcontext = _childDbContextFactory.CreateDbContext(connectionString.connection_string);
             return await _child_Dbcontext.repair_System
-                .Where(p => p.id == repair_id)
+                .Where(p => p.repair_Id == repair_id)
                 .FirstOrDefaultAsync();
         }
 
@@ -1047,7 +1051,7 @@ namespace BusinessRepository.Services.Repair
 
             if (status != null)
             {
-                repairsQuery = repairsQuery.Where(s => s.status == status.Id);
+                repairsQuery = repairsQuery.Where(s => s.status == status.id);
             }
 
             if (!string.IsNullOrEmpty(queryParameters.searchTerm))
@@ -1196,7 +1200,7 @@ namespace BusinessRepository.Services.Repair
                     endTime = repairSystem.endTime,
                     createdby = repairSystem.createdby,
                     repair_officer = repairSystem.repair_officer,
-                    status = repairSystem.status,
+                    status = repairSystem.status.ToString(),
                     note = repairSystem.note,
                     image = repairSystem.image,
                     failed_Reason = repairSystem.failed_Reason

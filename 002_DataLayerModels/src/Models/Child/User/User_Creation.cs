@@ -8,5 +8,15 @@ namespace DataLayer.Models.Child.User
         [Key]
         public int id { get; set; }
         public int roles { get; set; }
+        public int user_id { get; set; }
+        public string firstname { get; set; }
+        public string lastname { get; set; }
+        public string profile_Image { get; set; }
+        public string profile_signature { get; set; }
+        public string address { get; set; }
+        public bool assigned_status { get; set; }
+        public DateOnly? assigned_date { get; set; }
+        public string first_name { get; set; }
+        public string last_name { get; set; }
     }
 }

@@ -7,5 +7,17 @@ namespace DataLayer.Models.Child.Vehicle
     {
         [Key]
         public int id { get; set; }
+        public int vc_id { get; set; }
+        public string vc_refid { get; set; }
+        public string vehicle_name { get; set; }
+        public string vehicle_image { get; set; }
+        public string license_plate { get; set; }
+        public bool outofservice { get; set; }
+        public bool is_assigned { get; set; }
+        public bool assigned_status { get; set; }
+        public bool breakdown_status { get; set; }
+        public string vehicle_number { get; set; }
+        public int? vehicletype_id { get; set; }
+        public int status { get; set; }
     }
 }

@@ -9,6 +9,13 @@ namespace DataLayer.Models.Request.Company
         public bool SortDescending { get; set; }
         public int PageNumber { get; set; } = 1;
         public int PageSize { get; set; } = 10;
+        public string searchTerm { get; set; }
+        public int PageIndex { get; set; }
+        public int? servicetype { get; set; }
+        public string vehicletype { get; set; }
+        public string fromdate { get; set; }
+        public string todate { get; set; }
+        public string repairstatus { get; set; }
     }
 
     public class Company_Getid

@@ -1,0 +1,10 @@
+namespace DataLayer.Models.Enums
+{
+    // Icons shown beside log steps.
+    public enum Icons
+    {
+        Gear,
+        Checklist,
+        Image
+    }
+}
