@@ -44,6 +44,7 @@ namespace BusinessRepository
             services.AddScoped<BusinessRepository.IServices.IAuditLog_Service, BusinessRepository.Services.AuditLog.AuditLog_Service>();
             services.AddScoped<BusinessRepository.IServices.IRepair.IRepairComponent_Service, BusinessRepository.Services.Repair.RepairComponent_Service>();
             services.AddScoped<BusinessRepository.IServices.IRepair.IRepair_service, BusinessRepository.Services.Repair.Repair_Service>();
+            services.AddScoped<BusinessRepository.IServices.IInvoice.IInvoice_Service, BusinessRepository.Services.Invoice.Invoice_Service>();
 
             // notifications
 

@@ -21,7 +21,6 @@ namespace DataLayer.Contexts { }
 namespace DataLayer.DbConn.CompanyConnDb { }
 namespace DataLayer.Enums { }
 namespace DataLayer.Models.Child.Drivers { }
-namespace DataLayer.Models.Child.Invoice { }
 namespace DataLayer.Models.Child.Job { }
 namespace DataLayer.Models.Child.Notification { }
 namespace DataLayer.Models.Child.Odometer { }
@@ -72,4 +71,11 @@ namespace DataLayer.Models.Response.workshop { }
 namespace DataLayer.Response.Dashboard { }
 namespace DataLayer.Response.Driver { }
 namespace DataLayer.repository.IRepository.Notification { }
-namespace BusinessRepository.Services.Invoice { }
+namespace DataLayer.Models.Request.Child.Invoice { }
+namespace BusinessRepository.IServices.IMaster { }
+namespace BusinessRepository.Services.Utilities { }
+namespace BusinessRepository.Global { }
+namespace DataLayer.Models.Child.Access { }
+namespace BusinessRepository.Strips { }
+namespace DataLayer.Models.Response.User { }
+namespace BusinessRepository.IServices.IUser { }

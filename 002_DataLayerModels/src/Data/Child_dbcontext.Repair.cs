@@ -1,4 +1,5 @@
 using DataLayer.Models.Child.Audit;
+using DataLayer.Models.Child.Invoice;
 using DataLayer.Models.Child.Inspection;
 using DataLayer.Models.Child.Logs;
 using DataLayer.Models.Child.Mob_Notification;
@@ -30,6 +31,9 @@ namespace DataLayer.Data
         public DbSet<Invoice_repaircomponents> Invoice_RepairComponents { get; set; }
         public DbSet<Invoice_repaircomponents> Invoice_repaircomponents { get; set; }
         public DbSet<Audit_Log> Audit_Logs { get; set; }
+        public DbSet<Invoice_Creation> Invoice_Creations { get; set; }
+        public DbSet<Invoice_Log> Invoice_Logs { get; set; }
+        public DbSet<User_Creation> User_Creations { get; set; }
         public DbSet<Service_Creation> service_Creation { get; set; }
         public DbSet<Status_formaintain> Status_formaintain { get; set; }
         public DbSet<Inspection_Components> inspection_Components { get; set; }

@@ -14,6 +14,7 @@ using DataLayer.Enums.Invoice.InvoiceCreationEnums;
 using DataLayer.Models.Child.Invoice;
 using DataLayer.Models.Request.Child.Invoice;
 using DataLayer.Models.Request.Paging;
+using DataLayer.Models.Request.Company;
 using DataLayer.Models.Response.Invoice;
 using Microsoft.EntityFrameworkCore;
 using System;
@@ -123,7 +124,7 @@ namespace BusinessRepository.Services.Invoice
                 var query = _childDbcontext.Invoice_Creations
                     .GroupJoin(
                         _childDbcontext.repair_Systems,
-                        inv => inv.repair_id,
+                        inv => inv.repair_Id,
                         rep => rep.repair_Id,
                         (inv, reps) => new { inv, reps }
                     )
@@ -134,7 +135,7 @@ namespace BusinessRepository.Services.Invoice
                     .Join(
                         _childDbcontext.User_Creations,
                         x => x.inv.cust_Id,
-                        u => u.user_Id,
+                        u => u.user_id,
                         (x, u) => new { invoice = x.inv, repair = x.rep, user = u }
                     )
                     .AsQueryable();

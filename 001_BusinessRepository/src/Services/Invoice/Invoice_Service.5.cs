@@ -172,8 +172,8 @@ namespace BusinessRepository.Services.Invoice
 
                 .Join(
                     _context.repair_Systems,
-                    invoice => invoice.repair_id,
-                    rs => rs.repair_id,
+                    invoice => invoice.repair_Id,
+                    rs => rs.repair_Id,
                     (invoice, rs) => new { invoice, rs }
                 )
 

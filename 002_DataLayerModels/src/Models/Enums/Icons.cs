@@ -5,6 +5,8 @@ namespace DataLayer.Models.Enums
     {
         Gear,
         Checklist,
-        Image
+        Image,
+        Mail,
+        Good
     }
 }

@@ -12,5 +12,7 @@ namespace DataLayer.Models.Child.Repair
         public decimal? amount { get; set; }
         public decimal? cost { get; set; }
         public int invoice_Id { get; set; }
+        public int invrepl_Id { get; set; }
+        public int repcomponent_Id { get; set; }
     }
 }

@@ -21,5 +21,9 @@ namespace DataLayer.Models.Child.Repair
         public string image { get; set; }
         public int createby { get; set; }
         public DateTime? createDate { get; set; }
+        public int repcomponent_Id { get; set; }
+        public string repcomponent_refid { get; set; }
+        public string title { get; set; }
+        public string description { get; set; }
     }
 }

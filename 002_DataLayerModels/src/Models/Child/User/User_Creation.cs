@@ -18,5 +18,9 @@ namespace DataLayer.Models.Child.User
         public DateOnly? assigned_date { get; set; }
         public string first_name { get; set; }
         public string last_name { get; set; }
+        public string email { get; set; }
+        public string reset_Email { get; set; }
+        public string phone_Number { get; set; }
+        public DateTime register_Time { get; set; }
     }
 }

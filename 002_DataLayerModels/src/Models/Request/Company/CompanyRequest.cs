@@ -16,6 +16,7 @@ namespace DataLayer.Models.Request.Company
         public string fromdate { get; set; }
         public string todate { get; set; }
         public string repairstatus { get; set; }
+        public string Search { get; set; }
     }
 
     public class Company_Getid

@@ -1,0 +1,20 @@
+using System.ComponentModel.DataAnnotations;
+using DataLayer.Models.Enums;
+
+namespace DataLayer.Models.Child.Invoice
+{
+    // A step in an invoice's history (company database).
+    public class Invoice_Log
+    {
+        [Key]
+        public int invlogs_Id { get; set; }
+        public string invlogs_refid { get; set; }
+        public int invoice_Id { get; set; }
+        public string label { get; set; }
+        public string description { get; set; }
+        public Icons icons { get; set; }
+        public bool is_Completed { get; set; }
+        public DateTime? created_at { get; set; }
+        public int? created_by { get; set; }
+    }
+}

@@ -1,0 +1,173 @@
+using BusinessRepository.IServices.IInvoice;
+using BusinessRepository.IServices.IRepair;
+using DataLayer.Models.Child.Repair;
+using DataLayer.Models.Child.User;
+using DataLayer.Models.Enums;
+using DataLayer.Models.QueryParameters;
+using DataLayer.Models.Request.Company;
+using DataLayer.Models.Request.Invoices;
+using Microsoft.AspNetCore.Http;
+using Microsoft.EntityFrameworkCore;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    public class InvoiceTests : IClassFixture<BackEndFixture>
+    {
+        private readonly BackEndFixture _fx;
+        public InvoiceTests(BackEndFixture fx) => _fx = fx;
+
+        // A service manager (8, who signs), a fleet manager (3, role 3) and a repair (its id returned).
+        private async Task<int> SeedAsync(string domain)
+        {
+            await _fx.AddCompanyAsync(domain);
+            using var db = _fx.Company(domain);
+            db.user_creations.AddRange(
+                new User_Creation { user_id = 8, firstname = "Sam", first_name = "Sam", email = "sam@shop.test", profile_signature = "/sign/sam.png", roles = 2 },
+                new User_Creation { user_id = 3, firstname = "Fay", first_name = "Fay", last_name = "Fleet", roles = 3 });
+            var repair = new Repair_System { repair_refid = "RE0-1", repair_name = "Brake job", type_of_repair = 1, user_id = 8 };
+            db.repair_Systems.Add(repair);
+            await db.SaveChangesAsync();
+            return repair.repair_Id;
+        }
+
+        private static Invoice_Create NewInvoice(int repairId, string refid, decimal total, IFormFile document = null) => new Invoice_Create
+        {
+            invoice_refid = refid, repair_Id = repairId, send_to = 3, bill_to = "Acme Fleet", invoice_date = new DateOnly(2026, 3, 1), due_date = new DateOnly(2026, 3, 31),
+            sub_amount = total, tax = 0, tax_type = "GST", total = total, notes_term = "30 days", invoice_status = Inovice_Status.Created, created_by = 8, document = document,
+        };
+
+        [Fact]
+        public async Task Creates_an_invoice_with_its_document_signature_and_log()
+        {
+            var repairId = await SeedAsync("adds");
+            var bytes = new byte[] { 37, 80, 68, 70 };
+            var document = new FormFile(new MemoryStream(bytes), 0, bytes.Length, "document", "bill.pdf");
+
+            var invoice = await _fx.Get<IInvoice_Service>().Get_AddInvoice(NewInvoice(repairId, "INV-1", 120m, document), "adds");
+
+            Assert.StartsWith("/Images/", invoice.document);
+            Assert.EndsWith(".pdf", invoice.document);
+            Assert.Equal(bytes, await File.ReadAllBytesAsync(Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", invoice.document.TrimStart('/'))));
+            using var db = _fx.Company("adds");
+            var stored = await db.Invoice_Creations.SingleAsync();
+            Assert.Equal(("INV-1", "/sign/sam.png", 120m), (stored.invoice_refid, stored.authorised_sign, stored.total.Value));
+            var log = await db.Invoice_Logs.SingleAsync();
+            Assert.Equal(("TLog-1", "Invoice Sent", invoice.invoice_Id), (log.invlogs_refid, log.label, log.invoice_Id));
+        }
+
+        [Fact]
+        public async Task Edits_an_invoice_and_its_lines()
+        {
+            var repairId = await SeedAsync("edits");
+            var service = _fx.Get<IInvoice_Service>();
+            var invoice = await service.Get_AddInvoice(NewInvoice(repairId, "INV-1", 100m), "edits");
+            var line = await _fx.Get<IRepairComponent_Service>().CreateInvoicerepaircomponent(new Create_Invoicerepaicomp { component = "Pad", amount = 1, cost = 100m, invoice_Id = invoice.invoice_Id }, invoice.invoice_Id, "edits");
+
+            var updated = await service.UpdateInvoice(new Invoice_Update
+            {
+                invoice_Id = invoice.invoice_Id, repair_Id = repairId, send_to = 3, bill_to = "Acme Fleet", total = 160m, tax_type = "VAT", invoice_status = Inovice_Status.Pending, updated_by = 8,
+                components = new() { new Update_Invoicerepaicomp { inv_repairid = line.inv_repairid, component = "Pads", amount = 2, cost = 80m } },
+            }, "edits");
+            Assert.Equal((160m, "VAT", Inovice_Status.Pending), (updated.total.Value, updated.tax_type, updated.invoice_status.Value));
+            using (var db = _fx.Company("edits"))
+                Assert.Equal(("Pads", 80m), (db.Invoice_Repaircomponents.Single().component, db.Invoice_Repaircomponents.Single().cost.Value));
+
+            var edited = await service.Get_EditInvoice(NewInvoice(repairId, "INV-1b", 90m), invoice.invoice_Id, "edits");
+            Assert.Equal(("INV-1b", 90m), (edited.invoice_refid, edited.total.Value));
+            await Assert.ThrowsAsync<KeyNotFoundException>(() => service.Get_EditInvoice(NewInvoice(repairId, "X", 1m), invoice.invoice_Id + 9, "edits"));
+        }
+
+        [Fact]
+        public async Task Deletes_an_invoice_so_that_the_lists_leave_it_out()
+        {
+            var repairId = await SeedAsync("deletes");
+            var service = _fx.Get<IInvoice_Service>();
+            var kept = await service.Get_AddInvoice(NewInvoice(repairId, "INV-1", 10m), "deletes");
+            var dropped = await service.Get_AddInvoice(NewInvoice(repairId, "INV-2", 20m), "deletes");
+
+            Assert.True(await service.Update_InvoiceStatus(dropped.invoice_Id, "deletes"));
+            Assert.False(await service.Update_InvoiceStatus(dropped.invoice_Id + 9, "deletes"));
+            var (all, total) = await service.Get_Invoice_All("deletes", new request_queryParameters { PageSize = -1 });
+            Assert.Equal((1, "INV-1"), (total, all.Single().invoice_refid));
+        }
+
+        [Fact]
+        public async Task Reads_one_invoice_with_its_repair_manager_and_lines_and_its_log()
+        {
+            var repairId = await SeedAsync("reads");
+            var service = _fx.Get<IInvoice_Service>();
+            var invoice = await service.Get_AddInvoice(NewInvoice(repairId, "INV-7", 50m), "reads");
+            using (var db = _fx.Company("reads"))
+            {
+                db.repair_Components.Add(new RepairComponents { repair_id = repairId, repcomponent_Id = 21, repcomponent_refid = "REPCOMP-21", title = "Pad", description = "Front pad" });
+                db.Invoice_repaircomponents.Add(new Invoice_repaircomponents { invoice_Id = invoice.invoice_Id, invrepl_Id = 21, repcomponent_Id = 21, cost = 25m });
+                var row = db.Invoice_Creations.Single();
+                row.user_id = 3;
+                row.Repaircomponent_Ids = "[21]";
+                await db.SaveChangesAsync();
+            }
+
+            Assert.Equal("INV-7", (await service.Add_Invoice_Async(invoice.invoice_Id, "reads")).invoice_refid);
+            Assert.Null(await service.Add_Invoice_Async(invoice.invoice_Id + 1, "reads"));
+            Assert.Equal("Invoice Sent", (await service.Get_Logs_By_Invoice_Id(invoice.invoice_Id, "reads")).Single().label);
+            Assert.Null(await service.Get_Logs_By_Invoice_Id(invoice.invoice_Id + 1, "reads"));
+
+            var read = await service.Get_Invoicebyid(invoice.invoice_Id, 1, "reads");
+            Assert.Equal(("INV-7", "Fay Fleet", "RE0-1"), (read.invoice_refid, read.fleet_manager_name, read.repair_refid));
+            Assert.Equal(("REPCOMP-21", "Front pad", 25m), (read.invoice_repairComponents.Single().invrepl_refid, read.invoice_repairComponents.Single().description, read.invoice_repairComponents.Single().cost.Value));
+            Assert.Equal("INV-7", (await service.Get_Invoicebyid(invoice.invoice_Id, 8, "reads")).invoice_refid);
+        }
+
+        [Fact]
+        public async Task Pages_searches_and_sorts_invoices_and_lists_those_sent_to_a_user()
+        {
+            var repairId = await SeedAsync("lists");
+            var service = _fx.Get<IInvoice_Service>();
+            await service.Get_AddInvoice(NewInvoice(repairId, "INV-A", 300m), "lists");
+            await service.Get_AddInvoice(NewInvoice(repairId, "INV-B", 100m), "lists");
+            var other = NewInvoice(repairId, "INV-C", 200m);
+            other.send_to = 8;
+            await service.Get_AddInvoice(other, "lists");
+
+            var (page, total) = await service.Get_Invoice_All("lists", new request_queryParameters { SortBy = "total", PageNumber = 1, PageSize = 2 });
+            Assert.Equal(3, total);
+            Assert.Equal(new[] { "INV-B", "INV-C" }, page.Select(i => i.invoice_refid));
+            var (found, _) = await service.Get_Invoice_All("lists", new request_queryParameters { SearchTerm = "inv-a", PageSize = -1 });
+            Assert.Equal(("INV-A", "Fay", "Brake job"), (found.Single().invoice_refid, found.Single().send_to_name, found.Single().repair_name));
+
+            var (sent, sentTotal) = await service.Get_All_Invoice(new Invoice_Paging { user_Id = 3, SortBy = "total", SortDescending = true, PageNumber = 1, PageSize = -1 }, "lists");
+            Assert.Equal(2, sentTotal);
+            Assert.Equal(new[] { "INV-A", "INV-B" }, sent.Select(i => i.invoice_refid));
+            Assert.Equal(("Normal", "Sam", "sam@shop.test", "Created"), (sent[0].repair_type, sent[0].service_manager_name, sent[0].service_manager_email, sent[0].invoice_status));
+
+            using (var db = _fx.Company("lists"))
+            {
+                foreach (var row in db.Invoice_Creations) row.cust_Id = row.send_to.Value;
+                await db.SaveChangesAsync();
+            }
+            var (customers, customersTotal) = await service.Invoice_GetAll_Async(new CompanyRequest { Search = "FAY", SortBy = "InvoiceId desc", PageNumber = 1, PageSize = 10 }, "lists");
+            Assert.Equal(2, customersTotal);
+            Assert.True(customers[0].InvoiceId > customers[1].InvoiceId);
+            Assert.All(customers, c => Assert.Equal("Fay", c.CustomerName));
+            await Assert.ThrowsAsync<ArgumentException>(() => service.Invoice_GetAll_Async(new CompanyRequest { SortBy = "InvoiceId; drop" }, "lists"));
+        }
+
+        [Fact]
+        public async Task Changes_an_invoice_status_with_its_log()
+        {
+            var repairId = await SeedAsync("status");
+            var service = _fx.Get<IInvoice_Service>();
+            var invoice = await service.Get_AddInvoice(NewInvoice(repairId, "INV-1", 10m), "status");
+
+            await service.Update_Invoicestatus(new Invoice_Status { invoiceid = invoice.invoice_Id, status = Inovice_Status.Created }, "status");
+            await service.Update_Invoicestatus(new Invoice_Status { invoiceid = invoice.invoice_Id, status = Inovice_Status.Pending }, "status");
+            var rejected = await service.Update_Invoicestatus(new Invoice_Status { invoiceid = invoice.invoice_Id, status = Inovice_Status.Rejected, rejection_comments = "Wrong rate" }, "status");
+
+            Assert.Equal((Inovice_Status.Rejected, "Wrong rate"), (rejected.invoice_status.Value, rejected.rejection_comments));
+            var logs = (await service.Get_Logs_By_Invoice_Id(invoice.invoice_Id, "status")).OrderBy(l => l.invlogs_Id).ToList();
+            Assert.Equal(new[] { "Invoice Sent", "Fleet Manager Approval", "Payment Received" }, logs.Select(l => l.label));
+            Assert.Equal(new[] { "TLog-1", "TLog-2", "TLog-3" }, logs.Select(l => l.invlogs_refid));
+        }
+    }
+}
