@@ -86,7 +86,13 @@ namespace BackEnd.Tests
             var kept = await service.Get_AddInvoice(NewInvoice(repairId, "INV-1", 10m), "deletes");
             var dropped = await service.Get_AddInvoice(NewInvoice(repairId, "INV-2", 20m), "deletes");
 
+            var lines = _fx.Get<IRepairComponent_Service>();
+            foreach (var (invoiceId, component) in new[] { (kept.invoice_Id, "Pad"), (kept.invoice_Id, "Rotor"), (dropped.invoice_Id, "Lamp") })
+                await lines.CreateInvoicerepaircomponent(new Create_Invoicerepaicomp { component = component, cost = 5m, invoice_Id = invoiceId }, invoiceId, "deletes");
+
             Assert.True(await service.Update_InvoiceStatus(dropped.invoice_Id, "deletes"));
+            using (var db = _fx.Company("deletes"))
+                Assert.Equal(new[] { "Pad", "Rotor" }, db.Invoice_Repaircomponents.OrderBy(l => l.inv_repairid).Select(l => l.component));
             Assert.False(await service.Update_InvoiceStatus(dropped.invoice_Id + 9, "deletes"));
             var (all, total) = await service.Get_Invoice_All("deletes", new request_queryParameters { PageSize = -1 });
             Assert.Equal((1, "INV-1"), (total, all.Single().invoice_refid));

@@ -173,7 +173,7 @@ namespace BusinessRepository.Services.Invoice
 
             try
             {
-                var existinginvcrepaircompo = await _childDbContext.Invoice_Repaircomponents.FindAsync(id);
+                var existinginvcrepaircompo = await _childDbContext.Invoice_Repaircomponents.FirstOrDefaultAsync(l => l.invoice_Id == id);
                 _childDbContext.Invoice_Repaircomponents.Remove(existinginvcrepaircompo);
                 await _childDbContext.SaveChangesAsync();
             }
