@@ -68,6 +68,10 @@ namespace BackEnd.Tests
             Assert.Equal("Interrupted", (await db.Trip_Creations.SingleAsync()).trip_status);
             Assert.Null((await db.Inspection_Creations.SingleAsync()).trip_id);
             Assert.Equal("Trip Interrupted", (await db.Trip_Logs.SingleAsync(l => l.trip_id == 40)).event_type);
+
+            Assert.Null(await service.Createbreakdown(new Breakdown_Create { tripid = 41, status = 1 }, "breaks"));
+            await service.Createbreakdown(new Breakdown_Create { tripid = 41, vehicleid = 30, driverid = 7, failedreason = "Tyre", createdby = 8 }, "breaks");
+            Assert.Equal(("Tyre", 30), ((await service.Getbreakdown(41, "breaks")).failedreason, (await service.Getbreakdown(41, "breaks")).vehicleid));
         }
 
         [Fact]
