@@ -32,6 +32,8 @@ namespace BusinessRepository
     // The start: creates the real classes of the back end from configuration.
     public static class BackEndRegistration
     {
+        private static readonly object FirebaseLock = new();
+
         public static IServiceCollection AddBackEnd(this IServiceCollection services, IConfiguration configuration)
         {
             var master = configuration.GetConnectionString("Master");
@@ -59,16 +61,21 @@ namespace BusinessRepository
             // checklists and inspections
 
             // repairs and invoices
+            services.AddScoped<BusinessRepository.IServices.IAuditLog_Service, BusinessRepository.Services.AuditLog.AuditLog_Service>();
+            services.AddScoped<BusinessRepository.IServices.IRepair.IRepairComponent_Service, BusinessRepository.Services.Repair.RepairComponent_Service>();
+            services.AddScoped<BusinessRepository.IServices.IRepair.IRepair_service, BusinessRepository.Services.Repair.Repair_Service>();
+            services.AddScoped<BusinessRepository.IServices.IInvoice.IInvoice_Service, BusinessRepository.Services.Invoice.Invoice_Service>();
 
             // notifications
             services.AddHttpClient<INotificationService, NotificationService>();
             var firebase = configuration.GetSection("Firebase");
-            if (firebase["ProjectId"] != null && FirebaseApp.DefaultInstance == null)
-                FirebaseApp.Create(new AppOptions
-                {
-                    ProjectId = firebase["ProjectId"],
-                    Credential = GoogleCredential.FromFile(Path.Combine(AppContext.BaseDirectory, firebase["CredentialFile"])),
-                });
+            lock (FirebaseLock)
+                if (firebase["ProjectId"] != null && FirebaseApp.DefaultInstance == null)
+                    FirebaseApp.Create(new AppOptions
+                    {
+                        ProjectId = firebase["ProjectId"],
+                        Credential = GoogleCredential.FromFile(Path.Combine(AppContext.BaseDirectory, firebase["CredentialFile"])),
+                    });
 
             // subscriptions and payments
             services.AddScoped<ISubscribers_Service, Subscriber_Service>();

@@ -7,7 +7,6 @@ using BusinessRepository.IServices.Trip;
 using BusinessRepository.IServices.User;
 using BusinessRepository.IServices.Vehicle;
 using BusinessRepository.IServices.Inspection;
-using CorePush.Google;
 using DataLayer.Data;
 using DataLayer.IRepository;
 using DataLayer.Models;
@@ -26,6 +25,9 @@ using DataLayer.Models.Request.Fcm;
 using DataLayer.Models.Request.Inspection;
 using DataLayer.Models.Request.Repair;
 using DataLayer.Models.Request.Paging;
+using DataLayer.Models.Request.Company;
+using WebApplication3.Hubs;
+using BusinessRepository.IServices;
 using DataLayer.Models.Request.Service;
 using DataLayer.Models.Request.Trip;
 using DataLayer.Models.Response;
@@ -59,7 +61,7 @@ using BusinessRepository.Services.Notification;
 
 namespace BusinessRepository.Services.Repair
 {
-    public class Repair_Service : IRepair_service
+    public partial class Repair_Service : IRepair_service
     {
         private readonly TruckDbContext _truckContext;
         private readonly Child_dbcontext _child_Dbcontext;
@@ -67,7 +69,8 @@ namespace BusinessRepository.Services.Repair
         private readonly IChildDbContextFactory _childDbContextFactory;
         private readonly IRepairComponent_Service _repairComponent_Service;
         private readonly IHubContext<TripNotificationHub> _hubContext;
-        public Repair_Service(TruckDbContext truckDbContext, Child_dbcontext child_Dbcontext, IDatabaseConnectionService databaseConnectionService, IChildDbContextFactory childDbContextFactory, IRepairComponent_Service repairComponent_Service, IHubContext<TripNotificationHub> hubContext)
+        private readonly IAuditLog_Service _auditLog;
+        public Repair_Service(TruckDbContext truckDbContext, Child_dbcontext child_Dbcontext, IDatabaseConnectionService databaseConnectionService, IChildDbContextFactory childDbContextFactory, IRepairComponent_Service repairComponent_Service, IHubContext<TripNotificationHub> hubContext, IAuditLog_Service auditLog)
         {
             _truckContext = truckDbContext;
             _child_Dbcontext = child_Dbcontext;
@@ -75,6 +78,7 @@ namespace BusinessRepository.Services.Repair
             _childDbContextFactory = childDbContextFactory;
             _repairComponent_Service = repairComponent_Service;
             _hubContext = hubContext;
+            _auditLog = auditLog;
         }
         private const string baseUrl = "https://development-backend.example";
         #region BreakdownRepair
@@ -98,7 +102,7 @@ namespace BusinessRepository.Services.Repair
             {
                 // Check for active (incomplete) repair components of the same repair
                 var hasIncompleteRepairComponent = await _child_Dbcontext.repair_Components
-                    .Where(p => p.repair_id == repair_Create.repairid && p.status != 2)
+                    .Where(p => p.repair_id == repair_Create.repairid && (int)p.status != 2)
                     .ToListAsync();
 
                 if (hasIncompleteRepairComponent.Count > 0)
@@ -128,7 +132,7 @@ namespace BusinessRepository.Services.Repair
                 if (repair_Create.breakdown == true)
                 {
                     Trip_Creation existingtrip = await _child_Dbcontext.trip_Creation
-                        .FirstOrDefaultAsync(i => i.id == repair_Create.tripid);
+                        .FirstOrDefaultAsync(i => i.trip_id == repair_Create.tripid);
 
                     if (existingtrip == null)
                     {
@@ -142,7 +146,7 @@ namespace BusinessRepository.Services.Repair
                     }
 
                     Inspection_Creation existinginspec = await _child_Dbcontext.Inspection_
-                        .FirstOrDefaultAsync(i => i.id == existingtrip.inspectionid);
+                        .FirstOrDefaultAsync(i => i.Inspec_Id == existingtrip.inspectionid);
 
                     if (existinginspec == null)
                     {
@@ -157,8 +161,8 @@ namespace BusinessRepository.Services.Repair
 
                     var breakdown_Create = new Breakdown_Create
                     {
-                        vehicleid = existinginspec.vehicle_id,
-                        driverid = existinginspec.driver_id,
+                        vehicleid = existinginspec.vc_id,
+                        driverid = existinginspec.user_id,
                         tripid = repair_Create.tripid,
                         odometer = repair_Create.odometer,
                         drivercomment = repair_Create.drivercomment,
@@ -342,19 +346,19 @@ namespace BusinessRepository.Services.Repair
             }
 
             var vehicles = await _child_Dbcontext.Vehicle_Creation
-                .FirstOrDefaultAsync(v => v.id == repairSystem.vehicle_id);
-            string vehicleName = vehicles.vehicle_number;
+                .FirstOrDefaultAsync(v => v.vc_id == repairSystem.vehicle_id);
+            string vehicleName = vehicles.license_plate;
 
             var service = await _child_Dbcontext.service_Creation
                 .FirstOrDefaultAsync(s => s.id == repairSystem.service_id);
             string servicename = service.Servicename;
 
             var inspectiondetail = await _child_Dbcontext.Inspection_
-                .Where(i => i.id == repairSystem.inspection_id)
+                .Where(i => i.Inspec_Id == repairSystem.inspection_id)
                 .Select(i => new
                 {
-                    i.vehicle_id,
-                    i.inspector_id,  // Assuming this is the driver ID
+                    vehicle_id = i.vc_id,
+                    inspector_id = i.user_id,  // Assuming this is the driver ID
                     i.inspection_date,
                     i.inspection_start_time,
                     i.inspection_end_time
@@ -406,7 +410,7 @@ namespace BusinessRepository.Services.Repair
                 service_name = servicename,
                 componentname_id = repairSystem.componentname_id,
                 failed_Reason = repairSystem.failed_Reason,
-                status = repairSystem.status,
+                status = repairSystem.status.ToString(),
                 createDate = repairSystem.createDate,
                 startTime = string.IsNullOrEmpty(repairSystem.startTime) ? "" : DateTime.Parse(repairSystem.startTime).Timeformat(),
                 endTime = repairSystem.endTime,
@@ -455,8 +459,8 @@ namespace BusinessRepository.Services.Repair
                     .ToList();
 
                 var vehicleIds = await _child_Dbcontext.Vehicle_Creation
-                    .Where(v => selectedvehicletypeIds.Contains(v.vehicletype_id ?? 0))
-                    .Select(v => v.id)
+                    .Where(v => selectedvehicletypeIds.Contains(v.vehicle_typeid))
+                    .Select(v => v.vc_id)
                     .ToListAsync();
 
                 repairsQuery = repairsQuery.Where(t => vehicleIds.Contains(t.vehicle_id));
@@ -478,7 +482,7 @@ namespace BusinessRepository.Services.Repair
 
             if (status != null)
             {
-                repairsQuery = repairsQuery.Where(s => s.status == status.Id);
+                repairsQuery = repairsQuery.Where(s => s.status == status.id);
             }
 
             if (!string.IsNullOrEmpty(queryParameters.searchTerm))
@@ -510,15 +514,15 @@ namespace BusinessRepository.Services.Repair
             {
                 // Fetch vehicle data
                 var vehicle = await _child_Dbcontext.Vehicle_Creation
-                    .FirstOrDefaultAsync(v => v.id == repairSystem.vehicle_id);
+                    .FirstOrDefaultAsync(v => v.vc_id == repairSystem.vehicle_id);
 
                 var repairGetAllItem = new Repair_GetAll
                 {
                     id = repairSystem.id,
-                    repairno = $"{vehicle?.vehicle_number ?? ""} - {repairSystem.id}",
+                    repairno = $"{vehicle?.license_plate ?? ""} - {repairSystem.id}",
                     job_id = "Job_" + repairSystem.id,
                     vehicle_id = repairSystem.vehicle_id,
-                    vehicle_number = vehicle?.vehicle_number,
+                    vehicle_number = vehicle?.license_plate,
                     privider_id = repairSystem.privider_id,
                     cost = repairSystem.cost,
                     createDate = repairSystem.createDate,
@@ -527,7 +531,7 @@ namespace BusinessRepository.Services.Repair
                     endTime = repairSystem.endTime,
                     createdby = repairSystem.createdby,
                     repair_officer = repairSystem.repair_officer,
-                    status = repairSystem.status,
+                    status = repairSystem.status.ToString(),
                     note = repairSystem.note,
                     image = repairSystem.image,
                     failed_Reason = repairSystem.failed_Reason
@@ -575,7 +579,7 @@ namespace BusinessRepository.Services.Repair
                 repairComponent.endTime = string.IsNullOrEmpty(repair_update.endTime) ? "" : repair_update.endTime;
                 repairComponent.service_id = repair_update.service_id;
                 repairComponent.failed_Reason = repair_update.failed_Reason;
-                repairComponent.status = repair_update.status;
+                repairComponent.status = (int)repair_update.status;
                 repairComponent.note = repair_update.note;
                 repairComponent.createdby = repair_update.userId;
                 repairComponent.repair_officer = repair_update.repair_officer;
@@ -604,7 +608,7 @@ namespace BusinessRepository.Services.Repair
             using (var _child_Dbcontext = _childDbContextFactory.CreateDbContext(connectionString.connection_string))
             {
                 var repaircomponent = await _child_Dbcontext.repair_Components
-                    .Where(p => p.repair_id == repair_id && p.status != 2)
+                    .Where(p => p.repair_id == repair_id && (int)p.status != 2)
                     .ToListAsync();
                 return repaircomponent.Count > 0;
             }
@@ -626,7 +630,7 @@ namespace BusinessRepository.Services.Repair
             }
             using var _child_Dbcontext = _childDbContextFactory.CreateDbContext(connectionString.connection_string);
             return await _child_Dbcontext.repair_System
-                .Where(p => p.id == repair_id)
+                .Where(p => p.repair_Id == repair_id)
                 .FirstOrDefaultAsync();
         }
 
@@ -716,8 +720,8 @@ namespace BusinessRepository.Services.Repair
 
             // Retrieve TripInspectionId based on the tripId
             var trip = await _child_Dbcontext.trip_Creation
-                .Where(t => t.id == tripId)
-                .Select(t => new { t.vehicleid, t.vehicle_type, t.inspectionid, t.remarks })
+                .Where(t => t.trip_id == tripId)
+                .Select(t => new { vehicleid = t.vc_id, t.vehicle_type, t.inspectionid, t.remarks })
                 .SingleOrDefaultAsync();
 
             if (trip?.inspectionid == null)
@@ -726,8 +730,8 @@ namespace BusinessRepository.Services.Repair
             }
 
             var vechicletype = await _child_Dbcontext.Vehicle_Creation
-            .Where(t => t.id == trip.vehicleid)
-            .Select(t => t.vehicletype_id)
+            .Where(t => t.vc_id == trip.vehicleid)
+            .Select(t => (int?)t.vehicle_typeid)
             .SingleOrDefaultAsync();
 
             // Retrieve all vehicle types from the master database
@@ -735,14 +739,14 @@ namespace BusinessRepository.Services.Repair
                 .ToDictionaryAsync(vt => vt.id, vt => vt.type_name);
 
             var inspection = await _child_Dbcontext.Inspection_
-               .Where(i => i.id == trip.inspectionid)
+               .Where(i => i.Inspec_Id == trip.inspectionid)
                .Select(i => new
                {
                    createDate = i.createDate,
                    vehicleType = vehicleTypes.ContainsKey(vechicletype ?? 0)
                        ? vehicleTypes[vechicletype ?? 0]
                        : null,
-                   inspectionId = i.id,
+                   inspectionId = i.Inspec_Id,
                    tripLogId = i.triplog,
                    failedreason = i.failedreason // Add failedreason from Inspection_ table
                })
@@ -798,10 +802,10 @@ namespace BusinessRepository.Services.Repair
                     repairComponent.endTime = DateTime.UtcNow.Timeformat();
                     repairComponent.note = summaryRepair.note;
 
-                    var vehstatuschange = _child_Dbcontext.Vehicle_Creation.FirstOrDefault(p => p.id == repairComponent.vehicle_id);
+                    var vehstatuschange = _child_Dbcontext.Vehicle_Creation.FirstOrDefault(p => p.vc_id == repairComponent.vehicle_id);
                     if (vehstatuschange != null)
                     {
-                        vehstatuschange.status = 1;
+                        vehstatuschange.status = DataLayer.Models.Enums.Status.Active;
                         _child_Dbcontext.Vehicle_Creation.Update(vehstatuschange);
                         _child_Dbcontext.SaveChanges();
                     }
@@ -937,10 +941,10 @@ namespace BusinessRepository.Services.Repair
                     existingRepairComponent.endTime = DateTime.UtcNow.Timeformat();
                     existingRepairComponent.note = repairComponent_update.note;
 
-                    var vehstatuschange = _child_Dbcontext.Vehicle_Creation.FirstOrDefault(p => p.id == existingRepairComponent.vehicle_id);
+                    var vehstatuschange = _child_Dbcontext.Vehicle_Creation.FirstOrDefault(p => p.vc_id == existingRepairComponent.vehicle_id);
                     if (vehstatuschange != null)
                     {
-                        vehstatuschange.status = 1;
+                        vehstatuschange.status = DataLayer.Models.Enums.Status.Active;
                         _child_Dbcontext.Vehicle_Creation.Update(vehstatuschange);
                         _child_Dbcontext.SaveChanges();
                     }
@@ -1047,7 +1051,7 @@ namespace BusinessRepository.Services.Repair
 
             if (status != null)
             {
-                repairsQuery = repairsQuery.Where(s => s.status == status.Id);
+                repairsQuery = repairsQuery.Where(s => s.status == status.id);
             }
 
             if (!string.IsNullOrEmpty(queryParameters.searchTerm))
@@ -1079,15 +1083,15 @@ namespace BusinessRepository.Services.Repair
             {
                 // Fetch vehicle data
                 var vehicle = await _child_Dbcontext.Vehicle_Creation
-                    .FirstOrDefaultAsync(v => v.id == repairSystem.vehicle_id);
+                    .FirstOrDefaultAsync(v => v.vc_id == repairSystem.vehicle_id);
 
                 var repairGetAllItem = new Repair_Invoiceid
                 {
                     repairpoid = repairSystem.id,
-                    repairno = $"{vehicle?.vehicle_number ?? ""} - {repairSystem.id}",
+                    repairno = $"{vehicle?.license_plate ?? ""} - {repairSystem.id}",
                     job_id = "Job_" + repairSystem.id,
                     vehicle_id = repairSystem.vehicle_id,
-                    vehicle_number = vehicle?.vehicle_number,
+                    vehicle_number = vehicle?.license_plate,
                     privider_id = repairSystem.privider_id,
                     cost = repairSystem.cost,
                     createDate = repairSystem.createDate,
@@ -1179,15 +1183,15 @@ namespace BusinessRepository.Services.Repair
             {
                 // Fetch vehicle data
                 var vehicle = await _child_Dbcontext.Vehicle_Creation
-                    .FirstOrDefaultAsync(v => v.id == repairSystem.vehicle_id);
+                    .FirstOrDefaultAsync(v => v.vc_id == repairSystem.vehicle_id);
 
                 var repairGetAllItem = new Repair_GetAll
                 {
                     id = repairSystem.id,
-                    repairno = $"{vehicle?.vehicle_number ?? ""} - {repairSystem.id}",
+                    repairno = $"{vehicle?.license_plate ?? ""} - {repairSystem.id}",
                     job_id = "Job_" + repairSystem.id,
                     vehicle_id = repairSystem.vehicle_id,
-                    vehicle_number = vehicle?.vehicle_number,
+                    vehicle_number = vehicle?.license_plate,
                     privider_id = repairSystem.privider_id,
                     cost = repairSystem.cost,
                     createDate = repairSystem.createDate,
@@ -1196,7 +1200,7 @@ namespace BusinessRepository.Services.Repair
                     endTime = repairSystem.endTime,
                     createdby = repairSystem.createdby,
                     repair_officer = repairSystem.repair_officer,
-                    status = repairSystem.status,
+                    status = repairSystem.status.ToString(),
                     note = repairSystem.note,
                     image = repairSystem.image,
                     failed_Reason = repairSystem.failed_Reason

@@ -1,5 +1,6 @@
 namespace DataLayer.Models.Enum
 {
+    // Status of a trip's order.
     public enum OrderStatus
     {
         Initiated = 1,
@@ -7,6 +8,7 @@ namespace DataLayer.Models.Enum
         Completed = 3,
         Breakdown = 4,
         Finished = 5,
-        Inprogress = 6
+        Inprogress = 6,
+        Inspected = 7
     }
 }

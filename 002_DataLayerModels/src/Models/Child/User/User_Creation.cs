@@ -17,5 +17,13 @@ namespace DataLayer.Models.Child.User
         public string user_refid { get; set; }
         public string lastname { get; set; }
         public string email { get; set; }
+        public string profile_signature { get; set; }
+        public string address { get; set; }
+        public DateOnly? assigned_date { get; set; }
+        public string first_name { get; set; }
+        public string last_name { get; set; }
+        public string reset_Email { get; set; }
+        public string phone_Number { get; set; }
+        public DateTime register_Time { get; set; }
     }
 }

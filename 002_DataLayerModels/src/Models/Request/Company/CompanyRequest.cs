@@ -16,6 +16,14 @@ namespace DataLayer.Models.Request.Company
         public bool Verified { get; set; }
         public bool Disable { get; set; }
         public bool Premium { get; set; }
+        public string searchTerm { get; set; }
+        public int PageIndex { get; set; }
+        public int? servicetype { get; set; }
+        public string vehicletype { get; set; }
+        public string fromdate { get; set; }
+        public string todate { get; set; }
+        public string repairstatus { get; set; }
+        public string Search { get; set; }
     }
 
     public class Company_Getid

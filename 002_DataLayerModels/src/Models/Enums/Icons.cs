@@ -1,0 +1,12 @@
+namespace DataLayer.Models.Enums
+{
+    // Icons shown beside log steps.
+    public enum Icons
+    {
+        Gear,
+        Checklist,
+        Image,
+        Mail,
+        Good
+    }
+}
