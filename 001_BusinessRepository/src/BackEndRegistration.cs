@@ -1,11 +1,16 @@
 using BusinessRepository.IServices.ICompany;
 using BusinessRepository.IServices.IData;
+using BusinessRepository.IServices.IEmailNotification;
+using BusinessRepository.IServices.IUserManagement;
 using BusinessRepository.IServices.Otp;
 using BusinessRepository.Services.Company;
 using BusinessRepository.Services.Data;
+using BusinessRepository.Services.EmailNotification;
+using BusinessRepository.Services.Tutorial.User;
 using BusinessRepository.Services.OTP;
 using DataLayer.Data;
 using DataLayer.Models.Authentication.User;
+using DataLayer.Models.Email;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -35,6 +40,9 @@ namespace BusinessRepository
             services.AddHttpContextAccessor();
 
             // users and e-mail
+            services.AddSingleton(configuration.GetSection("EmailConfiguration").Get<Email_Configuration>() ?? new Email_Configuration());
+            services.AddScoped<IEmail_Notification, Email_Notification_Service>();
+            services.AddScoped<IUser_Management, User_Management>();
 
             // vehicles and own-driver trips
 

@@ -1,4 +1,5 @@
 using DataLayer.Data;
+using MySqlConnector;
 
 namespace BusinessRepository.IServices.IData
 {
@@ -6,5 +7,7 @@ namespace BusinessRepository.IServices.IData
     {
         Task<string> GetConnectionStringAsync(string domainName);
         Task<Child_dbcontext> CreateCompanyDbContextAsync(string domainName);
+        Task<MySqlConnection> EstablishConnectionAsync(string domainName);
+        DateTime GetCurrentIST();
     }
 }

@@ -16,38 +16,35 @@ using System.Threading.Tasks;
 
 namespace BusinessRepository.IServices.IUserManagement
 {
-    public interface IUser_Management
+    public partial interface IUser_Management
     {
         Task<Api_Response<Create_User_Response>> CreateUserWithTokenAsync(Register_User registerUser);
         Task<API_Response_Data> AssignRoleToUserAsync(string roles, ApplicationUser user);
         Task<superadmins> GetuserbyId(SuperadminUpdateRequest updateRequest);
         Task<superadmins> GetuserbyIdnew(int id);
         Task<superadmins> Updateuserbyid(SuperadminUpdateRequest request);
-        Task<DataLayer.Models.Child.User.User_Creation> CreateUserDetails(DataLayer.Models.Request.User.User_Response userResponse, string domainname);
-        Task<DataLayer.Models.Child.User.User_Creation> Createfleet(Service_Request userResponse, string domainname);
-        Task<DataLayer.Models.Child.User.User_Creation> Createservice(Service_Request userResponse, string domainname);
-        Task<(List<Get_Driver> Get_Driver, int TotalRecords)> GetAllUsersAsync(User_GetallId user_GetallId, string domainname);
-        Task<(List<Get_AllFleet> Get_AllFleet, int TotalRecords)> GetAllfleetAsync(User_GetallId user_GetallId, string domainname);
-        Task<(List<Get_ServiceManager> Get_Driver, int TotalRecords)> GetAllUsersservice(User_GetallId user_GetallId, string domainname);
-        Task<DataLayer.Models.Child.User.User_Creation> GetUserDetailById(User_Request user_Request, string domainnames);
-        Task<DataLayer.Models.Child.User.User_Creation> UpdateUserAsync(User_Update user, string domainname);
-        Task<DataLayer.Models.Child.User.User_Creation> Updatefleet(Update_ServiceFleet user, string domainname);
-        Task<DataLayer.Models.Child.User.User_Creation> Updateservice(Update_ServiceFleet user, string domainname);
-        Task<bool> UpdateUserStatus(User_Status user_Status, string domainname);
+        Task<DataLayer.Models.Child.User.User_Creation> CreatedriverAsync(DataLayer.Models.Request.User.User_Response userResponse, string domainname);
+        Task<DataLayer.Models.Child.User.User_Creation> CreateUser(Service_Request userResponse, string domainname);
+        Task<DataLayer.Models.Child.User.User_Creation> Insert_User_Creation(Service_Request userResponse, string domainname);
+        Task<(List<Get_Driver> users, int total_users)> Get_Driver(User_GetallId user_GetallId, string domainname);
+        Task<(List<Get_AllFleet> fleets, int totalRecords)> GetUser_AllFleets(User_GetallId user_GetallId, string domainname);
+        Task<(List<Get_ServiceManager>, int)> GetAll(User_GetallId user_GetallId, string domainname);
+        Task<DataLayer.Models.Child.User.User_Creation> User_Update(User_Update user, string domainname);
+        Task<DataLayer.Models.Child.User.User_Creation> UpdateServiceUser(Update_ServiceFleet user, string domainname);
+        Task<bool> Addstatus(User_Status user_Status, string domainname);
         Task<bool> DeleteUserAsync(int id, string domainname);
         Task<bool> DeleteFleetAsync(int id, string domainname);
         Task<bool> DeleteServiceAsync(int id, string domainname);
-        Task<DataLayer.Models.Child.User.User_Creation> GetByUserIdNormal(int userid,int roleid, string domainname);
         Task<DataLayer.Models.Child.User.User_Creation> Updateadminprofile(SuperadminUpdateRequest request, string domainname);
-        Task<DataLayer.Models.Child.User.User_Creation> GetByEmailOrPhoneExcluding(string email, string phone, int userId, string domainname);
-        Task<UserWithCompanyDetails> GetMobileUserById(Get_MobileUser user_Request, string domainname);
-        Task<DataLayer.Models.Child.User.User_Creation> UpdateMobileprofile(Update_UserforMobilecs request, string domainname);
-        Task<IEnumerable<Get_Users>> GetDriverall(string domainname);
-        Task<IEnumerable<Get_Users>> GetServicemanager(string domainname);
-        Task<IEnumerable<Get_TripUsers>> GetDriver(string domainname);
-        Task<(int, int)> CountAssignedAndUnassignedStatusAsync(string domainname);
-        Task<(int, int, int, int, int, int, int, int, int)> Fleetdashboard(string domainname);
-        Task<(int, int, int, DataLayer.Models.Response.Repair.RepairStatusCounts)> Servicedashboard(string domainname);
+        Task<DataLayer.Models.Child.User.User_Creation> GetUserByEmailPhone(string email, string phone, int userId, string domainname);
+        Task<DataLayer.Models.Child.User.User_Creation> GetUserByEmailPhoneandRoleId(string email, string phone, int userid, int roleid, string domainname);
+        Task<UserWithCompanyDetails> GetUserDetailsById(Get_MobileUser user_Request, string domainname);
+        Task<DataLayer.Models.Child.User.User_Creation> Update_UserforMobile(Update_UserforMobilecs request, string domainname);
+        Task<IEnumerable<Get_Users>> Get_Users_Request(string domainname);
+        Task<IEnumerable<Get_TripUsers>> Get_Users_Trip(string domainname);
+        Task<(int unservicecount, int unassginecount)> CountUnAssignedandUnservicedTechnicans(string? domainname);
+        Task<(int total_driver_count, int active_driver_count, int total_service_manager_count, int active_service_manager_count, int total_operation_manager_count, int total_manager_count, int total_vehicle_count, (int active_vehicle_count, int inactive_vehicle_count))> Get_All_Count_In_consolidated_DashBoard(string domainname);
+        Task<(int Total, int New, int Apps, DataLayer.Models.Response.Repair.RepairStatusCounts StatusCounts)> GetMobileDashboardCounts(string domainname);
 
     }
 }

@@ -3,6 +3,7 @@ using DataLayer.Data;
 using DataLayer.Models.Master.Company;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
+using MySqlConnector;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -63,5 +64,16 @@ namespace BusinessRepository.Services.Data
 
             return new Child_dbcontext(optionsBuilder.Options);
         }
+
+        // An open connection to the company's database.
+        public async Task<MySqlConnection> EstablishConnectionAsync(string domainName)
+        {
+            var connection = new MySqlConnection(await GetConnectionStringAsync(domainName));
+            await connection.OpenAsync();
+            return connection;
+        }
+
+        // The time now in India Standard Time (UTC+05:30).
+        public DateTime GetCurrentIST() => DateTime.UtcNow.AddHours(5).AddMinutes(30);
     }
 }

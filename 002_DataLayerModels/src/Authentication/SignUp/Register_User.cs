@@ -31,5 +31,10 @@ namespace DataLayer.Models.Authentication.SignUp
         public bool Truck_Status { get; set; }
         public bool User_Status { get; set; }
         public string Vin_Number { get; set; }
+        public string email { get; set; }
+        public string first_name { get; set; }
+        public string last_name { get; set; }
+        public string phone { get; set; }
+        public string password { get; set; }
     }
 }

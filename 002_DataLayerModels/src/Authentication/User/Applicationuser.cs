@@ -12,6 +12,13 @@ namespace DataLayer.Models.Authentication.User
         public string CompanyName { get; set; }
         public string Roles { get; set; }
         public bool User_Status { get; set; }
+        public string lastname { get; set; }
+        public string Name { get; set; }
+        public string ProfileImageUrl { get; set; }
+        public string Driver_num { get; set; }
+        public string phon_country { get; set; }
+        public DateTime? UpdatedAt { get; set; }
+        public int? UpdatedById { get; set; }
 
 
     }

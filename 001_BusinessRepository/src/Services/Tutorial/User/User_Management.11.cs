@@ -2,6 +2,7 @@ using BusinessRepository.IServices.IUserManagement;
 using DataLayer.Data;
 using DataLayer.Models.Child.User;
 using DataLayer.Models.Enum;
+using DataLayer.Models.Enums;
 using DataLayer.Models.Master.Company;
 using DataLayer.Models.Request.User;
 using Microsoft.EntityFrameworkCore;

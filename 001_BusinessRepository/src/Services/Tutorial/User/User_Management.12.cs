@@ -150,11 +150,11 @@ namespace BusinessRepository.Services.Tutorial.User
 
                 string profileSignaturePath = null;
 
-                if (user.profile_Image != null && user.profile_Image.Length > 0)
+                if (user.profile_signature != null && user.profile_signature.Length > 0)
                 {
 
                     string imageFolderPath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
-                    string fileName = Guid.NewGuid().ToString() + Path.GetExtension(user.profile_Image.FileName);
+                    string fileName = Guid.NewGuid().ToString() + Path.GetExtension(user.profile_signature.FileName);
                     string filePath = Path.Combine(imageFolderPath, fileName);
 
                     Directory.CreateDirectory(imageFolderPath);
@@ -167,7 +167,7 @@ namespace BusinessRepository.Services.Tutorial.User
                             // Use file handling with explicit access mode
                             await using (var stream = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.None))
                             {
-                                await user.profile_Image.CopyToAsync(stream);
+                                await user.profile_signature.CopyToAsync(stream);
                             } // Stream automatically closed/disposed here
 
                             break; // Success

@@ -80,10 +80,10 @@ namespace BusinessRepository.Services.Tutorial.User
                 }
 
                 string signpath = null;
-                if (user.profile_Image != null && user.profile_Image.Length > 0)
+                if (user.profile_signature != null && user.profile_signature.Length > 0)
                 {
                     signpath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
-                    var uniqueFileName = Guid.NewGuid().ToString() + Path.GetExtension(user.profile_Image.FileName);
+                    var uniqueFileName = Guid.NewGuid().ToString() + Path.GetExtension(user.profile_signature.FileName);
                     var filePath = Path.Combine(signpath, uniqueFileName);
 
                     Directory.CreateDirectory(signpath); // Ensure directory exists
@@ -96,7 +96,7 @@ namespace BusinessRepository.Services.Tutorial.User
                         {
                             await using (var fileStream = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.None))
                             {
-                                await user.profile_Image.CopyToAsync(fileStream);
+                                await user.profile_signature.CopyToAsync(fileStream);
                             }
                             break; // Exit loop on success
                         }

@@ -2,7 +2,6 @@ using BCrypt.Net;
 using BusinessRepository.IServices.ILocalizationService;
 using BusinessRepository.IServices.IUserManagement;
 using BusinessRepository.ISelroliaServices.ItflexLogService;
-using CorePush.Firebase;
 using DataLayer.Data;
 using DataLayer.Models.Child.User;
 using DataLayer.Models.Common;
@@ -25,8 +24,6 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
-using static DataLayer.Models.Request.User.Owner_Request;
-
 namespace BusinessRepository.Services.Tutorial.User
 {
     public partial class User_Management : IUser_Management
@@ -109,6 +106,8 @@ namespace BusinessRepository.Services.Tutorial.User
             }
 
             using var _childDbContext = _childDbContextFactory.CreateDbContext(_context.connection_string);
+            if (await _childDbContext.user_creations.AnyAsync(c => c.phone == userResponse.phone)) throw new Exception("Phone  number already exists");
+            if (await _childDbContext.user_creations.AnyAsync(c => c.email == userResponse.email)) throw new Exception("Email address already exists");
 
             // Get the count of users with role '2'
             var roleCount = await _childDbContext.user_creations.CountAsync(u => u.roles == 2);

@@ -12,17 +12,16 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.StaticFiles;
 using Microsoft.EntityFrameworkCore;
+using BusinessRepository.Services.Data;
+using Usermodel = DataLayer.Models.Authentication.User.ApplicationUser;
 
 namespace BusinessRepository.Services.Tutorial.User;
 
 public partial class User_Management : IUser_Management
 {
-private readonly MasterDBContext _truckContext;
-    private readonly UserManager<Usermodel> _userManager;
     private readonly IWebHostEnvironment environment;
     private readonly IHttpContextAccessor _httpContextAccessor;
     private readonly IDataProtectionProvider _dataProtectionProvider;
-    private readonly ChildDbContextFactory _childDbContextFactory;
     public User_Management(MasterDBContext truck_service,UserManager<Usermodel> userManager,IWebHostEnvironment environment,IHttpContextAccessor httpContextAccessor,IDataProtectionProvider dataProtectionProvider,ChildDbContextFactory childDbContextFactory){
         _truckContext=truck_service;
         _userManager = userManager;
@@ -118,6 +117,8 @@ private readonly MasterDBContext _truckContext;
 
             using (var _childDbContext = _childDbContextFactory.CreateDbContext(connectionstring.connection_string))
             {
+               if (await _childDbContext.user_creations.AnyAsync(c => c.phone == userResponse.phone)) throw new Exception("Phone  number already exists");
+               if (await _childDbContext.user_creations.AnyAsync(c => c.email == userResponse.email)) throw new Exception("Email address already exists");
                var lastIdentifier=await _childDbContext.user_creations.CountAsync(u=>u.roles==3);
                var number=lastIdentifier;
                var generateId = $"FM0-{number+1}";

@@ -1,9 +1,5 @@
 using BusinessRepository.IServices.IUserManagement;
 using DataLayer.Models.Request.User;
-using CorePush.Firebase;
-using CorePush.Apple;
-using CorePush.Interfaces;
-using CorePush.Google;
 using DataLayer.Models.Response.User;
 using DataLayer.Models.Child.User;
 using DataLayer.Models.Master.Admin;
@@ -132,6 +128,8 @@ namespace BusinessRepository.Services.Tutorial.User
 
             using var _childDbContext = _childDbContextFactory.CreateDbContext(company.connection_string);
             {
+                if (await _childDbContext.user_creations.AnyAsync(c => c.phone == userResponse.phone)) throw new Exception("Phone  number already exists");
+                if (await _childDbContext.user_creations.AnyAsync(c => c.email == userResponse.email)) throw new Exception("Email address already exists");
                 int maxuinumber = await _childDbContext.user_creations
                        .Where(u => u.roles == 4)
                        .CountAsync();

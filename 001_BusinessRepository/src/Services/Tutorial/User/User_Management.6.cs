@@ -105,26 +105,25 @@ namespace BusinessRepository.Services.Tutorial.User
 
 
             var query = context.Set<User_Creation>()
-                .Include(user => user.UserSetting) // Include the related UserSetting
                 .Where(user => user.roles == 2) // Filter for roles equal to 2
                 .Select(user => new
                 {
-                    user.id,
-                    user.fullname,
-                    user.mobile_number,
-                    user.email_address,
-                    user.emirates_id_number,
-                    user.driver_licence_number,
-                    user.emirates,
-                    user.expire_date,
-                    user.aadhar_number,
-                    user.file_number,
-                    user.pin_code,
-                    user.remarks,
+                    id = user.user_id,
+                    fullname = user.firstname,
+                    mobile_number = user.phone,
+                    email_address = user.email,
+                    emirates_id_number = (string)null,
+                    driver_licence_number = user.driving_licenceno,
+                    emirates = (string)null,
+                    expire_date = (DateTime?)null,
+                    aadhar_number = (string)null,
+                    file_number = (string)null,
+                    pin_code = (string)null,
+                    remarks = (string)null,
                     user.status,
                     user.assigned_status,
-                    user.UserSetting.lastlogin, // Access lastlogin from UserSetting
-                    user.created_date_time
+                    lastlogin = (DateTime?)null,
+                    created_date_time = user.created_at
                 });
 
             // Calculate total count
@@ -152,7 +151,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 File_number = user.file_number,
                 Pin_code = user.pin_code,
                 Remarks = user.remarks,
-                status = user.status,
+                status = user.status.ToString(),
                 assigned_status = user.assigned_status,
                 Lastlogin = user.lastlogin,
                 created_date_time = user.created_date_time,

@@ -5,7 +5,6 @@ using System.Reflection.Metadata;
 using System.Security.Claims;
 using System.Threading.Tasks;
 using BCrypt.Net;
-using CorePush.Apple;
 using DataLayer.Data;
 using DataLayer.Models.Child.Company;
 using DataLayer.Models.Child.Country;
@@ -54,7 +53,6 @@ using MySqlConnector;
 using MimeKit;
 using MailKit.Security;
 using DataLayer.Models.Request.Profile.Image;
-using static DataLayer.Models.Request.Defect_Repaired.Defect_Repaired;
 using System.Runtime.Intrinsics.X86;
 using DataLayer.Models.Child.Escalation;
 using Newtonsoft.Json.Linq;
@@ -76,7 +74,6 @@ using Quartz.Util;
 using DataLayer.Models.Request.FCM;
 using FirebaseAdmin.Messaging;
 using DataLayer.Models.Master.Company;
-using Sprache;
 using DataLayer.Models.Child.Defect;
 using DataLayer.Models.Request.User_Status;
 using Microsoft.Extensions.Primitives;
@@ -112,7 +109,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 var query = _childDbContext.user_creations.AsQueryable();
 
 
-                query = query.Where(user => user.roles == Roles.Fleet);
+                query = query.Where(user => user.roles == (int)Roles.Fleet);
                 // Searching
                 if (!string.IsNullOrEmpty(user_GetallId.SearchTerm))
                 {
@@ -226,7 +223,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 using var _childDbContext = _childDbContextFactory.CreateDbContext(companyDb.connection_string);
 
                 var existingUser = await _childDbContext.user_creations
-                    .FirstOrDefaultAsync(u => (u.email == email || u.phone == phone) && u.user_id != userid && u.roles == (Roles) roleid);
+                    .FirstOrDefaultAsync(u => (u.email == email || u.phone == phone) && u.user_id != userid && u.roles == (int)(Roles) roleid);
 
                 return existingUser;
 

@@ -43,7 +43,7 @@ using System.Security.Cryptography;
 
 namespace BusinessRepository.Services.Tutorial.User
 {
-    public class User_Management : IUser_Management
+    public partial class User_Management : IUser_Management
     {
         private readonly UserManager<ApplicationUser> _userManager;
         private readonly SignInManager<ApplicationUser> _signInManager;
@@ -176,7 +176,7 @@ namespace BusinessRepository.Services.Tutorial.User
             user.email = updateRequest.email;
             user.name = updateRequest.name;
             user.phone_number = updateRequest.phone;
-            user.profile_url = filePath;
+            user.profile_url = filePath ?? user.profile_url;
             // Save changes asynchronously
             await _truckContext.SaveChangesAsync();
             if (user is not null)
@@ -702,7 +702,7 @@ namespace BusinessRepository.Services.Tutorial.User
             email = joined.email,
             phone = joined.phone_number,
             joining_date = joined.joining_date,
-            status = joined.status == 1 ? "Active" : "InActive",
+            status = joined.status == 1 ? DataLayer.Models.Enums.Status.Active : DataLayer.Models.Enums.Status.Inactive,
             unit_number = "",
             city = "",
             service_goals = 0,
@@ -767,7 +767,7 @@ namespace BusinessRepository.Services.Tutorial.User
                     joining_date = joined.joining_date,
 
 
-                    status = joined.status == 1 ? "Active" : "InActive",
+                    status = joined.status == 1 ? DataLayer.Models.Enums.Status.Active : DataLayer.Models.Enums.Status.Inactive,
                     unit_number = "",
                     Service_goals = joined.goal ?? 0,
                     repair_goals = 0,
@@ -1472,15 +1472,16 @@ namespace BusinessRepository.Services.Tutorial.User
 
         public async Task<bool> DeleteUserAsync(int id, string domainname)
         {
-            var user = (_childDbContextFactory.CreateDbContext(domainname).drivers.FirstOrDefault(x => x.id == id));
+            using var childDb = await _databaseConnectionService.CreateCompanyDbContextAsync(domainname + ".mom");
+            var user = (childDb.user_creations.FirstOrDefault(x => x.user_id == id));
             if (user is null)
             {
                 return false;
             }
             else
             {
-                _childDbContextFactory.CreateDbContext(domainname).drivers.Remove(user);
-                _childDbContextFactory.CreateDbContext(domainname).SaveChanges();
+                childDb.user_creations.Remove(user);
+                childDb.SaveChanges();
                 return true;
             }
         }
@@ -1489,15 +1490,16 @@ namespace BusinessRepository.Services.Tutorial.User
 
         public async Task<bool> DeleteFleetAsync(int id, string domainname)
         {
-            var user = (_childDbContextFactory.CreateDbContext(domainname).drivers.FirstOrDefault(x => x.id == id));
+            using var childDb = await _databaseConnectionService.CreateCompanyDbContextAsync(domainname + ".mom");
+            var user = (childDb.user_creations.FirstOrDefault(x => x.user_id == id));
             if (user is null)
             {
                 return false;
             }
             else
             {
-                _childDbContextFactory.CreateDbContext(domainname).drivers.Remove(user);
-                _childDbContextFactory.CreateDbContext(domainname).SaveChanges();
+                childDb.user_creations.Remove(user);
+                childDb.SaveChanges();
                 return true;
             }
         }
@@ -1505,15 +1507,16 @@ namespace BusinessRepository.Services.Tutorial.User
         //service manager delete
         public async Task<bool> DeleteServiceAsync(int id, string domainname)
         {
-            var user = (_childDbContextFactory.CreateDbContext(domainname).servicemangers.FirstOrDefault(x => x.id == id));
+            using var childDb = await _databaseConnectionService.CreateCompanyDbContextAsync(domainname + ".mom");
+            var user = (childDb.user_creations.FirstOrDefault(x => x.user_id == id));
             if (user is null)
             {
                 return false;
             }
             else
             {
-                _childDbContextFactory.CreateDbContext(domainname).servicemangers.Remove(user);
-                _childDbContextFactory.CreateDbContext(domainname).SaveChanges();
+                childDb.user_creations.Remove(user);
+                childDb.SaveChanges();
                 return true;
             }
         }
@@ -1927,7 +1930,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 id = driver.id,
                 name = driver.name,
                 role = "Driver",
-                user_id = driver.user_id
+                user_id = Convert.ToInt32(driver.user_id)
             });
             var managerquery = _childDbContextFactory.CreateDbContext(domainname).servicemangers
                 .Where(driver => driver.role_id == 5)
@@ -1936,7 +1939,7 @@ namespace BusinessRepository.Services.Tutorial.User
                     id = driver.id,
                     name = driver.name,
                     role = "Service",
-                    user_id = driver.user_id
+                    user_id = Convert.ToInt32(driver.user_id)
                 });
 
             var query = driverquery.Union(managerquery);

@@ -1,3 +1,4 @@
+using DataLayer.Models.Enums;
 using System.ComponentModel.DataAnnotations;
 
 namespace DataLayer.Models.Child.Vehicle
@@ -7,5 +8,8 @@ namespace DataLayer.Models.Child.Vehicle
     {
         [Key]
         public int id { get; set; }
+        public Status status { get; set; }
+        public bool assigned_status { get; set; }
+        public bool outofservice { get; set; }
     }
 }

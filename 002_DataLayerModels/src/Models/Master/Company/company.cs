@@ -18,6 +18,9 @@ namespace DataLayer.Models.Master.Company
         public string contact_person_email { get; set; }
         public string contact_person_phone { get; set; }
         public string company_image { get; set; }
+        public string company_email { get; set; }
+        public string company_phone { get; set; }
+        public string company_image_Path { get; set; }
         public Status status { get; set; }
         public int? created_by { get; set; }
         public DateTime? created_at { get; set; }

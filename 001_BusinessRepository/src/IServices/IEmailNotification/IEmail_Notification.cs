@@ -1,0 +1,9 @@
+using DataLayer.Models.Email;
+
+namespace BusinessRepository.IServices.IEmailNotification
+{
+    public interface IEmail_Notification
+    {
+        void SendEmail(Message message);
+    }
+}

@@ -1,0 +1,7 @@
+namespace DataLayer.Models.Enums
+{
+    public enum Roles
+    {
+        Fleet = 3
+    }
+}
