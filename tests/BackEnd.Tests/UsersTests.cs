@@ -53,6 +53,11 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { to, "copy@users.test" }, mail.To.Mailboxes.Select(b => b.Address));
             Assert.Equal("noreply@backend.test", mail.From.Mailboxes.Single().Address);
             Assert.Contains("Line two", mail.TextBody);
+
+            var other = Unique("bea");
+            new BusinessRepository.Services.Email_Notification.Email_Notification_Service(_fx.Get<Email_Configuration>())
+                .SendEmail(new Message(new[] { other }, "Second service", "Body"));
+            Assert.Equal("Second service", MailTo(other).Single().Subject);
         }
 
         [Fact]
@@ -270,7 +275,7 @@ namespace BackEnd.Tests
             using var child = _fx.Company("mobile");
             var row = await child.user_creations.SingleAsync();
             Assert.Equal(("Moe", "9002", "2 Road", driver.user_id), (row.firstname, row.phone, row.address, row.updated_by));
-            Assert.Null(await users.Update_UserforMobile(new Update_UserforMobilecs { id = -1 }, "mobile"));
+            Assert.Null(await users.Update_UserforMobile(new Update_UserforMobilecs { id = -1, profile_image = Image("none", 1) }, "mobile"));
         }
 
         [Fact]

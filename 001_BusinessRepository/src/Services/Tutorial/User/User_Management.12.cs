@@ -38,7 +38,7 @@ namespace BusinessRepository.Services.Tutorial.User
             {
                 var checkuser_id = await _context.user_creations.FirstOrDefaultAsync(x => x.user_id == request.id);
 
-                if (request.profile_image != null && request.profile_image.Length > 0)
+                if (checkuser_id != null && request.profile_image != null && request.profile_image.Length > 0)
                 {
 
                     string imageFolderPath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
