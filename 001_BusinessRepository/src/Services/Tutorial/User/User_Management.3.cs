@@ -24,6 +24,7 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
+
 namespace BusinessRepository.Services.Tutorial.User
 {
     public partial class User_Management : IUser_Management
