@@ -43,7 +43,7 @@ namespace BusinessRepository.IServices.IUserManagement
         Task<IEnumerable<Get_Users>> Get_Users_Request(string domainname);
         Task<IEnumerable<Get_TripUsers>> Get_Users_Trip(string domainname);
         Task<(int unservicecount, int unassginecount)> CountUnAssignedandUnservicedTechnicans(string? domainname);
-        Task<(int total_driver_count, int active_driver_count, int total_service_manager_count, int active_service_manager_count, int total_operation_manager_count, int total_manager_count, int total_vehicle_count, (int active_vehicle_count, int inactive_vehicle_count))> Get_All_Count_In_consolidated_DashBoard(string domainname);
+        Task<(int total_driver_count, int active_driver_count, int inActive_driver_count, int total_service_manager_count, int active_service_manager_count, int inActive_service_manager_count, int active_vehicle_count, (int inActive_vehicle_count, int outofservice_vehicle_count))> Get_All_Count_In_consolidated_DashBoard(string domainname);
         Task<(int Total, int New, int Apps, DataLayer.Models.Response.Repair.RepairStatusCounts StatusCounts)> GetMobileDashboardCounts(string domainname);
 
     }

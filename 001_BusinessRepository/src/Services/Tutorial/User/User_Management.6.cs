@@ -37,7 +37,7 @@ namespace BusinessRepository.Services.Tutorial.User
 {
     public partial class User_Management : IUser_Management
     {
-        public async Task<(int total_driver_count, int active_driver_count, int total_service_manager_count, int active_service_manager_count, int total_operation_manager_count, int total_manager_count, int total_vehicle_count, (int active_vehicle_count, int inactive_vehicle_count))> Get_All_Count_In_consolidated_DashBoard(string domainname)
+        public async Task<(int total_driver_count, int active_driver_count, int inActive_driver_count, int total_service_manager_count, int active_service_manager_count, int inActive_service_manager_count, int active_vehicle_count, (int inActive_vehicle_count, int outofservice_vehicle_count))> Get_All_Count_In_consolidated_DashBoard(string domainname)
         {
 
             var companyName = domainname + ".mom";
