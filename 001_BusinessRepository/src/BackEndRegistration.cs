@@ -1,18 +1,20 @@
 using BusinessRepository.IServices.ICompany;
 using BusinessRepository.IServices.IEmailNotification;
 using BusinessRepository.IServices.ISubscribers;
-using BusinessRepository.Services.Email_Notification;
 using BusinessRepository.Services.IPayment;
 using BusinessRepository.Services.Payment;
 using BusinessRepository.Services.Subscribers;
 using BusinessRepository.IServices.IData;
 using BusinessRepository.IServices.INotification;
+using BusinessRepository.IServices.IUserManagement;
 using BusinessRepository.IServices.Otp;
 using BusinessRepository.IServices.ITrip_Driver;
 using BusinessRepository.IServices.ITruck_Details;
 using BusinessRepository.Services.Company;
 using BusinessRepository.Services.Data;
 using BusinessRepository.Services.Notification;
+using BusinessRepository.Services.EmailNotification;
+using BusinessRepository.Services.Tutorial.User;
 using BusinessRepository.Services.OTP;
 using BusinessRepository.Services.Trip_Driver;
 using BusinessRepository.Services.Truck_Detail;
@@ -25,7 +27,6 @@ using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.DependencyInjection.Extensions;
 
 namespace BusinessRepository
 {
@@ -53,6 +54,9 @@ namespace BusinessRepository
             services.AddHttpContextAccessor();
 
             // users and e-mail
+            services.AddSingleton(configuration.GetSection("EmailConfiguration").Get<Email_Configuration>() ?? new Email_Configuration());
+            services.AddScoped<IEmail_Notification, Email_Notification_Service>();
+            services.AddScoped<IUser_Management, User_Management>();
 
             // vehicles and own-driver trips
             services.AddScoped<ITruck_Service, Truck_Service>();
@@ -85,9 +89,6 @@ namespace BusinessRepository
             services.AddScoped<Stripe.CustomerService>();
             services.AddScoped<Stripe.ChargeService>();
             if (!string.IsNullOrEmpty(configuration["Stripe:SecretKey"])) Stripe.StripeConfiguration.ApiKey = configuration["Stripe:SecretKey"];
-            // Subscriber_Service takes the e-mail service; these stand by unless "users and e-mail" above registered it.
-            services.TryAddSingleton(new Email_Configuration());
-            services.TryAddScoped<IEmail_Notification, Email_Notification_Service>();
 
             // plans, marketplace, products, quizzes, tutorials
             services.AddScoped<BusinessRepository.IServices.IPricingPlan_Service.IPricePlan, BusinessRepository.Services.PricingPlan_Service.PricePlan>();

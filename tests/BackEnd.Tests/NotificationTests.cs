@@ -112,11 +112,11 @@ namespace BackEnd.Tests
             await Assert.ThrowsAsync<KeyNotFoundException>(() => service.GetNotificationsByToUserAsync(22, "nobody"));
         }
 
-        private async Task<(superadmin From, int To)> SuperAdminsAsync()
+        private async Task<(superadmins From, int To)> SuperAdminsAsync()
         {
             var master = _fx.Get<TruckDbContext>();
-            var from = new superadmin { name = "Platform Admin", profile_url = "/Images/admin.png" };
-            var to = new superadmin { name = "Second Admin" };
+            var from = new superadmins { name = "Platform Admin", profile_url = "/Images/admin.png" };
+            var to = new superadmins { name = "Second Admin" };
             master.superadmin.AddRange(from, to);
             await master.SaveChangesAsync();
             return (from, to.id);

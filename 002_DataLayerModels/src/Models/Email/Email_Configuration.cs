@@ -1,6 +1,6 @@
 namespace DataLayer.Models.Email
 {
-    // The SMTP server and login that e-mail is sent through (from settings).
+    // The SMTP server mail is sent through (settings section "EmailConfiguration").
     public class Email_Configuration
     {
         public string From { get; set; }

@@ -12,6 +12,11 @@ namespace DataLayer.Models.Enum
         PartsArrived = 2,
         WorkInProgress = 3,
         Completed = 4,
-        FinalTesting = 5
+        FinalTesting = 5,
+        REPAIR_INITIATED = pending,
+        PARTS_TO_BE_ORDERED = partsOrdered,
+        SPARE_RECEIVED = repairReceived,
+        REPAIR_ONGOING = serviceInprogress,
+        REPAIR_COMPLETED = serviceCompleted
     }
 }

@@ -4,6 +4,7 @@ namespace DataLayer.Models.Enums
     public enum Roles
     {
         Cordinator = 1,
-        Driver = 2
+        Driver = 2,
+        Fleet = 3
     }
 }

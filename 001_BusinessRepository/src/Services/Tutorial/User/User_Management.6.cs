@@ -37,7 +37,7 @@ namespace BusinessRepository.Services.Tutorial.User
 {
     public partial class User_Management : IUser_Management
     {
-        public async Task<(int total_driver_count, int active_driver_count, int total_service_manager_count, int active_service_manager_count, int total_operation_manager_count, int total_manager_count, int total_vehicle_count, (int active_vehicle_count, int inactive_vehicle_count))> Get_All_Count_In_consolidated_DashBoard(string domainname)
+        public async Task<(int total_driver_count, int active_driver_count, int inActive_driver_count, int total_service_manager_count, int active_service_manager_count, int inActive_service_manager_count, int active_vehicle_count, (int inActive_vehicle_count, int outofservice_vehicle_count))> Get_All_Count_In_consolidated_DashBoard(string domainname)
         {
 
             var companyName = domainname + ".mom";
@@ -105,26 +105,25 @@ namespace BusinessRepository.Services.Tutorial.User
 
 
             var query = context.Set<User_Creation>()
-                .Include(user => user.UserSetting) // Include the related UserSetting
                 .Where(user => user.roles == 2) // Filter for roles equal to 2
                 .Select(user => new
                 {
-                    user.id,
-                    user.fullname,
-                    user.mobile_number,
-                    user.email_address,
-                    user.emirates_id_number,
-                    user.driver_licence_number,
-                    user.emirates,
-                    user.expire_date,
-                    user.aadhar_number,
-                    user.file_number,
-                    user.pin_code,
-                    user.remarks,
+                    id = user.user_id,
+                    fullname = user.firstname,
+                    mobile_number = user.phone,
+                    email_address = user.email,
+                    emirates_id_number = (string)null,
+                    driver_licence_number = user.driving_licenceno,
+                    emirates = (string)null,
+                    expire_date = (DateTime?)null,
+                    aadhar_number = (string)null,
+                    file_number = (string)null,
+                    pin_code = (string)null,
+                    remarks = (string)null,
                     user.status,
                     user.assigned_status,
-                    user.UserSetting.lastlogin, // Access lastlogin from UserSetting
-                    user.created_date_time
+                    lastlogin = (DateTime?)null,
+                    created_date_time = user.created_at
                 });
 
             // Calculate total count
@@ -152,7 +151,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 File_number = user.file_number,
                 Pin_code = user.pin_code,
                 Remarks = user.remarks,
-                status = user.status,
+                status = user.status.ToString(),
                 assigned_status = user.assigned_status,
                 Lastlogin = user.lastlogin,
                 created_date_time = user.created_date_time,

@@ -19,6 +19,7 @@ namespace DataLayer.Models.Child.Trip
         public int? inspectionid { get; set; }
         public string vehicle_type { get; set; }
         public string remarks { get; set; }
+        public int? driver_id { get; set; }
         [ForeignKey("trip_id")]
         public ICollection<Inspection_Creation> Inspection_Creations { get; set; }
     }
