@@ -1,7 +1,10 @@
+using System.Net.Http.Json;
+using System.Text.Json.Nodes;
 using BusinessRepository.IServices.IInvoice;
 using BusinessRepository.IServices.IRepair;
 using DataLayer.Models.Child.Repair;
 using DataLayer.Models.Child.User;
+using DataLayer.Models.Enum;
 using DataLayer.Models.Enums;
 using DataLayer.Models.QueryParameters;
 using DataLayer.Models.Request.Company;
@@ -174,6 +177,117 @@ namespace BackEnd.Tests
             var logs = (await service.Get_Logs_By_Invoice_Id(invoice.invoice_Id, "status")).OrderBy(l => l.invlogs_Id).ToList();
             Assert.Equal(new[] { "Invoice Sent", "Fleet Manager Approval", "Payment Received" }, logs.Select(l => l.label));
             Assert.Equal(new[] { "TLog-1", "TLog-2", "TLog-3" }, logs.Select(l => l.invlogs_refid));
+        }
+
+        // What the push stand-in (stubs/FcmStandIn) was sent for a device.
+        private static async Task<JsonArray> PushedTo(string token)
+        {
+            using var http = new HttpClient();
+            return await http.GetFromJsonAsync<JsonArray>("https://fcm.googleapis.com/stand-in/messages?token=" + Uri.EscapeDataString(token));
+        }
+
+        [Fact]
+        public async Task Reads_an_invoice_by_its_reference_unless_deleted()
+        {
+            var repairId = await SeedAsync("byref");
+            var service = _fx.Get<IInvoice_Service>();
+            var kept = await service.Get_AddInvoice(NewInvoice(repairId, "INV-1", 10m), "byref");
+            var dropped = await service.Get_AddInvoice(NewInvoice(repairId, "INV-2", 20m), "byref");
+            await service.Update_InvoiceStatus(dropped.invoice_Id, "byref");
+
+            Assert.Equal((kept.invoice_Id, 10m), ((await service.CreateInvoice("INV-1", "byref")).invoice_Id, (await service.CreateInvoice("INV-1", "byref")).total.Value));
+            Assert.Null(await service.CreateInvoice("INV-2", "byref"));
+            Assert.Null(await service.CreateInvoice("INV-9", "byref"));
+        }
+
+        [Fact]
+        public async Task Reads_one_invoice_with_its_repairs_mechanic_its_lines_and_the_component_catalogue()
+        {
+            var repairId = await SeedAsync("byid");
+            var service = _fx.Get<IInvoice_Service>();
+            var invoice = await service.Get_AddInvoice(NewInvoice(repairId, "INV-5", 80m), "byid");
+            using (var db = _fx.Company("byid"))
+            {
+                var pad = new RepairComponents { repair_id = repairId, component = "Pad" };
+                db.repair_Components.AddRange(pad, new RepairComponents { repair_id = repairId, component = "Lamp", Isdeleted = true });
+                await db.SaveChangesAsync();
+                db.Invoice_repaircomponents.Add(new Invoice_repaircomponents { invoice_Id = invoice.invoice_Id, repcomponent_Id = pad.repair_component_id, quantity = 2, amount = 40m, total = 80m });
+                await db.SaveChangesAsync();
+            }
+
+            var read = await service.GetById_Invoice(invoice.invoice_Id, "byid");
+            Assert.Equal(("INV-5", "Sam", 80m, new DateOnly(2026, 3, 1), Inovice_Status.Created), (read.invoice_refid, read.mechanic_name, read.Total.Value, read.invoicedate.Value, read.invoice_status.Value));
+            var line = read.RepairComponentList.Single();
+            Assert.Equal(("Pad", 2m, 40m, 80m), (line.component_name, line.quantity.Value, line.amount.Value, line.total.Value));
+            var catalogue = read.RepairComponent.Single();
+            Assert.Equal(("Pad", 0m, 0m), (catalogue.component_name, catalogue.quantity.Value, catalogue.total.Value));
+            Assert.Null(await service.GetById_Invoice(invoice.invoice_Id + 1, "byid"));
+        }
+
+        [Fact]
+        public async Task Approves_an_invoice_with_its_log_the_repairs_status_a_notification_and_a_push_to_the_mechanic()
+        {
+            var repairId = await SeedAsync("approve");
+            var token = "device-" + Guid.NewGuid().ToString("N") + Guid.NewGuid().ToString("N");
+            using (var db = _fx.Company("approve"))
+            {
+                db.user_creations.Single(u => u.user_id == 8).fcmtoken = token;
+                await db.SaveChangesAsync();
+            }
+            var service = _fx.Get<IInvoice_Service>();
+            var invoice = await service.Get_AddInvoice(NewInvoice(repairId, "INV-3", 10m), "approve");
+
+            var approved = await service.ApproveDenyInvoice(new Invoice_Status { invoiceid = invoice.invoice_Id, mechanic_id = 8, status = Inovice_Status.Approved, rejection_comments = "Fine" }, "approve");
+
+            Assert.Equal(Inovice_Status.Approved, approved.invoice_status.Value);
+            using (var db = _fx.Company("approve"))
+            {
+                var log = db.Invoice_Logs.OrderBy(l => l.invlogs_Id).Last();
+                Assert.Equal((invoice.invoice_Id, 8, repairId, Inovice_Status.Approved, "Fine"), (log.invoice_Id, log.mechanic_id, log.repair_id.Value, log.status, log.comments));
+                Assert.Equal(RepairStatus.Processing, db.repair_Systems.Single().repair_status);
+                var notification = db.Notification_Creations.Single();
+                Assert.Equal(("invoice", 8, 8, log.invlogs_Id), (notification.type, notification.mechanic_id.Value, notification.user_id.Value, notification.reference_id.Value));
+                Assert.Equal(("Invoice has been Approved", "Your Invoice with reference ID: INV-3 has been Approved. please proceed further."), (notification.title, notification.content));
+            }
+            var pushed = (await PushedTo(token)).Select(m => m["message"]).ToList();
+            Assert.Equal(2, pushed.Count);
+            Assert.Equal("Invoice has been Approved", (string)pushed[0]["android"]["notification"]["title"]);
+            Assert.Equal("Your Invoice with reference ID: INV-3 has been Approved", (string)pushed[1]["apns"]["payload"]["aps"]["alert"]["body"]);
+        }
+
+        [Fact]
+        public async Task Rejects_an_invoice_and_cancels_its_repair()
+        {
+            var repairId = await SeedAsync("reject");
+            var service = _fx.Get<IInvoice_Service>();
+            var invoice = await service.Get_AddInvoice(NewInvoice(repairId, "INV-4", 10m), "reject");
+
+            var rejected = await service.ApproveDenyInvoice(new Invoice_Status { invoiceid = invoice.invoice_Id, mechanic_id = 3, status = Inovice_Status.Rejected, rejection_comments = "Wrong rate" }, "reject");
+
+            Assert.Equal(Inovice_Status.Rejected, rejected.invoice_status.Value);
+            using var db = _fx.Company("reject");
+            Assert.Equal((Inovice_Status.Rejected, "Wrong rate"), (db.Invoice_Logs.OrderBy(l => l.invlogs_Id).Last().status, db.Invoice_Logs.OrderBy(l => l.invlogs_Id).Last().comments));
+            Assert.Equal(RepairStatus.Cancelled, db.repair_Systems.Single().repair_status);
+            var notification = db.Notification_Creations.Single();
+            Assert.Equal(("Invoice has been deny", "Your Invoice with reference ID: INV-4 has been Rejected.", 8, 3), (notification.title, notification.content, notification.mechanic_id.Value, notification.user_id.Value));
+        }
+
+        [Fact]
+        public async Task Refuses_an_unknown_company_invoice_or_mechanic()
+        {
+            var repairId = await SeedAsync("refuses");
+            var service = _fx.Get<IInvoice_Service>();
+            var invoice = await service.Get_AddInvoice(NewInvoice(repairId, "INV-6", 10m), "refuses");
+
+            await Assert.ThrowsAsync<KeyNotFoundException>(() => service.CreateInvoice("INV-6", "nowhere"));
+            await Assert.ThrowsAsync<KeyNotFoundException>(() => service.GetById_Invoice(invoice.invoice_Id, "nowhere"));
+            await Assert.ThrowsAsync<KeyNotFoundException>(() => service.ApproveDenyInvoice(new Invoice_Status { invoiceid = invoice.invoice_Id, mechanic_id = 8 }, "nowhere"));
+            var unknown = await Assert.ThrowsAsync<KeyNotFoundException>(() => service.ApproveDenyInvoice(new Invoice_Status { invoiceid = invoice.invoice_Id + 1, mechanic_id = 8 }, "refuses"));
+            Assert.Equal("Invoice id not found.", unknown.Message);
+            var mechanic = await Assert.ThrowsAsync<KeyNotFoundException>(() => service.ApproveDenyInvoice(new Invoice_Status { invoiceid = invoice.invoice_Id, mechanic_id = 99 }, "refuses"));
+            Assert.Equal("Mechanic id not found.", mechanic.Message);
+            using var db = _fx.Company("refuses");
+            Assert.Equal(1, db.Invoice_Logs.Count());
         }
     }
 }

@@ -19,5 +19,8 @@ namespace BusinessRepository.IServices.IInvoice
         Task<Invoice_GetById> Get_Invoicebyid(int invoice_id, int user_id, string domainname);
         Task<(List<Invoice_GetAll> Invoice_Paging, int Total)> Get_All_Invoice(Invoice_Paging queryParameters, string domainname);
         Task<Invoice_Creation> UpdateInvoice(Invoice_Update invoice_Update, string domainname);
+        Task<Invoice_Creation> CreateInvoice(string invoiceRefNo, string? domainName);
+        Task<Invoice_GetById> GetById_Invoice(int invoice_id, string? domainname);
+        Task<Invoice_Creation> ApproveDenyInvoice(Invoice_Status invoice_Status, string? domainname);
     }
 }

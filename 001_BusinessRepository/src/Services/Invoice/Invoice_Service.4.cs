@@ -10,10 +10,13 @@ using BusinessRepository.IServices.IInvoice;
 using DataLayer.Data;
 using DataLayer.Models.Child.Company;
 using DataLayer.Models.Child.Invoice;
+using DataLayer.Models.Child.Mob_Notification;
 using DataLayer.Models.Child.Repair;
 using DataLayer.Models.Child.User;
 using DataLayer.Models.Master;
 using DataLayer.Models.Master.Company;
+using DataLayer.Models.Enum;
+using DataLayer.Models.Enums;
 using DataLayer.Models.Request.Invoices;
 using DataLayer.Models.Response.Invoice;
 using Microsoft.EntityFrameworkCore;
@@ -88,47 +91,47 @@ namespace BusinessRepository.Services.Invoice
             {
                 // Query Invoice_Creation and join with Repair_System and User_Creation for mechanic details
                 var tripSystem = await context.Invoice_Creations
-                    .Where(invoice => invoice.invoice_id == invoice_id && invoice.Isdeleted == false)
+                    .Where(invoice => invoice.invoice_Id == invoice_id && invoice.Isdeleted == false)
                     .Join(
                         context.Repair_Systems,
-                        invoice => invoice.repair_id, // Join key from Invoice_Creation
-                        repair => repair.repair_id,      // Join key from Repair_System
+                        invoice => invoice.repair_Id, // Join key from Invoice_Creation
+                        repair => repair.repair_Id,      // Join key from Repair_System
                         (invoice, repair) => new { invoice, repair } // Anonymous type to combine results
                     )
                     .Join(
                         context.User_Creations,
-                        combined => combined.repair.mechanicid, // Join key from Repair_System
+                        combined => combined.repair.user_id, // Join key from Repair_System
                         user => user.user_id,             // Join key from User_Creation
                         (combined, user) => new Invoice_GetById
                         {
-                            invoice_id = combined.invoice.invoice_id,
+                            invoice_Id = combined.invoice.invoice_Id,
                             invoice_refid = combined.invoice.invoice_refid,
                             startingkm = combined.invoice.startingkm,
                             endingkm = combined.invoice.endingkm,
                             Total = combined.invoice.total,
                             invoicedate = combined.invoice.invoice_date,
-                            mechanic_name = user.full_name,
+                            mechanic_name = user.firstname,
                             invoice_mode = combined.invoice.invoice_mode,
                             invoice_status = combined.invoice.invoice_status,
                             type = combined.invoice.type,
                         })
                     .FirstOrDefaultAsync();
 
-                // Both joins above are inner joins, so an invoice whose repair_id has no
-                // Repair_System row, or whose repair's mechanicid has no user, gives null here and
+                // Both joins above are inner joins, so an invoice whose repair_Id has no
+                // Repair_System row, or whose repair's user_id has no user, gives null here and
                 // skips the component queries.
                 if (tripSystem != null)
                 {
                     // Query for repair component names based on invoice_id
                     var repairComponents = await context.Invoice_RepairComponents
-                        .Where(repairComponent => repairComponent.invoice_id == tripSystem.invoice_id)
+                        .Where(repairComponent => repairComponent.invoice_Id == tripSystem.invoice_Id)
                         .Join(
                             context.Repair_Components,
-                            invoice_repair => invoice_repair.repair_component_id,
+                            invoice_repair => invoice_repair.repcomponent_Id,
                             repairComponent => repairComponent.repair_component_id,
                             (invoice_repair, repairComponent) => new Invoice_RepairComponent_GetById
                             {
-                                component_name = repairComponent.component_name,
+                                component_name = repairComponent.component,
                                 quantity = invoice_repair.quantity,
                                 amount = invoice_repair.amount,
                                 total = invoice_repair.total,
@@ -142,7 +145,7 @@ namespace BusinessRepository.Services.Invoice
                     var repairComponentList = await context.Repair_Components.Where(a => a.Isdeleted == false).Select(repair => new Invoice_RepairComponent_GetById
                     {
                         repair_component_id = repair.repair_component_id,
-                        component_name = repair.component_name,
+                        component_name = repair.component,
                         quantity = 0,
                         amount = 0,
                         total = 0
@@ -184,13 +187,13 @@ namespace BusinessRepository.Services.Invoice
                 // The invoice is loaded through the tracked context, so the status change made to
                 // it below is written by the second SaveChangesAsync.
                 var invoiceStatus = await context.Invoice_Creations
-                    .FirstOrDefaultAsync(status => status.invoice_id == invoice_Status.invoice_id && status.Isdeleted == false);
+                    .FirstOrDefaultAsync(status => status.invoice_Id == invoice_Status.invoiceid && status.Isdeleted == false);
 
                 if (invoiceStatus == null)
                     throw new KeyNotFoundException("Invoice id not found.");
 
                 // This checks that the mechanic_id sent in the request is an active user. It is a
-                // separate check from the invoice's own mechanicid, which the notification and FCM
+                // separate check from the invoice's own created_by, which the notification and FCM
                 // token lookup use.
                 var mechanicId = await context.User_Creations
                     .FirstOrDefaultAsync(mechanic => mechanic.user_id == invoice_Status.mechanic_id && mechanic.Isdeleted == false);
@@ -199,83 +202,83 @@ namespace BusinessRepository.Services.Invoice
                     throw new KeyNotFoundException("Mechanic id not found.");
 
                 // The log takes the decision and comments from the request and copies the audit
-                // fields (Createdby, Createdon, Updatedon, Isdeleted) from the invoice.
+                // fields (created_by, created_at, updated_at, Isdeleted) from the invoice.
                 var invoiceLog = new Invoice_Log
                 {
-                    invoice_id = invoice_Status.invoice_id,
+                    invoice_Id = invoice_Status.invoiceid,
                     mechanic_id = invoice_Status.mechanic_id,
-                    repair_id = invoiceStatus.repair_id,
+                    repair_id = invoiceStatus.repair_Id,
                     status = invoice_Status.status,
-                    comments = invoice_Status.comments,
-                    Createdby = invoiceStatus.Createdby,
-                    Createdon = invoiceStatus.Createdon,
-                    Updatedon = invoiceStatus.Updatedon,
+                    comments = invoice_Status.rejection_comments,
+                    created_by = invoiceStatus.created_by,
+                    created_at = invoiceStatus.created_at,
+                    Updatedon = invoiceStatus.updated_at,
                     Isdeleted = invoiceStatus.Isdeleted
                 };
                 // This first save commits only the log row, so the log remains even if a later
-                // step throws. Saving here also lets EF Core fill a store-generated invoice_log_id
+                // step throws. Saving here also lets EF Core fill a store-generated invlogs_Id
                 // before the notification reads it as reference_id.
                 context.Invoice_Logs.Add(invoiceLog);
                 await context.SaveChangesAsync();
 
                 //invoice status
-                if (invoice_Status.status == "Approve")
+                if (invoice_Status.status == Inovice_Status.Approved)
                 {
-                    // "Approve" does not store "Approve": it moves the invoice to "Processing".
-                    invoiceStatus.invoice_status = "Processing";
+                    // Approved is stored as the invoice's new status.
+                    invoiceStatus.invoice_status = Inovice_Status.Approved;
                 }
-                // "Cancel" is stored as is. Any other status string leaves invoice_status
-                // unchanged, and the comparisons are case-sensitive.
-                if (invoice_Status.status == "Cancel")
+                // Rejected is stored as is. Any other status leaves invoice_status
+                // unchanged.
+                if (invoice_Status.status == Inovice_Status.Rejected)
                 {
                     invoiceStatus.invoice_status = invoice_Status.status;
                 }
 
                 //repair status
-                if (invoice_Status.status == "Approve")
+                if (invoice_Status.status == Inovice_Status.Approved)
                 {
-                    // The repair is looked up through the invoice's repair_id, not any id from the
+                    // The repair is looked up through the invoice's repair_Id, not any id from the
                     // request.
                     var repairStatus = await context.Repair_Systems
-                        .FirstOrDefaultAsync(status => status.repair_id == invoiceStatus.repair_id && status.Isdeleted == false);
+                        .FirstOrDefaultAsync(status => status.repair_Id == invoiceStatus.repair_Id && status.is_deleted == false);
 
                     if (repairStatus == null)
                         throw new KeyNotFoundException("Repair id not found.");
 
-                    // Repair_Status is cast to int because repair_status is stored as a number.
-                    repairStatus.repair_status = (int)Enum.Repair_Status.Processing;
+                    // repair_status is stored as the number of the RepairStatus.
+                    repairStatus.repair_status = RepairStatus.Processing;
                 }
                 else
                 {
-                    // Every status other than "Approve" lands here, so a repair is set to
+                    // Every status other than Approved lands here, so a repair is set to
                     // Cancelled even when the invoice status was left unchanged.
                     var repairStatus = await context.Repair_Systems
-                        .FirstOrDefaultAsync(status => status.repair_id == invoiceStatus.repair_id && status.Isdeleted == false);
+                        .FirstOrDefaultAsync(status => status.repair_Id == invoiceStatus.repair_Id && status.is_deleted == false);
 
                     if (repairStatus == null)
                         throw new KeyNotFoundException("Repair id not found.");
 
                     // As in the approve branch, a missing or deleted repair throws before anything
                     // further is saved.
-                    repairStatus.repair_status = (int)Enum.Repair_Status.Cancelled;
+                    repairStatus.repair_status = RepairStatus.Cancelled;
                 }
 
                 //notification
                 var notification = new Notification_Creation
                 {
                     type = "invoice",
-                    mechanic_id = invoiceStatus.mechanicid,
+                    mechanic_id = invoiceStatus.created_by,
                     user_id = mechanicId.user_id,
                     issend = true,
                     is_userorvendor = false,
-                    reference_id = invoiceLog.invoice_log_id,
+                    reference_id = invoiceLog.invlogs_Id,
                 };
 
                 // The stored notification uses the request's status word, while the push payloads
                 // above use the invoice's new status.
-                if (invoice_Status.status == "Approve")
+                if (invoice_Status.status == Inovice_Status.Approved)
                 {
-                    // For Approve this reads "Invoice has been Approve".
+                    // For Approved this reads "Invoice has been Approved".
                     notification.title = $"Invoice has been {invoice_Status.status}";
                     // The text includes invoice_refid so the mechanic can tell which invoice is
                     // meant.
@@ -283,10 +286,10 @@ namespace BusinessRepository.Services.Invoice
                 }
                 else
                 {
-                    // Both Cancel and any unrecognised status get the "deny" title.
+                    // Both Rejected and any other status get the "deny" title.
                     notification.title = $"Invoice has been deny";
                     // Here the content carries the raw request status, for example "... has been
-                    // Cancel.".
+                    // Rejected.".
                     notification.content = $"Your Invoice with reference ID: {invoiceStatus.invoice_refid} has been {invoice_Status.status}.";
                 }
 
@@ -299,7 +302,7 @@ namespace BusinessRepository.Services.Invoice
 
                 //fcm token
                 var fcmTokenlist = await context.User_Creations
-                    .Where(a => a.Isdeleted == false && a.user_id == invoiceStatus.mechanicid)
+                    .Where(a => a.Isdeleted == false && a.user_id == invoiceStatus.created_by)
                     .Select(a => a.fcmtoken)
                     .FirstOrDefaultAsync();
 
@@ -354,15 +357,15 @@ namespace BusinessRepository.Services.Invoice
 
                 // Both payloads target the same token, read from the invoice's mechanic. The push
                 // title uses the new invoice_status, so an approved invoice reads "Invoice has
-                // been Processing". When no active user matches, the token is null and the
-                // payloads are still sent.
+                // been Approved". When no active user matches, the token is null and no
+                // device is reached.
                 try
                 {
                     // The Android payload is sent first. If it throws, the iOS send is skipped.
-                    var result = await SendFCMv1($"{_config.firebaseProjectId}", messageInvoiceAndroid);
+                    var result = await SendFCMv1($"{_config["Firebase:ProjectId"]}", messageInvoiceAndroid);
                     // By this point both database saves are done, so a push failure does not undo
                     // the log or the status changes.
-                    var result1 = await SendFCMv1($"{_config.firebaseProjectId}", messageInvoiceIos);
+                    var result1 = await SendFCMv1($"{_config["Firebase:ProjectId"]}", messageInvoiceIos);
                 }
                 catch (Exception ex)
                 {

@@ -17,6 +17,8 @@ namespace DataLayer.Models.Enum
         PARTS_TO_BE_ORDERED = partsOrdered,
         SPARE_RECEIVED = repairReceived,
         REPAIR_ONGOING = serviceInprogress,
-        REPAIR_COMPLETED = serviceCompleted
+        REPAIR_COMPLETED = serviceCompleted,
+        Processing = serviceInprogress,
+        Cancelled = 6
     }
 }

@@ -36,5 +36,9 @@ namespace DataLayer.Models.Child.Invoice
         public int? user_id { get; set; }
         public int cust_Id { get; set; }
         public string status { get; set; }
+        public int? startingkm { get; set; }
+        public int? endingkm { get; set; }
+        public string invoice_mode { get; set; }
+        public string type { get; set; }
     }
 }

@@ -16,5 +16,11 @@ namespace DataLayer.Models.Child.Invoice
         public bool is_Completed { get; set; }
         public DateTime? created_at { get; set; }
         public int? created_by { get; set; }
+        public int mechanic_id { get; set; }
+        public int? repair_id { get; set; }
+        public Inovice_Status status { get; set; }
+        public string comments { get; set; }
+        public DateTime? Updatedon { get; set; }
+        public bool Isdeleted { get; set; }
     }
 }

@@ -14,5 +14,7 @@ namespace DataLayer.Models.Child.Repair
         public int invoice_Id { get; set; }
         public int invrepl_Id { get; set; }
         public int repcomponent_Id { get; set; }
+        public decimal? quantity { get; set; }
+        public decimal? total { get; set; }
     }
 }

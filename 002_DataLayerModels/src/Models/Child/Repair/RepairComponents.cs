@@ -25,5 +25,6 @@ namespace DataLayer.Models.Child.Repair
         public string repcomponent_refid { get; set; }
         public string title { get; set; }
         public string description { get; set; }
+        public bool Isdeleted { get; set; }
     }
 }

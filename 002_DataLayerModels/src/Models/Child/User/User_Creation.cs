@@ -42,6 +42,8 @@ namespace DataLayer.Models.Child.User
         public DateTime register_Time { get; set; }
         [ForeignKey(nameof(Trip_Creation.driver_id))]
         public ICollection<Trip_Creation> trip_Creations { get; set; }
+        public bool Isdeleted { get; set; }
+        public string fcmtoken { get; set; }
 
         [NotMapped] public bool IsSuccess { get; set; }
         [NotMapped] public int StatusCode { get; set; }

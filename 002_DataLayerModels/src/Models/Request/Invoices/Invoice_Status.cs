@@ -8,5 +8,6 @@ namespace DataLayer.Models.Request.Invoices
         public int invoiceid { get; set; }
         public Inovice_Status status { get; set; }
         public string rejection_comments { get; set; }
+        public int mechanic_id { get; set; }
     }
 }

@@ -15,5 +15,14 @@ namespace DataLayer.Models.Response.Invoice
         public decimal grandtotal { get; set; }
         public decimal total_price { get; set; }
         public List<Invoice_RepairComponent_GetById> invoice_repairComponents { get; set; }
+        public int? startingkm { get; set; }
+        public int? endingkm { get; set; }
+        public decimal? Total { get; set; }
+        public DateOnly? invoicedate { get; set; }
+        public string mechanic_name { get; set; }
+        public string invoice_mode { get; set; }
+        public string type { get; set; }
+        public List<Invoice_RepairComponent_GetById> RepairComponentList { get; set; }
+        public List<Invoice_RepairComponent_GetById> RepairComponent { get; set; }
     }
 }

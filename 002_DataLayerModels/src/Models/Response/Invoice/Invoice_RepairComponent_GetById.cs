@@ -9,5 +9,9 @@ namespace DataLayer.Models.Response.Invoice
         public string description { get; set; }
         public decimal? cost { get; set; }
         public decimal? quantity { get; set; }
+        public int repair_component_id { get; set; }
+        public string component_name { get; set; }
+        public decimal? amount { get; set; }
+        public decimal? total { get; set; }
     }
 }
