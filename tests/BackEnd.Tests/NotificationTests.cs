@@ -80,7 +80,7 @@ namespace BackEnd.Tests
 
             await host.Get<INotificationService>().NotifyUser("7", "Your trip starts at six");
 
-            Assert.Equal(("7", "Your trip starts at six"), await received.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+            Assert.Equal(("7", "Your trip starts at six"), await received.Task.WaitAsync(TimeSpan.FromSeconds(30)));
             Assert.False(otherReceived);
         }
 

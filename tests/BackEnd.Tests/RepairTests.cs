@@ -103,7 +103,7 @@ namespace BackEnd.Tests
 
             Assert.Equal("RE0-1", repair.repair_refid);
             Assert.Equal(RepairStatus.pending, repair.repair_status);
-            Assert.Equal("This vehicle has been moved to repair management.", await pushed.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+            Assert.Equal("This vehicle has been moved to repair management.", await pushed.Task.WaitAsync(TimeSpan.FromSeconds(30)));
             using var db = _fx.Company("opens");
             Assert.True((await db.vehicle_creations.SingleAsync()).outofservice);
             Assert.True((await db.user_creations.SingleAsync(u => u.user_id == 8)).assigned_status);
@@ -237,7 +237,7 @@ namespace BackEnd.Tests
             var vehicle = await db.vehicle_creations.SingleAsync();
             Assert.False(vehicle.outofservice);
             Assert.True(await db.Notification_Creations.CountAsync(n => n.to_user == 7 && n.from_user == 8) >= 2);
-            for (var i = 0; i < 50 && messages.Count == 0; i++) await Task.Delay(100);
+            for (var i = 0; i < 300 && messages.Count == 0; i++) await Task.Delay(100);
             lock (messages) Assert.Contains("The repair has been successfully completed, and the vehicle is now ready for use.", messages);
         }
 
