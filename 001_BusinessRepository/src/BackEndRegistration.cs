@@ -39,6 +39,8 @@ namespace BusinessRepository
             // vehicles and own-driver trips
 
             // checklists and inspections
+            services.AddScoped<IServices.IChecklist.IChecklist_Service, Services.Checklist.Checklist_Service>();
+            services.AddScoped<IServices.IInspection_Components.IInspection_Component_Service, Services.Inspection_Component_Service.Inspection_Component_Service>();
 
             // repairs and invoices
 

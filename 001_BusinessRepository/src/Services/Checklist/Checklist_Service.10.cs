@@ -29,7 +29,6 @@ using Microsoft.AspNetCore.Identity;
 using DataLayer.Models.Child.Master.LogBook;
 using BusinessRepository.IServices;
 using DataLayer.Models.Child.CustomizedChecklist;
-using CorePush.Google;
 using DataLayer.Models.UserManagement;
 using DataLayer.Models.Child.Inspection.Repair;
 using DataLayer.Models.Child.Tickets;
@@ -226,11 +225,11 @@ namespace BusinessRepository.Services.Checklist
 
                             // Calculate vehicle status
                             var counts = CalculateCountsFromJson(jsonString);
-                            if (counts.MajorIssuesCount > 0)
+                            if (counts.MajorCount > 0)
                             {
                                 inspectionRecord.vehicleonroad_status = VehicleOnroadStatus.Not_Ready;
                             }
-                            else if (counts.MinorIssuesCount > 0)
+                            else if (counts.MinorCount > 0)
                             {
                                 inspectionRecord.vehicleonroad_status = VehicleOnroadStatus.Ready_with_Minor_and_No_Issues;
                             }

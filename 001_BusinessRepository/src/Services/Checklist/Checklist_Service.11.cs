@@ -233,7 +233,7 @@ namespace BusinessRepository.Services.Checklist
                                     }
                                     if (!string.IsNullOrEmpty(serverStoragePath))
                                     {
-                                        subItem["images"] = serverStoragePath;
+                                        subItem["images"] = new JArray(serverStoragePath);
                                     }
                                     if (!string.IsNullOrEmpty(serverStorageVideoPath))
                                     {

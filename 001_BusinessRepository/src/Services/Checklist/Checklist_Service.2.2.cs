@@ -11,7 +11,6 @@ using DataLayer.Models.Child.Trip;
 using BusinessRepository.IServices.IMaster;
 using Microsoft.EntityFrameworkCore.Storage;
 using BusinessRepository.MobileNotification.Firebase;
-using CorePush.Google;
 using Microsoft.Extensions.Options;
 using BusinessRepository.MobileNotification;
 using BusinessRepository.IServices.IChecklist;

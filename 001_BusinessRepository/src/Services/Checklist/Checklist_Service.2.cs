@@ -35,7 +35,6 @@ using Microsoft.AspNetCore.Identity.UI.Services;
 using Microsoft.EntityFrameworkCore;
 using Stripe;
 using Microsoft.AspNetCore.SignalR;
-using CorePush.Google;
 using FirebaseAdmin.Messaging;
 using System.IO.Compression;
 using BusinessRepository.JWT;
@@ -219,7 +218,7 @@ namespace BusinessRepository.Services.Checklist
                         {
                             uniqueCks[chk.ck_id] = new InspectionDto_Dash
                             {
-                                inspection_refid = chk.ck_id.ToString(),
+                                inspection_refid = item.inspection.inspection_refid,
                                 ck_id = chk.ck_id,
                                 NoIssuesCount = 0,
                                 MajorCount = 0,

@@ -14,7 +14,6 @@ using Newtonsoft.Json;
 using DataLayer.Models.Request.Company;
 using DataLayer.Models.Request.Setting.Email;
 using DataLayer.Models.Child.Master;
-using static DataLayer.Models.Child.Create_Child.Settings.Child_Reason;
 using DataLayer.Models.Child.Inspection.checklistview;
 using BusinessRepository.IServices.IChecklist;
 

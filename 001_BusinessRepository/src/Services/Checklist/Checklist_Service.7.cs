@@ -304,7 +304,7 @@ namespace BusinessRepository.Services.Checklist
                     throw new Exception("Domain name cannot be empty");
 
                 var company = await _truckDbContext.company
-                    .Where(c => c.domain_name == string.Concat(_httpContextAccessor.HttpContext?.Request.Headers["domainname"], ".mom"))
+                    .Where(c => c.domain_name == string.Concat(_httpContextAccessor.HttpContext.Request.Headers["domainname"], ".mom"))
                     .Select(c => new { c.connection_string })
                     .FirstOrDefaultAsync();
 

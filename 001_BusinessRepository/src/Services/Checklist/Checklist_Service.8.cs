@@ -39,7 +39,7 @@ namespace BusinessRepository.Services.Checklist
             var inspections = await _childDbContext.Inspection_Creations
                 .Where(ic => ic.inspection_date.HasValue &&
                              ic.inspection_date.Value >= startOfWeek &&
-                             ic.inspection_date.Value <= endOfWeek)
+                             ic.inspection_date.Value < endOfWeek.AddDays(1))
                 .ToListAsync();
 
             var groupedData = Enumerable.Range(0, 7)
@@ -332,8 +332,8 @@ namespace BusinessRepository.Services.Checklist
                 // Update inspection comment if issues exist
                 inspection.overall_comment = newComment;
 
-                // Insert the trip into the child's trip table
-                _childDbContext.Inspection_Creations.Add(inspection);
+                // Save the inspection with its comment
+                _childDbContext.Inspection_Creations.Update(inspection);
                 await _childDbContext.SaveChangesAsync();
 
                 var notification = new Notification_Creation

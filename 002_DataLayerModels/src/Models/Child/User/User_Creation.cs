@@ -1,3 +1,4 @@
+using DataLayer.Models.Enum;
 using System.ComponentModel.DataAnnotations;
 
 namespace DataLayer.Models.Child.User
@@ -8,5 +9,9 @@ namespace DataLayer.Models.Child.User
         [Key]
         public int id { get; set; }
         public int roles { get; set; }
+        public int user_id { get; set; }
+        public string firstname { get; set; }
+        public string profile_signature { get; set; }
+        public UserType? user_logintype { get; set; }
     }
 }

@@ -1,0 +1,13 @@
+namespace DataLayer.Models.Enum
+{
+    public enum InspectionStatus
+    {
+        ToDo = 1,
+        InProgress = 2,
+        Completed = 3,
+        Todo = ToDo,
+        pending = ToDo,
+        inprogress = InProgress,
+        completed = Completed
+    }
+}

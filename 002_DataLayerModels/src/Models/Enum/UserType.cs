@@ -1,0 +1,7 @@
+namespace DataLayer.Models.Enum
+{
+    public enum UserType
+    {
+        Admin
+    }
+}

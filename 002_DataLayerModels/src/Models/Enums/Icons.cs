@@ -1,0 +1,9 @@
+namespace DataLayer.Models.Enums
+{
+    public enum Icons
+    {
+        start,
+        Checklist,
+        Completed
+    }
+}

@@ -1,0 +1,7 @@
+namespace DataLayer.Models.Enums
+{
+    public enum NotificationCType
+    {
+        Inspections
+    }
+}
