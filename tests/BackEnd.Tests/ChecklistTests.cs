@@ -225,9 +225,10 @@ namespace BackEnd.Tests
         {
             var trip = await SeedAsync("ckdone", CkJson(new() { [100] = "0", [101] = "0", [110] = "0", [200] = "2" }));
             var service = _fx.Get<IChecklist_Service>();
-            Assert.True(await service.InspectionCompletionServiceAsync("INS-1", "ckdone Haulage", "ckdone", "Lamp replaced"));
+            const string comment = "Lamp \"H4\" replaced\nC:\\logs kept";
+            Assert.True(await service.InspectionCompletionServiceAsync("INS-1", "ckdone Haulage", "ckdone", comment));
             var inspection = Inspection("ckdone");
-            Assert.Equal((InspectionStatus.Completed, "Lamp replaced"), (inspection.inspection_status.Value, (string)JObject.Parse(inspection.ck_json)["over_all_comment"]));
+            Assert.Equal((InspectionStatus.Completed, comment), (inspection.inspection_status.Value, (string)JObject.Parse(inspection.ck_json)["over_all_comment"]));
             using (var child = _fx.Company("ckdone"))
             {
                 var savedTrip = child.Trip_Creations.Single();
@@ -236,7 +237,8 @@ namespace BackEnd.Tests
                 Assert.Equal((true, Icons.start), (end.is_Completed, end.icons.Value));
                 Assert.Equal("Inspection completed successfully.", child.Notification_Creations.Single().notif_message);
             }
-            Assert.Equal("Lamp replaced", (string)JObject.FromObject(await service.GetMasterDetailsUsingAdmin("INS-1", "ckdone"))["resultList"]["overall_comment"]);
+            var details = JObject.FromObject(await service.GetMasterDetailsUsingAdmin("INS-1", "ckdone"))["resultList"];
+            Assert.Equal((comment, 2), ((string)details["overall_comment"], details["data"].Count()));
             Assert.False(await service.InspectionCompletionServiceAsync("INS-404", "ckdone Haulage", "ckdone", "x"));
 
             Assert.True(await service.OverAllCommentFormAdmin("INS-1", "Check the lamp again", "ckdone"));

@@ -110,7 +110,6 @@ namespace BusinessRepository.Services.Checklist
                         continue;
 
                     string cleanedJson = SanitizeJson(ckJson);
-                    cleanedJson = cleanedJson.Replace("\\", "\\\\");
 
                     try
                     {
