@@ -116,7 +116,7 @@ namespace BackEnd.Tests
                 Assert.True(log.is_Completed);
                 Assert.Equal(Icons.Completed, log.icons);
                 var note = child.Notification_Creations.Single();
-                Assert.Equal((5, 1, "Inspection has successfully started."), (note.from_user.Value, note.to_user.Value, note.notif_message));
+                Assert.Equal((5, 1, "Inspection has successfully started."), (note.from_user, note.to_user, note.notif_message));
             }
         }
 
@@ -152,7 +152,7 @@ namespace BackEnd.Tests
             using (var child = _fx.Company("ckanswer"))
             {
                 var log = child.Trip_Logs.Single(l => l.label == "Checklist" || l.label == "Checklist Issues");
-                Assert.Equal(("Checklist", "No issue (2), Minor (1)", Icons.Checklist), (log.label, log.description, log.icons.Value));
+                Assert.Equal(("Checklist", "No issue (2), Minor (1)", Icons.Checklist), (log.label, log.description, log.icons));
             }
         }
 
@@ -234,7 +234,7 @@ namespace BackEnd.Tests
                 var savedTrip = child.Trip_Creations.Single();
                 Assert.Equal((InspectionStatus.Completed, true), (savedTrip.inspection_status.Value, savedTrip.overcomments_terms));
                 var end = child.Trip_Logs.Single(l => l.trip_id == trip.trip_id && l.label == "Inspection end");
-                Assert.Equal((true, Icons.start), (end.is_Completed, end.icons.Value));
+                Assert.Equal((true, Icons.start), (end.is_Completed, end.icons));
                 Assert.Equal("Inspection completed successfully.", child.Notification_Creations.Single().notif_message);
             }
             var details = JObject.FromObject(await service.GetMasterDetailsUsingAdmin("INS-1", "ckdone"))["resultList"];

@@ -1,6 +1,5 @@
 using DataLayer.Models.Child.Inspection;
 using DataLayer.Models.Child.Logs;
-using DataLayer.Models.Child.Mob_Notification;
 using DataLayer.Models.Child.Trip;
 using DataLayer.Models.Child.User;
 using Microsoft.EntityFrameworkCore;
@@ -15,7 +14,6 @@ namespace DataLayer.Data
         public DbSet<Trip_Logs> Trip_Logs { get; set; }
         public DbSet<Trip_Creation> Trip_Creations { get; set; }
         public DbSet<Trip_Creation> trip_creation { get; set; }
-        public DbSet<Notification_Creation> Notification_Creations { get; set; }
         public DbSet<User_Creation> User_Creations { get; set; }
     }
 }

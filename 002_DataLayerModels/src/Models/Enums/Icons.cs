@@ -1,9 +1,14 @@
 namespace DataLayer.Models.Enums
 {
+    // Icons shown beside log steps.
     public enum Icons
     {
-        start,
+        Gear,
         Checklist,
+        Image,
+        Mail,
+        Good,
+        start,
         Completed
     }
 }

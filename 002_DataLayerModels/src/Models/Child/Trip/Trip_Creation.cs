@@ -1,13 +1,18 @@
+using DataLayer.Models.Child.Inspection;
 using DataLayer.Models.Enum;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace DataLayer.Models.Child.Trip
 {
-    // A trip in the company's database.
+    // A trip of a company's vehicle; a vehicle a trip references cannot be deleted.
     public class Trip_Creation
     {
         [Key]
         public int trip_id { get; set; }
+        public int? vc_id { get; set; }
+        [ForeignKey("trip_id")]
+        public ICollection<Inspection_Creation> Inspection_Creations { get; set; }
         public string trip_refid { get; set; }
         public string trip_description { get; set; }
         public InspectionStatus? inspection_status { get; set; }

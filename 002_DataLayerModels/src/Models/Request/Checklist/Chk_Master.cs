@@ -1,6 +1,6 @@
 namespace DataLayer.Models.Request.Checklist
 {
-    // A checklist of an inspection, as kept in ck_json, with its answer counts.
+    // One checklist of an inspection's ck_json.
     public class Chk_Master
     {
         public int ck_id { get; set; }

@@ -1,6 +1,5 @@
 namespace DataLayer.Models.Request.Checklist
 {
-    // An item of a checklist, as kept in ck_json.
     public class ItemDto
     {
         public int item_id { get; set; }

@@ -1,6 +1,6 @@
 namespace DataLayer.Models.Request.Checklist
 {
-    // A sub-item of a checklist item, as kept in ck_json.
+    // A question of a checklist item; answer "-1" empty, "0" no issues, "1" minor, "2" major.
     public class SubItemDto
     {
         public int item_id { get; set; }

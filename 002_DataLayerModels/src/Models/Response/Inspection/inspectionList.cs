@@ -1,4 +1,3 @@
-using DataLayer.Models.Request.Checklist;
 using DataLayer.Models.Response.Trip;
 
 namespace DataLayer.Models.Response.Inspection

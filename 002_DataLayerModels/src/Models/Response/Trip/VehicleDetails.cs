@@ -1,12 +1,11 @@
 namespace DataLayer.Models.Response.Trip
 {
-    // The vehicle shown with a trip or an inspection.
     public class VehicleDetails
     {
         public int vc_id { get; set; }
-        public string vc_refid { get; set; }
         public string vehicle_name { get; set; }
         public string vehicle_image { get; set; }
+        public string vc_refid { get; set; }
         public string vin_number { get; set; }
         public string vehical_number { get; set; }
         public string vehicle_description { get; set; }

@@ -1,6 +1,6 @@
-namespace DataLayer.Models.Request.Checklist
+namespace DataLayer.Models.Response.Inspection
 {
-    // Answer counts of one checklist of an inspection, for lists and dashboards.
+    // The answer counts of one checklist of an inspection.
     public class InspectionDto_Dash
     {
         public int Inspec_Id { get; set; }

@@ -1,4 +1,6 @@
-namespace DataLayer.Models.Request.Checklist
+using DataLayer.Models.Request.Checklist;
+
+namespace DataLayer.Models.Response.Inspection
 {
     // The ck_json of an inspection: its checklists.
     public class InspectionJson
