@@ -11,6 +11,7 @@ namespace DataLayer.Models.Child.Trip
         [Key]
         public int trip_id { get; set; }
         public int? vc_id { get; set; }
+        public OrderStatus? order_status { get; set; }
         [ForeignKey("trip_id")]
         public ICollection<Inspection_Creation> Inspection_Creations { get; set; }
         public string trip_refid { get; set; }
