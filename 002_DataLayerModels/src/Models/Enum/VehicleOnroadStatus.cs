@@ -1,18 +1,18 @@
 namespace DataLayer.Models.Enum
 {
-    // As the checklist answers: 0 no issues, 1 minor, 2 major.
+    // Road state of a vehicle after its inspection (the repair reads 1 no issues, 2 minor, 3 major).
     public enum VehicleOnroadStatus
     {
-        NoIssues = 0,
-        Minor = 1,
-        Major = 2,
+        NoIssues = 1,
+        Minor = 2,
+        Major = 3,
         no_issues = NoIssues,
+        minor = Minor,
+        defected = Major,
         Ready = NoIssues,
         Onroad = NoIssues,
-        minor = Minor,
         Ready_with_Minor_and_No_Issues = Minor,
         PerformanceOffRoad = Minor,
-        defected = Major,
         Not_Ready = Major,
         CriticalOffRoad = Major
     }

@@ -1,9 +1,9 @@
-using DataLayer.Models.Enums;
 using System.ComponentModel.DataAnnotations;
+using DataLayer.Models.Enums;
 
 namespace DataLayer.Models.Child.Logs
 {
-    // One step of a trip's log (inspection started, checklist, inspection end ...).
+    // A step in a trip's log (company database): inspection started, checklist, inspection end, breakdown ...
     public class Trip_Logs
     {
         [Key]
@@ -15,5 +15,11 @@ namespace DataLayer.Models.Child.Logs
         public bool is_Completed { get; set; }
         public DateTime? created_at { get; set; }
         public DateTime? updated_at { get; set; }
+        public string event_type { get; set; }
+        public DateTime? event_time { get; set; }
+        public TripLogStatus? status { get; set; }
+        public string remarks { get; set; }
+        public string current_latitude { get; set; }
+        public string current_longitude { get; set; }
     }
 }

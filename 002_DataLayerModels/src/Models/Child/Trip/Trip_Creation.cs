@@ -10,11 +10,18 @@ namespace DataLayer.Models.Child.Trip
     {
         [Key]
         public int trip_id { get; set; }
+        public string trip_refid { get; set; }
+        public string trip_name { get; set; }
         public int? vc_id { get; set; }
+        public string trip_status { get; set; }
+        public bool breakdown_status { get; set; }
         public OrderStatus? order_status { get; set; }
+        public int? inspectionid { get; set; }
+        public string vehicle_type { get; set; }
+        public string remarks { get; set; }
+        public int? driver_id { get; set; }
         [ForeignKey("trip_id")]
         public ICollection<Inspection_Creation> Inspection_Creations { get; set; }
-        public string trip_refid { get; set; }
         public string trip_description { get; set; }
         public InspectionStatus? inspection_status { get; set; }
         public bool overcomments_terms { get; set; }
