@@ -212,12 +212,17 @@ namespace BackEnd.Tests
             {
                 child.Checklist_mobs.Add(new Checklist_mobs { inspection_refid = "INS-1", checklist_jsonanswer = JsonConvert.SerializeObject(new
                 {
-                    categ_answered = new[] { new { ChecklistId = 1, items = new[] { new { ItemId = 10, subchecklist_answered = new[] { new { sub_answer = "a" }, new { sub_answer = "c" }, new { sub_answer = "a" } } } } } },
+                    categ_answered = new[] { new { ChecklistId = 1, items = new[]
+                    {
+                        new { ItemId = 10, subchecklist_answered = new[] { new { sub_answer = "a" }, new { sub_answer = "c" }, new { sub_answer = "a" } } },
+                        new { ItemId = 11, subchecklist_answered = new[] { new { sub_answer = "b" } } },
+                    } } },
                 }) });
                 await child.SaveChangesAsync();
             }
             var (mobCounts, answered) = await service.Get_ItemCount("INS-1", 1, "ckprogress");
-            Assert.Equal((10, 2, 0, 1, 3), (mobCounts.Single().itemId.Value, mobCounts[0].counta, mobCounts[0].countb, mobCounts[0].countc, answered));
+            Assert.Equal((10, 2, 0, 1), (mobCounts[0].itemId.Value, mobCounts[0].counta, mobCounts[0].countb, mobCounts[0].countc));
+            Assert.Equal((11, 1, 4), (mobCounts[1].itemId.Value, mobCounts[1].countb, answered));
         }
 
         [Fact]

@@ -169,7 +169,7 @@ namespace BusinessRepository.Services.Checklist
                         }
 
                         int totalCount = countA + countB + countC;
-                        validCount = totalCount;
+                        validCount += totalCount;
 
                         var existingItem = itemCounts.FirstOrDefault(i => i.itemId == itemId);
                         if (existingItem != null)
