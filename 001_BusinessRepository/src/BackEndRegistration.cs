@@ -27,6 +27,7 @@ using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 
 namespace BusinessRepository
 {
@@ -39,7 +40,7 @@ namespace BusinessRepository
         {
             var master = configuration.GetConnectionString("Master");
             var child = configuration.GetConnectionString("Child") ?? master;
-            services.AddSingleton<IConfiguration>(configuration);
+            services.TryAddSingleton<IConfiguration>(configuration);
             services.AddDbContext<TruckDbContext>(o => o.UseMySql(master, ServerVersion.AutoDetect(master)));
             services.AddDbContext<Child_dbcontext>(o => o.UseMySql(child, ServerVersion.AutoDetect(child)));
             services.AddIdentity<ApplicationUser, IdentityRole<int>>()
@@ -63,6 +64,8 @@ namespace BusinessRepository
             services.AddScoped<ITrip_OwnDriver, Trip_OwnDriver>();
 
             // checklists and inspections
+            services.AddScoped<IServices.IChecklist.IChecklist_Service, Services.Checklist.Checklist_Service>();
+            services.AddScoped<IServices.IInspection_Components.IInspection_Component_Service, Services.Inspection_Component_Service.Inspection_Component_Service>();
 
             // repairs and invoices
             services.AddScoped<BusinessRepository.IServices.IAuditLog_Service, BusinessRepository.Services.AuditLog.AuditLog_Service>();

@@ -23,7 +23,8 @@ namespace BackEnd.Tests
         {
             var builder = WebApplication.CreateBuilder();
             builder.WebHost.UseUrls("http://127.0.0.1:0");
-            builder.Services.AddBackEnd(configuration);
+            builder.Configuration.AddConfiguration(configuration);
+            builder.Services.AddBackEnd(builder.Configuration);
             builder.Services.AddSingleton<IUserIdProvider, QueryUserIdProvider>();
             var app = builder.Build();
             app.MapHub<TripNotificationHub>("/hub");

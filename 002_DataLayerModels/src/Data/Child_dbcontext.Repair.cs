@@ -36,7 +36,7 @@ namespace DataLayer.Data
         public DbSet<User_Creation> User_Creations { get; set; }
         public DbSet<Service_Creation> service_Creation { get; set; }
         public DbSet<Status_formaintain> Status_formaintain { get; set; }
-        public DbSet<Inspection_Components> inspection_Components { get; set; }
+        public DbSet<DataLayer.Models.Child.Inspection.Inspection_Components> inspection_Components { get; set; }
 
         // Sets of other areas' tables under the names the repair files use.
         public DbSet<Vehicle_Creation> Vehicle_Creation { get; set; }

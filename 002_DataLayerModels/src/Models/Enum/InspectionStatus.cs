@@ -6,6 +6,9 @@ namespace DataLayer.Models.Enum
         ToDo = 1,
         Todo = ToDo,
         InProgress = 2,
-        Completed = 3
+        Completed = 3,
+        pending = ToDo,
+        inprogress = InProgress,
+        completed = Completed
     }
 }

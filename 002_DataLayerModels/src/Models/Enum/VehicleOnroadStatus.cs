@@ -8,6 +8,12 @@ namespace DataLayer.Models.Enum
         Major = 3,
         no_issues = NoIssues,
         minor = Minor,
-        defected = Major
+        defected = Major,
+        Ready = NoIssues,
+        Onroad = NoIssues,
+        Ready_with_Minor_and_No_Issues = Minor,
+        PerformanceOffRoad = Minor,
+        Not_Ready = Major,
+        CriticalOffRoad = Major
     }
 }

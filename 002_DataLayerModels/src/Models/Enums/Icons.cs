@@ -7,6 +7,8 @@ namespace DataLayer.Models.Enums
         Checklist,
         Image,
         Mail,
-        Good
+        Good,
+        start,
+        Completed
     }
 }

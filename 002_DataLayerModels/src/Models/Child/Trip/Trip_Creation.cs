@@ -22,5 +22,10 @@ namespace DataLayer.Models.Child.Trip
         public int? driver_id { get; set; }
         [ForeignKey("trip_id")]
         public ICollection<Inspection_Creation> Inspection_Creations { get; set; }
+        public string trip_description { get; set; }
+        public InspectionStatus? inspection_status { get; set; }
+        public bool overcomments_terms { get; set; }
+        public string modified_by { get; set; }
+        public DateTime? last_modified_date { get; set; }
     }
 }

@@ -1,4 +1,5 @@
 using DataLayer.Models.Child.Trip;
+using DataLayer.Models.Enum;
 using DataLayer.Models.Enums;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
@@ -27,6 +28,7 @@ namespace DataLayer.Models.Child.User
         public string driving_licenceno { get; set; }
         public string profile_Image { get; set; }
         public string profile_signature { get; set; }
+        public UserType? user_logintype { get; set; }
         public int roles { get; set; }
         public Status status { get; set; }
         public bool assigned_status { get; set; }

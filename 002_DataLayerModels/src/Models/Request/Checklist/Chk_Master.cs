@@ -8,5 +8,10 @@ namespace DataLayer.Models.Request.Checklist
         public string ck_description { get; set; }
         public string ck_icon { get; set; }
         public List<ItemDto> items { get; set; }
+        public int NoIssuesCount { get; set; }
+        public int MajorCount { get; set; }
+        public int MinorCount { get; set; }
+        public int NonEmptyAnswerCount { get; set; }
+        public bool checklist_completed { get; set; }
     }
 }
