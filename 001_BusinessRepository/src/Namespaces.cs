@@ -1,9 +1,7 @@
 // Namespaces that the files import and that hold no type of this program.
 namespace DataLayer.DTO.Master.Course { }
 namespace DataLayer.IRepository.Clients { }
-namespace DataLayer.Models.Response.Repair { }
 namespace DataLayer.Models.Response.Users { }
-namespace DataLayer.Models.Response.vehicle { }
 namespace DataLayer.Master.DataAccess { }
 namespace DataLayer.Models.Caregiver { }
 namespace DataLayer.Models.Chat { }
@@ -22,7 +20,6 @@ namespace DataLayer.Models.Master.Employee_.Employees__ { }
 namespace DataLayer.Models.Master.Program { }
 namespace DataLayer.Models.Master.train { }
 namespace DataLayer.Models.Response.Course { }
-namespace DataLayer.Models.Response.Course_Admin { }
 namespace DataLayer.Models.Response.Tutorial { }
 namespace BusinessRepository.IServices.Account { }
 namespace BusinessRepository.IServices.Fcm { }
@@ -50,12 +47,10 @@ namespace DataLayer.Models.Request.Clients { }
 namespace DataLayer.Models.Request.HR.Employee { }
 namespace DataLayer.Models.Request.HR.EmployeeBenefits { }
 namespace DataLayer.Models.Request.HR.EmployeeExperience { }
-namespace DataLayer.Models.Request.Inspection { }
 namespace DataLayer.Models.Request.ManageDriver { }
 namespace DataLayer.Models.Request.ManagementStructure { }
 namespace DataLayer.Models.Request.RepairAssignment { }
 namespace DataLayer.Models.Request.Service { }
-namespace DataLayer.Models.Request.Trip { }
 namespace DataLayer.Models.Request.email { }
 namespace DataLayer.Models.Response.Branch { }
 namespace DataLayer.Models.Response.Business_Location { }
@@ -63,7 +58,6 @@ namespace DataLayer.Models.Response.Business_Locationcontroll { }
 namespace DataLayer.Models.Response.Channel { }
 namespace DataLayer.Models.Response.Clients { }
 namespace DataLayer.Models.Response.CorporateSavedSearch { }
-namespace DataLayer.Models.Response.Driver { }
 namespace DataLayer.Models.Response.Drivers { }
 namespace DataLayer.Models.Response.External { }
 namespace DataLayer.Models.Response.FuelTracking { }
@@ -72,7 +66,6 @@ namespace DataLayer.Models.Response.HR.Employee { }
 namespace DataLayer.Models.Response.HR.EmployeeBenefits { }
 namespace DataLayer.Models.Response.HR.EmployeeExperience { }
 namespace DataLayer.Models.Response.HR.EmployeeLeave { }
-namespace DataLayer.Models.Response.Inspection { }
 namespace DataLayer.Models.Response.Intspection { }
 namespace DataLayer.Models.Response.ManageRoles { }
 namespace DataLayer.Models.Response.ManageTrips { }
@@ -83,7 +76,6 @@ namespace DataLayer.Models.Response.Reports { }
 namespace DataLayer.Models.Response.Role_and_Authorizations { }
 namespace DataLayer.Models.Response.Sales { }
 namespace DataLayer.Models.Response.Service { }
-namespace DataLayer.Models.Response.Trip { }
 namespace DataLayer.Models.Response.companyContext { }
 namespace DataLayer.Models.Response.corporater { }
 namespace DataLayer.Models.Response.workshop { }
@@ -128,7 +120,6 @@ namespace DataLayer.Models.Child.ELD { }
 namespace DataLayer.Models.Child.Escalation { }
 namespace DataLayer.Models.Child.Login { }
 namespace DataLayer.Models.Child.Message { }
-namespace DataLayer.Models.Child.Notification { }
 namespace DataLayer.Models.Child.Routing { }
 namespace DataLayer.Models.Common { }
 namespace DataLayer.Models.Common_Api_Response { }
@@ -155,7 +146,6 @@ namespace DataLayer.Models.Request.FCM { }
 namespace DataLayer.Models.Request.Fleet { }
 namespace DataLayer.Models.Request.Maintenance { }
 namespace DataLayer.Models.Request.Message { }
-namespace DataLayer.Models.Request.Notification { }
 namespace DataLayer.Models.Request.Otp { }
 namespace DataLayer.Models.Request.Profile.Image { }
 namespace DataLayer.Models.Request.S3_Bucket { }
@@ -165,14 +155,12 @@ namespace DataLayer.Models.Response.Activity_Log { }
 namespace DataLayer.Models.Response.Admin { }
 namespace DataLayer.Models.Response.Admin.Admin_panel { }
 namespace DataLayer.Models.Response.Authentication { }
-namespace DataLayer.Models.Response.Branch { }
 namespace DataLayer.Models.Response.Cdp { }
 namespace DataLayer.Models.Response.Dashboard { }
 namespace DataLayer.Models.Response.Defect { }
 namespace DataLayer.Models.Response.Defect_List { }
 namespace DataLayer.Models.Response.Defect_Repaired { }
 namespace DataLayer.Models.Response.Defect_Type { }
-namespace DataLayer.Models.Response.Drivers { }
 namespace DataLayer.Models.Response.Escalation { }
 namespace DataLayer.Models.Response.Escalation_Activity { }
 namespace DataLayer.Models.Response.Escalation_Type { }
@@ -181,7 +169,6 @@ namespace DataLayer.Models.Response.Fleet.ELDProviderdata { }
 namespace DataLayer.Models.Response.General { }
 namespace DataLayer.Models.Response.Get_Trailer { }
 namespace DataLayer.Models.Response.HR { }
-namespace DataLayer.Models.Response.Inspection { }
 namespace DataLayer.Models.Response.Inspection_Report { }
 namespace DataLayer.Models.Response.Manager { }
 namespace DataLayer.Models.Response.Message { }
@@ -191,12 +178,10 @@ namespace DataLayer.Models.Response.Operation_Manager { }
 namespace DataLayer.Models.Response.Sync { }
 namespace DataLayer.Models.Response.Template { }
 namespace DataLayer.Models.Response.Trailer_template { }
-namespace DataLayer.Models.Response.Trip { }
 namespace DataLayer.Models.Response.Truck { }
 namespace DataLayer.Models.Response.Truck_Template { }
 namespace DataLayer.Models.Response.Truck_services { }
 namespace DataLayer.Models.Response.Trucker { }
-namespace DataLayer.Models.Response.User { }
 namespace DataLayer.Models.Response.User_Response { }
 namespace DataLayer.Models.Response.User_role { }
 namespace DataLayer.Models.Response.VIN { }
@@ -212,14 +197,11 @@ namespace BusinessRepository.GlobalServices.MastefTable_service { }
 namespace BusinessRepository.GlobalServices.TripAllocation { }
 namespace BusinessRepository.GlobalServices.Trip_services { }
 namespace BusinessRepository.IServices.ICalendarEvent_icomponentmanagement { }
-namespace BusinessRepository.IServices.IMaster { }
 namespace BusinessRepository.IServices.IMob_Notification { }
-namespace BusinessRepository.IServices.Inspection { }
 namespace BusinessRepository.JWT { }
 namespace BusinessRepository.Mapper { }
 namespace BusinessRepository.MobileNotification { }
 namespace BusinessRepository.MobileNotification.Firebase { }
-namespace BusinessRepository.Services.Notification { }
 namespace BusinessRepository.Services.Utils { }
 namespace BusinessRepository.Utilities.Gateways.Gateways.Stripe { }
 namespace DataLayer.DBContext { }
@@ -229,7 +211,6 @@ namespace DataLayer.Dtos.Response.User { }
 namespace DataLayer.Filter { }
 namespace DataLayer.Master { }
 namespace DataLayer.Models.Child.Chk { }
-namespace DataLayer.Models.Child.Company { }
 namespace DataLayer.Models.Child.Create_Child.Entitlement { }
 namespace DataLayer.Models.Child.Create_Child.Vehicle { }
 namespace DataLayer.Models.Child.CustomizedChecklist { }
@@ -288,9 +269,7 @@ namespace DataLayer.Models.Response.Settings.Checklist { }
 namespace DataLayer.Models.Response.Storage { }
 namespace DataLayer.Models.Response.Trailer { }
 namespace DataLayer.Models.Response.TrailerInspection { }
-namespace DataLayer.Models.Response.User { }
 namespace DataLayer.Models.Response.Utils { }
-namespace DataLayer.Models.Response.Vehicle { }
 namespace DataLayer.Models.Response.Vendors { }
 namespace DataLayer.Models.Response.Video { }
 namespace DataLayer.Models.TyreSpecificationTemplate { }
@@ -298,7 +277,6 @@ namespace DataLayer.Models.UserManagement { }
 namespace DataLayer.Models.VehicleInspection { }
 namespace DataLayer.Repository.Interfaces { }
 namespace DataLayer.Services { }
-namespace DataLayer.Utilities { }
 namespace DataLayer.Utilities.Faillog { }
 namespace DataLayer.Utilities.Helpers { }
 namespace DataLayer.Utilities.Helpers.Master { }
