@@ -1,33 +1,55 @@
+using BusinessRepository.IServices.IChecklist;
 using BusinessRepository.IServices.ICompany;
-using BusinessRepository.IServices.IEmailNotification;
-using BusinessRepository.IServices.ISubscribers;
-using BusinessRepository.Services.IPayment;
-using BusinessRepository.Services.Payment;
-using BusinessRepository.Services.Subscribers;
 using BusinessRepository.IServices.IData;
+using BusinessRepository.IServices.IEmailNotification;
+using BusinessRepository.IServices.IInspection_Components;
+using BusinessRepository.IServices.IInvoice;
+using BusinessRepository.IServices.IMarketplace;
 using BusinessRepository.IServices.INotification;
-using BusinessRepository.IServices.IUserManagement;
-using BusinessRepository.IServices.Otp;
+using BusinessRepository.IServices.IPricingPlan_Service;
+using BusinessRepository.IServices.IProduct;
+using BusinessRepository.IServices.IQuiz;
+using BusinessRepository.IServices.IRepair;
+using BusinessRepository.IServices.ISubscribers;
+using BusinessRepository.IServices.ISubscription_Plan;
 using BusinessRepository.IServices.ITrip_Driver;
 using BusinessRepository.IServices.ITruck_Details;
+using BusinessRepository.IServices.ITutorial;
+using BusinessRepository.IServices.IUserManagement;
+using BusinessRepository.IServices.Otp;
+using BusinessRepository.IServices;
+using BusinessRepository.Services.AuditLog;
+using BusinessRepository.Services.Checklist;
 using BusinessRepository.Services.Company;
 using BusinessRepository.Services.Data;
-using BusinessRepository.Services.Notification;
 using BusinessRepository.Services.EmailNotification;
-using BusinessRepository.Services.Tutorial.User;
+using BusinessRepository.Services.IPayment;
+using BusinessRepository.Services.Inspection_Component_Service;
+using BusinessRepository.Services.Invoice;
+using BusinessRepository.Services.Marketplace;
+using BusinessRepository.Services.Notification;
 using BusinessRepository.Services.OTP;
+using BusinessRepository.Services.Payment;
+using BusinessRepository.Services.PricingPlan_Service;
+using BusinessRepository.Services.Product;
+using BusinessRepository.Services.Quiz;
+using BusinessRepository.Services.Repair;
+using BusinessRepository.Services.Subscribers;
+using BusinessRepository.Services.Subscription_Plan;
 using BusinessRepository.Services.Trip_Driver;
 using BusinessRepository.Services.Truck_Detail;
+using BusinessRepository.Services.Tutorial.User;
+using BusinessRepository.Services.Tutorial;
 using DataLayer.Data;
 using DataLayer.Models.Authentication.User;
+using DataLayer.Models.Email;
 using FirebaseAdmin;
 using Google.Apis.Auth.OAuth2;
-using DataLayer.Models.Email;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace BusinessRepository
 {
@@ -64,14 +86,14 @@ namespace BusinessRepository
             services.AddScoped<ITrip_OwnDriver, Trip_OwnDriver>();
 
             // checklists and inspections
-            services.AddScoped<IServices.IChecklist.IChecklist_Service, Services.Checklist.Checklist_Service>();
-            services.AddScoped<IServices.IInspection_Components.IInspection_Component_Service, Services.Inspection_Component_Service.Inspection_Component_Service>();
+            services.AddScoped<IChecklist_Service, Checklist_Service>();
+            services.AddScoped<IInspection_Component_Service, Inspection_Component_Service>();
 
             // repairs and invoices
-            services.AddScoped<BusinessRepository.IServices.IAuditLog_Service, BusinessRepository.Services.AuditLog.AuditLog_Service>();
-            services.AddScoped<BusinessRepository.IServices.IRepair.IRepairComponent_Service, BusinessRepository.Services.Repair.RepairComponent_Service>();
-            services.AddScoped<BusinessRepository.IServices.IRepair.IRepair_service, BusinessRepository.Services.Repair.Repair_Service>();
-            services.AddScoped<BusinessRepository.IServices.IInvoice.IInvoice_Service, BusinessRepository.Services.Invoice.Invoice_Service>();
+            services.AddScoped<IAuditLog_Service, AuditLog_Service>();
+            services.AddScoped<IRepairComponent_Service, RepairComponent_Service>();
+            services.AddScoped<IRepair_service, Repair_Service>();
+            services.AddScoped<IInvoice_Service, Invoice_Service>();
 
             // notifications
             services.AddHttpClient<INotificationService, NotificationService>();
@@ -94,12 +116,12 @@ namespace BusinessRepository
             if (!string.IsNullOrEmpty(configuration["Stripe:SecretKey"])) Stripe.StripeConfiguration.ApiKey = configuration["Stripe:SecretKey"];
 
             // plans, marketplace, products, quizzes, tutorials
-            services.AddScoped<BusinessRepository.IServices.IPricingPlan_Service.IPricePlan, BusinessRepository.Services.PricingPlan_Service.PricePlan>();
-            services.AddScoped<BusinessRepository.IServices.ISubscription_Plan.ISubscriptionplan_Service, BusinessRepository.Services.Subscription_Plan.Subscriptionplan_Service>();
-            services.AddScoped<BusinessRepository.IServices.IMarketplace.IMarketplace_Service, BusinessRepository.Services.Marketplace.Marketplace_Service>();
-            services.AddScoped<BusinessRepository.IServices.IProduct.IProduct_Service, BusinessRepository.Services.Product.Product_Service>();
-            services.AddScoped<BusinessRepository.IServices.IQuiz.IQuiz_Service, BusinessRepository.Services.Quiz.Quiz_Service>();
-            services.AddScoped<BusinessRepository.IServices.ITutorial.ITutorial_Service, BusinessRepository.Services.Tutorial.Tutorial_Service>();
+            services.AddScoped<IPricePlan, PricePlan>();
+            services.AddScoped<ISubscriptionplan_Service, Subscriptionplan_Service>();
+            services.AddScoped<IMarketplace_Service, Marketplace_Service>();
+            services.AddScoped<IProduct_Service, Product_Service>();
+            services.AddScoped<IQuiz_Service, Quiz_Service>();
+            services.AddScoped<ITutorial_Service, Tutorial_Service>();
 
             return services;
         }
