@@ -61,8 +61,8 @@ namespace BackEnd.Tests
                 contact_person_phone = "555", updated_by = 7, company_image = image,
             });
             Assert.Equal("1 Depot Road", updated.address);
-            Assert.Contains(Directory.GetFiles(Path.Combine(Directory.GetCurrentDirectory(), "Images")),
-                f => File.ReadAllBytes(f).SequenceEqual(bytes));
+            var saved = Path.Combine(Directory.GetCurrentDirectory(), updated.company_image_Path.TrimStart('/'));
+            Assert.Equal(bytes, File.ReadAllBytes(saved));
             await Assert.ThrowsAsync<ArgumentException>(() => service.UpdateCompanyAsync(new Company_Update { Id = -1 }));
 
             Assert.True(await service.UpdateCompanyStatus(new Update_Status { Id = row.id, isActive = 2 }));
@@ -106,7 +106,7 @@ namespace BackEnd.Tests
             await _fx.AddCompanyAsync("counts2");
             var after = await service.GetActiveAndInactiveCompanyCountsAsync();
             Assert.Equal((before.ActiveCompanies + 1, before.InactiveCompanies), after);
-            Assert.Equal(after.ActiveCompanies + after.InactiveCompanies, await service.GetActiveCompanyCountAsync());
+            Assert.Equal(after.ActiveCompanies, await service.GetActiveCompanyCountAsync());
         }
 
         [Fact]

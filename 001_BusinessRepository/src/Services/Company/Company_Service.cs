@@ -96,6 +96,7 @@ namespace BusinessRepository.Services.Company
 
                 // Set the relative path
                 companyImagePath = $"/Images/{fileName}";
+                existingCompany.company_image_Path = companyImagePath;
             }
 
             existingCompany.address = company_Update.address;
@@ -325,7 +326,7 @@ namespace BusinessRepository.Services.Company
 
         public async Task<int> GetActiveCompanyCountAsync()
         {
-            return await _truckDbContext.company.CountAsync();
+            return await _truckDbContext.company.CountAsync(c => (int)c.status == 1);
         }
 
         public async Task<(int ActiveCompanies, int InactiveCompanies)> GetActiveAndInactiveCompanyCountsAsync()

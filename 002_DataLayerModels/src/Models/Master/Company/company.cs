@@ -17,7 +17,6 @@ namespace DataLayer.Models.Master.Company
         public string contact_person_name { get; set; }
         public string contact_person_email { get; set; }
         public string contact_person_phone { get; set; }
-        public string company_image { get; set; }
         public string company_email { get; set; }
         public string company_phone { get; set; }
         public string company_image_Path { get; set; }
