@@ -95,6 +95,8 @@ namespace BackEnd.Tests
             Assert.Equal("Tools", page[0].prod_typename);
             var (found, one) = await products.GetProductsAsync(new Product_pagiingReqeust { courseadminid = seller.courseadmin_id, SearchTerm = "Bolt@", PageSize = -1 });
             Assert.Equal((1, "Bolt"), (one, found.Single().prod_title));
+            var (byAdmin, _) = await products.GetProductsAsync(new Product_pagiingReqeust { courseadminid = seller.courseadmin_id, SortBy = "courseadmin_id", PageSize = -1 });
+            Assert.Equal(3, byAdmin.Count(p => p.courseadmin_id == seller.courseadmin_id));
 
             var categories = await products.GetAllProductAsync();
             Assert.Contains(categories, c => c.prod_typeid == kind.prod_typeid);
@@ -235,6 +237,8 @@ namespace BackEnd.Tests
             Assert.Matches("^/Tutorial_Videos/[0-9a-f-]{36}\\.mp4$", created.tutorial_video);
             Assert.Equal(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes(Saved(created.tutorial_video)));
             Assert.StartsWith("TUO-", created.tutorial_refid);
+            await _fx.Get<ITutorial_Service>().CreateTutorialAsync(new Tutorial_Request { title = "No video", status = Status.Active });
+            Assert.Null((await _fx.Get<ITutorial_Service>().GetTutorial()).Single(t => t.title == "No video").tutorial_video);
 
             var tutorials = _fx.Get<ITutorial_Service>();
             await Assert.ThrowsAsync<InvalidOperationException>(() => tutorials.CreateTutorialAsync(new Tutorial_Request { title = "Big", tutorial_video = Video("big.mp4", 100L * 1024 * 1024 + 1) }));

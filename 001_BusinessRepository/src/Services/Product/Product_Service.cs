@@ -166,6 +166,7 @@ namespace BusinessRepository.Services.Product
                                     prod_id = product.prod_id,
                                     prod_title = product.prod_title,
                                     prod_refid = product.prod_refid,
+                                    courseadmin_id = product.courseadmin_id,
                                     contact_email = product.contact_email,
                                     contact_number = product.contact_number,
                                     status = product.status,

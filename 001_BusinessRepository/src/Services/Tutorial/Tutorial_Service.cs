@@ -36,9 +36,8 @@ namespace BusinessRepository.Services.Tutorial
         {
 
             var allowedExtensions = new HashSet<string> { ".mp4", ".avi", ".wmv", ".webm" };
-            // Holds the absolute server directory and is replaced by a relative URL only after a
-            // file is saved, so without a file this directory string is what gets stored in
-            // tutorial_video.
+            // Holds the absolute server directory and is replaced by a relative URL once a file is
+            // saved; without a file no video is stored.
             var videoPath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Tutorial_Videos");
 
             if (tutorial.tutorial_video != null && tutorial.tutorial_video.Length > 0)
@@ -94,6 +93,7 @@ namespace BusinessRepository.Services.Tutorial
 
                 videoPath = "/Tutorial_Videos/" + fileName;
             }
+            else videoPath = null;
 
             // Reads the highest tutorial_id in a separate query before the insert; for example, if
             // that id is 41 the new reference is "TUO-42", and an empty table gives "TUO-1".

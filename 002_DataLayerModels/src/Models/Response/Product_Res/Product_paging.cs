@@ -7,6 +7,7 @@ namespace DataLayer.Models.Response.Product_Res
     {
         public int prod_id { get; set; }
         public string prod_refid { get; set; }
+        public int courseadmin_id { get; set; }
         public string prod_title { get; set; }
         public string contact_email { get; set; }
         public string contact_number { get; set; }
