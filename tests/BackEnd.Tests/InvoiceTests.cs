@@ -51,6 +51,7 @@ namespace BackEnd.Tests
 
             Assert.StartsWith("/Images/", invoice.document);
             Assert.EndsWith(".pdf", invoice.document);
+            Assert.Equal(("GST", "/sign/sam.png"), (invoice.tax_type, invoice.authorised_sign));
             Assert.Equal(bytes, await File.ReadAllBytesAsync(Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", invoice.document.TrimStart('/'))));
             using var db = _fx.Company("adds");
             var stored = await db.Invoice_Creations.SingleAsync();
@@ -110,7 +111,7 @@ namespace BackEnd.Tests
             using (var db = _fx.Company("reads"))
             {
                 db.repair_Components.Add(new RepairComponents { repair_id = repairId, repcomponent_Id = 21, repcomponent_refid = "REPCOMP-21", title = "Pad", description = "Front pad" });
-                db.Invoice_repaircomponents.Add(new Invoice_repaircomponents { invoice_Id = invoice.invoice_Id, invrepl_Id = 21, repcomponent_Id = 21, cost = 25m });
+                db.Invoice_repaircomponents.Add(new Invoice_repaircomponents { invoice_Id = invoice.invoice_Id, invrepl_Id = 21, repcomponent_Id = 21, cost = 25m, quantity = 2 });
                 var row = db.Invoice_Creations.Single();
                 row.user_id = 3;
                 row.Repaircomponent_Ids = "[21]";
@@ -125,6 +126,7 @@ namespace BackEnd.Tests
             var read = await service.Get_Invoicebyid(invoice.invoice_Id, 1, "reads");
             Assert.Equal(("INV-7", "Fay Fleet", "RE0-1"), (read.invoice_refid, read.fleet_manager_name, read.repair_refid));
             Assert.Equal(("REPCOMP-21", "Front pad", 25m), (read.invoice_repairComponents.Single().invrepl_refid, read.invoice_repairComponents.Single().description, read.invoice_repairComponents.Single().cost.Value));
+            Assert.Equal((50m, 50m), (read.grandtotal, read.total_price));
             Assert.Equal("INV-7", (await service.Get_Invoicebyid(invoice.invoice_Id, 8, "reads")).invoice_refid);
         }
 

@@ -251,6 +251,7 @@ namespace BusinessRepository.Services.Invoice
                     title = x.rrc.title,
                     description = x.rrc.description,
                     cost = x.rc.cost,
+                    quantity = x.rc.quantity,
 
                 }).ToListAsync();
 

@@ -137,12 +137,14 @@ namespace BusinessRepository.Services.Invoice
                 due_date = invoice_comp.invoice_Create.due_date,
                 sub_amount = invoice_comp.invoice_Create.sub_amount,
                 tax = invoice_comp.invoice_Create.tax,
+                tax_type = invoice_comp.invoice_Create.tax_type,
                 total = invoice_comp.invoice_Create.total,
                 notes_term = invoice_comp.invoice_Create.notes_term,
                 document = documentUrl,
                 invoice_status = invoice_comp.invoice_Create.invoice_status,
                 created_by = invoice_comp.invoice_Create.created_by,
-                created_at = DateTime.UtcNow
+                created_at = DateTime.UtcNow,
+                authorised_sign = sendname.profile_signature
             };
 
             return accInv;
