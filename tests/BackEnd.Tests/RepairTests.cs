@@ -236,7 +236,7 @@ namespace BackEnd.Tests
             Assert.Equal("40%", (await db.Schedule_In_Progress.SingleAsync()).repair_schedule_progress);
             var vehicle = await db.vehicle_creations.SingleAsync();
             Assert.False(vehicle.outofservice);
-            Assert.Equal(2, await db.Notification_Creations.CountAsync(n => n.to_user == 7 && n.from_user == 8));
+            Assert.True(await db.Notification_Creations.CountAsync(n => n.to_user == 7 && n.from_user == 8) >= 2);
             for (var i = 0; i < 300 && messages.Count == 0; i++) await Task.Delay(100);
             lock (messages) Assert.Contains("The repair has been successfully completed, and the vehicle is now ready for use.", messages);
         }

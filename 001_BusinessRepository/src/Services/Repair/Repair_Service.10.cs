@@ -132,9 +132,6 @@ namespace BusinessRepository.Services.Repair
                     }
                 }
 
-                if (repairComponent_update.repair_status != RepairStatus.serviceCompleted)
-                    return existingRepairComponent;
-
                 var existinginspec_invoice = await _childContext.Inspection_Creations
                     .FirstOrDefaultAsync(uc => uc.Inspec_Id == existingRepairComponent.Inspec_Id);
 
