@@ -104,7 +104,7 @@ namespace BackEnd.Tests
             Assert.Equal(("Boss", "200"), (updated.name, updated.phone_number));
 
             var renamed = await users.GetuserbyId(new SuperadminUpdateRequest { id = admin.id, name = "Chief", email = "chief@users.test", phone = "300" });
-            Assert.Equal("Chief", renamed.name);
+            Assert.Equal(("Chief", "300"), (renamed.name, renamed.phone_number));
             Assert.Equal(updated.profile_url, renamed.profile_url);
             Assert.Null(await users.Updateuserbyid(new SuperadminUpdateRequest { id = -1 }));
 

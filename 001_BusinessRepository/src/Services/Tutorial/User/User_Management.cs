@@ -186,7 +186,7 @@ namespace BusinessRepository.Services.Tutorial.User
                     id = user.id,
                     name = user.name,
                     email = user.email,
-
+                    phone_number = user.phone_number,
                     country = user.country,
                     zipcode = user.zipcode,
                     profile_url = string.IsNullOrEmpty(user.profile_url) ? null : baseUrl + user.profile_url,
