@@ -1,5 +1,6 @@
 using BusinessRepository.IServices.IChecklist;
 using BusinessRepository.IServices.IData;
+using BusinessRepository.Services.Trip_Driver;
 using DataLayer.Models.Child.Logs;
 using DataLayer.Models.Enums;
 using Microsoft.AspNetCore.Http;
@@ -28,46 +29,9 @@ namespace BusinessRepository.Services.Checklist
             _httpContextAccessor = httpContextAccessor;
         }
 
-        public (int NoIssuesCount, int MajorCount, int MinorCount, int EmptyCount) CalculateCountsFromJson(string jsonString)
-        {
-            if (string.IsNullOrEmpty(jsonString))
-            {
-                return (0, 0, 0, 0);
-            }
-
-            JObject jsonObject = JObject.Parse(jsonString);
-            int noIssuesCount = 0, majorCount = 0, minorCount = 0, emptyCount = 0;
-
-            var inspection = jsonObject["inspection"]?.Children<JObject>().ToList();
-            if (inspection != null)
-            {
-                foreach (var ckMaster in inspection)
-                {
-                    var items = ckMaster["items"]?.Children<JObject>().ToList();
-                    if (items != null)
-                    {
-                        foreach (var item in items)
-                        {
-                            var subItems = item["subitem"]?.Children<JObject>().ToList();
-                            if (subItems != null)
-                            {
-                                foreach (var subItem in subItems)
-                                {
-                                    string answer = subItem["answer"]?.ToString();
-
-                                    if (answer == "-1") { emptyCount++; }
-                                    if (answer == "0") { noIssuesCount++; }
-                                    if (answer == "1") { minorCount++; }
-                                    if (answer == "2") { majorCount++; }
-                                }
-                            }
-                        }
-                    }
-                }
-            }
-
-            return (noIssuesCount, majorCount, minorCount, emptyCount);
-        }
+        // The counts of the answers in ck_json, as the own-driver trips count them.
+        private static (int NoIssuesCount, int MajorCount, int MinorCount, int EmptyCount) CalculateCountsFromJson(string jsonString)
+            => Trip_OwnDriver.CalculateCountsFromJson(jsonString);
 
         // The ck_json as read from the table, ready to parse (empty when there is nothing).
         private static string CleanJson(string json)

@@ -401,7 +401,7 @@ namespace BusinessRepository.Services.Trip_Driver
 
             return result;
         }
-        public (int NoIssuesCount, int MajorCount, int MinorCount, int EmptyCount) CalculateCountsFromJson(string jsonString)
+        public static (int NoIssuesCount, int MajorCount, int MinorCount, int EmptyCount) CalculateCountsFromJson(string jsonString)
         {
             if (string.IsNullOrEmpty(jsonString))
             {
