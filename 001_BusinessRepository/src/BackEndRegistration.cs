@@ -63,8 +63,11 @@ namespace BusinessRepository
             var master = configuration.GetConnectionString("Master");
             var child = configuration.GetConnectionString("Child") ?? master;
             services.TryAddSingleton<IConfiguration>(configuration);
-            services.AddDbContext<TruckDbContext>(o => o.UseMySql(master, ServerVersion.AutoDetect(master)));
-            services.AddDbContext<Child_dbcontext>(o => o.UseMySql(child, ServerVersion.AutoDetect(child)));
+            // The server's version is asked once, on the first context, not on every scope.
+            var masterVersion = new Lazy<ServerVersion>(() => ServerVersion.AutoDetect(master));
+            var childVersion = new Lazy<ServerVersion>(() => ServerVersion.AutoDetect(child));
+            services.AddDbContext<TruckDbContext>(o => o.UseMySql(master, masterVersion.Value));
+            services.AddDbContext<Child_dbcontext>(o => o.UseMySql(child, childVersion.Value));
             services.AddIdentity<ApplicationUser, IdentityRole<int>>()
                 .AddEntityFrameworkStores<TruckDbContext>()
                 .AddDefaultTokenProviders();
