@@ -193,7 +193,7 @@ namespace BackEnd.Tests
             var service = _fx.Get<IChecklist_Service>();
 
             var (items, completedItems) = await service.Get_Item_And_SubItem_Count("INS-1", 1, "ckprogress");
-            Assert.Equal(new[] { 10, 11 }, items.Select(i => i.item_id));
+            Assert.Equal(new[] { (10, 1), (11, 1) }, items.Select(i => (i.item_id, i.ck_id)));
             Assert.Equal((1, 1, 0, true, "Front axle"), (items[0].MajorCount, items[0].NoIssuesCount, items[0].MinorCount, items[0].item_completed, items[0].ck_item_name));
             Assert.Equal(1, items[1].NonEmptyAnswerCount);
             Assert.Equal(1, completedItems);
@@ -300,7 +300,7 @@ namespace BackEnd.Tests
         [Fact]
         public async Task Draws_the_weekly_inspection_charts()
         {
-            await SeedAsync("ckchart");
+            var trip = await SeedAsync("ckchart");
             var today = DateTime.UtcNow.Date;
             var monday = today.AddDays(-(((int)today.DayOfWeek + 6) % 7));
             using (var child = _fx.Company("ckchart"))
@@ -309,13 +309,13 @@ namespace BackEnd.Tests
                 first.inspection_status = InspectionStatus.InProgress;
                 first.inspection_date = today.AddHours(9);
                 first.created_date = monday.AddHours(8);
-                first.inspection_status_id = 2;
                 child.Inspection_Creations.AddRange(
-                    new Inspection_Creation { inspection_refid = "INS-2", user_id = 5, vc_id = 9, inspection_status = InspectionStatus.Completed, inspection_date = monday.AddDays(6).AddHours(15), created_date = monday.AddDays(-7), inspection_status_id = 1 },
-                    new Inspection_Creation { inspection_refid = "INS-3", user_id = 5, vc_id = 9, inspection_status = InspectionStatus.ToDo, inspection_date = monday.AddDays(-1), created_date = monday.AddDays(2), inspection_status_id = 0 });
+                    new Inspection_Creation { inspection_refid = "INS-2", trip_id = trip.trip_id, user_id = 5, vc_id = 9, inspection_status = InspectionStatus.InProgress, inspection_date = monday.AddDays(6).AddHours(15), created_date = monday.AddDays(-7), ck_json = CkJson() },
+                    new Inspection_Creation { inspection_refid = "INS-3", user_id = 5, vc_id = 9, inspection_status = InspectionStatus.ToDo, inspection_date = monday.AddDays(-1), created_date = monday.AddDays(2) });
                 await child.SaveChangesAsync();
             }
             var service = _fx.Get<IChecklist_Service>();
+            Assert.True(await service.InspectionCompletionServiceAsync("INS-2", "ckchart Haulage", "ckchart", "done"));
 
             var graph = JObject.FromObject(await service.CkGraphUsingAdmin("ckchart"))["inspectionGraph"];
             Assert.Equal(7, graph.Count());

@@ -11,6 +11,7 @@ using DataLayer.Models.Master.Company;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
 using DataLayer.Models.Child.Inspection;
+using DataLayer.Models.Enum;
 using System.Dynamic;
 
 namespace BusinessRepository.Services.Checklist
@@ -114,7 +115,7 @@ namespace BusinessRepository.Services.Checklist
                             var itemCount = new ItemCount
                             {
                                 item_id = item["item_id"]?.ToObject<int>() ?? 0,
-                                ck_id = item["ck_id"]?.ToObject<int>() ?? 0,
+                                ck_id = checklistId ?? 0,
                                 ck_item_name = (string)item["ck_item_name"] ?? string.Empty,
                                 ck_item_icon = (string)item["ck_item_icon"] ?? string.Empty,
                                 item_completed = item["item_completed"]?.ToObject<bool>() ?? false, // Default to false if missing
@@ -324,21 +325,21 @@ namespace BusinessRepository.Services.Checklist
                         int diff = ((int)inspection.created_date.Value.DayOfWeek - (int)DayOfWeek.Monday + 7) % 7; // Adjust to Monday as start of the week
                         DateTime startOfWeek = inspection.created_date.Value.Date.AddDays(-diff); // Start of the week
 
-                        // Initialize or update weekly status counts based on `inspection_status_id`
+                        // Initialize or update weekly status counts based on `inspection_status`
                         if (!overallStatusCounts.TryGetValue(startOfWeek, out var statusData))
                         {
                             statusData = (0, 0, 0); // Default initialization
                         }
 
-                        if (inspection.inspection_status_id == 1)
+                        if (inspection.inspection_status == InspectionStatus.Completed)
                         {
                             statusData.Completed++;
                         }
-                        if (inspection.inspection_status_id == 2)
+                        if (inspection.inspection_status == InspectionStatus.InProgress)
                         {
                             statusData.Processed++;
                         }
-                        if (inspection.inspection_status_id == 0)
+                        if (inspection.inspection_status == InspectionStatus.ToDo)
                         {
                             statusData.Scheduled++;
                         }
@@ -348,9 +349,9 @@ namespace BusinessRepository.Services.Checklist
                 }
 
                 // Format response for frontend
-                var totalCompleted = inspection_Data.Count(i => i.inspection_status_id == 1);
-                var totalProcessed = inspection_Data.Count(i => i.inspection_status_id == 2);
-                var totalScheduled = inspection_Data.Count(i => i.inspection_status_id == 0);
+                var totalCompleted = inspection_Data.Count(i => i.inspection_status == InspectionStatus.Completed);
+                var totalProcessed = inspection_Data.Count(i => i.inspection_status == InspectionStatus.InProgress);
+                var totalScheduled = inspection_Data.Count(i => i.inspection_status == InspectionStatus.ToDo);
 
                 var chartData = overallStatusCounts.Select(entry => new
                 {
