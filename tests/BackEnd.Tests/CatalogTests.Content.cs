@@ -237,6 +237,7 @@ namespace BackEnd.Tests
             Assert.Matches("^/Tutorial_Videos/[0-9a-f-]{36}\\.mp4$", created.tutorial_video);
             Assert.Equal(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes(Saved(created.tutorial_video)));
             Assert.StartsWith("TUO-", created.tutorial_refid);
+            Assert.Equal("Start", (await _fx.Get<ITutorial_Service>().GetTutorial()).Single(t => t.tutorial_id == created.tutorial_id).title);
             await _fx.Get<ITutorial_Service>().CreateTutorialAsync(new Tutorial_Request { title = "No video", status = Status.Active });
             Assert.Null((await _fx.Get<ITutorial_Service>().GetTutorial()).Single(t => t.title == "No video").tutorial_video);
 

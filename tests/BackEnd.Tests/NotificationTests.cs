@@ -101,6 +101,7 @@ namespace BackEnd.Tests
             await service.CreateMobile_notification(new Create_Mobnotification { from_user = 22, to_user = 21, notif_message = "Done" }, "inbox");
 
             var listed = Assert.Single(await service.GetNotificationsByToUserAsync(22, "inbox"));
+            Assert.Equal(created.notification_id, listed.notification_id);
             Assert.Equal(("Inspect truck 4", "Sam", BaseUrl + "/Images/sam.png", false),
                 (listed.notif_message, listed.firstName, listed.profileimage, listed.is_read));
             Assert.Null(Assert.Single(await service.GetNotificationsByToUserAsync(21, "inbox")).profileimage);

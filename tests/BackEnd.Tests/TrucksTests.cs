@@ -65,7 +65,7 @@ namespace BackEnd.Tests
                 vehicle_name = "Rig", vehicle_typeid = 1, license_plate = "AB-1", year = 2019, status = Status.Active,
                 vehicle_image = Image(bytes),
             }, "trkreg");
-            Assert.Equal("VE0-1", first.vc_refid);
+            Assert.Equal(("VE0-1", Status.Active), (first.vc_refid, first.status));
             Assert.StartsWith("/Images/", first.vehicle_image);
             Assert.Equal(bytes, File.ReadAllBytes(Saved(first.vehicle_image)));
 

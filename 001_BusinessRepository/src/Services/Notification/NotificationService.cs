@@ -146,12 +146,13 @@ namespace BusinessRepository.Services.Notification
             await _child_Dbcontext.SaveChangesAsync();
             return new Notification_Creation
             {
+                notification_id = notification.notification_id,
                 from_user = create_Mobnotification.from_user,
                 to_user = create_Mobnotification.to_user,
                 notif_message = create_Mobnotification.notif_message,
                 is_read = false,
                 status = 1,
-                notif_date = DateTime.UtcNow
+                notif_date = notification.notif_date
             };
         }
         public async Task<List<NotificationWithUserDetails>> GetNotificationsByToUserAsync(int toUserId, string domainname)

@@ -149,7 +149,8 @@ namespace BusinessRepository.Services.Truck_Detail
                     vehicle_description = create_vehicle.vehicle_description,
                     created_by = create_vehicle.created_by,
                     created_at = create_vehicle.created_at,
-                    vehicle_image = path
+                    vehicle_image = path,
+                    status = create_vehicle.status
                 };
 
             }

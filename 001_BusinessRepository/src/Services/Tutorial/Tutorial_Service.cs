@@ -118,16 +118,15 @@ namespace BusinessRepository.Services.Tutorial
             await _truckDbContext.SaveChangesAsync();
 
 
-            // Returns a new object instead of the saved entity, so the database-generated
-            // tutorial_id is not included and created_at is read from the clock a second time.
             return new tutorial
             {
+                tutorial_id = tutorialEntity.tutorial_id,
                 tutorial_refid = newTutorialRefId,
                 title = tutorial.title,
                 description = tutorial.description,
                 tutorial_video = videoPath,
                 status = tutorial.status,
-                created_at = DateTime.UtcNow,
+                created_at = tutorialEntity.created_at,
                 created_by = tutorial.created_by
 
             };
