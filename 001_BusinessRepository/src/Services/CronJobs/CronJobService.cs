@@ -23,7 +23,7 @@ namespace BusinessRepository.Services.CronJobs
             _emailNotification = emailNotification;
         }
 
-        public async ValueTask Execute(IJobExecutionContext context, CancellationToken cancellationToken = default)
+        public async Task Execute(IJobExecutionContext context)
         {
             try
             {
