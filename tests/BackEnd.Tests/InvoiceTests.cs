@@ -2,13 +2,17 @@ using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using BusinessRepository.IServices.IInvoice;
 using BusinessRepository.IServices.IRepair;
+using DataLayer.Models.Child.Inspection;
+using DataLayer.Models.Child.Invoice;
 using DataLayer.Models.Child.Repair;
 using DataLayer.Models.Child.User;
+using DataLayer.Models.Child.Vehicle;
 using DataLayer.Models.Enum;
 using DataLayer.Models.Enums;
 using DataLayer.Models.QueryParameters;
 using DataLayer.Models.Request.Company;
 using DataLayer.Models.Request.Invoices;
+using DataLayer.Models.Request.Repair;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Xunit;
@@ -20,14 +24,23 @@ namespace BackEnd.Tests
         private readonly BackEndFixture _fx;
         public InvoiceTests(BackEndFixture fx) => _fx = fx;
 
-        // A service manager (8, who signs), a fleet manager (3, role 3) and a repair (its id returned).
-        private async Task<int> SeedAsync(string domain)
+        // A service manager (8, who signs), a fleet manager (3, role 3) and a repair (its id returned);
+        // when opened, a driver's inspection (50) for Create_Repair instead of the repair.
+        private async Task<int> SeedAsync(string domain, bool opened = false)
         {
             await _fx.AddCompanyAsync(domain);
             using var db = _fx.Company(domain);
             db.user_creations.AddRange(
-                new User_Creation { user_id = 8, firstname = "Sam", first_name = "Sam", email = "sam@shop.test", profile_signature = "/sign/sam.png", roles = 2 },
-                new User_Creation { user_id = 3, firstname = "Fay", first_name = "Fay", last_name = "Fleet", roles = 3 });
+                new User_Creation { user_id = 8, firstname = "Sam", email = "sam@shop.test", profile_signature = "/sign/sam.png", roles = 2 },
+                new User_Creation { user_id = 3, firstname = "Fay", lastname = "Fleet", email = "fay@fleet.test", phone = "555-0103", created_at = new DateTime(2026, 1, 5), roles = 3 });
+            if (opened)
+            {
+                db.user_creations.Add(new User_Creation { user_id = 7, firstname = "Dan" });
+                db.vehicle_creations.Add(new Vehicle_Creation { vc_id = 30 });
+                db.Inspection_Creations.Add(new Inspection_Creation { Inspec_Id = 50, user_id = 7, vc_id = 30 });
+                await db.SaveChangesAsync();
+                return 0;
+            }
             var repair = new Repair_System { repair_refid = "RE0-1", repair_name = "Brake job", type_of_repair = 1, user_id = 8 };
             db.repair_Systems.Add(repair);
             await db.SaveChangesAsync();
@@ -39,6 +52,29 @@ namespace BackEnd.Tests
             invoice_refid = refid, repair_Id = repairId, send_to = 3, bill_to = "Acme Fleet", invoice_date = new DateOnly(2026, 3, 1), due_date = new DateOnly(2026, 3, 31),
             sub_amount = total, tax = 0, tax_type = "GST", total = total, notes_term = "30 days", invoice_status = Inovice_Status.Created, created_by = 8, document = document,
         };
+
+        // A repair opened by Create_Repair with two components, and two invoices for it (INV-1, INV-2),
+        // each with a line per component at cost 10 and quantity 1 and 3.
+        private async Task<List<Invoice_Creation>> TwoInvoicesAsync(string domain)
+        {
+            await SeedAsync(domain, opened: true);
+            var repair = await _fx.Get<IRepair_service>().Create_Repair(new Repair_Create
+            {
+                repair_name = "Brake job", type_of_repair = 1, user_id = 8, inspection_id = 50, created_by = 7,
+                components = new() { new RepairComponents_Create { component = "Pad", issue = "Worn" }, new RepairComponents_Create { component = "Rotor", issue = "Scored" } },
+            }, domain);
+            var lines = _fx.Get<IRepairComponent_Service>();
+            var parts = await lines.GetRepairComponentByRepairId(repair.repair_Id, domain);
+            var invoices = new List<Invoice_Creation>();
+            foreach (var (refid, quantity) in new[] { ("INV-1", 1m), ("INV-2", 3m) })
+            {
+                var invoice = await _fx.Get<IInvoice_Service>().Get_AddInvoice(NewInvoice(repair.repair_Id, refid, 20m * quantity), domain);
+                foreach (var part in parts)
+                    await lines.CreateInvoicerepaircomponent(new Create_Invoicerepaicomp { component = part.component, repcomponent_Id = part.repair_component_id, quantity = quantity, cost = 10m, amount = 10m * quantity, invoice_Id = invoice.invoice_Id }, invoice.invoice_Id, domain);
+                invoices.Add(invoice);
+            }
+            return invoices;
+        }
 
         [Fact]
         public async Task Creates_an_invoice_with_its_document_signature_and_log()
@@ -85,49 +121,43 @@ namespace BackEnd.Tests
         [Fact]
         public async Task Deletes_an_invoice_so_that_the_lists_leave_it_out()
         {
-            var repairId = await SeedAsync("deletes");
+            var invoices = await TwoInvoicesAsync("deletes");
             var service = _fx.Get<IInvoice_Service>();
-            var kept = await service.Get_AddInvoice(NewInvoice(repairId, "INV-1", 10m), "deletes");
-            var dropped = await service.Get_AddInvoice(NewInvoice(repairId, "INV-2", 20m), "deletes");
-
-            var lines = _fx.Get<IRepairComponent_Service>();
-            foreach (var (invoiceId, component) in new[] { (kept.invoice_Id, "Pad"), (kept.invoice_Id, "Rotor"), (dropped.invoice_Id, "Lamp") })
-                await lines.CreateInvoicerepaircomponent(new Create_Invoicerepaicomp { component = component, cost = 5m, invoice_Id = invoiceId }, invoiceId, "deletes");
+            var dropped = invoices[1];
 
             Assert.True(await service.Update_InvoiceStatus(dropped.invoice_Id, "deletes"));
             using (var db = _fx.Company("deletes"))
-                Assert.Equal(new[] { "Pad", "Rotor" }, db.Invoice_Repaircomponents.OrderBy(l => l.inv_repairid).Select(l => l.component));
+                Assert.Equal(new[] { invoices[0].invoice_Id, invoices[0].invoice_Id }, db.Invoice_Repaircomponents.Select(l => l.invoice_Id));
             Assert.False(await service.Update_InvoiceStatus(dropped.invoice_Id + 9, "deletes"));
             var (all, total) = await service.Get_Invoice_All("deletes", new request_queryParameters { PageSize = -1 });
             Assert.Equal((1, "INV-1"), (total, all.Single().invoice_refid));
         }
 
         [Fact]
-        public async Task Reads_one_invoice_with_its_repair_manager_and_lines_and_its_log()
+        public async Task Reads_one_invoice_and_its_log()
         {
             var repairId = await SeedAsync("reads");
             var service = _fx.Get<IInvoice_Service>();
             var invoice = await service.Get_AddInvoice(NewInvoice(repairId, "INV-7", 50m), "reads");
-            using (var db = _fx.Company("reads"))
-            {
-                db.repair_Components.Add(new RepairComponents { repair_id = repairId, repcomponent_Id = 21, repcomponent_refid = "REPCOMP-21", title = "Pad", description = "Front pad" });
-                db.Invoice_repaircomponents.Add(new Invoice_repaircomponents { invoice_Id = invoice.invoice_Id, invrepl_Id = 21, repcomponent_Id = 21, cost = 25m, quantity = 2 });
-                var row = db.Invoice_Creations.Single();
-                row.user_id = 3;
-                row.Repaircomponent_Ids = "[21]";
-                await db.SaveChangesAsync();
-            }
 
             Assert.Equal("INV-7", (await service.Add_Invoice_Async(invoice.invoice_Id, "reads")).invoice_refid);
             Assert.Null(await service.Add_Invoice_Async(invoice.invoice_Id + 1, "reads"));
             Assert.Equal("Invoice Sent", (await service.Get_Logs_By_Invoice_Id(invoice.invoice_Id, "reads")).Single().label);
             Assert.Null(await service.Get_Logs_By_Invoice_Id(invoice.invoice_Id + 1, "reads"));
+        }
 
-            var read = await service.Get_Invoicebyid(invoice.invoice_Id, 1, "reads");
-            Assert.Equal(("INV-7", "Fay Fleet", "RE0-1"), (read.invoice_refid, read.fleet_manager_name, read.repair_refid));
-            Assert.Equal(("REPCOMP-21", "Front pad", 25m), (read.invoice_repairComponents.Single().invrepl_refid, read.invoice_repairComponents.Single().description, read.invoice_repairComponents.Single().cost.Value));
-            Assert.Equal((50m, 50m), (read.grandtotal, read.total_price));
-            Assert.Equal("INV-7", (await service.Get_Invoicebyid(invoice.invoice_Id, 8, "reads")).invoice_refid);
+        [Fact]
+        public async Task Reads_an_invoice_with_its_recipient_lines_and_grand_total()
+        {
+            var invoices = await TwoInvoicesAsync("byinvoice");
+            var service = _fx.Get<IInvoice_Service>();
+
+            var read = await service.Get_Invoicebyid(invoices[1].invoice_Id, 1, "byinvoice");
+            Assert.Equal(("INV-2", "Fay Fleet", "RE0-1"), (read.invoice_refid, read.fleet_manager_name, read.repair_refid));
+            Assert.Equal(new[] { ("REPCOMP-1", "Pad", "Worn", 3m), ("REPCOMP-2", "Rotor", "Scored", 3m) },
+                read.invoice_repairComponents.OrderBy(l => l.invrepl_Id).Select(l => (l.invrepl_refid, l.title, l.description, l.quantity.Value)));
+            Assert.Equal((60m, 60m), (read.grandtotal, read.total_price));
+            Assert.Equal(20m, (await service.Get_Invoicebyid(invoices[0].invoice_Id, 8, "byinvoice")).grandtotal);
         }
 
         [Fact]
@@ -151,17 +181,19 @@ namespace BackEnd.Tests
             Assert.Equal(2, sentTotal);
             Assert.Equal(new[] { "INV-A", "INV-B" }, sent.Select(i => i.invoice_refid));
             Assert.Equal(("Normal", "Sam", "sam@shop.test", "Created"), (sent[0].repair_type, sent[0].service_manager_name, sent[0].service_manager_email, sent[0].invoice_status));
+        }
 
-            using (var db = _fx.Company("lists"))
-            {
-                foreach (var row in db.Invoice_Creations) row.cust_Id = row.send_to.Value;
-                await db.SaveChangesAsync();
-            }
-            var (customers, customersTotal) = await service.Invoice_GetAll_Async(new CompanyRequest { Search = "FAY", SortBy = "InvoiceId desc", PageNumber = 1, PageSize = 10 }, "lists");
-            Assert.Equal(2, customersTotal);
-            Assert.True(customers[0].InvoiceId > customers[1].InvoiceId);
-            Assert.All(customers, c => Assert.Equal("Fay", c.CustomerName));
-            await Assert.ThrowsAsync<ArgumentException>(() => service.Invoice_GetAll_Async(new CompanyRequest { SortBy = "InvoiceId; drop" }, "lists"));
+        [Fact]
+        public async Task Lists_invoices_with_their_recipients_name_email_phone_and_status()
+        {
+            var invoices = await TwoInvoicesAsync("customers");
+            var service = _fx.Get<IInvoice_Service>();
+
+            var (list, total) = await service.Invoice_GetAll_Async(new CompanyRequest { Search = "FAY", SortBy = "InvoiceId desc", PageNumber = 1, PageSize = 10 }, "customers");
+            Assert.Equal(2, total);
+            Assert.Equal(new[] { invoices[1].invoice_Id, invoices[0].invoice_Id }, list.Select(c => c.InvoiceId));
+            Assert.All(list, c => Assert.Equal(("Fay", "fay@fleet.test", "555-0103", "Created", "05/01/2026"), (c.CustomerName, c.email, c.phone_number, c.Status, c.register_date)));
+            await Assert.ThrowsAsync<ArgumentException>(() => service.Invoice_GetAll_Async(new CompanyRequest { SortBy = "InvoiceId; drop" }, "customers"));
         }
 
         [Fact]
@@ -205,25 +237,14 @@ namespace BackEnd.Tests
         [Fact]
         public async Task Reads_one_invoice_with_its_repairs_mechanic_its_lines_and_the_component_catalogue()
         {
-            var repairId = await SeedAsync("byid");
+            var invoices = await TwoInvoicesAsync("byid");
             var service = _fx.Get<IInvoice_Service>();
-            var invoice = await service.Get_AddInvoice(NewInvoice(repairId, "INV-5", 80m), "byid");
-            using (var db = _fx.Company("byid"))
-            {
-                var pad = new RepairComponents { repair_id = repairId, component = "Pad" };
-                db.repair_Components.AddRange(pad, new RepairComponents { repair_id = repairId, component = "Lamp", Isdeleted = true });
-                await db.SaveChangesAsync();
-                db.Invoice_repaircomponents.Add(new Invoice_repaircomponents { invoice_Id = invoice.invoice_Id, repcomponent_Id = pad.repair_component_id, quantity = 2, amount = 40m, total = 80m });
-                await db.SaveChangesAsync();
-            }
 
-            var read = await service.GetById_Invoice(invoice.invoice_Id, "byid");
-            Assert.Equal(("INV-5", "Sam", 80m, new DateOnly(2026, 3, 1), Inovice_Status.Created), (read.invoice_refid, read.mechanic_name, read.Total.Value, read.invoicedate.Value, read.invoice_status.Value));
-            var line = read.RepairComponentList.Single();
-            Assert.Equal(("Pad", 2m, 40m, 80m), (line.component_name, line.quantity.Value, line.amount.Value, line.total.Value));
-            var catalogue = read.RepairComponent.Single();
-            Assert.Equal(("Pad", 0m, 0m), (catalogue.component_name, catalogue.quantity.Value, catalogue.total.Value));
-            Assert.Null(await service.GetById_Invoice(invoice.invoice_Id + 1, "byid"));
+            var read = await service.GetById_Invoice(invoices[1].invoice_Id, "byid");
+            Assert.Equal(("INV-2", "Sam", 60m, new DateOnly(2026, 3, 1), Inovice_Status.Created), (read.invoice_refid, read.mechanic_name, read.Total.Value, read.invoicedate.Value, read.invoice_status.Value));
+            Assert.Equal(new[] { ("Pad", 3m, 30m), ("Rotor", 3m, 30m) }, read.RepairComponentList.Select(l => (l.component_name, l.quantity.Value, l.amount.Value)).OrderBy(l => l.component_name));
+            Assert.Equal(new[] { ("Pad", 0m), ("Rotor", 0m) }, read.RepairComponent.Select(c => (c.component_name, c.quantity.Value)).OrderBy(c => c.component_name));
+            Assert.Null(await service.GetById_Invoice(invoices[1].invoice_Id + 1, "byid"));
         }
 
         [Fact]

@@ -119,7 +119,7 @@ namespace BusinessRepository.Services.Invoice
             {
 
                 // GroupJoin with DefaultIfEmpty is a left join, so invoices without a repair stay
-                // with repair null. The following Join is inner, so invoices whose cust_Id matches
+                // with repair null. The following Join is inner, so invoices whose send_to matches
                 // no user are dropped.
                 var query = _childDbcontext.Invoice_Creations
                     .GroupJoin(
@@ -134,8 +134,8 @@ namespace BusinessRepository.Services.Invoice
                     )
                     .Join(
                         _childDbcontext.User_Creations,
-                        x => x.inv.cust_Id,
-                        u => u.user_id,
+                        x => x.inv.send_to,
+                        u => (int?)u.user_id,
                         (x, u) => new { invoice = x.inv, repair = x.rep, user = u }
                     )
                     .AsQueryable();
@@ -145,7 +145,7 @@ namespace BusinessRepository.Services.Invoice
                     // Matches when the first name or the invoice id's text contains the trimmed
                     // search; for example "12" matches invoices 112 and 1200.
                     query = query.Where(x =>
-                        EF.Functions.Like(x.user.first_name.ToLower(), $"%{queryParameters.Search.Trim()}%") ||
+                        EF.Functions.Like(x.user.firstname.ToLower(), $"%{queryParameters.Search.Trim()}%") ||
                         EF.Functions.Like(x.invoice.invoice_Id.ToString(), $"%{queryParameters.Search.Trim()}%")
                     );
                 }
@@ -167,11 +167,11 @@ namespace BusinessRepository.Services.Invoice
                 var finalResult = query.Select((x) => new Invoice_GetAll
                 {
                     InvoiceId = x.invoice == null ? 0 : x.invoice.invoice_Id,
-                    CustomerName = x.user == null ? "" : x.user.first_name,
-                    Status = x.invoice == null ? "" : x.invoice.status,
-                    email = x.user == null ? "" : x.user.reset_Email,
-                    phone_number = x.user == null ? "" : x.user.phone_Number,
-                    register_date = x.user == null ? "" : x.user.register_Time.ToString("dd/MM/yyyy")
+                    CustomerName = x.user == null ? "" : x.user.firstname,
+                    Status = x.invoice == null ? "" : x.invoice.invoice_status.ToString(),
+                    email = x.user == null ? "" : x.user.email,
+                    phone_number = x.user == null ? "" : x.user.phone,
+                    register_date = x.user == null ? "" : x.user.created_at.GetValueOrDefault().ToString("dd/MM/yyyy")
                 });
 
                 var finalList = await finalResult.ToListAsync();

@@ -198,7 +198,7 @@ namespace BusinessRepository.Services.Invoice
 
                     .Join(
                         _context.user_creations,
-                        x => x.invoice.user_id,
+                        x => x.invoice.send_to,
                         user => user.user_id,
                         (x, user) => new
                         {
@@ -216,7 +216,7 @@ namespace BusinessRepository.Services.Invoice
                         invoice_refid = g.First().invoice.invoice_refid,
 
                         fleet_manager_name =
-                                           g.First().user.first_name + " " + g.First().user.last_name,
+                                           g.First().user.firstname + " " + g.First().user.lastname,
 
                         issue_date = g.First().invoice.created_at,
 
@@ -228,7 +228,7 @@ namespace BusinessRepository.Services.Invoice
                     .FirstOrDefaultAsync();
 
 
-            response.repaircomponentids = JsonConvert.DeserializeObject<List<int>>(query.Select(x => x.invoice.Repaircomponent_Ids).FirstOrDefault() ?? "[]");
+            response.repaircomponentids = query.Select(x => x.invrc.inv_repairid).ToList();
 
             var list_repaircomp = new List<Invoice_RepairComponent_GetById>();
 
@@ -236,20 +236,20 @@ namespace BusinessRepository.Services.Invoice
             {
 
                 var query2 = _context.Invoice_repaircomponents
-                    .Where(rc => response.repaircomponentids.Contains(rc.invrepl_Id))
+                    .Where(rc => response.repaircomponentids.Contains(rc.inv_repairid))
                     .Join(
                         _context.Repair_Components,
                         rc => rc.repcomponent_Id,
-                        rrc => rrc.repcomponent_Id,
+                        rrc => rrc.repair_component_id,
                         (rc, rrc) => new { rc, rrc }
                     );
 
                 var repaircomponents = await query2.Select(x => new Invoice_RepairComponent_GetById
                 {
-                    invrepl_Id = x.rrc.repcomponent_Id,
-                    invrepl_refid = x.rrc.repcomponent_refid,
-                    title = x.rrc.title,
-                    description = x.rrc.description,
+                    invrepl_Id = x.rrc.repair_component_id,
+                    invrepl_refid = x.rrc.repair_component_Refid,
+                    title = x.rrc.component,
+                    description = x.rrc.issue,
                     cost = x.rc.cost,
                     quantity = x.rc.quantity,
 

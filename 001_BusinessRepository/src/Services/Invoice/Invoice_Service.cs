@@ -175,8 +175,8 @@ namespace BusinessRepository.Services.Invoice
 
             try
             {
-                var existinginvcrepaircompo = await _childDbContext.Invoice_Repaircomponents.FirstOrDefaultAsync(l => l.invoice_Id == id);
-                _childDbContext.Invoice_Repaircomponents.Remove(existinginvcrepaircompo);
+                var existinginvcrepaircompo = await _childDbContext.Invoice_Repaircomponents.Where(l => l.invoice_Id == id).ToListAsync();
+                _childDbContext.Invoice_Repaircomponents.RemoveRange(existinginvcrepaircompo);
                 await _childDbContext.SaveChangesAsync();
             }
             catch (Exception ex)

@@ -148,7 +148,9 @@ namespace BusinessRepository.Services.Repair
                     component = create_Invoicerepaicomp.component,
                     amount = create_Invoicerepaicomp.amount,
                     cost = create_Invoicerepaicomp.cost,
-                    invoice_Id = create_Invoicerepaicomp.invoice_Id
+                    invoice_Id = create_Invoicerepaicomp.invoice_Id,
+                    repcomponent_Id = create_Invoicerepaicomp.repcomponent_Id,
+                    quantity = create_Invoicerepaicomp.quantity
                 };
                 _child_Dbcontext.Invoice_Repaircomponents.Add(repairinvoicecomp);
                 await _child_Dbcontext.SaveChangesAsync();

@@ -7,5 +7,7 @@ namespace DataLayer.Models.Request.Invoices
         public decimal? amount { get; set; }
         public decimal? cost { get; set; }
         public int invoice_Id { get; set; }
+        public int repcomponent_Id { get; set; }
+        public decimal? quantity { get; set; }
     }
 }
