@@ -1,3 +1,4 @@
+using BusinessRepository.IServices.IQuiz;
 using BusinessRepository.IServices.ISubscribers;
 using BusinessRepository.Services.IPayment;
 using BusinessRepository.Services.Payment;
@@ -10,6 +11,7 @@ using DataLayer.Models.Master.Product_;
 using DataLayer.Models.Master.Quiz_;
 using DataLayer.Models.Master.Subscription_table;
 using DataLayer.Models.Master.User_Master;
+using DataLayer.Models.Request.Quiz_Request;
 using DataLayer.Models.Request.Subscriber;
 using Microsoft.EntityFrameworkCore;
 using Stripe;
@@ -246,6 +248,31 @@ namespace BackEnd.Tests
             Assert.Null(admin.ProfileImage);
             Assert.Equal((2, 1), (admin.CourseCount, admin.ProductCount));
             Assert.Equal((2, 0, 0, 1), (item.ExpertBadgeCount, item.IntermediateBadgeCount, item.BeginnerBadgeCount, item.FailBadgeCount));
+        }
+
+        [Fact]
+        public async Task Gives_a_users_subscription_to_one_provider_with_the_badges_of_its_quizzes()
+        {
+            await EnsureKeysAsync();
+            var userId = await AddChildUserAsync("quizsub", 81, "quinn@quizsub.test");
+            var (mine, myCourse) = await AddProviderAsync(601);
+            var (other, otherCourse) = await AddProviderAsync(602);
+            var subscription = await _fx.Get<ISubscribers_Service>().CreateSubscriptionUser(new PaymentCompleteRequest
+            {
+                userId = userId, email = "quinn@quizsub.test", fees = 49.99m, course_admin_id = mine, token = await CardTokenAsync(paid: true),
+            }, "quizsub");
+            var quizzes = _fx.Get<IQuiz_Service>();
+            var questions = Enumerable.Range(1, 5).Select(i => new QuizQuestion { Question = "Q" + i, Options = new List<string> { "a", "b" }, CorrectAnswer = "a" }).ToList();
+            async Task<int> Quiz(int admin, int course) => (await quizzes.CreateQuiz(new Quiz_Create { courseadmin_id = admin, course_id = course, quiz_title = "Q", quiz_questions = questions, status = Status.Active })).quiz_id;
+            var (first, second, elsewhere) = (await Quiz(mine, myCourse), await Quiz(mine, myCourse), await Quiz(other, otherCourse));
+            foreach (var (quiz, admin, user, right) in new[] { (first, mine, userId, 5), (second, mine, userId, 0), (elsewhere, other, userId, 5), (second, mine, 82, 2) })
+                await quizzes.CreateQuizSubmission(new QuizSubmission_Create { quiz_id = quiz, courseadmin_id = admin, user_id = user, Answers = Enumerable.Repeat("a", right).ToList() }, "quizsub");
+
+            var service = _fx.Get<ISubscribers_Service>();
+            var found = await service.GetCourseAdminSubscriptionsAsync(mine, userId);
+            Assert.Equal((subscription.id, "SUB-" + subscription.id, mine), (found.Subscription.id, found.Subscription.ref_id, found.Subscription.course_admin_id));
+            Assert.Equal((1, 0, 0, 1), (found.ExpertBadgeCount, found.IntermediateBadgeCount, found.BeginnerBadgeCount, found.FailBadgeCount));
+            Assert.Null(await service.GetCourseAdminSubscriptionsAsync(other, userId));
         }
 
         [Fact]

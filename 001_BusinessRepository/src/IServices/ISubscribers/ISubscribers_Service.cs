@@ -16,6 +16,7 @@ namespace BusinessRepository.IServices.ISubscribers
         Task<Marketplace_Subscription> CreateSubscriptionmarket(Subscription_Requestmarket subscription_Create, string domainname);
         Task<CompanyRegistration_Subscription> CreateSubscriptioncompany(Subscription_Requestcompany subscription_Create);
         Task<Fleetdriver_Marketsubscription> CreateSubscriptionmarketfleet(Subscription_Requestmarketfleet subscription_Create, string domainname);
+        Task<SubscriptionWithBadgeCountDto> GetCourseAdminSubscriptionsAsync(int courseAdminId, int userId);
         Task<IEnumerable<CourseQuizDetailsDto>> GetFormattedCourseDetailsAsync(int courseAdminId, int userId);
     }
 }

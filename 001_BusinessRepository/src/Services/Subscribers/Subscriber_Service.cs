@@ -646,5 +646,31 @@ namespace BusinessRepository.Services.Subscribers
 
             return result;
         }
+        public async Task<SubscriptionWithBadgeCountDto> GetCourseAdminSubscriptionsAsync(int courseAdminId, int userId)
+        {
+            var subscription = await _truckDbContext.Subscription_Systems
+                .Where(s => s.course_admin_id == courseAdminId && s.user_id == userId && s.course_subscribed == true)
+                .OrderByDescending(t => t.id)
+                .FirstOrDefaultAsync();
+            if (subscription == null)
+            {
+                return null;
+            }
+
+            // The user's quiz results on this provider's quizzes, counted by badge
+            var badges = await _truckDbContext.Quiz_Submissions
+                .Where(qs => qs.user_id == userId && _truckDbContext.Quiz_Creations.Any(q => q.quiz_id == qs.quiz_id && q.courseadmin_id == courseAdminId))
+                .Select(qs => qs.Badge)
+                .ToListAsync();
+
+            return new SubscriptionWithBadgeCountDto
+            {
+                Subscription = subscription,
+                ExpertBadgeCount = badges.Count(b => b == "Expert"),
+                IntermediateBadgeCount = badges.Count(b => b == "Intermediate"),
+                BeginnerBadgeCount = badges.Count(b => b == "Beginner"),
+                FailBadgeCount = badges.Count(b => b == "Fail"),
+            };
+        }
     }
 }
