@@ -1,14 +1,18 @@
+using System.Net.Http.Json;
+using System.Text.Json.Nodes;
 using BusinessRepository.IServices.IRepair;
 using DataLayer;
 using DataLayer.Data;
 using DataLayer.Models.Child.Inspection;
 using DataLayer.Models.Child.Repair;
+using DataLayer.Models.Child.Service;
 using DataLayer.Models.Child.Trip;
 using DataLayer.Models.Child.User;
 using DataLayer.Models.Child.Vehicle;
 using DataLayer.Models.Enum;
 using DataLayer.Models.Master.Vehicle;
 using DataLayer.Models.Request.Company;
+using DataLayer.Models.Request.Fcm;
 using DataLayer.Models.Request.Invoices;
 using DataLayer.Models.Request.Paging;
 using DataLayer.Models.Request.Repair;
@@ -36,7 +40,7 @@ namespace BackEnd.Tests
                 new User_Creation { user_id = 7, firstname = "Dan", lastname = "Driver", assigned_status = true },
                 new User_Creation { user_id = 8, firstname = "Sam", lastname = "Service", profile_Image = "/img/sam.png" });
             db.vehicle_creations.Add(new Vehicle_Creation { vc_id = 30, vc_refid = "VC-30", vehicle_name = "Kenworth", license_plate = "TX-30", assigned_status = true });
-            db.Trip_Creations.Add(new Trip_Creation { trip_id = 40, trip_refid = "TRIP-40", trip_name = "Dallas run", vc_id = 30, trip_status = "Started" });
+            db.Trip_Creations.Add(new Trip_Creation { trip_id = 40, inspectionid = 50, trip_refid = "TRIP-40", trip_name = "Dallas run", vc_id = 30, trip_status = "Started" });
             db.Inspection_Creations.Add(new Inspection_Creation { Inspec_Id = 50, inspection_refid = "INSP-50", user_id = 7, vc_id = 30, trip_id = 40, ck_json = Checklist, inspection_status = InspectionStatus.Completed, vehicleonroad_status = VehicleOnroadStatus.defected });
             await db.SaveChangesAsync();
         }
@@ -46,6 +50,114 @@ namespace BackEnd.Tests
             repair_name = name, complaint = "Brakes squeal", type_of_repair = 1, user_id = 8, inspection_id = 50, created_by = 7,
             components = components.Select(c => new RepairComponents_Create { component = c, issue = c + " worn" }).ToList(),
         };
+
+        // The interface's older repair calls: a service request (60) and the inspection's checklist components, which no built call writes.
+        private async Task<IRepair_service> SeedOlderAsync(string domain)
+        {
+            await SeedAsync(domain);
+            using var db = _fx.Company(domain);
+            db.service_Creation.Add(new Service_Creation { id = 60, Servicename = "Brake service", type = 2 });
+            db.inspection_Components.AddRange(new() { Inspection_id = 50, Category = "Brakes", ComponentName = "Pad" },
+                new() { Inspection_id = 50, Category = "Brakes", ComponentName = "Rotor" });
+            await db.SaveChangesAsync();
+            return _fx.Get<IRepair_service>();
+        }
+
+        private static List<FcmDevice_Create> Devices() => new[] { "android", "ios" }
+            .Select(t => new FcmDevice_Create { userId = "7", devicetype = t, token = "repair-" + Guid.NewGuid().ToString("N") + Guid.NewGuid().ToString("N") }).ToList();
+
+        private static async Task<JsonArray> PushedTo(string token)
+        {
+            using var http = new HttpClient();
+            return await http.GetFromJsonAsync<JsonArray>("https://fcm.googleapis.com/stand-in/messages?token=" + Uri.EscapeDataString(token));
+        }
+
+        // A breakdown on trip 40 whose inspection failed one checklist item.
+        private static Task<Repair_System> OpenFromTrip(IRepair_service service, string domain, List<FcmDevice_Create> devices) => service.CreateRepair(new Repair_Create
+        {
+            breakdown = true, tripid = 40, vehicle_id = 30, service_id = 60, inspection_id = 50, userId = 8, createdby = 7, repair_officer = 8,
+            startDate = DateTime.UtcNow, startTime = "09:00", failedreason = "Brakes", fcmDevice = devices,
+            checklistcomponent = new() { new Repair_Checklist { ok_not_ok = 2, breakdown = true, componentid = 1 }, new Repair_Checklist { ok_not_ok = 1 } },
+        }, domain);
+
+        [Fact]
+        public async Task Opens_a_repair_from_a_trips_inspection_and_reads_it_its_open_components_and_its_log()
+        {
+            var service = await SeedOlderAsync("older");
+            var devices = Devices();
+            var repair = await OpenFromTrip(service, "older", devices);
+
+            Assert.NotEqual(0, repair.repair_Id);
+            foreach (var d in devices) Assert.Equal("Component has issue", (string)Assert.Single(await PushedTo(d.token))["message"]["notification"]["title"]);
+            Assert.Equal(2, await _fx.Company("older").notification_.CountAsync(n => n.title == "Component has issue"));
+            var read = await service.GetRepairById(repair.repair_Id, "older");
+            Assert.Equal((repair.repair_Id, "TX-30", "Dan Driver", "Brake service"), (read.id, read.vehiclename, read.drivername, read.service_name));
+            Assert.Equal(new[] { "Brakes - Pad", "Brakes - Rotor" }, read.repair_Components.Single().componentslist.Select(c => c.componentname));
+
+            Assert.True(await service.CheckCompleteStatus(repair.repair_Id, "older"));
+            var components = _fx.Get<IRepairComponent_Service>();
+            var open = (await components.GetRepairComponentByRepairId(repair.repair_Id, "older")).Single();
+            await components.UpdateRepairComponentAsync(new RepairComponent_Update { repair_component_id = open.repair_component_id, status = RepairComponentStatus.COMPLETED }, "older");
+            Assert.False(await service.CheckCompleteStatus(repair.repair_Id, "older"));
+            var log = Assert.Single(await service.GetByRepairlogID(repair.repair_Id, "older"));
+            Assert.Equal((1, 0, 8), (log.fromstatus, log.tostatus, log.userid));
+        }
+
+        [Fact]
+        public async Task Lists_each_repair_under_its_own_number_and_finds_it_by_that_number()
+        {
+            var service = await SeedOlderAsync("numbers");
+            var ids = new[] { (await OpenFromTrip(service, "numbers", new())).repair_Id, (await OpenFromTrip(service, "numbers", new())).repair_Id };
+            CompanyRequest Page(string term = null) => new CompanyRequest { PageIndex = 1, PageSize = 10, searchTerm = term };
+            CompanyRequestservice ServicePage(string term = null) => new CompanyRequestservice { PageIndex = 1, PageSize = 10, searchTerm = term };
+
+            Assert.Equal(ids.Select(i => $"TX-30 - {i}"), (await service.GetRepairAsync(Page(), "numbers")).repairHistory.Select(r => r.repairno));
+            Assert.Equal(ids, (await service.GetRepairserviceAsync(ServicePage(), "numbers")).repairHistory.Select(r => r.id));
+            Assert.Equal(ids, (await service.GetRepairinvoiceAsync(Page(), "numbers")).repairinvoiceHistory.Select(r => r.repairpoid));
+            var term = ids[1].ToString();
+            Assert.Equal(ids[1], (await service.GetRepairAsync(Page(term), "numbers")).repairHistory.Single().id);
+            Assert.Equal(ids[1], (await service.GetRepairserviceAsync(ServicePage(term), "numbers")).repairHistory.Single().id);
+            Assert.Equal($"Job_{term}", (await service.GetRepairinvoiceAsync(Page(term), "numbers")).repairinvoiceHistory.Single().job_id);
+        }
+
+        [Fact]
+        public async Task Updates_finishes_and_completes_repairs_with_an_in_app_row_and_one_push_a_device()
+        {
+            var service = await SeedOlderAsync("finish");
+            var first = await OpenFromTrip(service, "finish", new());
+            var second = await OpenFromTrip(service, "finish", new());
+            var updated = await service.UpdateRepairAsync(new Repair_UpdateRequest { id = first.repair_Id, vehicle_id = 30, service_id = 60, inspection_id = 50, cost = 120m, note = "Pads replaced", userId = 8 }, "finish");
+            Assert.Equal((120m, "Pads replaced"), (updated.cost.Value, (await service.GetRepairByIdNormal(first.repair_Id, "finish")).note));
+
+            var devices = Devices();
+            var finished = await service.UpdateRepairStatus(new Repair_Status { id = first.repair_Id, vehicle_id = 30, service_id = 60, status = 2, note = "Done", createdby = 8, fcmDevice = devices }, "finish");
+            Assert.Equal((2, "Done"), (finished.status, finished.note));
+            foreach (var d in devices) Assert.Equal("Finished", (string)Assert.Single(await PushedTo(d.token))["message"]["notification"]["title"]);
+            var completed = await service.UpdateCompleteAsync(new SummaryRepair { id = second.repair_Id, status = 2, note = "Wrapped up", createdby = 8, fcmDevice = Devices() }, "finish");
+            Assert.Equal((2, "Wrapped up"), (completed.status, (await service.GetRepairByIdNormal(second.repair_Id, "finish")).note));
+            using var db = _fx.Company("finish");
+            Assert.Equal(new[] { "Finished", "Your maintenance finished" }, await db.notification_.OrderBy(n => n.notification_id).Select(n => n.title).ToListAsync());
+            Assert.Equal(7u, (await db.notification_.FirstAsync()).userId);
+        }
+
+        [Fact]
+        public async Task Moves_a_repair_through_four_stages_with_a_log_number_each_and_the_completion_notice_at_completion()
+        {
+            await SeedAsync("four");
+            var service = _fx.Get<IRepair_service>();
+            var create = NewRepair("Brake job", "Brake pad");
+            create.created_by = 8;
+            var repair = await service.Create_Repair(create, "four");
+            const string done = "The repair has been successfully completed, and the vehicle is now ready for use.";
+            using var db = _fx.Company("four");
+            foreach (var stage in new[] { RepairStatus.partsOrdered, RepairStatus.repairReceived, RepairStatus.serviceInprogress, RepairStatus.serviceCompleted })
+            {
+                Assert.Equal(0, await db.Notification_Creations.CountAsync(n => n.notif_message == done));
+                await service.Repair_update(new Repair_Status { repairid = repair.repair_Id, repair_status = stage, id = 8 }, "four");
+            }
+            Assert.Equal(new[] { 7, 8 }, await db.Notification_Creations.Where(n => n.notif_message == done).OrderBy(n => n.to_user).Select(n => n.to_user).ToListAsync());
+            Assert.Equal(new[] { "RLog-1", "RLog-2", "RLog-3", "RLog-4", "RLog-5" }, await db.Repair_Logs.OrderBy(l => l.repairlogs_Id).Select(l => l.repairlogs_refid).ToListAsync());
+        }
 
         [Fact]
         public async Task Reports_a_breakdown_for_a_trip_and_reads_it_back()

@@ -50,11 +50,12 @@ namespace BusinessRepository.Services.Repair
                 var existinglog = await _childContext.Repair_Logs.Where(log => log.repair_id == repairComponent_update.repairid).OrderByDescending(log => log.repairlogs_Id).FirstOrDefaultAsync();
                 if (existinglog != null)
                 {
+                    string repairlogsRef = $"RLog-{await _childContext.Repair_Logs.MaxAsync(log => log.repairlogs_Id) + 1}";
                     if (repairComponent_update.repair_status == RepairStatus.partsOrdered)
                     {
                         var newLog = new Repair_Logs
                         {
-                            repairlogs_refid = existinglog.repairlogs_refid,
+                            repairlogs_refid = repairlogsRef,
                             repair_id = repairComponent_update.repairid,
                             label = "Spare Parts Ordered",
                             description = $"Ordered on {DateTime.UtcNow.ToString("MM-dd-yyyy hh:mm tt")}",
@@ -68,7 +69,7 @@ namespace BusinessRepository.Services.Repair
                     {
                         var newLog = new Repair_Logs
                         {
-                            repairlogs_refid = existinglog.repairlogs_refid,
+                            repairlogs_refid = repairlogsRef,
                             repair_id = repairComponent_update.repairid,
                             label = "Spare Received",
                             description = $"Received on {DateTime.UtcNow.ToString("MM-dd-yyyy hh:mm tt")}",
@@ -82,7 +83,7 @@ namespace BusinessRepository.Services.Repair
                     {
                         var newLog = new Repair_Logs
                         {
-                            repairlogs_refid = existinglog.repairlogs_refid,
+                            repairlogs_refid = repairlogsRef,
                             repair_id = repairComponent_update.repairid,
                             label = "Service Inprogress",
                             description = $"Started on {DateTime.UtcNow.ToString("MM-dd-yyyy hh:mm tt")}",
@@ -101,7 +102,7 @@ namespace BusinessRepository.Services.Repair
                     {
                         var newLog = new Repair_Logs
                         {
-                            repairlogs_refid = existinglog.repairlogs_refid,
+                            repairlogs_refid = repairlogsRef,
                             repair_id = repairComponent_update.repairid,
                             label = "Service Completed",
                             description = $"Completed on {DateTime.UtcNow.ToString("MM-dd-yyyy hh:mm tt")}",
@@ -131,6 +132,9 @@ namespace BusinessRepository.Services.Repair
                         }
                     }
                 }
+
+                if (repairComponent_update.repair_status != RepairStatus.serviceCompleted)
+                    return existingRepairComponent;
 
                 var existinginspec_invoice = await _childContext.Inspection_Creations
                     .FirstOrDefaultAsync(uc => uc.Inspec_Id == existingRepairComponent.Inspec_Id);

@@ -208,7 +208,7 @@ namespace BusinessRepository.Services.Repair
                     {
                         var repair_Logs = new Repair_Logs
                         {
-                            repairid = repairComponents.id,
+                            repairid = repairComponents.repair_Id,
                             fromstatus = repair_Create.breakdown ? 1 : 0, // Breakdown scenario, use status = 1
                             tostatus = 0, // Set to pending (status 0)
                             userid = repair_Create.repair_officer,
@@ -222,7 +222,7 @@ namespace BusinessRepository.Services.Repair
                     {
                         var repair_Logs = new Repair_Logs
                         {
-                            repairid = repairComponents.id,
+                            repairid = repairComponents.repair_Id,
                             fromstatus = 0,
                             tostatus = 0,
                             userid = repair_Create.repair_officer,
@@ -253,7 +253,7 @@ namespace BusinessRepository.Services.Repair
                                 componentid = checklist.componentid,
                                 partId = checklist.partId,
                                 serviceid = repair_Create.service_id,
-                                repair_id = repairComponents.id,
+                                repair_id = repairComponents.repair_Id,
                                 trip_id = repair_Create.tripid??0,
                                 status = 0, // 0 new 1 progress 2 complete 3 rejected
                                 startTime = DateTime.UtcNow,
@@ -292,7 +292,7 @@ namespace BusinessRepository.Services.Repair
                                     foreach (var item1 in driverdevice)
                                     {
                                         NotificationController notify = new NotificationController();
-                                        await notify.Sendmsgfcm(repair_Create.fcmDevice, true, false, false, repair_Create.createdby, repair_Create.tripid, notification.title, notification.text, domainname, item1.devicetype, "driver");
+                                        await notify.Sendmsgfcm(new List<FcmDevice_Create> { item1 }, true, false, false, repair_Create.createdby, repair_Create.tripid, notification.title, notification.text, domainname, item1.devicetype, "driver");
 
                                         Notification_Creation obj = new Notification_Creation
                                         {
@@ -338,7 +338,7 @@ namespace BusinessRepository.Services.Repair
             }
             using var _child_Dbcontext = _childDbContextFactory.CreateDbContext(connectionString.connection_string);
             var repairSystem = await _child_Dbcontext.repair_System
-                .FirstOrDefaultAsync(r => r.id == repair_id);
+                .FirstOrDefaultAsync(r => r.repair_Id == repair_id);
 
             if (repairSystem == null)
             {
@@ -372,8 +372,8 @@ namespace BusinessRepository.Services.Repair
             int driverId = inspectiondetail.inspector_id; // Assuming inspector is the driver
 
             var driver = await _child_Dbcontext.User_Creation
-                .FirstOrDefaultAsync(v => v.id == driverId);
-            string drivername = $"{driver.first_name} {driver.last_name}";
+                .FirstOrDefaultAsync(v => v.user_id == driverId);
+            string drivername = $"{driver.firstname} {driver.lastname}";
 
             int inspectionid = repairSystem.inspection_id;
 
@@ -399,7 +399,7 @@ namespace BusinessRepository.Services.Repair
 
             var result = new Repair_GetById
             {
-                id = repairSystem.id,
+                id = repairSystem.repair_Id,
                 image = repairSystem.image,
                 vehicle_id = repairSystem.vehicle_id,
                 vehiclename = vehicleName,
@@ -493,7 +493,7 @@ namespace BusinessRepository.Services.Repair
                 }
                 else if (int.TryParse(queryParameters.searchTerm, out var searchTermInt))
                 {
-                    repairsQuery = repairsQuery.Where(s => s.id == searchTermInt);
+                    repairsQuery = repairsQuery.Where(s => s.repair_Id == searchTermInt);
                 }
                 else
                 {
@@ -518,9 +518,9 @@ namespace BusinessRepository.Services.Repair
 
                 var repairGetAllItem = new Repair_GetAll
                 {
-                    id = repairSystem.id,
-                    repairno = $"{vehicle?.license_plate ?? ""} - {repairSystem.id}",
-                    job_id = "Job_" + repairSystem.id,
+                    id = repairSystem.repair_Id,
+                    repairno = $"{vehicle?.license_plate ?? ""} - {repairSystem.repair_Id}",
+                    job_id = "Job_" + repairSystem.repair_Id,
                     vehicle_id = repairSystem.vehicle_id,
                     vehicle_number = vehicle?.license_plate,
                     privider_id = repairSystem.privider_id,
@@ -563,7 +563,7 @@ namespace BusinessRepository.Services.Repair
             // Use FirstOrDefaultAsync with AsTracking for updates
             var repairComponent = await _child_Dbcontext.repair_System
                 .AsTracking()
-                .FirstOrDefaultAsync(p => p.id == repair_update.id);
+                .FirstOrDefaultAsync(p => p.repair_Id == repair_update.id);
 
             if (repairComponent != null)
             {
@@ -789,7 +789,7 @@ namespace BusinessRepository.Services.Repair
             using var _child_Dbcontext = _childDbContextFactory.CreateDbContext(connectionString.connection_string);
 
             var repairComponent = await _child_Dbcontext.repair_System
-                .FirstOrDefaultAsync(p => p.id == summaryRepair.id);
+                .FirstOrDefaultAsync(p => p.repair_Id == summaryRepair.id);
 
             if (repairComponent != null)
             {
@@ -926,7 +926,7 @@ namespace BusinessRepository.Services.Repair
             using var _child_Dbcontext = _childDbContextFactory.CreateDbContext(connectionString.connection_string);
 
             var existingRepairComponent = await _child_Dbcontext.repair_System
-                .FirstOrDefaultAsync(p => p.id == repairComponent_update.id);
+                .FirstOrDefaultAsync(p => p.repair_Id == repairComponent_update.id);
 
             if (existingRepairComponent != null)
             {
@@ -1062,7 +1062,7 @@ namespace BusinessRepository.Services.Repair
                 }
                 else if (int.TryParse(queryParameters.searchTerm, out var searchTermInt))
                 {
-                    repairsQuery = repairsQuery.Where(s => s.id == searchTermInt);
+                    repairsQuery = repairsQuery.Where(s => s.repair_Id == searchTermInt);
                 }
                 else
                 {
@@ -1073,7 +1073,6 @@ namespace BusinessRepository.Services.Repair
             int totalRecords = await repairsQuery.CountAsync();
 
             var repairSystems = await repairsQuery
-                .Where(s => s.id == repairsQuery.Select(s => s.repair_id).FirstOrDefault())
                 .Skip((queryParameters.PageIndex - 1) * queryParameters.PageSize)
                 .Take(queryParameters.PageSize)
                 .ToListAsync();
@@ -1087,9 +1086,9 @@ namespace BusinessRepository.Services.Repair
 
                 var repairGetAllItem = new Repair_Invoiceid
                 {
-                    repairpoid = repairSystem.id,
-                    repairno = $"{vehicle?.license_plate ?? ""} - {repairSystem.id}",
-                    job_id = "Job_" + repairSystem.id,
+                    repairpoid = repairSystem.repair_Id,
+                    repairno = $"{vehicle?.license_plate ?? ""} - {repairSystem.repair_Id}",
+                    job_id = "Job_" + repairSystem.repair_Id,
                     vehicle_id = repairSystem.vehicle_id,
                     vehicle_number = vehicle?.license_plate,
                     privider_id = repairSystem.privider_id,
@@ -1160,7 +1159,7 @@ namespace BusinessRepository.Services.Repair
                 }
                 else if (int.TryParse(queryParameters.searchTerm, out var searchTermInt))
                 {
-                    repairsQuery = repairsQuery.Where(s => s.id == searchTermInt);
+                    repairsQuery = repairsQuery.Where(s => s.repair_Id == searchTermInt);
                 }
                 else
                 {
@@ -1187,9 +1186,9 @@ namespace BusinessRepository.Services.Repair
 
                 var repairGetAllItem = new Repair_GetAll
                 {
-                    id = repairSystem.id,
-                    repairno = $"{vehicle?.license_plate ?? ""} - {repairSystem.id}",
-                    job_id = "Job_" + repairSystem.id,
+                    id = repairSystem.repair_Id,
+                    repairno = $"{vehicle?.license_plate ?? ""} - {repairSystem.repair_Id}",
+                    job_id = "Job_" + repairSystem.repair_Id,
                     vehicle_id = repairSystem.vehicle_id,
                     vehicle_number = vehicle?.license_plate,
                     privider_id = repairSystem.privider_id,
