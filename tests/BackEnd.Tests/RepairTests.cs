@@ -99,8 +99,10 @@ namespace BackEnd.Tests
             var open = (await components.GetRepairComponentByRepairId(repair.repair_Id, "older")).Single();
             await components.UpdateRepairComponentAsync(new RepairComponent_Update { repair_component_id = open.repair_component_id, status = RepairComponentStatus.COMPLETED }, "older");
             Assert.False(await service.CheckCompleteStatus(repair.repair_Id, "older"));
-            var log = Assert.Single(await service.GetByRepairlogID(repair.repair_Id, "older"));
-            Assert.Equal((1, 0, 8), (log.fromstatus, log.tostatus, log.userid));
+            await service.Repair_update(new Repair_Status { repairid = repair.repair_Id, repair_status = RepairStatus.partsOrdered, id = 8 }, "older");
+            var logs = await service.GetByRepairlogID(repair.repair_Id, "older");
+            Assert.Equal((1, 0, 8), (logs[0].fromstatus, logs[0].tostatus, logs[0].userid));
+            Assert.Equal(2, logs.Count);
         }
 
         [Fact]

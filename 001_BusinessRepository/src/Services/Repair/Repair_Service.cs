@@ -208,7 +208,7 @@ namespace BusinessRepository.Services.Repair
                     {
                         var repair_Logs = new Repair_Logs
                         {
-                            repairid = repairComponents.repair_Id,
+                            repair_id = repairComponents.repair_Id,
                             fromstatus = repair_Create.breakdown ? 1 : 0, // Breakdown scenario, use status = 1
                             tostatus = 0, // Set to pending (status 0)
                             userid = repair_Create.repair_officer,
@@ -222,7 +222,7 @@ namespace BusinessRepository.Services.Repair
                     {
                         var repair_Logs = new Repair_Logs
                         {
-                            repairid = repairComponents.repair_Id,
+                            repair_id = repairComponents.repair_Id,
                             fromstatus = 0,
                             tostatus = 0,
                             userid = repair_Create.repair_officer,
@@ -900,7 +900,7 @@ namespace BusinessRepository.Services.Repair
             using var _child_Dbcontext = _childDbContextFactory.CreateDbContext(connectionString.connection_string);
 
             return await _child_Dbcontext.repair_Logs
-                .Where(p => p.repairid == repairid)
+                .Where(p => p.repair_id == repairid)
                 .ToListAsync();
         }
 
