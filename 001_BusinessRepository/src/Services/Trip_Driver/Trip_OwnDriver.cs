@@ -81,46 +81,7 @@ namespace BusinessRepository.Services.Trip_Driver
 
             string newinspecRefId = lastinspection == null ? "INS-1" : $"INS-{lastinspection.Inspec_Id + 1}";
 
-            var ckMasters = await _truckContext.ck_masters
-         .Include(cm => cm.items)
-         .ThenInclude(ci => ci.subitem)
-         .ToListAsync();
-
-            var inspections = ckMasters.Select(ckMaster => new Chk_Master
-            {
-                ck_id = ckMaster.ck_id,
-                ck_title = ckMaster.ck_title,
-                ck_description = ckMaster.ck_description,
-                ck_icon = ckMaster.ck_master_icon,
-                items = ckMaster.items.Select(ci => new ItemDto
-                {
-                    item_id = ci.item_id,
-                    ck_item_name = ci.ck_item_name,
-                    ck_item_icon = ci.ck_item_icon,
-                    item_completed = false,
-                    subitem = ci.subitem.Select(cs => new SubItemDto
-                    {
-                        sub_item_id = cs.sub_item_id,
-                        ck_subitem_name = cs.ck_subitem_name,
-                        ck_subitem_description = cs.ck_subitem_description,
-                        answer = "-1",
-                        images = Array.Empty<string>(),
-                        video = "",
-                        comments = "",
-                        subitem_complete = false,
-                    }).ToList()
-
-                }).ToList()
-            }).ToList();
-
-            var inspectionData = new
-            {
-                inspection = inspections,
-                Inspec_id = "", // Default empty string for Inspec_id
-             
-            };
-
-            var serializedData = JsonConvert.SerializeObject(inspectionData);
+            var serializedData = await InspectionJsonFromTemplates(_truckContext);
             var inspection = new Inspection_Master
             {
                 inspection_refid = newinspecRefId,
@@ -259,96 +220,7 @@ namespace BusinessRepository.Services.Trip_Driver
             (!t.drivertrip_start.HasValue || !t.drivertrip_end.HasValue ||
             t.trip_status != OrderStatus.Completed)).CountAsync();
 
-            var inspectionCounts = new Dictionary<int, InspectionDto_Dash>();
-
-            try
-            {
-                if (onetrip.LatestInspection != null)
-                {
-                    if (string.IsNullOrEmpty(onetrip.LatestInspection.ck_json))
-                    {
-                        Console.WriteLine($"Warning: Inspection JSON is null or empty for Inspec_Id: {onetrip.LatestInspection.Inspec_Id}");
-                    }
-                    else
-                    {
-                        var deserialized = JsonConvert.DeserializeObject<InspectionJson>(onetrip.LatestInspection.ck_json);
-                        if (deserialized != null && deserialized.Inspection != null)
-                        {
-                            foreach (var ckMaster in deserialized.Inspection)
-                            {
-                                if (!inspectionCounts.ContainsKey(ckMaster.ck_id))
-                                {
-                                    inspectionCounts[ckMaster.ck_id] = new InspectionDto_Dash
-                                    {
-                                        Inspec_Id = onetrip.LatestInspection.Inspec_Id,
-                                        inspection_refid = onetrip.LatestInspection.inspection_refid,
-                                        ck_id = ckMaster.ck_id,
-                                        NoIssuesCount = 0,
-                                        MajorCount = 0,
-                                        MinorCount = 0,
-                                        EmptyAnswerCount = 0,
-                                        checklist_completed = false // Initialize as false
-                                    };
-                                }
-                                var inspectionDash = inspectionCounts[ckMaster.ck_id];
-                                bool allItemsComplete = true; // Assume complete, set to false if any is incomplete
-
-                                foreach (var item in ckMaster.items)
-                                {
-                                    foreach (var subItem in item.subitem)
-                                    {
-                                        Console.WriteLine($"Processing subItem with answer: {subItem.answer}, complete: {subItem.subitem_complete}");
-                                        switch (subItem.answer?.Trim())
-                                        {
-                                            case "-1":
-                                                inspectionDash.EmptyAnswerCount++;
-                                                break;
-                                            case "0":
-                                                inspectionDash.NoIssuesCount++;
-                                                break;
-                                            case "1":
-                                                inspectionDash.MinorCount++;
-                                                break;
-                                            case "2":
-                                                inspectionDash.MajorCount++;
-                                                break;
-                                            default:
-                                                Console.WriteLine($"Unknown answer value: {subItem.answer}");
-                                                break;
-                                        }
-
-                                        // Check if the subitem is incomplete
-                                        if (!subItem.subitem_complete)
-                                        {
-                                            allItemsComplete = false;
-                                        }
-                                    }
-
-                                    // Check if the item is incomplete
-                                    if (!item.item_completed)
-                                    {
-                                        allItemsComplete = false;
-                                    }
-                                }
-
-                                // Update the checklist_completed flag
-                                if (allItemsComplete)
-                                {
-                                    inspectionDash.checklist_completed = true;
-                                }
-
-                                // Log after processing
-                                Console.WriteLine($"For ck_id {ckMaster.ck_id}: NoIssuesCount={inspectionDash.NoIssuesCount}, MinorCount={inspectionDash.MinorCount}, MajorCount={inspectionDash.MajorCount}, EmptyAnswerCount={inspectionDash.EmptyAnswerCount}, checklist_completed={inspectionDash.checklist_completed}");
-                            }
-                        }
-                    }
-                }
-
-            }
-            catch (Exception ex)
-            {
-                Console.WriteLine($"Exception: {ex.Message}");
-            }
+            var inspectionCounts = InspectionCountsFromJson(onetrip.LatestInspection.Inspec_Id, onetrip.LatestInspection.inspection_refid, onetrip.LatestInspection.ck_json);
 
 
             var result = new TripDriverResponseDto
@@ -400,6 +272,144 @@ namespace BusinessRepository.Services.Trip_Driver
 
 
             return result;
+        }
+
+        // A new inspection's ck_json: every checklist of the master's templates, nothing answered yet.
+        public static async Task<string> InspectionJsonFromTemplates(TruckDbContext truckContext)
+        {
+            var ckMasters = await truckContext.ck_masters
+         .Include(cm => cm.items)
+         .ThenInclude(ci => ci.subitem)
+         .ToListAsync();
+
+            var inspections = ckMasters.Select(ckMaster => new Chk_Master
+            {
+                ck_id = ckMaster.ck_id,
+                ck_title = ckMaster.ck_title,
+                ck_description = ckMaster.ck_description,
+                ck_icon = ckMaster.ck_master_icon,
+                items = ckMaster.items.Select(ci => new ItemDto
+                {
+                    item_id = ci.item_id,
+                    ck_item_name = ci.ck_item_name,
+                    ck_item_icon = ci.ck_item_icon,
+                    item_completed = false,
+                    subitem = ci.subitem.Select(cs => new SubItemDto
+                    {
+                        sub_item_id = cs.sub_item_id,
+                        ck_subitem_name = cs.ck_subitem_name,
+                        ck_subitem_description = cs.ck_subitem_description,
+                        answer = "-1",
+                        images = Array.Empty<string>(),
+                        video = "",
+                        comments = "",
+                        subitem_complete = false,
+                    }).ToList()
+
+                }).ToList()
+            }).ToList();
+
+            var inspectionData = new
+            {
+                inspection = inspections,
+                Inspec_id = "", // Default empty string for Inspec_id
+         
+            };
+
+            var serializedData = JsonConvert.SerializeObject(inspectionData);
+            return serializedData;
+        }
+
+        // The answers of an inspection's ck_json counted per checklist, as the driver's dashboard shows them.
+        public static Dictionary<int, InspectionDto_Dash> InspectionCountsFromJson(int Inspec_Id, string inspection_refid, string ck_json)
+        {
+            var inspectionCounts = new Dictionary<int, InspectionDto_Dash>();
+
+            try
+            {
+                if (string.IsNullOrEmpty(ck_json))
+                {
+                    Console.WriteLine($"Warning: Inspection JSON is null or empty for Inspec_Id: {Inspec_Id}");
+                }
+                else
+                {
+                    var deserialized = JsonConvert.DeserializeObject<InspectionJson>(ck_json);
+                    if (deserialized != null && deserialized.Inspection != null)
+                    {
+                        foreach (var ckMaster in deserialized.Inspection)
+                        {
+                            if (!inspectionCounts.ContainsKey(ckMaster.ck_id))
+                            {
+                                inspectionCounts[ckMaster.ck_id] = new InspectionDto_Dash
+                                {
+                                    Inspec_Id = Inspec_Id,
+                                    inspection_refid = inspection_refid,
+                                    ck_id = ckMaster.ck_id,
+                                    NoIssuesCount = 0,
+                                    MajorCount = 0,
+                                    MinorCount = 0,
+                                    EmptyAnswerCount = 0,
+                                    checklist_completed = false // Initialize as false
+                                };
+                            }
+                            var inspectionDash = inspectionCounts[ckMaster.ck_id];
+                            bool allItemsComplete = true; // Assume complete, set to false if any is incomplete
+
+                            foreach (var item in ckMaster.items)
+                            {
+                                foreach (var subItem in item.subitem)
+                                {
+                                    Console.WriteLine($"Processing subItem with answer: {subItem.answer}, complete: {subItem.subitem_complete}");
+                                    switch (subItem.answer?.Trim())
+                                    {
+                                        case "-1":
+                                            inspectionDash.EmptyAnswerCount++;
+                                            break;
+                                        case "0":
+                                            inspectionDash.NoIssuesCount++;
+                                            break;
+                                        case "1":
+                                            inspectionDash.MinorCount++;
+                                            break;
+                                        case "2":
+                                            inspectionDash.MajorCount++;
+                                            break;
+                                        default:
+                                            Console.WriteLine($"Unknown answer value: {subItem.answer}");
+                                            break;
+                                    }
+
+                                    // Check if the subitem is incomplete
+                                    if (!subItem.subitem_complete)
+                                    {
+                                        allItemsComplete = false;
+                                    }
+                                }
+
+                                // Check if the item is incomplete
+                                if (!item.item_completed)
+                                {
+                                    allItemsComplete = false;
+                                }
+                            }
+
+                            // Update the checklist_completed flag
+                            if (allItemsComplete)
+                            {
+                                inspectionDash.checklist_completed = true;
+                            }
+
+                            // Log after processing
+                            Console.WriteLine($"For ck_id {ckMaster.ck_id}: NoIssuesCount={inspectionDash.NoIssuesCount}, MinorCount={inspectionDash.MinorCount}, MajorCount={inspectionDash.MajorCount}, EmptyAnswerCount={inspectionDash.EmptyAnswerCount}, checklist_completed={inspectionDash.checklist_completed}");
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine($"Exception: {ex.Message}");
+            }
+            return inspectionCounts;
         }
         public static (int NoIssuesCount, int MajorCount, int MinorCount, int EmptyCount) CalculateCountsFromJson(string jsonString)
         {
@@ -740,95 +750,7 @@ namespace BusinessRepository.Services.Trip_Driver
                 return onevehicle;
             }
 
-            var inspectionCounts = new Dictionary<int, InspectionDto_Dash>();
-
-            try
-            {
-                var inspectionRecord = matchingInspection.LatestInspection;
-                if (inspectionRecord != null)
-                {
-                    if (string.IsNullOrEmpty(inspectionRecord.ck_json))
-                    {
-                        Console.WriteLine($"Warning: Inspection JSON is null or empty for Inspec_Id: {inspectionRecord.Inspec_Id}");
-                    }
-                    else
-                    {
-                        var inspectionJson = JsonConvert.DeserializeObject<InspectionJson>(inspectionRecord.ck_json);
-
-                        if (inspectionJson != null && inspectionJson.Inspection != null)
-                        {
-                            foreach (var ckMaster in inspectionJson.Inspection)
-                            {
-                                if (!inspectionCounts.ContainsKey(ckMaster.ck_id))
-                                {
-                                    inspectionCounts[ckMaster.ck_id] = new InspectionDto_Dash
-                                    {
-                                        Inspec_Id = inspectionRecord.Inspec_Id,
-                                        inspection_refid = inspectionRecord.inspection_refid,
-                                        ck_id = ckMaster.ck_id,
-                                        NoIssuesCount = 0,
-                                        MajorCount = 0,
-                                        MinorCount = 0,
-                                        EmptyAnswerCount = 0,
-                                        checklist_completed = false
-                                    };
-                                }
-
-                                var inspectionDash = inspectionCounts[ckMaster.ck_id];
-                                bool allItemsComplete = true;
-
-                                foreach (var item in ckMaster.items)
-                                {
-                                    foreach (var subItem in item.subitem)
-                                    {
-                                        Console.WriteLine($"Processing subItem with answer: {subItem.answer}, complete: {subItem.subitem_complete}");
-
-                                        switch (subItem.answer?.Trim())
-                                        {
-                                            case "-1":
-                                                inspectionDash.EmptyAnswerCount++;
-                                                break;
-                                            case "0":
-                                                inspectionDash.NoIssuesCount++;
-                                                break;
-                                            case "1":
-                                                inspectionDash.MinorCount++;
-                                                break;
-                                            case "2":
-                                                inspectionDash.MajorCount++;
-                                                break;
-                                            default:
-                                                Console.WriteLine($"Unknown answer value: {subItem.answer}");
-                                                break;
-                                        }
-
-                                        if (!subItem.subitem_complete)
-                                        {
-                                            allItemsComplete = false;
-                                        }
-                                    }
-
-                                    if (!item.item_completed)
-                                    {
-                                        allItemsComplete = false;
-                                    }
-                                }
-
-                                if (allItemsComplete)
-                                {
-                                    inspectionDash.checklist_completed = true;
-                                }
-
-                                Console.WriteLine($"For ck_id {ckMaster.ck_id}: NoIssuesCount={inspectionDash.NoIssuesCount}, MinorCount={inspectionDash.MinorCount}, MajorCount={inspectionDash.MajorCount}, EmptyAnswerCount={inspectionDash.EmptyAnswerCount}, checklist_completed={inspectionDash.checklist_completed}");
-                            }
-                        }
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                Console.WriteLine($"Exception: {ex.Message}");
-            }
+            var inspectionCounts = InspectionCountsFromJson(matchingInspection.LatestInspection.Inspec_Id, matchingInspection.LatestInspection.inspection_refid, matchingInspection.LatestInspection.ck_json);
 
             onevehicle.Inspections = inspectionCounts.Values.ToList();
             onevehicle.inspection_status = matchingInspection.LatestInspection.inspection_status.HasValue
