@@ -12,6 +12,7 @@ using BusinessRepository.IServices.IQuiz;
 using BusinessRepository.IServices.IRepair;
 using BusinessRepository.IServices.ISubscribers;
 using BusinessRepository.IServices.ISubscription_Plan;
+using BusinessRepository.IServices.ITrip_Details;
 using BusinessRepository.IServices.ITrip_Driver;
 using BusinessRepository.IServices.ITruck_Details;
 using BusinessRepository.IServices.ITutorial;
@@ -36,6 +37,7 @@ using BusinessRepository.Services.Quiz;
 using BusinessRepository.Services.Repair;
 using BusinessRepository.Services.Subscribers;
 using BusinessRepository.Services.Subscription_Plan;
+using BusinessRepository.Services.Trip;
 using BusinessRepository.Services.Trip_Driver;
 using BusinessRepository.Services.Truck_Detail;
 using BusinessRepository.Services.Tutorial.User;
@@ -87,6 +89,7 @@ namespace BusinessRepository
             // vehicles and own-driver trips
             services.AddScoped<ITruck_Service, Truck_Service>();
             services.AddScoped<ITrip_OwnDriver, Trip_OwnDriver>();
+            services.AddScoped<ITrip_Service, Trip_Service>();
 
             // checklists and inspections
             services.AddScoped<IChecklist_Service, Checklist_Service>();

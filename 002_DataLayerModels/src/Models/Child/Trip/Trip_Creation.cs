@@ -27,5 +27,13 @@ namespace DataLayer.Models.Child.Trip
         public bool overcomments_terms { get; set; }
         public string modified_by { get; set; }
         public DateTime? last_modified_date { get; set; }
+        public DateTime? trip_start { get; set; }
+        public DateTime? trip_end { get; set; }
+        public DateTime? drivertrip_start { get; set; }
+        public DateTime? drivertrip_end { get; set; }
+        public bool drivertripends_terms { get; set; }
+        public bool continue_trip { get; set; }
+        public int? created_by { get; set; }
+        public DateTime? created_at { get; set; }
     }
 }
