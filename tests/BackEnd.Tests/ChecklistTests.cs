@@ -308,10 +308,9 @@ namespace BackEnd.Tests
                 var first = child.Inspection_Creations.Single();
                 first.inspection_status = InspectionStatus.InProgress;
                 first.inspection_date = today.AddHours(9);
-                first.created_date = monday.AddHours(8);
                 child.Inspection_Creations.AddRange(
-                    new Inspection_Creation { inspection_refid = "INS-2", trip_id = trip.trip_id, user_id = 5, vc_id = 9, inspection_status = InspectionStatus.InProgress, inspection_date = monday.AddDays(6).AddHours(15), created_date = monday.AddDays(-7), ck_json = CkJson() },
-                    new Inspection_Creation { inspection_refid = "INS-3", user_id = 5, vc_id = 9, inspection_status = InspectionStatus.ToDo, inspection_date = monday.AddDays(-1), created_date = monday.AddDays(2) });
+                    new Inspection_Creation { inspection_refid = "INS-2", trip_id = trip.trip_id, user_id = 5, vc_id = 9, inspection_status = InspectionStatus.InProgress, inspection_date = monday.AddDays(6).AddHours(15), ck_json = CkJson() },
+                    new Inspection_Creation { inspection_refid = "INS-3", user_id = 5, vc_id = 9, inspection_status = InspectionStatus.ToDo, inspection_date = monday.AddDays(-1) });
                 await child.SaveChangesAsync();
             }
             var service = _fx.Get<IChecklist_Service>();
@@ -330,7 +329,7 @@ namespace BackEnd.Tests
             var chart = JObject.FromObject(await service.GetInspection_Creation_Chart("ckchart"));
             Assert.Equal((1, 1, 1), ((int)chart["TotalCompleted"], (int)chart["TotalProcessed"], (int)chart["TotalScheduled"]));
             var week = chart["ChartData"].Single(w => (string)w["Week"] == monday.ToString("yyyy-MM-dd"));
-            Assert.Equal((0, 1, 1), ((int)week["Completed"], (int)week["Processed"], (int)week["Scheduled"]));
+            Assert.Equal((1, 1, 0), ((int)week["Completed"], (int)week["Processed"], (int)week["Scheduled"]));
         }
 
         [Fact]

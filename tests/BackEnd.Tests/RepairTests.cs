@@ -307,12 +307,13 @@ namespace BackEnd.Tests
             {
                 db.vehicle_creations.Add(new Vehicle_Creation { vc_id = 5, vehicle_typeid = type.id });
                 db.Trip_Creations.Add(new Trip_Creation { trip_id = 11, vc_id = 5, inspectionid = 12 });
-                db.Inspection_Creations.Add(new Inspection_Creation { Inspec_Id = 12, triplog = 3, failedreason = "Mirror cracked", createDate = DateTime.UtcNow });
+                db.Inspection_Creations.Add(new Inspection_Creation { Inspec_Id = 12, triplog = 3, failedreason = "Mirror cracked", inspection_date = DateTime.UtcNow });
                 await db.SaveChangesAsync();
             }
 
             var shown = (await _fx.Get<IRepair_service>().GetInspectionByTripIdAsync(11, "shows")).Single();
             Assert.Equal(("Reefer", 12, 3, "Mirror cracked"), (shown.vehicleType, shown.inspectionId, shown.tripLogId, shown.remarks));
+            Assert.NotNull(shown.createDate);
             Assert.Null(await _fx.Get<IRepair_service>().GetInspectionByTripIdAsync(99, "shows"));
         }
 

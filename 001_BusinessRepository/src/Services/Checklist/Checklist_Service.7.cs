@@ -319,11 +319,11 @@ namespace BusinessRepository.Services.Checklist
 
                 foreach (var inspection in inspection_Data)
                 {
-                    if (inspection.created_date != null)
+                    if (inspection.inspection_date != null)
                     {
                         // Calculate start of the week (Monday)
-                        int diff = ((int)inspection.created_date.Value.DayOfWeek - (int)DayOfWeek.Monday + 7) % 7; // Adjust to Monday as start of the week
-                        DateTime startOfWeek = inspection.created_date.Value.Date.AddDays(-diff); // Start of the week
+                        int diff = ((int)inspection.inspection_date.Value.DayOfWeek - (int)DayOfWeek.Monday + 7) % 7; // Adjust to Monday as start of the week
+                        DateTime startOfWeek = inspection.inspection_date.Value.Date.AddDays(-diff); // Start of the week
 
                         // Initialize or update weekly status counts based on `inspection_status`
                         if (!overallStatusCounts.TryGetValue(startOfWeek, out var statusData))

@@ -742,7 +742,7 @@ namespace BusinessRepository.Services.Repair
                .Where(i => i.Inspec_Id == trip.inspectionid)
                .Select(i => new
                {
-                   createDate = i.createDate,
+                   createDate = i.inspection_date,
                    vehicleType = vehicleTypes.ContainsKey(vechicletype ?? 0)
                        ? vehicleTypes[vechicletype ?? 0]
                        : null,
