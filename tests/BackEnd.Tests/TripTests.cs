@@ -161,6 +161,8 @@ namespace BackEnd.Tests
             var ended = await _fx.Get<ITrip_Service>().UpdateVehicleEnd(new Trip_Enddate { tripId = id, drivertrip_end = end }, "tripdrive");
             Assert.Equal((OrderStatus.Completed, end, true), (ended.order_status, ended.drivertrip_end, ended.drivertripends_terms));
             Assert.Equal((1, 2), await _fx.Get<ITruck_Service>().CountAssignedAndUnassignedStatusAsync("tripdrive"));
+            var board = await _fx.Get<ITruck_Service>().dashboardCountAssignedAndUnassignedStatusAsync("tripdrive");
+            Assert.Equal((1, 0), (board.tripfinished, board.tripinprogress));
             Assert.Equal(drivers[0], (await _fx.Get<IUser_Management>().Get_Users_Request("tripdrive")).Single().user_id);
             var done = (await _fx.Get<ITrip_Service>().Getdriverdashboard(drivers[0], "tripdrive")).DailyTripCount;
             Assert.Equal((1, 0), (done.CompletedCount, done.IncompleteCount));

@@ -213,8 +213,8 @@ namespace BackEnd.Tests
                     new User_Creation { roles = 1, status = Status.Inactive },
                     new User_Creation { roles = 1, status = Status.Inactive },
                     new User_Creation { roles = 3, status = Status.Active });
-                child.AddRange(new Trip_Creation { order_status = OrderStatus.Finished }, new Trip_Creation { order_status = OrderStatus.Inprogress },
-                    new Trip_Creation { order_status = OrderStatus.Inprogress }, new Trip_Creation());
+                child.AddRange(new Trip_Creation { order_status = OrderStatus.Completed }, new Trip_Creation { order_status = OrderStatus.InProgress },
+                    new Trip_Creation { order_status = OrderStatus.InProgress }, new Trip_Creation());
                 await child.SaveChangesAsync();
             }
             var service = _fx.Get<ITruck_Service>();

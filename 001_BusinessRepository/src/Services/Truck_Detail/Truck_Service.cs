@@ -751,11 +751,11 @@ namespace BusinessRepository.Services.Truck_Detail
                     .CountAsync(v => v.outofservice == true);
 
                 var driverIdsInTrips = await _context.Set<Trip_Creation>()
-                 .Where(u => (int?)u.order_status == (int?)OrderStatus.Finished).CountAsync();
+                 .Where(u => (int?)u.order_status == (int?)OrderStatus.Completed).CountAsync();
 
 
                 var driverIdsTrips = await _context.Set<Trip_Creation>()
-                    .Where(u => (int?)u.order_status == (int?)OrderStatus.Inprogress).CountAsync();
+                    .Where(u => (int?)u.order_status == (int?)OrderStatus.InProgress).CountAsync();
 
 
                 var assignedCOUNT = await _context.User_Creation
