@@ -168,5 +168,21 @@ namespace BackEnd.Tests
             Assert.Equal((1, 0), (done.CompletedCount, done.IncompleteCount));
             Assert.Empty((await _fx.Get<ITrip_Service>().Getdriverdashboard(drivers[1] + 100, "tripdrive")).InspectionCounts);
         }
+
+        [Fact]
+        public async Task Lists_an_inspection_whose_trip_broke_down_beside_another_trips_inspection()
+        {
+            var (vehicles, drivers, trips) = await TwoTripsAsync("tripbroken");
+            await _fx.Get<IRepair_service>().breakdownreason(new Breakdown_Create
+            { trip_id = trips[0].trip_id, vc_id = vehicles[0], user_id = drivers[0], inspection_id = trips[0].inspectionid.Value, issue_description = "Engine stalled" }, "tripbroken");
+
+            var checklist = _fx.Get<IChecklist_Service>();
+            var (listed, total) = await checklist.GetAllInspectionNew(new QueryParameters { SortBy = "inspection_status", PageNumber = 1, PageSize = 10 }, "tripbroken");
+            Assert.Equal(2, total);
+            var byTrip = listed.ToDictionary(l => l.Insp_Id);
+            Assert.Equal(((string)null, (string)null, "Alpha"), (byTrip[trips[0].inspectionid.Value].Trip_Id, byTrip[trips[0].inspectionid.Value].Comments, byTrip[trips[0].inspectionid.Value].Vehicle.vehicle_name));
+            Assert.Equal((trips[1].trip_refid, "to the port"), (byTrip[trips[1].inspectionid.Value].Trip_Id, byTrip[trips[1].inspectionid.Value].Comments));
+            Assert.Equal(2, (await checklist.GetAllInspectionNew(new QueryParameters { PageNumber = 1, PageSize = 10 }, "tripbroken")).TotalCount);
+        }
     }
 }

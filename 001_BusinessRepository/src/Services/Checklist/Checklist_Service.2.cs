@@ -184,7 +184,7 @@ namespace BusinessRepository.Services.Checklist
                     break;
 
                 case "inspection_status":
-                    data = queryParameters.SortDescending ? data.OrderByDescending(c => c.trip.inspection_status).ToList() : data.OrderBy(c => c.trip.inspection_status).ToList();
+                    data = queryParameters.SortDescending ? data.OrderByDescending(c => c.trip?.inspection_status).ToList() : data.OrderBy(c => c.trip?.inspection_status).ToList();
                     break;
 
                 case "vehicleonroad_status":
@@ -269,8 +269,8 @@ namespace BusinessRepository.Services.Checklist
                     results.Add(
                         new inspectionList
                         {
-                            Trip_Id = item.trip.trip_refid,
-                            Comments = item.trip.trip_description,
+                            Trip_Id = item.trip?.trip_refid,
+                            Comments = item.trip?.trip_description,
                             Vehicle = new VehicleDetails
                             {
                                 vc_id = item.vehicle.vc_id,
