@@ -139,6 +139,7 @@ namespace BackEnd.Tests
             Assert.Equal($"QZ0-{created.quiz_id}", created.quiz_refid);
             var updated = await _fx.Get<IQuiz_Service>().UpdateQuiz(new Quiz_Update { quiz_id = created.quiz_id, quiz_title = "Placards 2", quiz_questions = Questions(2), status = Status.Active });
             Assert.Equal("Placards 2", updated.quiz_title);
+            Assert.Null(await _fx.Get<IQuiz_Service>().UpdateQuiz(new Quiz_Update { quiz_id = -1, quiz_title = "None", quiz_questions = Questions(1) }));
 
             var read = await _fx.Get<IQuiz_Service>().GetQuizById(created.quiz_id, s.Admin.courseadmin_id);
             Assert.Equal(("Placards 2", "Hazmat"), (read.quiz_title, read.course_name));
@@ -158,6 +159,7 @@ namespace BackEnd.Tests
             Assert.True(await quizzes.DeleteQuiz(created.quiz_id, 1));
             Assert.False(await quizzes.DeleteQuiz(-1, 1));
             Assert.Null(await _fx.Get<IQuiz_Service>().GetQuizById(created.quiz_id, s.Admin.courseadmin_id));
+            Assert.Contains(await _fx.Get<IQuiz_Service>().GetAllQuizAsync(s.Admin.courseadmin_id), c => c.quiz_typeid == s.First.quiz_typeid);
         }
 
         [Fact]

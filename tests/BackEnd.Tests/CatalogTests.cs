@@ -53,12 +53,12 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public async Task Reads_a_company_plan_with_both_periods_discounted()
+        public async Task Reads_a_company_plan_with_the_discount_of_its_period_only()
         {
             var created = await _fx.Get<IPricePlan>().CreatePricePlan(Plan("Read", 100, 1000, 50, discount_type.flat_amount, discount_for.monthly_basis));
             var plans = _fx.Get<IPricePlan>();
             var read = await plans.GetByPlanId(new Price_GetId { Plan_Id = created.plan_id });
-            Assert.Equal((50, 950), (read.flat_amount_month, read.flat_amount_year));
+            Assert.Equal((50, (int?)null), (read.flat_amount_month, read.flat_amount_year));
             Assert.Equal("Read", (await plans.GetByPlanIdNormal(created.plan_id)).plan_name);
             Assert.Null(await plans.GetByPlanId(new Price_GetId { Plan_Id = -1 }));
         }

@@ -3,8 +3,7 @@
  * display models with discounted prices. Creating and updating join the feature lists into one
  * comma-separated string before saving. Deletion only sets Is_deleted, so every read filters on
  * that flag, except the primary-key lookups used by update, status change and delete. Discounted
- * prices are worked out again on each read and never saved. GetByPlanId uses different discount
- * rules from GetPricePlan and GetActivePricePlansAsync.
+ * prices are worked out again on each read and never saved.
  */
 using BusinessRepository.IServices.IPricingPlan_Service;
 using DataLayer;
@@ -214,23 +213,24 @@ namespace BusinessRepository.Services.PricingPlan_Service
                 vehicle = plan.vehicle,
             };
 
-            // Unlike GetPricePlan, this ignores discount_for. Both the monthly and yearly
-            // discounted values are filled for whichever discount_type applies.
+            // As in GetPricePlan, only the period that discount_for names is discounted.
             if (plan.discount_amount != null)
             {
                 if (plan.discount_type == discount_type.flat_amount)
                 {
-                    // The same flat amount is taken off both periods, so a discount of 50 lowers a
-                    // price of 100 a month to 50 and a price of 1000 a year to 950.
-                    transformedPlan.flat_amount_month = (int)(plan.amount_month - plan.discount_amount.Value);
-                    transformedPlan.flat_amount_year = (int)(plan.amount_year - plan.discount_amount.Value);
+                    if (plan.discount_for == DataLayer.Models.Enums.discount_for.monthly_basis)
+                        transformedPlan.flat_amount_month = (int)(plan.amount_month - plan.discount_amount.Value);
+                    if (plan.discount_for == DataLayer.Models.Enums.discount_for.year_basis)
+                        transformedPlan.flat_amount_year = (int)(plan.amount_year - plan.discount_amount.Value);
                 }
                 else if (plan.discount_type == discount_type.percentage)
                 {
-                    transformedPlan.discounted_amountmonth =
-                        (int)(plan.amount_month - (plan.amount_month * (plan.discount_amount.Value / 100)));
-                    transformedPlan.discounted_amountyear =
-                        (int)(plan.amount_year - (plan.amount_year * (plan.discount_amount.Value / 100)));
+                    if (plan.discount_for == DataLayer.Models.Enums.discount_for.monthly_basis)
+                        transformedPlan.discounted_amountmonth =
+                            (int)(plan.amount_month - (plan.amount_month * (plan.discount_amount.Value / 100)));
+                    if (plan.discount_for == DataLayer.Models.Enums.discount_for.year_basis)
+                        transformedPlan.discounted_amountyear =
+                            (int)(plan.amount_year - (plan.amount_year * (plan.discount_amount.Value / 100)));
                 }
             }
             return transformedPlan;

@@ -80,6 +80,8 @@ namespace BusinessRepository.Services.Quiz
             // Get the quiz to update
             var existingQuiz = await _truckDbContext.Quiz_Creations
                 .FirstOrDefaultAsync(q => q.quiz_id == quiz_Update.quiz_id);
+            if (existingQuiz == null)
+                return null;
 
             // Serialize the quiz_questions into a JSON string
             string quizQuestionsJson = JsonConvert.SerializeObject(quiz_Update.quiz_questions);
@@ -222,8 +224,9 @@ namespace BusinessRepository.Services.Quiz
 
         public async Task<List<Quiz_CategoryDto>> GetAllQuizAsync(int courseAdminId)
         {
-            // Step 1: Get quiz categories already used by a quiz
+            // Step 1: Get quiz categories already used by a quiz that is not deleted
             var existingQuizTypeIds = await _truckDbContext.Quiz_Creations
+                .Where(qc => qc.Is_deleted == false)
                 .Select(qc => qc.quiz_categoryid)
                 .Distinct()
                 .ToListAsync();

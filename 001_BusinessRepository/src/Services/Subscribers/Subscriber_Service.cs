@@ -430,7 +430,7 @@ namespace BusinessRepository.Services.Subscribers
 
                 // Retrieve the payment method details
                 var paymentMethodService = new PaymentMethodService();
-                var paymentMethod = await paymentMethodService.GetAsync(paymentIntent.PaymentMethod.ToString());
+                var paymentMethod = await paymentMethodService.GetAsync(paymentIntent.PaymentMethodId);
                 var card = paymentMethod.Card;
 
                 string cardDetails = $"Card Brand: {card.Brand}, Last4: {card.Last4}, Exp: {card.ExpMonth}/{card.ExpYear}";
