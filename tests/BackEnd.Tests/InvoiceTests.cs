@@ -113,9 +113,24 @@ namespace BackEnd.Tests
             using (var db = _fx.Company("edits"))
                 Assert.Equal(("Pads", 80m), (db.Invoice_Repaircomponents.Single().component, db.Invoice_Repaircomponents.Single().cost.Value));
 
-            var edited = await service.Get_EditInvoice(NewInvoice(repairId, "INV-1b", 90m), invoice.invoice_Id, "edits");
+            var bytes = new byte[] { 37, 80, 68, 70 };
+            var edited = await service.Get_EditInvoice(NewInvoice(repairId, "INV-1b", 90m, new FormFile(new MemoryStream(bytes), 0, bytes.Length, "document", "bill.pdf")), invoice.invoice_Id, "edits");
             Assert.Equal(("INV-1b", 90m), (edited.invoice_refid, edited.total.Value));
+            Assert.Equal(bytes, await File.ReadAllBytesAsync(Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", edited.document.TrimStart('/'))));
             await Assert.ThrowsAsync<KeyNotFoundException>(() => service.Get_EditInvoice(NewInvoice(repairId, "X", 1m), invoice.invoice_Id + 9, "edits"));
+        }
+
+        [Fact]
+        public async Task Refuses_an_invoice_document_of_another_type()
+        {
+            var repairId = await SeedAsync("doctype");
+            var service = _fx.Get<IInvoice_Service>();
+            var invoice = await service.Get_AddInvoice(NewInvoice(repairId, "INV-1", 10m), "doctype");
+            IFormFile Page() => new FormFile(new MemoryStream(new byte[] { 60 }), 0, 1, "document", "page.html");
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() => service.Get_AddInvoice(NewInvoice(repairId, "INV-2", 10m, Page()), "doctype"));
+            await Assert.ThrowsAsync<InvalidOperationException>(() => service.UpdateInvoice(new Invoice_Update { invoice_Id = invoice.invoice_Id, document = Page(), components = new() }, "doctype"));
+            await Assert.ThrowsAsync<InvalidOperationException>(() => service.Get_EditInvoice(NewInvoice(repairId, "INV-1", 10m, Page()), invoice.invoice_Id, "doctype"));
         }
 
         [Fact]
@@ -158,6 +173,7 @@ namespace BackEnd.Tests
                 read.invoice_repairComponents.OrderBy(l => l.invrepl_Id).Select(l => (l.invrepl_refid, l.title, l.description, l.quantity.Value)));
             Assert.Equal((60m, 60m), (read.grandtotal, read.total_price));
             Assert.Equal(20m, (await service.Get_Invoicebyid(invoices[0].invoice_Id, 8, "byinvoice")).grandtotal);
+            await Assert.ThrowsAsync<KeyNotFoundException>(() => service.Get_Invoicebyid(invoices[1].invoice_Id + 9, 1, "byinvoice"));
         }
 
         [Fact]
@@ -211,6 +227,7 @@ namespace BackEnd.Tests
             var logs = (await service.Get_Logs_By_Invoice_Id(invoice.invoice_Id, "status")).OrderBy(l => l.invlogs_Id).ToList();
             Assert.Equal(new[] { "Invoice Sent", "Fleet Manager Approval", "Payment Received" }, logs.Select(l => l.label));
             Assert.Equal(new[] { "TLog-1", "TLog-2", "TLog-3" }, logs.Select(l => l.invlogs_refid));
+            await Assert.ThrowsAsync<KeyNotFoundException>(() => service.Update_Invoicestatus(new Invoice_Status { invoiceid = invoice.invoice_Id + 9, status = Inovice_Status.Pending }, "status"));
         }
 
         // What the push stand-in (stubs/FcmStandIn) was sent for a device.

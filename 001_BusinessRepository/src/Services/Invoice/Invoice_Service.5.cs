@@ -44,6 +44,8 @@ namespace BusinessRepository.Services.Invoice
 
             var existinginvoice = await _context.Invoice_Creations
                     .FirstOrDefaultAsync(uc => uc.invoice_Id == invoice_Status.invoiceid);
+            if (existinginvoice == null)
+                throw new KeyNotFoundException("Invoice not found");
 
             var currentusr = await _context.user_creations.FirstOrDefaultAsync(uc => uc.user_id == existinginvoice.send_to);
 
@@ -226,7 +228,8 @@ namespace BusinessRepository.Services.Invoice
                     })
 
                     .FirstOrDefaultAsync();
-
+            if (response == null)
+                throw new KeyNotFoundException("Invoice not found");
 
             response.repaircomponentids = query.Select(x => x.invrc.inv_repairid).ToList();
 

@@ -54,8 +54,15 @@ namespace BusinessRepository.Services.Invoice
             string imagePath = null;
             if (invoice_Update.document != null && invoice_Update.document.Length > 0)
             {
+                var allowedDocumentExtensions = new HashSet<string> { ".pdf", ".jpg", ".jpeg", ".png", ".doc", ".docx", ".xls", ".xlsx" };
+                var documentExtension = (Path.GetExtension(invoice_Update.document.FileName) ?? string.Empty).ToLowerInvariant();
+                if (!allowedDocumentExtensions.Contains(documentExtension))
+                {
+                    throw new InvalidOperationException("Invalid document type. Only PDF, JPG, JPEG, PNG, DOC, DOCX, XLS and XLSX files are allowed.");
+                }
+
                 string uploadsFolder = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
-                string uniqueFileName = Guid.NewGuid().ToString() + Path.GetExtension(invoice_Update.document.FileName);
+                string uniqueFileName = Guid.NewGuid().ToString() + documentExtension;
                 string filePath = Path.Combine(uploadsFolder, uniqueFileName);
 
                 Directory.CreateDirectory(uploadsFolder);

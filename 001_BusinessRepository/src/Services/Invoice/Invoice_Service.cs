@@ -44,8 +44,13 @@ namespace BusinessRepository.Services.Invoice
 
             if (invoice_comp.invoice_Create.document != null && invoice_comp.invoice_Create.document.Length > 0)
             {
+                var allowedDocumentExtensions = new HashSet<string> { ".pdf", ".jpg", ".jpeg", ".png", ".doc", ".docx", ".xls", ".xlsx" };
+                var documentExtension = (Path.GetExtension(invoice_comp.invoice_Create.document.FileName) ?? string.Empty).ToLowerInvariant();
+                if (!allowedDocumentExtensions.Contains(documentExtension))
+                    throw new InvalidOperationException("Invalid document type. Only PDF, JPG, JPEG, PNG, DOC, DOCX, XLS and XLSX files are allowed.");
+
                 string uploadFolder = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
-                string uniqueFileName = Guid.NewGuid().ToString() + Path.GetExtension(invoice_comp.invoice_Create.document.FileName);
+                string uniqueFileName = Guid.NewGuid().ToString() + documentExtension;
                 string filePath = Path.Combine(uploadFolder, uniqueFileName);
 
                 Directory.CreateDirectory(uploadFolder);
@@ -221,9 +226,22 @@ namespace BusinessRepository.Services.Invoice
             existingInvoice.tax_type = invoice_comp.invoice_Create.tax_type;
             existingInvoice.total = invoice_comp.invoice_Create.total;
             existingInvoice.notes_term = invoice_comp.invoice_Create.notes_term;
-            existingInvoice.document = invoice_comp.invoice_Create.document != null
-                ? Path.Combine("/uploads/invoices/", invoice_comp.invoice_Create.document.FileName)
-                : existingInvoice.document;
+            if (invoice_comp.invoice_Create.document != null)
+            {
+                var allowedDocumentExtensions = new HashSet<string> { ".pdf", ".jpg", ".jpeg", ".png", ".doc", ".docx", ".xls", ".xlsx" };
+                var documentExtension = (Path.GetExtension(invoice_comp.invoice_Create.document.FileName) ?? string.Empty).ToLowerInvariant();
+                if (!allowedDocumentExtensions.Contains(documentExtension))
+                    throw new InvalidOperationException("Invalid document type. Only PDF, JPG, JPEG, PNG, DOC, DOCX, XLS and XLSX files are allowed.");
+
+                string uploadFolder = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "uploads", "invoices");
+                string uniqueFileName = Guid.NewGuid().ToString() + documentExtension;
+                Directory.CreateDirectory(uploadFolder);
+                await using (FileStream fileStream = new FileStream(Path.Combine(uploadFolder, uniqueFileName), FileMode.Create, FileAccess.Write, FileShare.None))
+                {
+                    await invoice_comp.invoice_Create.document.CopyToAsync(fileStream);
+                }
+                existingInvoice.document = $"/uploads/invoices/{uniqueFileName}";
+            }
 
             _childDbContext.Invoice_Creations.Update(existingInvoice);
             await _childDbContext.SaveChangesAsync();
