@@ -44,6 +44,7 @@ namespace BackEnd.Tests
             Assert.Matches("^/Images/[0-9a-f-]{36}\\.png$", path);
             Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(Directory.GetCurrentDirectory(), "wwwroot" + path)));
             Assert.Equal("", await _fx.Get<IProduct_Service>().UploadImages(null));
+            await Assert.ThrowsAsync<InvalidOperationException>(() => _fx.Get<IProduct_Service>().UploadImages(new FormFile(new MemoryStream(bytes), 0, bytes.Length, "file", "page.html")));
         }
 
         [Fact]

@@ -64,6 +64,8 @@ namespace BackEnd.Tests
             var saved = Path.Combine(Directory.GetCurrentDirectory(), updated.company_image_Path.TrimStart('/'));
             Assert.Equal(bytes, File.ReadAllBytes(saved));
             await Assert.ThrowsAsync<ArgumentException>(() => service.UpdateCompanyAsync(new Company_Update { Id = -1 }));
+            var page = new FormFile(new MemoryStream(bytes), 0, bytes.Length, "company_image", "page.html");
+            await Assert.ThrowsAsync<InvalidOperationException>(() => service.UpdateCompanyAsync(new Company_Update { Id = row.id, company_image = page }));
 
             Assert.True(await service.UpdateCompanyStatus(new Update_Status { Id = row.id, isActive = 2 }));
             Assert.False(await service.UpdateCompanyStatus(new Update_Status { Id = row.id, isActive = 9 }));

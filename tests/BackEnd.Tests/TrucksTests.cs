@@ -153,6 +153,21 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public async Task Refuses_a_vehicle_or_own_driver_image_of_another_type()
+        {
+            await _fx.AddCompanyAsync("trktype");
+            var (user, vehicle, _) = await OwnDriverAsync("type");
+            var page = new byte[] { 60, 104 };
+            var trucks = _fx.Get<ITruck_Service>();
+            await Assert.ThrowsAsync<InvalidOperationException>(() => trucks.CreateTruck(new CreateTruck_Details_Request { vehicle_name = "X", vehicle_image = Image(page, "page.html") }, "trktype"));
+            var truck = await VehicleAsync("trktype", "Typed");
+            await Assert.ThrowsAsync<InvalidOperationException>(() => trucks.UpdateTruck(new Truck_Update_Request { vc_id = truck.vc_id, vehicle_image = Image(page, "page.html") }, "trktype"));
+            var own = _fx.Get<ITrip_OwnDriver>();
+            await Assert.ThrowsAsync<InvalidOperationException>(() => own.UpdateCaraiUser(new Update_CaraiUser { id = user.user_id, profile_Image = Image(page, "page.html") }));
+            await Assert.ThrowsAsync<InvalidOperationException>(() => own.Updatevehicle(new Vehicle_CreateCarai { vc_id = vehicle.vc_id, vehicle_image = Image(page, "page.html") }));
+        }
+
+        [Fact]
         public async Task Lists_only_active_vehicle_types()
         {
             var active = await TypeAsync("Reefer");

@@ -64,9 +64,16 @@ namespace BusinessRepository.Services.Company
             // Save the updated image if provided
             if (company_Update.company_image != null && company_Update.company_image.Length > 0)
             {
+                var allowedImageExtensions = new HashSet<string> { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp", ".heic", ".heif" };
+                var imageExtension = (Path.GetExtension(company_Update.company_image.FileName) ?? string.Empty).ToLowerInvariant();
+                if (!allowedImageExtensions.Contains(imageExtension))
+                {
+                    throw new InvalidOperationException("Invalid image type. Only JPG, JPEG, PNG, GIF, BMP, WEBP, HEIC and HEIF files are allowed.");
+                }
+
                 // Save the image to the Images folder
                 string companyImagePath = Path.Combine(Directory.GetCurrentDirectory(), "Images");
-                string fileName = Guid.NewGuid().ToString() + Path.GetExtension(company_Update.company_image.FileName);
+                string fileName = Guid.NewGuid().ToString() + imageExtension;
                 string filePath = Path.Combine(companyImagePath, fileName);
 
                 Directory.CreateDirectory(companyImagePath);

@@ -33,8 +33,15 @@ namespace BusinessRepository.Services.Product
             string imagePath = string.Empty;
             if (uploadedFiles != null && uploadedFiles.Length > 0)
             {
+                var allowedImageExtensions = new HashSet<string> { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp", ".heic", ".heif" };
+                var imageExtension = (Path.GetExtension(uploadedFiles.FileName) ?? string.Empty).ToLowerInvariant();
+                if (!allowedImageExtensions.Contains(imageExtension))
+                {
+                    throw new InvalidOperationException("Invalid image type. Only JPG, JPEG, PNG, GIF, BMP, WEBP, HEIC and HEIF files are allowed.");
+                }
+
                 imagePath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
-                var fileName = Guid.NewGuid().ToString() + Path.GetExtension(uploadedFiles.FileName);
+                var fileName = Guid.NewGuid().ToString() + imageExtension;
                 var filePath = Path.Combine(imagePath, fileName);
 
                 Directory.CreateDirectory(imagePath);

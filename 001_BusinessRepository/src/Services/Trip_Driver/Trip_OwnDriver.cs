@@ -562,8 +562,15 @@ namespace BusinessRepository.Services.Trip_Driver
                     throw new InvalidOperationException("File size exceeds the 100 MB limit.");
                 }
 
+                var allowedImageExtensions = new HashSet<string> { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp", ".heic", ".heif" };
+                var imageExtension = (Path.GetExtension(update_CaraiUser.profile_Image.FileName) ?? string.Empty).ToLowerInvariant();
+                if (!allowedImageExtensions.Contains(imageExtension))
+                {
+                    throw new InvalidOperationException("Invalid image type. Only JPG, JPEG, PNG, GIF, BMP, WEBP, HEIC and HEIF files are allowed.");
+                }
+
                 string userImagePath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
-                string fileName = Guid.NewGuid().ToString() + Path.GetExtension(update_CaraiUser.profile_Image.FileName);
+                string fileName = Guid.NewGuid().ToString() + imageExtension;
                 string filePath = Path.Combine(userImagePath, fileName);
 
                 Directory.CreateDirectory(userImagePath);
@@ -646,8 +653,15 @@ namespace BusinessRepository.Services.Trip_Driver
                     throw new InvalidOperationException("File size exceeds the 100 MB limit.");
                 }
 
+                var allowedImageExtensions = new HashSet<string> { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp", ".heic", ".heif" };
+                var imageExtension = (Path.GetExtension(vehicle_CreateCarai.vehicle_image.FileName) ?? string.Empty).ToLowerInvariant();
+                if (!allowedImageExtensions.Contains(imageExtension))
+                {
+                    throw new InvalidOperationException("Invalid image type. Only JPG, JPEG, PNG, GIF, BMP, WEBP, HEIC and HEIF files are allowed.");
+                }
+
                 string vehicleimagePath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
-                string fileName = Guid.NewGuid().ToString() + Path.GetExtension(vehicle_CreateCarai.vehicle_image.FileName);
+                string fileName = Guid.NewGuid().ToString() + imageExtension;
                 string filePath = Path.Combine(vehicleimagePath, fileName);
 
                 Directory.CreateDirectory(vehicleimagePath);

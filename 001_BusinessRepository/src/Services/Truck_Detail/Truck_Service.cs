@@ -52,8 +52,14 @@ namespace BusinessRepository.Services.Truck_Detail
 
             if (createTruck_Details_.vehicle_image != null && createTruck_Details_.vehicle_image.Length > 0)
             {
+                var allowedImageExtensions = new HashSet<string> { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp", ".heic", ".heif" };
+                var fileExtension = (Path.GetExtension(createTruck_Details_.vehicle_image.FileName) ?? string.Empty).ToLowerInvariant();
+                if (!allowedImageExtensions.Contains(fileExtension))
+                {
+                    throw new InvalidOperationException("Invalid image type. Only JPG, JPEG, PNG, GIF, BMP, WEBP, HEIC and HEIF files are allowed.");
+                }
+
                 path = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
-                var fileExtension = Path.GetExtension(createTruck_Details_.vehicle_image.FileName);
 
                 var fileName = Guid.NewGuid().ToString() + fileExtension;
                 var filePath = Path.Combine(path, fileName);
@@ -422,8 +428,14 @@ namespace BusinessRepository.Services.Truck_Detail
                 string path = null;
                 if (truck_Update_n.vehicle_image != null && truck_Update_n.vehicle_image.Length > 0)
                 {
+                    var allowedImageExtensions = new HashSet<string> { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp", ".heic", ".heif" };
+                    var fileExtension = (Path.GetExtension(truck_Update_n.vehicle_image.FileName) ?? string.Empty).ToLowerInvariant();
+                    if (!allowedImageExtensions.Contains(fileExtension))
+                    {
+                        throw new InvalidOperationException("Invalid image type. Only JPG, JPEG, PNG, GIF, BMP, WEBP, HEIC and HEIF files are allowed.");
+                    }
+
                     path = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
-                    var fileExtension = Path.GetExtension(truck_Update_n.vehicle_image.FileName);
 
                     var fileName = Guid.NewGuid().ToString() + fileExtension;
                     var filePath = Path.Combine(path, fileName);
