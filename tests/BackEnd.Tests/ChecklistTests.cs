@@ -116,7 +116,7 @@ namespace BackEnd.Tests
                 Assert.True(log.is_Completed);
                 Assert.Equal(Icons.Completed, log.icons);
                 var note = child.Notification_Creations.Single();
-                Assert.Equal((5, 1, "Inspection has successfully started."), (note.from_user, note.to_user, note.notif_message));
+                Assert.Equal((5, 5, "Inspection has successfully started."), (note.from_user, note.to_user, note.notif_message));
             }
         }
 
@@ -140,12 +140,19 @@ namespace BackEnd.Tests
             Assert.True(await service.UpdateChecklistItem(new SubItemUpdateDto { inspRefId = "INS-1", CkId = 1, itemId = 10, subItemId = 101, answer = "0" }, "ckanswer"));
             Assert.True((bool)JObject.Parse(Inspection("ckanswer").ck_json)["inspection"][0]["items"][0]["item_completed"]);
             Assert.False(await service.UpdateChecklistItem(new SubItemUpdateDto { inspRefId = "INS-404", CkId = 1, subItemId = 100, answer = "0" }, "ckanswer"));
+            // a reset to not answered (-1) and a comment alone are saved as well
+            Assert.True(await service.UpdateChecklistItem(new SubItemUpdateDto { inspRefId = "INS-1", CkId = 1, itemId = 10, subItemId = 101, answer = "-1" }, "ckanswer"));
+            Assert.True(await service.UpdateChecklistItem(new SubItemUpdateDto { inspRefId = "INS-1", CkId = 1, itemId = 10, subItemId = 100, comments = "replaced" }, "ckanswer"));
+            inspection = Inspection("ckanswer");
+            Assert.Equal(("-1", false, "replaced"), ((string)Sub(inspection, 101)["answer"], (bool)Sub(inspection, 101)["subitem_complete"], (string)Sub(inspection, 100)["comments"]));
 
             // the older form of the same job
             Assert.True(await service.UpdateInspectionAsync(new SubItemUpdateDtos { inspRefId = "INS-1", CkId = 1, itemId = 11, subItemId = 110, answer = "1", comments = "noisy" }, "ckanswer"));
             inspection = Inspection("ckanswer");
             Assert.Equal(("1", 1), ((string)Sub(inspection, 110)["answer"], (int)JObject.Parse(inspection.ck_json)["inspection"][0]["MinorCount"]));
             Assert.Equal(VehicleOnroadStatus.Major, inspection.vehicleonroad_status);
+            Assert.True(await service.UpdateInspectionAsync(new SubItemUpdateDtos { inspRefId = "INS-1", CkId = 1, itemId = 11, subItemId = 110, answer = "-1" }, "ckanswer"));
+            Assert.Equal("-1", (string)Sub(Inspection("ckanswer"), 110)["answer"]);
 
             // the issue log follows the checklist: no major answer left
             await service.UpdateIssueChecklist_Action(trip.trip_id, CkJson(new() { [100] = "0", [101] = "0", [110] = "1" }), "ckanswer");
@@ -240,7 +247,8 @@ namespace BackEnd.Tests
                 Assert.Equal((InspectionStatus.Completed, true), (savedTrip.inspection_status.Value, savedTrip.overcomments_terms));
                 var end = child.Trip_Logs.Single(l => l.trip_id == trip.trip_id && l.label == "Inspection end");
                 Assert.Equal((true, Icons.start), (end.is_Completed, end.icons));
-                Assert.Equal("Inspection completed successfully.", child.Notification_Creations.Single().notif_message);
+                var note = child.Notification_Creations.Single();
+                Assert.Equal(("Inspection completed successfully.", 5), (note.notif_message, note.to_user));
             }
             var details = JObject.FromObject(await service.GetMasterDetailsUsingAdmin("INS-1", "ckdone"))["resultList"];
             Assert.Equal((comment, 2), ((string)details["overall_comment"], details["data"].Count()));
@@ -254,6 +262,24 @@ namespace BackEnd.Tests
                 Assert.Equal("Form Completed", child.Notification_Creations.Single(n => n.notify_action != null).notify_action);
             }
             Assert.False(await service.OverAllCommentFormAdmin("INS-404", "x", "ckdone"));
+            using (var child = _fx.Company("ckdone"))
+            {
+                child.Inspection_Creations.Add(new Inspection_Creation { inspection_refid = "INS-2", user_id = 5, vc_id = 9, ck_json = "" });
+                await child.SaveChangesAsync();
+            }
+            Assert.True(await service.OverAllCommentFormAdmin("INS-2", "No checklist yet", "ckdone"));
+            Assert.Equal("No checklist yet", Inspection("ckdone", "INS-2").overall_comment);
+        }
+
+        [Fact]
+        public async Task Reports_false_when_the_answer_or_the_completion_cannot_be_saved()
+        {
+            await SeedAsync("ckfail");
+            using (var child = _fx.Company("ckfail")) await child.Database.ExecuteSqlRawAsync("DROP TABLE Trip_Logs");
+            var service = _fx.Get<IChecklist_Service>();
+            Assert.False(await service.UpdateChecklistItem(new SubItemUpdateDto { inspRefId = "INS-1", CkId = 1, itemId = 10, subItemId = 100, answer = "0" }, "ckfail"));
+            Assert.False(await service.UpdateInspectionAsync(new SubItemUpdateDtos { inspRefId = "INS-1", CkId = 1, itemId = 10, subItemId = 101, answer = "0" }, "ckfail"));
+            Assert.False(await service.InspectionCompletionServiceAsync("INS-1", "ckfail Haulage", "ckfail", "done"));
         }
 
         [Fact]
@@ -348,9 +374,9 @@ namespace BackEnd.Tests
         {
             var trip = await SeedAsync("ckhub");
             await using var host = await HubHost.StartAsync(_fx.Configuration);
-            var admin = await host.ConnectAsync("1");
+            var driver = await host.ConnectAsync("5");
             var received = new TaskCompletionSource<string>();
-            admin.On<string>("1_ReceiveNotification", m => received.TrySetResult(m));
+            driver.On<string>("5_ReceiveNotification", m => received.TrySetResult(m));
 
             await host.Get<IChecklist_Service>().Update_Inspection_With_StatusInProgress(new Inspection_Start { inspection_refid = "INS-1", tripid = trip.trip_id }, "ckhub");
             Assert.Same(received.Task, await Task.WhenAny(received.Task, Task.Delay(10000)));

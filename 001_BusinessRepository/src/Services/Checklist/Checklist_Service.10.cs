@@ -134,6 +134,7 @@ namespace BusinessRepository.Services.Checklist
                                 var subItemId = subItem["sub_item_id"]?.ToObject<int>();
                                 if (subItemId == updateDto.subItemId)
                                 {
+                                    recordUpdated = true;
                                     if (!string.IsNullOrEmpty(updateDto.answer))
                                     {
                                         var answerValue = updateDto.answer;
@@ -147,7 +148,6 @@ namespace BusinessRepository.Services.Checklist
                                         {
                                             subItem["answer"] = answerValue;
                                             subItem["subitem_complete"] = true;
-                                            recordUpdated = true;
                                         }
                                     }
 
@@ -256,6 +256,7 @@ namespace BusinessRepository.Services.Checklist
                 catch (Exception ex)
                 {
                     Console.WriteLine("Unexpected error: " + ex.Message);
+                    return false;
                 }
             }
 

@@ -210,6 +210,7 @@ namespace BusinessRepository.Services.Checklist
                                 var subItemId = subItem["sub_item_id"]?.ToObject<int>();
                                 if (subItemId == updateDto.subItemId)
                                 {
+                                    responseNew = true;
                                     if (!string.IsNullOrEmpty(updateDto.answer))
                                     {
                                         // If the answer is "-1", update the subItem and mark as incomplete
@@ -224,7 +225,6 @@ namespace BusinessRepository.Services.Checklist
                                         {
                                             subItem["answer"] = answer;
                                             subItem["subitem_complete"] = true;
-                                            responseNew = true;
                                         }
                                     }
                                     if (updateDto.comments != null)
@@ -323,6 +323,7 @@ namespace BusinessRepository.Services.Checklist
                 catch (Exception ex)
                 {
                     Console.WriteLine($"Unexpected error: {ex.Message}");
+                    return false;
                 }
             }
 

@@ -70,7 +70,7 @@ namespace BusinessRepository.Services.Checklist
             var existingUser = await _childDbContext.user_creations
                 .FirstOrDefaultAsync(uc => uc.user_id == existinginspection.user_id);
 
-            string userId = 1.ToString();
+            string userId = existingUser?.user_id.ToString();
             var message = "Inspection has successfully started.";
             try
             {

@@ -255,6 +255,8 @@ namespace BusinessRepository.Services.Checklist
             // Process each JSON entry
             foreach (var ckJson in ckJsonList)
                     {
+                        if (string.IsNullOrEmpty(ckJson))
+                            continue;
                         var json = Newtonsoft.Json.JsonConvert.DeserializeObject<Newtonsoft.Json.Linq.JObject>(ckJson);
                 var subItems = json["inspection"]?.Children();
                 if (subItems != null)

@@ -139,6 +139,7 @@ namespace BusinessRepository.Services.Checklist
                         catch (Exception ex)
                         {
                             Console.WriteLine($"Unexpected error: {ex.Message}");
+                            return false;
                         }
 
                         jsonData = null;
@@ -157,7 +158,7 @@ namespace BusinessRepository.Services.Checklist
 var user = await childDbContext.user_creations
     .Where(uc => uc.user_id == inspectionRecord.user_id)
     .FirstOrDefaultAsync();
-string c_type = ((int)NotificationCType.Inspections).ToString();
+string c_type = user?.user_id.ToString();
 string notificationMessage = "Inspection completed successfully.";
                 try
                 {
