@@ -106,6 +106,16 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public async Task Reads_an_older_repair_without_a_service_or_a_vehicle()
+        {
+            var service = await SeedOlderAsync("noservice");
+            var repair = await service.CreateRepair(new Repair_Create { breakdown = true, tripid = 40, vehicle_id = 31, inspection_id = 50, repair_officer = 8, fcmDevice = new() }, "noservice");
+
+            var read = await service.GetRepairById(repair.repair_Id, "noservice");
+            Assert.Equal((repair.repair_Id, null, null, "Dan Driver"), (read.id, read.vehiclename, read.service_name, read.drivername));
+        }
+
+        [Fact]
         public async Task Lists_each_repair_under_its_own_number_and_finds_it_by_that_number()
         {
             var service = await SeedOlderAsync("numbers");
@@ -205,6 +215,20 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public async Task Records_a_breakdown_for_a_missing_trip_and_for_a_trip_without_an_inspection()
+        {
+            await SeedAsync("bare");
+            using var db = _fx.Company("bare");
+            db.Trip_Creations.Add(new Trip_Creation { trip_id = 41, vc_id = 30 });
+            await db.SaveChangesAsync();
+            var service = _fx.Get<IRepair_service>();
+            foreach (var trip in new[] { 99, 41 })
+                await service.Add_Breakdown(new Breakdown_Create { trip_id = trip, reason_Comments = "Flat tyre" }, "bare");
+
+            Assert.Equal(new int?[] { 99, 41 }, await db.Trip_Logs.OrderBy(l => l.triplogs_Id).Select(l => l.trip_id).ToListAsync());
+        }
+
+        [Fact]
         public async Task Opens_a_repair_with_its_components_log_and_notification()
         {
             await SeedAsync("opens");
@@ -229,6 +253,32 @@ namespace BackEnd.Tests
             Assert.All(components, c => Assert.Equal(RepairComponentStatus.OPEN, c.status));
             var note = await db.Notification_Creations.SingleAsync();
             Assert.Equal((7, 8), (note.from_user, note.to_user));
+        }
+
+        [Fact]
+        public async Task Refuses_a_repair_for_a_missing_inspection_or_manager_and_saves_nothing()
+        {
+            await SeedAsync("missing");
+            var service = _fx.Get<IRepair_service>();
+            var noInspection = NewRepair("Brake job", "Brake pad");
+            noInspection.inspection_id = 99;
+            var noManager = NewRepair("Brake job", "Brake pad");
+            noManager.user_id = 99;
+
+            await Assert.ThrowsAsync<KeyNotFoundException>(() => service.Create_Repair(noInspection, "missing"));
+            await Assert.ThrowsAsync<KeyNotFoundException>(() => service.Create_Repair(noManager, "missing"));
+            Assert.Equal(0, await _fx.Company("missing").repair_Systems.CountAsync());
+        }
+
+        [Fact]
+        public async Task Answers_a_missing_repair_with_null()
+        {
+            await _fx.AddCompanyAsync("gone");
+            var service = _fx.Get<IRepair_service>();
+            Assert.Null(await service.AddRepair_Component(new SummaryRepair { repair_id = 99, completed_message = "Done" }, "gone"));
+            Assert.Null(await service.AddUpdateRepair_Acknowledgement(new SummaryRepair { repair_id = 99, completed_message = "Done" }, "gone"));
+            Assert.Null(await service.UpdateRepair_System(new Repair_UpdateRequest { repair_id = 99, repair_name = "Brake job" }, "gone"));
+            Assert.Null(await service.DeleteRepairComponentDetail(new Repair_DeleteRequest { repair_id = 99, is_deleted = true }, "gone"));
         }
 
         [Fact]

@@ -74,15 +74,17 @@ namespace BusinessRepository.Services.Repair
                 created_at = DateTime.UtcNow,
             };
 
-            _childDbContext.repair_Systems.Add(newRepair);
-            await _childDbContext.SaveChangesAsync();
-
             var existinginsp = await _childDbContext.Inspection_Creations
                 .FirstOrDefaultAsync(uc => uc.Inspec_Id == repair_Create.inspection_id);
-
+            if (existinginsp == null) throw new KeyNotFoundException("Inspection not found");
 
             var driverDetails = await _childDbContext.user_creations
                 .FirstOrDefaultAsync(uc => uc.user_id == repair_Create.user_id);
+            if (driverDetails == null) throw new KeyNotFoundException("User not found");
+
+            _childDbContext.repair_Systems.Add(newRepair);
+            await _childDbContext.SaveChangesAsync();
+
             driverDetails.assigned_status = true;
             driverDetails.assigned_date = DateOnly.FromDateTime(DateTime.Now);
             await _childDbContext.SaveChangesAsync();

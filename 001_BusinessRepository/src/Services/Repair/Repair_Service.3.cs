@@ -62,7 +62,7 @@ namespace BusinessRepository.Services.Repair
 
 
                 var existinginspec = await _childDbContext.Inspection_Creations
-                                                         .Where(i => i.trip_id == breakdown_Create.trip_id && i.vc_id == existingtrip.vc_id)
+                                                         .Where(i => existingtrip != null && i.trip_id == breakdown_Create.trip_id && i.vc_id == existingtrip.vc_id)
                                                          .FirstOrDefaultAsync();
 
                 if (existinginspec != null)
@@ -72,7 +72,7 @@ namespace BusinessRepository.Services.Repair
                 }
 
                 var existingvehicle = await _childDbContext.vehicle_creations
-                                                         .Where(i => i.vc_id == existinginspec.vc_id)
+                                                         .Where(i => existinginspec != null && i.vc_id == existinginspec.vc_id)
                                                          .FirstOrDefaultAsync();
 
                 if (existingvehicle != null)

@@ -54,6 +54,7 @@ namespace BusinessRepository.Services.Repair
                 using var child_dbcontext = _childDbContextFactory.CreateDbContext(fct.connection_string);
                 var repair_update = await child_dbcontext.repair_Systems.
                                     FirstOrDefaultAsync(uc => uc.repair_Id == summaryRepair.repair_id);
+                if (repair_update == null) return null;
 
                 repair_update.repair_Id = summaryRepair.repair_id;
                 repair_update.completed_message = summaryRepair.completed_message;
@@ -86,6 +87,7 @@ namespace BusinessRepository.Services.Repair
                 using var child_dbcontext = _childDbContextFactory.CreateDbContext(fct.connection_string);
                 var repair_user_update = await child_dbcontext.repair_Systems.
                                     FirstOrDefaultAsync(uc => uc.repair_Id == repair_update.repair_id);
+                if (repair_user_update == null) return null;
 
                 repair_user_update.repair_name = repair_update.repair_name;
                 repair_user_update.complaint = repair_update.complaint;
@@ -268,7 +270,7 @@ namespace BusinessRepository.Services.Repair
                      Where(ddc => ddc.repair_Id == repair_delete.repair_id)
                      .FirstOrDefaultAsync();
 
-                if (delete_repair_component.is_deleted == false)
+                if (delete_repair_component?.is_deleted == false)
                 {
                     delete_repair_component.is_deleted = repair_delete.is_deleted;
                     delete_repair_component.deleted_by = repair_delete.deleted_by;
@@ -314,6 +316,7 @@ namespace BusinessRepository.Services.Repair
 
                 using var child_dbcontext = _childDbContextFactory.CreateDbContext(fct.connection_string);
                 var repaircomponent_update = await child_dbcontext.repair_Systems.FirstOrDefaultAsync(uc => uc.repair_Id == summaryRepair.repair_id);
+                if (repaircomponent_update == null) return null;
                 repaircomponent_update.repair_Id = summaryRepair.repair_id;
                 repaircomponent_update.completed_message = summaryRepair.completed_message;
 

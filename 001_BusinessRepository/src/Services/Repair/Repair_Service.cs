@@ -347,11 +347,11 @@ namespace BusinessRepository.Services.Repair
 
             var vehicles = await _child_Dbcontext.Vehicle_Creation
                 .FirstOrDefaultAsync(v => v.vc_id == repairSystem.vehicle_id);
-            string vehicleName = vehicles.license_plate;
+            string vehicleName = vehicles?.license_plate;
 
             var service = await _child_Dbcontext.service_Creation
                 .FirstOrDefaultAsync(s => s.id == repairSystem.service_id);
-            string servicename = service.Servicename;
+            string servicename = service?.Servicename;
 
             var inspectiondetail = await _child_Dbcontext.Inspection_
                 .Where(i => i.Inspec_Id == repairSystem.inspection_id)
