@@ -110,7 +110,7 @@ namespace BusinessRepository.Services.Repair
               }).ToListAsync();
 
 
-            var inspectionMap = propertiess.ToDictionary(d => d.s2_inspection_id, d => d);
+            var inspectionMap = propertiess.GroupBy(d => d.s2_inspection_id).ToDictionary(g => g.Key, g => g.Last());
             var mergedList = properties
                 .Select(inspection =>
                 {
@@ -163,7 +163,7 @@ namespace BusinessRepository.Services.Repair
                 (comb, manager) => new { comb.urc, comb.tc, comb.uc, comb.vc, comb.driver, manager });
 
 
-            var result = await UserConfigg.Select(comb => new Repair_GetAll
+            var result = await UserConfigg.OrderByDescending(comb => comb.urc.id).Select(comb => new Repair_GetAll
             {
                 id = comb.urc.id,
                 inspection_id = comb.urc.s2_inspection_id ?? 0,

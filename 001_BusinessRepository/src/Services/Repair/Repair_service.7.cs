@@ -77,8 +77,8 @@ namespace BusinessRepository.Services.Repair
                    .Where(person =>queryParameters.InvoiceId == null || person.invoice_id == queryParameters.InvoiceId)
                    .Join(
                        _mySqlContext.inspection_Creations,
-                       ct => new { trip_id = (int?)ct.trip_id },
-                       inspection => new { trip_id = inspection.trip_id },
+                       ct => ct.inspection_id,
+                       inspection => inspection.Id,
                        (ct, inspection) => new { CurrentTrip = ct, Inspection = inspection }
                    )
                    .Join(
@@ -187,6 +187,7 @@ namespace BusinessRepository.Services.Repair
                 // Apply pagination using Skip and Take
                 var totalRecordsCount = await filteredRepairs.CountAsync();
                 var paginatedRepairs = await filteredRepairs
+                    .OrderByDescending(r => r.Repair_Id)
                     .Skip((queryParameters.PageCount - 1) * queryParameters.PageSize)
                     .Take(queryParameters.PageSize)
                     .ToListAsync();
@@ -267,6 +268,7 @@ namespace BusinessRepository.Services.Repair
                 // Apply pagination using Skip and Take
                 var totalRecordsCount = await filteredRepairs.CountAsync();
                 var paginatedRepairs = await filteredRepairs
+                    .OrderByDescending(r => r.Repair_Id)
                     .Skip((queryParameters.PageCount - 1) * queryParameters.PageSize)
                     .Take(queryParameters.PageSize)
                     .ToListAsync();
