@@ -35,6 +35,45 @@ namespace BackEnd.Tests
                 .Where(m => m.To.Mailboxes.Any(b => b.Address == address)).ToList();
         }
 
+        [Fact]
+        public async Task Refuses_an_upload_that_is_not_an_image_on_every_create_and_update_path()
+        {
+            await _fx.AddCompanyAsync("uploads");
+            var users = _fx.Get<IUser_Management>();
+            var concrete = (BusinessRepository.Services.Tutorial.User.User_Management)users;
+            IFormFile Page() => new FormFile(new MemoryStream(new byte[] { 1 }), 0, 1, "f", "page.html");
+            var fleet = await users.CreateUser(new Service_Request { firstname = "Una", email = Unique("una"), phone = "6001", status = Status.Active }, "uploads");
+
+            await Assert.ThrowsAsync<ArgumentException>(() => users.Update_UserforMobile(new Update_UserforMobilecs { id = fleet.user_id, profile_image = Page() }, "uploads"));
+            await Assert.ThrowsAsync<ArgumentException>(() => concrete.Add_ServiceFleet(new SuperadminUpdateRequest { id = fleet.user_id, profile_image = Page() }, "uploads", ""));
+            foreach (var (image, signature) in new[] { (Page(), (IFormFile)null), (null, Page()) })
+            {
+                await Assert.ThrowsAsync<ArgumentException>(() => users.Insert_User_Creation(new Service_Request { firstname = "Sal", email = Unique("sal"), phone = "6002", profile_Image = image, profile_signature = signature }, "uploads"));
+                await Assert.ThrowsAsync<ArgumentException>(() => users.CreatedriverAsync(new User_Response { firstname = "Dot", email = Unique("dot"), phone = "6003", profile_Image = image, profile_signature = signature }, "uploads"));
+                await Assert.ThrowsAsync<ArgumentException>(() => users.User_Update(new User_Update { user_id = fleet.user_id, roles = 3, profile_Image = image, profile_signature = signature }, "uploads"));
+                await Assert.ThrowsAsync<ArgumentException>(() => users.UpdateServiceUser(new Update_ServiceFleet { user_id = fleet.user_id, roles = 3, profile_Image = image, profile_signature = signature }, "uploads"));
+                await Assert.ThrowsAsync<ArgumentException>(() => concrete.Update_ServiceFleet(new Update_ServiceFleet { user_id = fleet.user_id, roles = 3, profile_Image = image, profile_signature = signature }, "uploads"));
+            }
+        }
+
+        [Fact]
+        public async Task Updates_a_user_with_its_own_signature_file_and_refuses_an_unknown_user()
+        {
+            await _fx.AddCompanyAsync("signs");
+            var users = _fx.Get<IUser_Management>();
+            var concrete = (BusinessRepository.Services.Tutorial.User.User_Management)users;
+            var fleet = await users.CreateUser(new Service_Request { firstname = "Ivy", email = Unique("ivy"), phone = "6101", status = Status.Active }, "signs");
+
+            var updated = await concrete.Update_ServiceFleet(new Update_ServiceFleet
+            { user_id = fleet.user_id, roles = 3, firstname = "Ivy", email = fleet.email, phone = "6101", status = Status.Active, profile_Image = Image("face", 1), profile_signature = Image("sign", 2) }, "signs");
+            Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(Path.Combine("wwwroot", updated.profile_Image.TrimStart('/'))));
+            Assert.Equal(new byte[] { 2 }, File.ReadAllBytes(Path.Combine("wwwroot", updated.profile_signature.TrimStart('/'))));
+
+            await Assert.ThrowsAsync<KeyNotFoundException>(() => users.User_Update(new User_Update { user_id = fleet.user_id, roles = 2, profile_Image = Image("x", 1) }, "signs"));
+            await Assert.ThrowsAsync<KeyNotFoundException>(() => users.UpdateServiceUser(new Update_ServiceFleet { user_id = fleet.user_id, roles = 2, profile_Image = Image("x", 1) }, "signs"));
+            await Assert.ThrowsAsync<KeyNotFoundException>(() => concrete.Update_ServiceFleet(new Update_ServiceFleet { user_id = fleet.user_id, roles = 2, profile_Image = Image("x", 1) }, "signs"));
+        }
+
         private static IFormFile Image(string name, params byte[] bytes) =>
             new FormFile(new MemoryStream(bytes), 0, bytes.Length, name, name + ".png");
 

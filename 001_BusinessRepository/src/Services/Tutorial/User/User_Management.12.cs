@@ -42,7 +42,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 {
 
                     string imageFolderPath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
-                    string fileName = Guid.NewGuid().ToString() + Path.GetExtension(request.profile_image.FileName);
+                    string fileName = Guid.NewGuid().ToString() + GetImageExtension(request.profile_image);
                     string filePath = Path.Combine(imageFolderPath, fileName);
 
                     if (!Directory.Exists(imageFolderPath))
@@ -109,13 +109,15 @@ namespace BusinessRepository.Services.Tutorial.User
             using (var _context = _childDbContextFactory.CreateDbContext(connectionString.connection_string))
             {
                 var checkuser_id = await _context.user_creations.FirstOrDefaultAsync(uc => uc.user_id == user.user_id && uc.roles == user.roles);
+                if (checkuser_id == null)
+                    throw new KeyNotFoundException("User not found");
 
                 string profileImagePath = null;
                 if (user.profile_Image != null && user.profile_Image.Length > 0)
                 {
 
                     string imageFolderPath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
-                    string fileName = Guid.NewGuid().ToString() + Path.GetExtension(user.profile_Image.FileName);
+                    string fileName = Guid.NewGuid().ToString() + GetImageExtension(user.profile_Image);
                     string filePath = Path.Combine(imageFolderPath, fileName);
 
                     Directory.CreateDirectory(imageFolderPath);
@@ -154,7 +156,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 {
 
                     string imageFolderPath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
-                    string fileName = Guid.NewGuid().ToString() + Path.GetExtension(user.profile_signature.FileName);
+                    string fileName = Guid.NewGuid().ToString() + GetImageExtension(user.profile_signature);
                     string filePath = Path.Combine(imageFolderPath, fileName);
 
                     Directory.CreateDirectory(imageFolderPath);

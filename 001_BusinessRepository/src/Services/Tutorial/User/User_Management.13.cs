@@ -86,7 +86,7 @@ namespace BusinessRepository.Services.Tutorial.User
             if (equipment != null && request.profile_image != null && request.profile_image.Length > 0)
             {
                 var uploadsFolder = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
-                uniqueFileName = Guid.NewGuid().ToString() + Path.GetExtension(request.profile_image.FileName);
+                uniqueFileName = Guid.NewGuid().ToString() + GetImageExtension(request.profile_image);
                 var filePath = Path.Combine(uploadsFolder, uniqueFileName);
 
                 if (!Directory.Exists(uploadsFolder))

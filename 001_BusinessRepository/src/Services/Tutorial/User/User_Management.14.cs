@@ -46,13 +46,15 @@ namespace BusinessRepository.Services.Tutorial.User
             using (var _context = _childDbContextFactory.CreateDbContext(company.connection_string))
             {
                 var existinguser = await _context.user_creations.FirstOrDefaultAsync(uc => uc.user_id == user.user_id && uc.roles == user.roles);
+                if (existinguser == null)
+                    throw new KeyNotFoundException("User not found");
 
                 string urlPath = null;
 
                 if (user.profile_Image != null && user.profile_Image.Length > 0)
                 {
                     urlPath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
-                    var uniqueFileName = Guid.NewGuid().ToString() + Path.GetExtension(user.profile_Image.FileName);
+                    var uniqueFileName = Guid.NewGuid().ToString() + GetImageExtension(user.profile_Image);
                     var filePath = Path.Combine(urlPath, uniqueFileName);
 
                     Directory.CreateDirectory(urlPath); // Ensure directory exists
@@ -83,7 +85,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 if (user.profile_signature != null && user.profile_signature.Length > 0)
                 {
                     signpath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
-                    var uniqueFileName = Guid.NewGuid().ToString() + Path.GetExtension(user.profile_signature.FileName);
+                    var uniqueFileName = Guid.NewGuid().ToString() + GetImageExtension(user.profile_signature);
                     var filePath = Path.Combine(signpath, uniqueFileName);
 
                     Directory.CreateDirectory(signpath); // Ensure directory exists

@@ -33,6 +33,8 @@ namespace BusinessRepository.Services.Tutorial.User
             var existingUser = await childDbContext.user_creations
                 .FirstOrDefaultAsync(uc => uc.user_id == user.user_id
                                           && uc.roles == user.roles);
+            if (existingUser == null)
+                throw new KeyNotFoundException("User not found");
 
             string? profileImageUrl = null;
 
@@ -40,7 +42,7 @@ namespace BusinessRepository.Services.Tutorial.User
             {
                 var imagesFolder = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
 
-                var uniqueFileName = Guid.NewGuid().ToString() + Path.GetExtension(user.profile_Image.FileName);
+                var uniqueFileName = Guid.NewGuid().ToString() + GetImageExtension(user.profile_Image);
                 var filePath = Path.Combine(imagesFolder, uniqueFileName);
 
                 Directory.CreateDirectory(imagesFolder);
@@ -69,11 +71,11 @@ namespace BusinessRepository.Services.Tutorial.User
             }
 
 
-            if (user.profile_Image != null && user.profile_Image.Length > 0)
+            if (user.profile_signature != null && user.profile_signature.Length > 0)
             {
                 var imagesFolder = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
 
-                var uniqueFileName1 = Guid.NewGuid().ToString() + Path.GetExtension(user.profile_Image.FileName);
+                var uniqueFileName1 = Guid.NewGuid().ToString() + GetImageExtension(user.profile_signature);
                 var filePath1 = Path.Combine(imagesFolder, uniqueFileName1);
 
                 Directory.CreateDirectory(imagesFolder);
@@ -84,7 +86,7 @@ namespace BusinessRepository.Services.Tutorial.User
                     try
                     {
                         await using var fileStream = new FileStream(filePath1, FileMode.Create, FileAccess.Write, FileShare.None);
-                        await user.profile_Image.CopyToAsync(fileStream);
+                        await user.profile_signature.CopyToAsync(fileStream);
                         break;
                     }
                     catch (IOException ex)

@@ -35,7 +35,7 @@ namespace BusinessRepository.Services.Tutorial.User
             if (userResponse.profile_Image != null && userResponse.profile_Image.Length > 0)
             {
                 path = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
-                var fileName = Guid.NewGuid().ToString() + Path.GetExtension(userResponse.profile_Image.FileName);
+                var fileName = Guid.NewGuid().ToString() + GetImageExtension(userResponse.profile_Image);
                 var filePath = Path.Combine(path, fileName);
 
                 Directory.CreateDirectory(path);
@@ -63,7 +63,7 @@ namespace BusinessRepository.Services.Tutorial.User
             if (userResponse.profile_signature != null && userResponse.profile_signature.Length > 0)
             {
                 signaturepath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
-                var fileName = Guid.NewGuid().ToString() + Path.GetExtension(userResponse.profile_signature.FileName);
+                var fileName = Guid.NewGuid().ToString() + GetImageExtension(userResponse.profile_signature);
                 var filePath = Path.Combine(signaturepath, fileName);
 
                 // Ensure the directory exists

@@ -47,7 +47,7 @@ namespace BusinessRepository.Services.Tutorial.User
             {
                 // Define the path to save the file
                 var directoryPath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
-                var fileName = Guid.NewGuid().ToString() + Path.GetExtension(userResponse.profile_Image.FileName);
+                var fileName = Guid.NewGuid().ToString() + GetImageExtension(userResponse.profile_Image);
                 var filePath = Path.Combine(directoryPath, fileName);
 
                 // Ensure the directory exists
@@ -83,7 +83,7 @@ namespace BusinessRepository.Services.Tutorial.User
             {
                 // Define the path to save the file
                 var directoryPath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
-                var fileName = Guid.NewGuid().ToString() + Path.GetExtension(userResponse.profile_signature.FileName);
+                var fileName = Guid.NewGuid().ToString() + GetImageExtension(userResponse.profile_signature);
                 var filePath = Path.Combine(directoryPath, fileName);
 
                 // Ensure the directory exists

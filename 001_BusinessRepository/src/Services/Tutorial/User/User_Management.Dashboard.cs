@@ -147,10 +147,6 @@ namespace BusinessRepository.Services.Tutorial.User
                         await request.imagestring.CopyToAsync(stream);
                     }
 
-                    // Delete old image file if it exists
-                    if (!string.IsNullOrEmpty(originalImageUrl) && System.IO.File.Exists(originalImageUrl))
-                        System.IO.File.Delete(originalImageUrl);
-
                     user.image_url = newImagePath;
                 }
 
@@ -178,10 +174,6 @@ namespace BusinessRepository.Services.Tutorial.User
                     {
                         await request.proofimage.CopyToAsync(proofstream);
                     }
-
-                    // Delete old proof image file if it exists
-                    if (!string.IsNullOrEmpty(originalProofUrl) && System.IO.File.Exists(originalProofUrl))
-                        System.IO.File.Delete(originalProofUrl);
 
                     user.proof_image = newProofPath;
                 }
@@ -211,15 +203,19 @@ namespace BusinessRepository.Services.Tutorial.User
                         await request.proofimage2.CopyToAsync(proof2stream);
                     }
 
-                    // Delete old proof image 2 file if it exists
-                    if (!string.IsNullOrEmpty(originalProof2Url) && System.IO.File.Exists(originalProof2Url))
-                        System.IO.File.Delete(originalProof2Url);
-
                     user.proof_image2 = newProof2Path;
                 }
 
                 // Save changes
                 await context.SaveChangesAsync();
+
+                // Delete the old files only once the new ones are saved
+                if (newImagePath != null && !string.IsNullOrEmpty(originalImageUrl) && System.IO.File.Exists(originalImageUrl))
+                    System.IO.File.Delete(originalImageUrl);
+                if (newProofPath != null && !string.IsNullOrEmpty(originalProofUrl) && System.IO.File.Exists(originalProofUrl))
+                    System.IO.File.Delete(originalProofUrl);
+                if (newProof2Path != null && !string.IsNullOrEmpty(originalProof2Url) && System.IO.File.Exists(originalProof2Url))
+                    System.IO.File.Delete(originalProof2Url);
 
                 // Return the updated user
                 return user;
