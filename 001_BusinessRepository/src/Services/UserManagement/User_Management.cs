@@ -48,10 +48,14 @@ namespace BusinessRepository.Services.UserManagement
             {
                 if (!(await _userManager.IsInRoleAsync(user, roles)))
                 {
-                    await _userManager.AddToRoleAsync(user, roles);
+                    var result = await _userManager.AddToRoleAsync(user, roles);
+                    if (!result.Succeeded)
+                        return new API_Response_Data { IsSuccess = false, StatusCode = 500, Message = "Role assignment failed", Response = assignedRole };
                     assignedRole = roles;
                 }
             }
+            else
+                return new API_Response_Data { IsSuccess = false, StatusCode = 404, Message = "Role does not exist", Response = assignedRole };
             return new API_Response_Data { IsSuccess = true, StatusCode = 200, Message = "Roles has been assigned", Response = assignedRole };
         }
 
@@ -178,7 +182,7 @@ namespace BusinessRepository.Services.UserManagement
 			{
 				user.UserName = detail.User_Name;
 				user.PhoneNumber = detail.Phone_Number;
-                  user.NormalizedUserName = detail.User_Name;
+                  user.NormalizedUserName = _userManager.NormalizeName(detail.User_Name);
 
 				await _truckContext.SaveChangesAsync();
 
