@@ -314,5 +314,93 @@ namespace BackEnd.Tests
             Assert.Equal((1, 0, 2), (total, parts, ongoing));
             Assert.Equal((1, 2, 0), (byStatus.ServiceInitiated, byStatus.RepairInProgress, byStatus.RepairCompleted));
         }
+
+        [Fact]
+        public async Task Refuses_a_super_admin_profile_file_that_is_not_an_image()
+        {
+            var master = _fx.Get<TruckDbContext>();
+            var admin = new superadmins { name = "Kim", email = Unique("kim"), phone_number = "110" };
+            master.superadmin.Add(admin);
+            await master.SaveChangesAsync();
+            var identity = new ApplicationUser { UserName = "kim" + Guid.NewGuid().ToString("N")[..6], Email = Unique("kim") };
+            Assert.True((await _fx.Get<UserManager<ApplicationUser>>().CreateAsync(identity, "Secret#123")).Succeeded);
+            var users = _fx.Get<IUser_Management>();
+            var program = new FormFile(new MemoryStream(new byte[] { 1 }), 0, 1, "f", "run.exe");
+
+            await Assert.ThrowsAsync<ArgumentException>(() => users.GetuserbyId(new SuperadminUpdateRequest { id = admin.id, name = "Kim", profile_image = program }));
+            await Assert.ThrowsAsync<ArgumentException>(() => users.Updateuserbyid(new SuperadminUpdateRequest { id = admin.id, name = "Kim", profile_image = program }));
+            await Assert.ThrowsAsync<ArgumentException>(() => users.Updateadminprofile(new SuperadminUpdateRequest { id = identity.Id, name = "Kim", profile_image = program }, "any"));
+            Assert.Null((await _fx.Get<TruckDbContext>().superadmin.SingleAsync(a => a.id == admin.id)).profile_url);
+        }
+
+        // A company whose older user tables (drivers, servicemangers) the older calls reach: they take the company's connection
+        // string, and the ones that open a connection first look the company up by the same string.
+        private async Task<(BusinessRepository.Services.Tutorial.User.User_Management, string, DataLayer.Data.Child_dbcontext)> OlderTables(string domain)
+        {
+            var cs = (await _fx.AddCompanyAsync(domain)).connection_string;
+            var master = _fx.Get<TruckDbContext>();
+            master.company.Add(new DataLayer.Models.Master.Company.company { domain_name = cs, connection_string = cs });
+            await master.SaveChangesAsync();
+            var child = _fx.Company(domain);
+            child.driverroles.AddRange(Enumerable.Range(1, 6).Select(i => new driverroles { id = i, role_name = "role" + i }));
+            await child.SaveChangesAsync();
+            return ((BusinessRepository.Services.Tutorial.User.User_Management)_fx.Get<IUser_Management>(), cs, child);
+        }
+
+        private static User_Data Older(string name) =>
+            new User_Data { FullName = name, Email = Unique(name), Phone = name, Token = "MQ==", Password = "Secret#1" };
+
+        [Fact]
+        public async Task Stores_what_the_older_user_calls_create_update_and_edit()
+        {
+            var (older, cs, child) = await OlderTables("older");
+            using var db = child;
+            var master = _fx.Get<TruckDbContext>();
+            var own = new superadmins { name = "Own", email = Unique("own"), phone_number = "555", phon_country = "+1" };
+            var other = new superadmins { name = "Other", email = Unique("other") };
+            master.superadmin.AddRange(own, other);
+            await master.SaveChangesAsync();
+
+            await older.CreateUserDetails(new User_Response { role_id = 1, data = Older("d1") }, cs);
+            await older.CreateUserDetails(new User_Response { role_id = 2, data = Older("d2") }, cs);
+            await older.Createservice(new Service_Request { data = Older("s3") }, cs);
+            await older.Createfleet(new Service_Request { data = Older("f4") }, cs);
+            Assert.Equal(new[] { (1, 1), (2, 2) }, db.drivers.OrderBy(d => d.id).AsEnumerable().Select(d => (d.id, d.role_id)));
+            Assert.Equal(new[] { (1, 3), (2, 4) }, db.servicemangers.OrderBy(d => d.id).AsEnumerable().Select(d => (d.id, d.role_id)));
+
+            var mine = await older.Updatefleet(new Update_ServiceFleet { user_id = 1, Id = own.id, Name = "Dana", Email = own.email, PhoneNumber = "555+1", phone_code = "+1" }, cs);
+            Assert.Equal((true, "Dana"), (mine.IsSuccess, db.drivers.AsNoTracking().Single(d => d.id == 1).name));
+            var taken = await older.Updatefleet(new Update_ServiceFleet { user_id = 1, Id = own.id, Name = "Dina", Email = other.email, PhoneNumber = "777+1", phone_code = "+1" }, cs);
+            Assert.Equal((false, "Email address already exists"), (taken.IsSuccess, taken.Message));
+
+            Assert.True(await older.UpdateUserStatus(new User_Status { user_ID = 2, UserStatus = 2 }, cs));
+            Assert.Equal(2, db.drivers.AsNoTracking().Single(d => d.id == 2).status);
+
+            await older.UpdateMobileprofile(new Update_UserforMobilecs { id = 2, name = "Mia", phone = "88" }, cs);
+            Assert.Equal("Mia", db.servicemangers.AsNoTracking().Single(d => d.id == 2).name);
+            await Assert.ThrowsAsync<ArgumentException>(() => older.UpdateMobileprofile(new Update_UserforMobilecs { id = 2, profile_image = new FormFile(new MemoryStream(new byte[] { 1 }), 0, 1, "f", "run.exe") }, cs));
+        }
+
+        [Fact]
+        public async Task Lists_older_drivers_and_counts_the_older_dashboards()
+        {
+            var (older, cs, child) = await OlderTables("olderlists");
+            using var db = child;
+            db.drivers.AddRange(new Driver { id = 1, name = "Dan", role_id = 1, user_id = "1" }, new Driver { id = 2, name = "Don", role_id = 2 },
+                new Driver { id = 3, name = "Sam", role_id = 3 }, new Driver { id = 4, name = "Fay", role_id = 4 });
+            db.servicemangers.Add(new Servicemanager { id = 1, name = "Sid", role_id = 5, user_id = "2" });
+            db.trip_status.Add(new trip_status { id = 3 });
+            db.trip_creation.AddRange(new DataLayer.Models.Child.Trip.Trip_Creation { order_status = OrderStatus.InProgress },
+                new DataLayer.Models.Child.Trip.Trip_Creation { order_status = OrderStatus.Completed }, new DataLayer.Models.Child.Trip.Trip_Creation { order_status = OrderStatus.Completed });
+            db.mobilerepairs.AddRange(new mobilerepairs { status = 1 }, new mobilerepairs { status = 3 }, new mobilerepairs { status = 4 }, new mobilerepairs { status = 6 });
+            await db.SaveChangesAsync();
+
+            Assert.Equal(new[] { "Dan", "Sid" }, (await older.GetDriver(cs)).Select(u => u.name).OrderBy(n => n));
+
+            var board = await older.Fleetdashboard(cs);
+            Assert.Equal((1, 2, (0, 2)), (board.totalFleetmanger, board.totalFleet, board.jobstatus));
+            var repairs = (await older.Servicedashboard(cs)).statusCounts;
+            Assert.Equal((1, 2, 1), (repairs.PendingApprovalOrWorkOrder, repairs.InProgressOrEstimation, repairs.Completed));
+        }
     }
 }

@@ -134,7 +134,7 @@ namespace BusinessRepository.Services.Tutorial.User
             {
                 // Define fixed directory for image upload
                 filePath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
-                var fileName = Guid.NewGuid().ToString() + Path.GetExtension(updateRequest.profile_image.FileName);
+                var fileName = Guid.NewGuid().ToString() + GetImageExtension(updateRequest.profile_image);
 
                 var imagePath = Path.Combine(filePath, fileName);
 
@@ -240,7 +240,7 @@ namespace BusinessRepository.Services.Tutorial.User
                     string uploadsFolderPath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
 
                     // Generate a unique filename for the uploaded file
-                    string fileName = Guid.NewGuid().ToString() + Path.GetExtension(request.profile_image.FileName);
+                    string fileName = Guid.NewGuid().ToString() + GetImageExtension(request.profile_image);
                     string filePath = Path.Combine(uploadsFolderPath, fileName);
 
                     // Ensure the directory exists
@@ -320,7 +320,7 @@ namespace BusinessRepository.Services.Tutorial.User
             MySqlConnection mySqlConnection = await _databaseConnectionService.EstablishConnectionAsync(domainname);
 
             var existingDrivers = _childDbContextFactory.CreateDbContext(domainname).drivers
-            .Where(d => d.role_id == rolefind.id && d.id != null)
+            .Where(d => d.id != null)
             .Select(d => d.id)
             .ToList();
             var highestId = existingDrivers.Any() ? existingDrivers.Max() : 0;
@@ -351,8 +351,9 @@ namespace BusinessRepository.Services.Tutorial.User
             };
 
             //save this to the company table
-            _childDbContextFactory.CreateDbContext(domainname).drivers.Add(driver);
-            int result = _childDbContextFactory.CreateDbContext(domainname).SaveChanges();
+            using var childDb = _childDbContextFactory.CreateDbContext(domainname);
+            childDb.drivers.Add(driver);
+            int result = childDb.SaveChanges();
 
             confirm_Mail_driver(userResponse.data.FullName, userResponse.data.Email, userResponse.data.Password);
 
@@ -402,8 +403,8 @@ namespace BusinessRepository.Services.Tutorial.User
 
             MySqlConnection mySqlConnection = await _databaseConnectionService.EstablishConnectionAsync(domainname);
 
-            var existingDrivers = _childDbContextFactory.CreateDbContext(domainname).drivers
-            .Where(d => d.role_id == rolefind.id && d.id != null)
+            var existingDrivers = _childDbContextFactory.CreateDbContext(domainname).servicemangers
+            .Where(d => d.id != null)
             .Select(d => d.id)
             .ToList();
             var highestId = existingDrivers.Any() ? existingDrivers.Max() : 0;
@@ -435,8 +436,9 @@ namespace BusinessRepository.Services.Tutorial.User
             };
 
             //save this to the company table
-            _childDbContextFactory.CreateDbContext(domainname).servicemangers.Add(servicemanager);
-            int result = _childDbContextFactory.CreateDbContext(domainname).SaveChanges();
+            using var childDb = _childDbContextFactory.CreateDbContext(domainname);
+            childDb.servicemangers.Add(servicemanager);
+            int result = childDb.SaveChanges();
 
             confirm_Mail_driver(userResponse.data.FullName, userResponse.data.Email, userResponse.data.Password);
 
@@ -486,8 +488,8 @@ namespace BusinessRepository.Services.Tutorial.User
 
             MySqlConnection mySqlConnection = await _databaseConnectionService.EstablishConnectionAsync(domainname);
 
-            var existingDrivers = _childDbContextFactory.CreateDbContext(domainname).drivers
-            .Where(d => d.role_id == rolefind.id && d.id != null)
+            var existingDrivers = _childDbContextFactory.CreateDbContext(domainname).servicemangers
+            .Where(d => d.id != null)
             .Select(d => d.id)
             .ToList();
             var highestId = existingDrivers.Any() ? existingDrivers.Max() : 0;
@@ -519,8 +521,9 @@ namespace BusinessRepository.Services.Tutorial.User
             };
 
             //save this to the company table
-            _childDbContextFactory.CreateDbContext(domainname).servicemangers.Add(servicemanager);
-            int result = _childDbContextFactory.CreateDbContext(domainname).SaveChanges();
+            using var childDb = _childDbContextFactory.CreateDbContext(domainname);
+            childDb.servicemangers.Add(servicemanager);
+            int result = childDb.SaveChanges();
 
             confirm_Mail_driver(userResponse.data.FullName, userResponse.data.Email, userResponse.data.Password);
 
@@ -614,9 +617,10 @@ namespace BusinessRepository.Services.Tutorial.User
         public async Task<(List<Get_Driver> users, int total_count)> GetAllUsersAsync(User_GetallId user_GetallId, string domainname)
         {
             Console.WriteLine("Debug: DbContext created for AllocationGetAll");
-            var query = _childDbContextFactory.CreateDbContext(domainname).driverroles
+            using var childDb = _childDbContextFactory.CreateDbContext(domainname);
+            var query = childDb.driverroles
     .Where(ur => new[] { 1, 2 }.Contains(ur.id))
-    .SelectMany(ur => _childDbContextFactory.CreateDbContext(domainname).drivers
+    .SelectMany(ur => childDb.drivers
         .Where(d => d.role_id == ur.id)
         .Select(d => new
         {
@@ -626,7 +630,7 @@ namespace BusinessRepository.Services.Tutorial.User
             joining_date = d.joining_date,
             ur.role_name,
             // Use a default value of 2 if direct_asign_driver or AssignDriver is null
-            direct_asign_driver = (_childDbContextFactory.CreateDbContext(domainname).direct_asign_driver.OrderByDescending(x => x.id).FirstOrDefault()
+            direct_asign_driver = (childDb.direct_asign_driver.Where(x => x.driver_id == d.id).OrderByDescending(x => x.id).FirstOrDefault()
                                   ?? (new direct_asign_driver { AssignDriver = 2 }))
         })
         .Select(joined => new Get_Driver
@@ -669,9 +673,10 @@ namespace BusinessRepository.Services.Tutorial.User
 
         public async Task<(List<Get_AllFleet> users, int total_count)> GetAllfleetAsync(User_GetallId user_GetallId, string domainname)
         {
-            var query = _childDbContextFactory.CreateDbContext(domainname).driverroles
+            using var childDb = _childDbContextFactory.CreateDbContext(domainname);
+            var query = childDb.driverroles
     .Where(ur => ur.id == 4 || ur.id == 5 || ur.id == 6)
-    .SelectMany(ur => _childDbContextFactory.CreateDbContext(domainname).drivers
+    .SelectMany(ur => childDb.drivers
         .Where(d => d.role_id == ur.id)
         .Select(d => new
         {
@@ -687,7 +692,7 @@ namespace BusinessRepository.Services.Tutorial.User
             role_name = ur.role_name,
             id = d.id, // Add an ID to track the order
             direct_asign_driver = (
-                _childDbContextFactory.CreateDbContext(domainname)
+                childDb
                     .direct_asign_driver
                     .Where(x => x.driver_id == d.id) // Get the latest assignment
                     .OrderByDescending(x => x.date) // Sort by date if needed
@@ -1138,10 +1143,10 @@ namespace BusinessRepository.Services.Tutorial.User
                 if (phoneexit > 0 && !phoneexitchild)
                 {
                     var existingUser = await _truckContext.superadmin
-                        .FirstOrDefaultAsync(c => c.phone_number == user.PhoneNumber);
+                        .FirstOrDefaultAsync(c => c.phone_number == updatedPhoneNumber && c.phon_country == user.phone_code);
 
                     // Allow if the phone number matches the current user's phone number
-                    if (existingUser.id == user.Id && await _truckContext.superadmin.FirstOrDefaultAsync(c => c.phone_number == updatedPhoneNumber && c.phon_country == user.phone_code) is not null)
+                    if (existingUser.id != user.Id && await _truckContext.superadmin.FirstOrDefaultAsync(c => c.phone_number == updatedPhoneNumber && c.phon_country == user.phone_code) is not null)
                     {
                         throw new Exception("Phone number already exists");
                     }
@@ -1161,7 +1166,7 @@ namespace BusinessRepository.Services.Tutorial.User
 
 
                     // Allow if the email matches the current user's email
-                    if (existingUser.id == user.Id)
+                    if (existingUser.id != user.Id)
                     {
                         throw new Exception("Email address already exists");
                     }
@@ -1202,8 +1207,9 @@ namespace BusinessRepository.Services.Tutorial.User
 
 
                 // Save the changes to the database
-                _childDbContextFactory.CreateDbContext(domainname).drivers.Update(userdata);
-                int result = _childDbContextFactory.CreateDbContext(domainname).SaveChanges();
+                using var childDb = _childDbContextFactory.CreateDbContext(domainname);
+                childDb.drivers.Update(userdata);
+                int result = childDb.SaveChanges();
 
                 return new User_Creation
                 {
@@ -1263,10 +1269,10 @@ namespace BusinessRepository.Services.Tutorial.User
                 if (phoneexit > 0 && !phoneexitchild)
                 {
                     var existingUser = await _truckContext.superadmin
-                        .FirstOrDefaultAsync(c => c.phone_number == user.PhoneNumber);
+                        .FirstOrDefaultAsync(c => c.phone_number == updatedPhoneNumber && c.phon_country == user.phone_code);
 
                     // Allow if the phone number matches the current user's phone number
-                    if (existingUser.id == user.Id && await _truckContext.superadmin.FirstOrDefaultAsync(c => c.phone_number == updatedPhoneNumber && c.phon_country == user.phone_code) is not null)
+                    if (existingUser.id != user.Id && await _truckContext.superadmin.FirstOrDefaultAsync(c => c.phone_number == updatedPhoneNumber && c.phon_country == user.phone_code) is not null)
                     {
                         throw new Exception("Phone number already exists");
                     }
@@ -1286,7 +1292,7 @@ namespace BusinessRepository.Services.Tutorial.User
 
 
                     // Allow if the email matches the current user's email
-                    if (existingUser.id == user.Id)
+                    if (existingUser.id != user.Id)
                     {
                         throw new Exception("Email address already exists");
                     }
@@ -1314,8 +1320,9 @@ namespace BusinessRepository.Services.Tutorial.User
 
 
                 // Save the changes to the database
-                _childDbContextFactory.CreateDbContext(domainname).drivers.Update(userdata);
-                int result = _childDbContextFactory.CreateDbContext(domainname).SaveChanges();
+                using var childDb = _childDbContextFactory.CreateDbContext(domainname);
+                childDb.drivers.Update(userdata);
+                int result = childDb.SaveChanges();
 
                 return new User_Creation
                 {
@@ -1364,10 +1371,10 @@ namespace BusinessRepository.Services.Tutorial.User
                 if (phoneexit > 0 && !phoneexitchild)
                 {
                     var existingUser = await _truckContext.superadmin
-                        .FirstOrDefaultAsync(c => c.phone_number == user.PhoneNumber);
+                        .FirstOrDefaultAsync(c => c.phone_number == updatedPhoneNumber && c.phon_country == user.phone_code);
 
                     // Allow if the phone number matches the current user's phone number
-                    if (existingUser.id == user.Id && await _truckContext.superadmin.FirstOrDefaultAsync(c => c.phone_number == updatedPhoneNumber && c.phon_country == user.phone_code) is not null)
+                    if (existingUser.id != user.Id && await _truckContext.superadmin.FirstOrDefaultAsync(c => c.phone_number == updatedPhoneNumber && c.phon_country == user.phone_code) is not null)
                     {
                         throw new Exception("Phone number already exists");
                     }
@@ -1387,7 +1394,7 @@ namespace BusinessRepository.Services.Tutorial.User
 
 
                     // Allow if the email matches the current user's email
-                    if (existingUser.id == user.Id)
+                    if (existingUser.id != user.Id)
                     {
                         throw new Exception("Email address already exists");
                     }
@@ -1415,8 +1422,9 @@ namespace BusinessRepository.Services.Tutorial.User
 
 
                 // Save the changes to the database
-                _childDbContextFactory.CreateDbContext(domainname).servicemangers.Update(userdata);
-                int result = _childDbContextFactory.CreateDbContext(domainname).SaveChanges();
+                using var childDb = _childDbContextFactory.CreateDbContext(domainname);
+                childDb.servicemangers.Update(userdata);
+                int result = childDb.SaveChanges();
 
                 return new User_Creation
                 {
@@ -1444,7 +1452,8 @@ namespace BusinessRepository.Services.Tutorial.User
         //update user status 
         public async Task<bool> UpdateUserStatus(User_Status user_Status, string domainname)
         {
-            var driver = await _childDbContextFactory.CreateDbContext(domainname).drivers
+            using var childDb = _childDbContextFactory.CreateDbContext(domainname);
+            var driver = await childDb.drivers
                 .FirstOrDefaultAsync(x => x.id == user_Status.user_ID);
 
             if (driver == null)
@@ -1463,7 +1472,7 @@ namespace BusinessRepository.Services.Tutorial.User
 
             }
 
-            await _childDbContextFactory.CreateDbContext(domainname).SaveChangesAsync();
+            await childDb.SaveChangesAsync();
             return true;
         }
 
@@ -1548,7 +1557,7 @@ namespace BusinessRepository.Services.Tutorial.User
                     string uploadsFolderPath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
 
                     // Generate a unique filename for the uploaded file
-                    string fileName = Guid.NewGuid().ToString() + Path.GetExtension(request.profile_image.FileName);
+                    string fileName = Guid.NewGuid().ToString() + GetImageExtension(request.profile_image);
                     string filePath = Path.Combine(uploadsFolderPath, fileName);
 
                     // Ensure the directory exists
@@ -1645,9 +1654,10 @@ namespace BusinessRepository.Services.Tutorial.User
         {
 
 
-            var user = await _childDbContextFactory.CreateDbContext(domainname).servicemangers
+            using var childDb = _childDbContextFactory.CreateDbContext(domainname);
+            var user = await childDb.servicemangers
                                         .FirstOrDefaultAsync(x => x.id == request.id);
-            var driver = await _childDbContextFactory.CreateDbContext(domainname).drivers
+            var driver = await childDb.drivers
                                         .FirstOrDefaultAsync(x => x.id == request.id);
 
             if (user is not null)
@@ -1672,7 +1682,7 @@ namespace BusinessRepository.Services.Tutorial.User
                     string uploadsFolderPath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
 
                     // Generate a unique filename for the uploaded file
-                    string fileName = Guid.NewGuid().ToString() + Path.GetExtension(request.profile_image.FileName);
+                    string fileName = Guid.NewGuid().ToString() + GetImageExtension(request.profile_image);
                     string filePath = Path.Combine(uploadsFolderPath, fileName);
 
                     // Ensure the directory exists
@@ -1693,7 +1703,7 @@ namespace BusinessRepository.Services.Tutorial.User
 
 
                 // Save changes asynchronously
-                await _truckContext.SaveChangesAsync();
+                await childDb.SaveChangesAsync();
 
                 // Return the updated superadmin info
                 return new User_Creation
@@ -1734,7 +1744,7 @@ namespace BusinessRepository.Services.Tutorial.User
                     string uploadsFolderPath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
 
                     // Generate a unique filename for the uploaded file
-                    string fileName = Guid.NewGuid().ToString() + Path.GetExtension(request.profile_image.FileName);
+                    string fileName = Guid.NewGuid().ToString() + GetImageExtension(request.profile_image);
                     string filePath = Path.Combine(uploadsFolderPath, fileName);
 
                     // Ensure the directory exists
@@ -1755,7 +1765,7 @@ namespace BusinessRepository.Services.Tutorial.User
 
 
                 // Save changes asynchronously
-                await _truckContext.SaveChangesAsync();
+                await childDb.SaveChangesAsync();
 
                 // Return the updated superadmin info
                 return new User_Creation
@@ -1923,7 +1933,8 @@ namespace BusinessRepository.Services.Tutorial.User
         {
 
             MySqlConnection mySqlConnection = await _databaseConnectionService.EstablishConnectionAsync(domainname);
-            var driverquery = _childDbContextFactory.CreateDbContext(domainname).drivers
+            using var childDb = _childDbContextFactory.CreateDbContext(domainname);
+            var driverquery = childDb.drivers
             .Where(x => x.role_id == 1)
             .Select(driver => new Get_TripUsers
             {
@@ -1932,7 +1943,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 role = "Driver",
                 user_id = Convert.ToInt32(driver.user_id)
             });
-            var managerquery = _childDbContextFactory.CreateDbContext(domainname).servicemangers
+            var managerquery = childDb.servicemangers
                 .Where(driver => driver.role_id == 5)
                 .Select(driver => new Get_TripUsers
                 {
@@ -2038,13 +2049,13 @@ namespace BusinessRepository.Services.Tutorial.User
             foreach (var list in job)
             {
                 int driverCount = await _childDbContextFactory.CreateDbContext(domainname)
-                    .drivers.CountAsync(x => x.role_id == list.id);
+                    .trip_creation.CountAsync(x => (int?)x.order_status == list.id);
                 jobstatus.Add(driverCount);
             }
-            var jobstatusfinal = (jobstatus[0], jobstatus[1]);
+            var jobstatusfinal = (jobstatus.ElementAtOrDefault(job.FindIndex(x => x.id == 2)), jobstatus.ElementAtOrDefault(job.FindIndex(x => x.id == 3)));
 
 
-            return (totalFleetfinal,availableFleetmanger, assigendFleetmanger, totalFleetfinal, availableFleet, assigendFleet, drivercount, jobstatusfinal);
+            return (totalServicecount.Sum(),availableFleetmanger, assigendFleetmanger, totalFleetfinal, availableFleet, assigendFleet, drivercount, jobstatusfinal);
 
         }
 
@@ -2071,12 +2082,12 @@ namespace BusinessRepository.Services.Tutorial.User
                  3 ,                             // Completed
 
 })
-.GroupBy(x => x.Status)
+.GroupBy(x => 1)
 .Select(g => new RepairStatusCounts
 {
-    PendingApprovalOrWorkOrder = g.Key == 1 ? g.Count() : 0,
-    InProgressOrEstimation = g.Key == 2 ? g.Count() : 0,
-    Completed = g.Key == 3 ? g.Count() : 0
+    PendingApprovalOrWorkOrder = g.Count(x => x.Status == 1),
+    InProgressOrEstimation = g.Count(x => x.Status == 2),
+    Completed = g.Count(x => x.Status == 3)
 })
 .FirstOrDefaultAsync() ?? new RepairStatusCounts();
 
