@@ -114,7 +114,7 @@ namespace BackEnd.Tests
             var assigned = await users.AssignRoleToUserAsync("FleetManager", created.Response.User);
             Assert.Equal("FleetManager", assigned.Response);
             Assert.True(await manager.IsInRoleAsync(await manager.FindByEmailAsync(email), "FleetManager"));
-            Assert.Equal("", (await users.AssignRoleToUserAsync("NoSuchRole", created.Response.User)).Response);
+            Assert.False((await users.AssignRoleToUserAsync("NoSuchRole", created.Response.User)).IsSuccess);
             var fresh = _fx.Get<UserManager<ApplicationUser>>();
             Assert.True((await fresh.ConfirmEmailAsync(await fresh.FindByEmailAsync(email), created.Response.Token)).Succeeded);
 

@@ -74,10 +74,14 @@ namespace BusinessRepository.Services.Tutorial.User
             {
                 if (!await _userManager.IsInRoleAsync(user, roles))
                 {
-                    await _userManager.AddToRoleAsync(user, roles);
+                    var result = await _userManager.AddToRoleAsync(user, roles);
+                    if (!result.Succeeded)
+                        return new API_Response_Data { IsSuccess = false, StatusCode = 500, Message = "Role assignment failed", Response = assignedRole };
                     assignedRole = roles;
                 }
             }
+            else
+                return new API_Response_Data { IsSuccess = false, StatusCode = 404, Message = "Role does not exist", Response = assignedRole };
             return new API_Response_Data { IsSuccess = true, StatusCode = 200, Message = "Roles has been assigned", Response = assignedRole };
 
 
