@@ -1,3 +1,4 @@
+using BusinessRepository.Services.Data;
 using BusinessRepository.IServices.ICompany;
 using BusinessRepository.IServices.IData;
 using DataLayer.Data;
@@ -64,12 +65,7 @@ namespace BusinessRepository.Services.Company
             // Save the updated image if provided
             if (company_Update.company_image != null && company_Update.company_image.Length > 0)
             {
-                var allowedImageExtensions = new HashSet<string> { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp", ".heic", ".heif" };
-                var imageExtension = (Path.GetExtension(company_Update.company_image.FileName) ?? string.Empty).ToLowerInvariant();
-                if (!allowedImageExtensions.Contains(imageExtension))
-                {
-                    throw new InvalidOperationException("Invalid image type. Only JPG, JPEG, PNG, GIF, BMP, WEBP, HEIC and HEIF files are allowed.");
-                }
+                var imageExtension = UploadExtensions.Image(company_Update.company_image);
 
                 // Save the image to the Images folder
                 string companyImagePath = Path.Combine(Directory.GetCurrentDirectory(), "Images");

@@ -1,3 +1,4 @@
+using BusinessRepository.Services.Data;
 using BusinessRepository.IServices.IInvoice;
 using BusinessRepository.Strips;
 using DataLayer.Data;
@@ -54,12 +55,7 @@ namespace BusinessRepository.Services.Invoice
             string imagePath = null;
             if (invoice_Update.document != null && invoice_Update.document.Length > 0)
             {
-                var allowedDocumentExtensions = new HashSet<string> { ".pdf", ".jpg", ".jpeg", ".png", ".doc", ".docx", ".xls", ".xlsx" };
-                var documentExtension = (Path.GetExtension(invoice_Update.document.FileName) ?? string.Empty).ToLowerInvariant();
-                if (!allowedDocumentExtensions.Contains(documentExtension))
-                {
-                    throw new InvalidOperationException("Invalid document type. Only PDF, JPG, JPEG, PNG, DOC, DOCX, XLS and XLSX files are allowed.");
-                }
+                var documentExtension = UploadExtensions.Document(invoice_Update.document);
 
                 string uploadsFolder = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
                 string uniqueFileName = Guid.NewGuid().ToString() + documentExtension;

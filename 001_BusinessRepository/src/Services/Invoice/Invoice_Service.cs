@@ -1,3 +1,4 @@
+using BusinessRepository.Services.Data;
 using BusinessRepository.IServices.IInvoice;
 using BusinessRepository.IServices.IUser;
 using DataLayer.Data;
@@ -44,10 +45,7 @@ namespace BusinessRepository.Services.Invoice
 
             if (invoice_comp.invoice_Create.document != null && invoice_comp.invoice_Create.document.Length > 0)
             {
-                var allowedDocumentExtensions = new HashSet<string> { ".pdf", ".jpg", ".jpeg", ".png", ".doc", ".docx", ".xls", ".xlsx" };
-                var documentExtension = (Path.GetExtension(invoice_comp.invoice_Create.document.FileName) ?? string.Empty).ToLowerInvariant();
-                if (!allowedDocumentExtensions.Contains(documentExtension))
-                    throw new InvalidOperationException("Invalid document type. Only PDF, JPG, JPEG, PNG, DOC, DOCX, XLS and XLSX files are allowed.");
+                var documentExtension = UploadExtensions.Document(invoice_comp.invoice_Create.document);
 
                 string uploadFolder = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
                 string uniqueFileName = Guid.NewGuid().ToString() + documentExtension;
@@ -228,10 +226,7 @@ namespace BusinessRepository.Services.Invoice
             existingInvoice.notes_term = invoice_comp.invoice_Create.notes_term;
             if (invoice_comp.invoice_Create.document != null)
             {
-                var allowedDocumentExtensions = new HashSet<string> { ".pdf", ".jpg", ".jpeg", ".png", ".doc", ".docx", ".xls", ".xlsx" };
-                var documentExtension = (Path.GetExtension(invoice_comp.invoice_Create.document.FileName) ?? string.Empty).ToLowerInvariant();
-                if (!allowedDocumentExtensions.Contains(documentExtension))
-                    throw new InvalidOperationException("Invalid document type. Only PDF, JPG, JPEG, PNG, DOC, DOCX, XLS and XLSX files are allowed.");
+                var documentExtension = UploadExtensions.Document(invoice_comp.invoice_Create.document);
 
                 string uploadFolder = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "uploads", "invoices");
                 string uniqueFileName = Guid.NewGuid().ToString() + documentExtension;

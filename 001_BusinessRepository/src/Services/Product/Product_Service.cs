@@ -1,3 +1,4 @@
+using BusinessRepository.Services.Data;
 using BusinessRepository.IServices.IProduct;
 using DataLayer.Data;
 using DataLayer.Model;
@@ -33,12 +34,7 @@ namespace BusinessRepository.Services.Product
             string imagePath = string.Empty;
             if (uploadedFiles != null && uploadedFiles.Length > 0)
             {
-                var allowedImageExtensions = new HashSet<string> { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp", ".heic", ".heif" };
-                var imageExtension = (Path.GetExtension(uploadedFiles.FileName) ?? string.Empty).ToLowerInvariant();
-                if (!allowedImageExtensions.Contains(imageExtension))
-                {
-                    throw new InvalidOperationException("Invalid image type. Only JPG, JPEG, PNG, GIF, BMP, WEBP, HEIC and HEIF files are allowed.");
-                }
+                var imageExtension = UploadExtensions.Image(uploadedFiles);
 
                 imagePath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
                 var fileName = Guid.NewGuid().ToString() + imageExtension;

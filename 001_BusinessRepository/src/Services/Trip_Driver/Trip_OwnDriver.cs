@@ -1,3 +1,4 @@
+using BusinessRepository.Services.Data;
 using DataLayer.Data;
 using DataLayer.Interface;
 using DataLayer.Models;
@@ -562,12 +563,7 @@ namespace BusinessRepository.Services.Trip_Driver
                     throw new InvalidOperationException("File size exceeds the 100 MB limit.");
                 }
 
-                var allowedImageExtensions = new HashSet<string> { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp", ".heic", ".heif" };
-                var imageExtension = (Path.GetExtension(update_CaraiUser.profile_Image.FileName) ?? string.Empty).ToLowerInvariant();
-                if (!allowedImageExtensions.Contains(imageExtension))
-                {
-                    throw new InvalidOperationException("Invalid image type. Only JPG, JPEG, PNG, GIF, BMP, WEBP, HEIC and HEIF files are allowed.");
-                }
+                var imageExtension = UploadExtensions.Image(update_CaraiUser.profile_Image);
 
                 string userImagePath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
                 string fileName = Guid.NewGuid().ToString() + imageExtension;
@@ -653,12 +649,7 @@ namespace BusinessRepository.Services.Trip_Driver
                     throw new InvalidOperationException("File size exceeds the 100 MB limit.");
                 }
 
-                var allowedImageExtensions = new HashSet<string> { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp", ".heic", ".heif" };
-                var imageExtension = (Path.GetExtension(vehicle_CreateCarai.vehicle_image.FileName) ?? string.Empty).ToLowerInvariant();
-                if (!allowedImageExtensions.Contains(imageExtension))
-                {
-                    throw new InvalidOperationException("Invalid image type. Only JPG, JPEG, PNG, GIF, BMP, WEBP, HEIC and HEIF files are allowed.");
-                }
+                var imageExtension = UploadExtensions.Image(vehicle_CreateCarai.vehicle_image);
 
                 string vehicleimagePath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
                 string fileName = Guid.NewGuid().ToString() + imageExtension;

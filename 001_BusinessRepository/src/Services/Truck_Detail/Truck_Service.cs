@@ -1,3 +1,4 @@
+using BusinessRepository.Services.Data;
 using BusinessRepository.IServices.IData;
 using BusinessRepository.IServices.ITruck_Details;
 using BusinessRepository.IServices.IUsers;
@@ -52,12 +53,7 @@ namespace BusinessRepository.Services.Truck_Detail
 
             if (createTruck_Details_.vehicle_image != null && createTruck_Details_.vehicle_image.Length > 0)
             {
-                var allowedImageExtensions = new HashSet<string> { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp", ".heic", ".heif" };
-                var fileExtension = (Path.GetExtension(createTruck_Details_.vehicle_image.FileName) ?? string.Empty).ToLowerInvariant();
-                if (!allowedImageExtensions.Contains(fileExtension))
-                {
-                    throw new InvalidOperationException("Invalid image type. Only JPG, JPEG, PNG, GIF, BMP, WEBP, HEIC and HEIF files are allowed.");
-                }
+                var fileExtension = UploadExtensions.Image(createTruck_Details_.vehicle_image);
 
                 path = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
 
@@ -428,12 +424,7 @@ namespace BusinessRepository.Services.Truck_Detail
                 string path = null;
                 if (truck_Update_n.vehicle_image != null && truck_Update_n.vehicle_image.Length > 0)
                 {
-                    var allowedImageExtensions = new HashSet<string> { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp", ".heic", ".heif" };
-                    var fileExtension = (Path.GetExtension(truck_Update_n.vehicle_image.FileName) ?? string.Empty).ToLowerInvariant();
-                    if (!allowedImageExtensions.Contains(fileExtension))
-                    {
-                        throw new InvalidOperationException("Invalid image type. Only JPG, JPEG, PNG, GIF, BMP, WEBP, HEIC and HEIF files are allowed.");
-                    }
+                    var fileExtension = UploadExtensions.Image(truck_Update_n.vehicle_image);
 
                     path = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
 
