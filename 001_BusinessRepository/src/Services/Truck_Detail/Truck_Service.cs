@@ -750,27 +750,27 @@ namespace BusinessRepository.Services.Truck_Detail
                 var assignedvehiclecount = await _context.vehicle_creations
                    .CountAsync(v => v.assigned_status == true);
 
-                var unassignedvehiclecount = await _context.vehicle_creations
+                var outOfServiceVehicleCount = await _context.vehicle_creations
                     .CountAsync(v => v.outofservice == true);
 
-                var driverIdsInTrips = await _context.Set<Trip_Creation>()
-                 .Where(u => (int?)u.order_status == (int?)OrderStatus.Completed).CountAsync();
+                var completedTripCount = await _context.Set<Trip_Creation>()
+                 .Where(u => u.order_status == OrderStatus.Completed).CountAsync();
 
 
-                var driverIdsTrips = await _context.Set<Trip_Creation>()
-                    .Where(u => (int?)u.order_status == (int?)OrderStatus.InProgress).CountAsync();
+                var inProgressTripCount = await _context.Set<Trip_Creation>()
+                    .Where(u => u.order_status == OrderStatus.InProgress).CountAsync();
 
 
-                var assignedCOUNT = await _context.User_Creation
+                var activeCoordinatorCount = await _context.User_Creation
                                    .CountAsync(u =>  u.status == Status.Active && u.roles==(int)Roles.Cordinator);
 
-                var unassignedCOUNT = await _context.User_Creation
+                var inactiveCoordinatorCount = await _context.User_Creation
                          .CountAsync(u => u.status == Status.Inactive && u.roles == (int)Roles.Cordinator);
 
                 return (driverassigned: assignedcount, driverunassigned: unassignedcount,
-                    vehicleassigned: assignedvehiclecount, brokencount: unassignedvehiclecount,
-                    tripfinished: driverIdsInTrips, tripinprogress: driverIdsTrips,
-                    adminusersactive: assignedCOUNT, adminusersinactive: unassignedCOUNT);
+                    vehicleassigned: assignedvehiclecount, brokencount: outOfServiceVehicleCount,
+                    tripfinished: completedTripCount, tripinprogress: inProgressTripCount,
+                    adminusersactive: activeCoordinatorCount, adminusersinactive: inactiveCoordinatorCount);
             }
             finally
             {
