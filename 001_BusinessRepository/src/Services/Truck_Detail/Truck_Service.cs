@@ -316,7 +316,7 @@ namespace BusinessRepository.Services.Truck_Detail
                     .Where(vt => vehicleTypeIds.Contains(vt.id))
                     .ToDictionaryAsync(vt => vt.id, vt => vt.type_name);
 
-                var get_Associate = Vehicle.Select(vc => new Get_Vehicle
+                var get_Vehicles = Vehicle.Select(vc => new Get_Vehicle
                 {
                     vc_id = vc.vc_id,
                     vc_refid = vc.vc_refid,
@@ -333,7 +333,7 @@ namespace BusinessRepository.Services.Truck_Detail
                     vehicle_description = vc.vehicle_description
                 }).ToList();
 
-                return (get_Associate, totalcount: totalCount);
+                return (get_Vehicles, totalcount: totalCount);
             }
             finally
             {
@@ -470,7 +470,6 @@ namespace BusinessRepository.Services.Truck_Detail
                 truck.updated_at = truck_Update_n.updated_at;
                 truck.vehicle_description = truck_Update_n.vehicle_description;
                 truck.status = truck_Update_n.status;
-                truck.vehicle_image = truck.vehicle_image;
                 truck.vehicle_typeid = truck_Update_n.vehicle_typeid;
 
                 await _context.SaveChangesAsync();
@@ -502,15 +501,15 @@ namespace BusinessRepository.Services.Truck_Detail
             var _context = _childDbContextFactory.CreateDbContext(connectionInfo.connection_string);
             try
             {
-                var driver = await _context.vehicle_creations.FindAsync(update_Status.Id);
-                if (driver == null)
+                var vehicle = await _context.vehicle_creations.FindAsync(update_Status.Id);
+                if (vehicle == null)
                     return false;
 
-                var driverstatus = Enum.IsDefined(typeof(Status), update_Status.isActive);
+                var isKnownStatus = Enum.IsDefined(typeof(Status), update_Status.isActive);
 
-                if (driverstatus)
+                if (isKnownStatus)
                 {
-                    driver.status = (Status)(update_Status.isActive);
+                    vehicle.status = (Status)(update_Status.isActive);
                     await _context.SaveChangesAsync();
                     return true;
                 }
