@@ -24,8 +24,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.ComponentModel.Design;
 using System.Security.Cryptography.X509Certificates;
-using ujContext = DataLayer.Models.Master.User_Master.CaraiUser_Creation;
-using vhContext = DataLayer.Models.Master.Vehicle_Master.Vehicle_CreationCarai;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
