@@ -105,7 +105,7 @@ namespace BusinessRepository.Services.Trip_Driver
         public async Task<(IEnumerable<Getall_Mobile>, int Totalcount)> GetTripallmobile(int userid)
         {
            
-            var transaction = await _truckContext.Trip_Masters
+            var tripRows = await _truckContext.Trip_Masters
            .Where(trip => trip.user_id == userid)
             .Join(_truckContext.Vehicle_CreationCarais,
                   trip => trip.vc_id,
@@ -123,14 +123,14 @@ namespace BusinessRepository.Services.Trip_Driver
             .Where(x => x.trip.user_id == userid)
             .ToListAsync();
 
-            var result = transaction.GroupBy(x => x.trip.trip_id).Select(g =>
+            var result = tripRows.GroupBy(x => x.trip.trip_id).Select(g =>
             {
                 var x = g.First();
 
                 var counts = CalculateCountsFromJson(x.LatestInspection?.ck_json);
 
 
-                var refined = new Getall_Mobile
+                return new Getall_Mobile
                 {
                     trip_id = x.trip.trip_id,
                     trip_refid = x.trip.trip_refid,
@@ -175,7 +175,6 @@ namespace BusinessRepository.Services.Trip_Driver
                     EmptyCount = counts.EmptyCount,
 
                 };
-                return refined;
             });
             var totalcount=result.Count(); 
             return (result, totalcount);
@@ -502,10 +501,10 @@ namespace BusinessRepository.Services.Trip_Driver
          .OrderByDescending(t => t.service_id)
          .FirstOrDefaultAsync();
 
-            string newtripRefId = lastService == null ? "SE0-1" : $"SE0-{lastService.service_id + 1}";
+            string newserviceRefId = lastService == null ? "SE0-1" : $"SE0-{lastService.service_id + 1}";
             var createservice = new Service_OpManager
             {
-                service_refid = newtripRefId,
+                service_refid = newserviceRefId,
                 carai_userid = serviceManager_Creation.carai_userid,
                 Servicemanager_name = serviceManager_Creation.Servicemanager_name,
                 Servicemanager_email = serviceManager_Creation.Servicemanager_email,
