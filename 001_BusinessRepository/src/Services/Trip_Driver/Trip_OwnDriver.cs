@@ -605,7 +605,6 @@ namespace BusinessRepository.Services.Trip_Driver
             existinguser.zipcode = update_CaraiUser.zipcode;
             existinguser.phone = update_CaraiUser.phone;
 
-            existinguser.profile_Image = existinguser.profile_Image;
             existinguser.driving_licenceno = update_CaraiUser.driving_licenceno;
 
             existinguser.updated_at = DateTime.UtcNow;
@@ -691,7 +690,6 @@ namespace BusinessRepository.Services.Trip_Driver
             existinguser.model = vehicle_CreateCarai.model;
             existinguser.trailer_number = vehicle_CreateCarai.trailer_number;
 
-            existinguser.vehicle_image = existinguser.vehicle_image;
             existinguser.updated_at = DateTime.UtcNow;
             existinguser.updated_by = vehicle_CreateCarai.updated_by;
 
