@@ -791,7 +791,7 @@ namespace BusinessRepository.Services.Trip_Driver
                 address2 = driverOwn.address2,
                 city = driverOwn.city,
                 state = driverOwn.state,
-                zipcode = driverOwn.zipcode.HasValue ? (int?)driverOwn.zipcode.Value : null,
+                zipcode = driverOwn.zipcode,
                 phone = driverOwn.phone,
                 profile_Image = string.IsNullOrEmpty(driverOwn.profile_Image)
                     ? null
@@ -810,7 +810,7 @@ namespace BusinessRepository.Services.Trip_Driver
                     company_address2 = serviceDetails.company_address2,
                     company_city = serviceDetails.company_city,
                     company_state = serviceDetails.company_state,
-                    company_zipcode = serviceDetails.company_zipcode.HasValue ? (int?)serviceDetails.company_zipcode.Value : null
+                    company_zipcode = serviceDetails.company_zipcode
                 } : null
             };
 
