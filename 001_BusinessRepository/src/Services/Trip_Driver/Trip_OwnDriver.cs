@@ -635,7 +635,7 @@ namespace BusinessRepository.Services.Trip_Driver
         public async Task<Vehicle_CreationCarai> Updatevehicle(Vehicle_CreateCarai vehicle_CreateCarai)
         {
 
-            var existinguser = await _truckContext.Vehicle_CreationCarais.FirstOrDefaultAsync(uc => uc.vc_id == vehicle_CreateCarai.vc_id);
+            var existingvehicle = await _truckContext.Vehicle_CreationCarais.FirstOrDefaultAsync(uc => uc.vc_id == vehicle_CreateCarai.vc_id);
 
             ///vehicle creation image addig
             if (vehicle_CreateCarai.vehicle_image != null && vehicle_CreateCarai.vehicle_image.Length > 0)
@@ -677,28 +677,28 @@ namespace BusinessRepository.Services.Trip_Driver
                 }
 
                 vehicleimagePath = "/Images/" + fileName;
-                existinguser.vehicle_image = vehicleimagePath;
+                existingvehicle.vehicle_image = vehicleimagePath;
             }
 
-            existinguser.vehicle_name = vehicle_CreateCarai.vehicle_name;
-            existinguser.vehicle_typeid = vehicle_CreateCarai.vehicle_typeid;
-            existinguser.vin_number = vehicle_CreateCarai.vin_number;
-            existinguser.license_plate = vehicle_CreateCarai.license_plate;
-            existinguser.vehicle_description = vehicle_CreateCarai.vehicle_description;
-            existinguser.year = vehicle_CreateCarai.year;
-            existinguser.make = vehicle_CreateCarai.make;
-            existinguser.model = vehicle_CreateCarai.model;
-            existinguser.trailer_number = vehicle_CreateCarai.trailer_number;
+            existingvehicle.vehicle_name = vehicle_CreateCarai.vehicle_name;
+            existingvehicle.vehicle_typeid = vehicle_CreateCarai.vehicle_typeid;
+            existingvehicle.vin_number = vehicle_CreateCarai.vin_number;
+            existingvehicle.license_plate = vehicle_CreateCarai.license_plate;
+            existingvehicle.vehicle_description = vehicle_CreateCarai.vehicle_description;
+            existingvehicle.year = vehicle_CreateCarai.year;
+            existingvehicle.make = vehicle_CreateCarai.make;
+            existingvehicle.model = vehicle_CreateCarai.model;
+            existingvehicle.trailer_number = vehicle_CreateCarai.trailer_number;
 
-            existinguser.updated_at = DateTime.UtcNow;
-            existinguser.updated_by = vehicle_CreateCarai.updated_by;
+            existingvehicle.updated_at = DateTime.UtcNow;
+            existingvehicle.updated_by = vehicle_CreateCarai.updated_by;
 
 
 
 
 
             await _truckContext.SaveChangesAsync();
-            return existinguser;
+            return existingvehicle;
         }
         public async Task<Vehicle_All> GetByVehicleNormal(int vc_id, int user_id)
         {
