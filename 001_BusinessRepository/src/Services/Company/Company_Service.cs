@@ -329,13 +329,13 @@ namespace BusinessRepository.Services.Company
 
         public async Task<int> GetActiveCompanyCountAsync()
         {
-            return await _truckDbContext.company.CountAsync(c => (int)c.status == 1);
+            return await _truckDbContext.company.CountAsync(c => c.status == Status.Active);
         }
 
         public async Task<(int ActiveCompanies, int InactiveCompanies)> GetActiveAndInactiveCompanyCountsAsync()
         {
-            int activeCount = await _truckDbContext.company.CountAsync(c => (int)c.status == 1);
-            int inactiveCount = await _truckDbContext.company.CountAsync(c => (int)c.status == 2);
+            int activeCount = await _truckDbContext.company.CountAsync(c => c.status == Status.Active);
+            int inactiveCount = await _truckDbContext.company.CountAsync(c => c.status == Status.Inactive);
 
             return (activeCount, inactiveCount);
         }
