@@ -226,9 +226,9 @@ namespace BusinessRepository.Services.Company
                    .FirstOrDefaultAsync();
 
                 using var dbContext = _childDbContextFactory.CreateDbContext(company.connection_string);
-                var fleetManagerCount = await dbContext.user_creations.CountAsync(u => u.roles == 3);
+                var fleetManagerCount = await dbContext.user_creations.CountAsync(u => u.roles == (int)Roles.Fleet);
                 var serviceManagerCount = await dbContext.user_creations.CountAsync(u => u.roles == 4);
-                var driverCount = await dbContext.user_creations.CountAsync(u => u.roles == 2);
+                var driverCount = await dbContext.user_creations.CountAsync(u => u.roles == (int)Roles.Driver);
                 var NoOfTruckCount = await dbContext.vehicle_creations.CountAsync();
 
                 var pricing_Plans = await _truckDbContext.company_plans
@@ -274,9 +274,9 @@ namespace BusinessRepository.Services.Company
 
             using var dbContext = _childDbContextFactory.CreateDbContext(companyNam.connection_string);
 
-            var fleetManagerCount = await dbContext.user_creations.CountAsync(u => u.roles == 3);
+            var fleetManagerCount = await dbContext.user_creations.CountAsync(u => u.roles == (int)Roles.Fleet);
             var serviceManagerCount = await dbContext.user_creations.CountAsync(u => u.roles == 4);
-            var driverCount = await dbContext.user_creations.CountAsync(u => u.roles == 2);
+            var driverCount = await dbContext.user_creations.CountAsync(u => u.roles == (int)Roles.Driver);
 
 
             var userCounts = new UserCounts
