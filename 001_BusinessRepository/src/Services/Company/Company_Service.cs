@@ -219,12 +219,6 @@ namespace BusinessRepository.Services.Company
 
             foreach (var company in filteredCompanies)
             {
-                var companyDbContext = company.domain_name;
-                var companyDbContextName = await _truckDbContext.company
-                   .Where(c => c.domain_name == companyDbContext)
-                   .Select(c => new { c.connection_string })
-                   .FirstOrDefaultAsync();
-
                 using var dbContext = _childDbContextFactory.CreateDbContext(company.connection_string);
                 var fleetManagerCount = await dbContext.user_creations.CountAsync(u => u.roles == (int)Roles.Fleet);
                 var serviceManagerCount = await dbContext.user_creations.CountAsync(u => u.roles == 4);
