@@ -254,19 +254,17 @@ namespace BusinessRepository.Services.Company
         {
 
             var companyName =  domainname + ".mom";
-            var companyDbContext = _truckDbContext.company
+            var company = await _truckDbContext.company
                 .Where(c => c.domain_name == companyName)
                 .Select(c => new { c.connection_string })
                 .FirstOrDefaultAsync();
 
-            var companyNam =await companyDbContext;
-
-            if (companyNam == null)
+            if (company == null)
             {
                 throw new KeyNotFoundException("Company not found");
             }
 
-            using var dbContext = _childDbContextFactory.CreateDbContext(companyNam.connection_string);
+            using var dbContext = _childDbContextFactory.CreateDbContext(company.connection_string);
 
             var fleetManagerCount = await dbContext.user_creations.CountAsync(u => u.roles == (int)Roles.Fleet);
             var serviceManagerCount = await dbContext.user_creations.CountAsync(u => u.roles == 4);
@@ -288,19 +286,17 @@ namespace BusinessRepository.Services.Company
 
 
             var companyName = domainname + ".mom";
-            var companyDbContext = _truckDbContext.company
+            var company = await _truckDbContext.company
                 .Where(c => c.domain_name == companyName)
                 .Select(c => new { c.connection_string })
                 .FirstOrDefaultAsync();
 
-            var companyNam = await companyDbContext;
-
-            if (companyNam == null)
+            if (company == null)
             {
                 throw new KeyNotFoundException("Company not found");
             }
 
-            using var dbContext = _childDbContextFactory.CreateDbContext(companyNam.connection_string);
+            using var dbContext = _childDbContextFactory.CreateDbContext(company.connection_string);
 
 
             var totalVehicleCount = dbContext.vehicle_creations.CountAsync();
@@ -309,7 +305,7 @@ namespace BusinessRepository.Services.Company
 
     
 
-            var userCounts = new VehicleCounts
+            var vehicleCounts = new VehicleCounts
             {
                 TotalVehicleCount = await totalVehicleCount
             };
@@ -317,7 +313,7 @@ namespace BusinessRepository.Services.Company
 
 
 
-            return userCounts;
+            return vehicleCounts;
 
         }
 
