@@ -219,16 +219,10 @@ namespace BusinessRepository.Services.Company
 
             foreach (var company in filteredCompanies)
             {
-                var companyDbContext = company.domain_name;
-                var companyDbContextName = await _truckDbContext.company
-                   .Where(c => c.domain_name == companyDbContext)
-                   .Select(c => new { c.connection_string })
-                   .FirstOrDefaultAsync();
-
                 using var dbContext = _childDbContextFactory.CreateDbContext(company.connection_string);
-                var fleetManagerCount = await dbContext.user_creations.CountAsync(u => u.roles == 3);
+                var fleetManagerCount = await dbContext.user_creations.CountAsync(u => u.roles == (int)Roles.Fleet);
                 var serviceManagerCount = await dbContext.user_creations.CountAsync(u => u.roles == 4);
-                var driverCount = await dbContext.user_creations.CountAsync(u => u.roles == 2);
+                var driverCount = await dbContext.user_creations.CountAsync(u => u.roles == (int)Roles.Driver);
                 var NoOfTruckCount = await dbContext.vehicle_creations.CountAsync();
 
                 var pricing_Plans = await _truckDbContext.company_plans
@@ -260,23 +254,21 @@ namespace BusinessRepository.Services.Company
         {
 
             var companyName =  domainname + ".mom";
-            var companyDbContext = _truckDbContext.company
+            var company = await _truckDbContext.company
                 .Where(c => c.domain_name == companyName)
                 .Select(c => new { c.connection_string })
                 .FirstOrDefaultAsync();
 
-            var companyNam =await companyDbContext;
-
-            if (companyNam == null)
+            if (company == null)
             {
                 throw new KeyNotFoundException("Company not found");
             }
 
-            using var dbContext = _childDbContextFactory.CreateDbContext(companyNam.connection_string);
+            using var dbContext = _childDbContextFactory.CreateDbContext(company.connection_string);
 
-            var fleetManagerCount = await dbContext.user_creations.CountAsync(u => u.roles == 3);
+            var fleetManagerCount = await dbContext.user_creations.CountAsync(u => u.roles == (int)Roles.Fleet);
             var serviceManagerCount = await dbContext.user_creations.CountAsync(u => u.roles == 4);
-            var driverCount = await dbContext.user_creations.CountAsync(u => u.roles == 2);
+            var driverCount = await dbContext.user_creations.CountAsync(u => u.roles == (int)Roles.Driver);
 
 
             var userCounts = new UserCounts
@@ -294,19 +286,17 @@ namespace BusinessRepository.Services.Company
 
 
             var companyName = domainname + ".mom";
-            var companyDbContext = _truckDbContext.company
+            var company = await _truckDbContext.company
                 .Where(c => c.domain_name == companyName)
                 .Select(c => new { c.connection_string })
                 .FirstOrDefaultAsync();
 
-            var companyNam = await companyDbContext;
-
-            if (companyNam == null)
+            if (company == null)
             {
                 throw new KeyNotFoundException("Company not found");
             }
 
-            using var dbContext = _childDbContextFactory.CreateDbContext(companyNam.connection_string);
+            using var dbContext = _childDbContextFactory.CreateDbContext(company.connection_string);
 
 
             var totalVehicleCount = dbContext.vehicle_creations.CountAsync();
@@ -315,7 +305,7 @@ namespace BusinessRepository.Services.Company
 
     
 
-            var userCounts = new VehicleCounts
+            var vehicleCounts = new VehicleCounts
             {
                 TotalVehicleCount = await totalVehicleCount
             };
@@ -323,19 +313,19 @@ namespace BusinessRepository.Services.Company
 
 
 
-            return userCounts;
+            return vehicleCounts;
 
         }
 
         public async Task<int> GetActiveCompanyCountAsync()
         {
-            return await _truckDbContext.company.CountAsync(c => (int)c.status == 1);
+            return await _truckDbContext.company.CountAsync(c => c.status == Status.Active);
         }
 
         public async Task<(int ActiveCompanies, int InactiveCompanies)> GetActiveAndInactiveCompanyCountsAsync()
         {
-            int activeCount = await _truckDbContext.company.CountAsync(c => (int)c.status == 1);
-            int inactiveCount = await _truckDbContext.company.CountAsync(c => (int)c.status == 2);
+            int activeCount = await _truckDbContext.company.CountAsync(c => c.status == Status.Active);
+            int inactiveCount = await _truckDbContext.company.CountAsync(c => c.status == Status.Inactive);
 
             return (activeCount, inactiveCount);
         }

@@ -24,8 +24,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.ComponentModel.Design;
 using System.Security.Cryptography.X509Certificates;
-using ujContext = DataLayer.Models.Master.User_Master.CaraiUser_Creation;
-using vhContext = DataLayer.Models.Master.Vehicle_Master.Vehicle_CreationCarai;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
@@ -107,7 +105,7 @@ namespace BusinessRepository.Services.Trip_Driver
         public async Task<(IEnumerable<Getall_Mobile>, int Totalcount)> GetTripallmobile(int userid)
         {
            
-            var transaction = await _truckContext.Trip_Masters
+            var tripRows = await _truckContext.Trip_Masters
            .Where(trip => trip.user_id == userid)
             .Join(_truckContext.Vehicle_CreationCarais,
                   trip => trip.vc_id,
@@ -125,14 +123,14 @@ namespace BusinessRepository.Services.Trip_Driver
             .Where(x => x.trip.user_id == userid)
             .ToListAsync();
 
-            var result = transaction.GroupBy(x => x.trip.trip_id).Select(g =>
+            var result = tripRows.GroupBy(x => x.trip.trip_id).Select(g =>
             {
                 var x = g.First();
 
                 var counts = CalculateCountsFromJson(x.LatestInspection?.ck_json);
 
 
-                var refined = new Getall_Mobile
+                return new Getall_Mobile
                 {
                     trip_id = x.trip.trip_id,
                     trip_refid = x.trip.trip_refid,
@@ -177,7 +175,6 @@ namespace BusinessRepository.Services.Trip_Driver
                     EmptyCount = counts.EmptyCount,
 
                 };
-                return refined;
             });
             var totalcount=result.Count(); 
             return (result, totalcount);
@@ -504,10 +501,10 @@ namespace BusinessRepository.Services.Trip_Driver
          .OrderByDescending(t => t.service_id)
          .FirstOrDefaultAsync();
 
-            string newtripRefId = lastService == null ? "SE0-1" : $"SE0-{lastService.service_id + 1}";
+            string newserviceRefId = lastService == null ? "SE0-1" : $"SE0-{lastService.service_id + 1}";
             var createservice = new Service_OpManager
             {
-                service_refid = newtripRefId,
+                service_refid = newserviceRefId,
                 carai_userid = serviceManager_Creation.carai_userid,
                 Servicemanager_name = serviceManager_Creation.Servicemanager_name,
                 Servicemanager_email = serviceManager_Creation.Servicemanager_email,
@@ -608,7 +605,6 @@ namespace BusinessRepository.Services.Trip_Driver
             existinguser.zipcode = update_CaraiUser.zipcode;
             existinguser.phone = update_CaraiUser.phone;
 
-            existinguser.profile_Image = existinguser.profile_Image;
             existinguser.driving_licenceno = update_CaraiUser.driving_licenceno;
 
             existinguser.updated_at = DateTime.UtcNow;
@@ -639,7 +635,7 @@ namespace BusinessRepository.Services.Trip_Driver
         public async Task<Vehicle_CreationCarai> Updatevehicle(Vehicle_CreateCarai vehicle_CreateCarai)
         {
 
-            var existinguser = await _truckContext.Vehicle_CreationCarais.FirstOrDefaultAsync(uc => uc.vc_id == vehicle_CreateCarai.vc_id);
+            var existingvehicle = await _truckContext.Vehicle_CreationCarais.FirstOrDefaultAsync(uc => uc.vc_id == vehicle_CreateCarai.vc_id);
 
             ///vehicle creation image addig
             if (vehicle_CreateCarai.vehicle_image != null && vehicle_CreateCarai.vehicle_image.Length > 0)
@@ -681,29 +677,28 @@ namespace BusinessRepository.Services.Trip_Driver
                 }
 
                 vehicleimagePath = "/Images/" + fileName;
-                existinguser.vehicle_image = vehicleimagePath;
+                existingvehicle.vehicle_image = vehicleimagePath;
             }
 
-            existinguser.vehicle_name = vehicle_CreateCarai.vehicle_name;
-            existinguser.vehicle_typeid = vehicle_CreateCarai.vehicle_typeid;
-            existinguser.vin_number = vehicle_CreateCarai.vin_number;
-            existinguser.license_plate = vehicle_CreateCarai.license_plate;
-            existinguser.vehicle_description = vehicle_CreateCarai.vehicle_description;
-            existinguser.year = vehicle_CreateCarai.year;
-            existinguser.make = vehicle_CreateCarai.make;
-            existinguser.model = vehicle_CreateCarai.model;
-            existinguser.trailer_number = vehicle_CreateCarai.trailer_number;
+            existingvehicle.vehicle_name = vehicle_CreateCarai.vehicle_name;
+            existingvehicle.vehicle_typeid = vehicle_CreateCarai.vehicle_typeid;
+            existingvehicle.vin_number = vehicle_CreateCarai.vin_number;
+            existingvehicle.license_plate = vehicle_CreateCarai.license_plate;
+            existingvehicle.vehicle_description = vehicle_CreateCarai.vehicle_description;
+            existingvehicle.year = vehicle_CreateCarai.year;
+            existingvehicle.make = vehicle_CreateCarai.make;
+            existingvehicle.model = vehicle_CreateCarai.model;
+            existingvehicle.trailer_number = vehicle_CreateCarai.trailer_number;
 
-            existinguser.vehicle_image = existinguser.vehicle_image;
-            existinguser.updated_at = DateTime.UtcNow;
-            existinguser.updated_by = vehicle_CreateCarai.updated_by;
+            existingvehicle.updated_at = DateTime.UtcNow;
+            existingvehicle.updated_by = vehicle_CreateCarai.updated_by;
 
 
 
 
 
             await _truckContext.SaveChangesAsync();
-            return existinguser;
+            return existingvehicle;
         }
         public async Task<Vehicle_All> GetByVehicleNormal(int vc_id, int user_id)
         {
@@ -796,7 +791,7 @@ namespace BusinessRepository.Services.Trip_Driver
                 address2 = driverOwn.address2,
                 city = driverOwn.city,
                 state = driverOwn.state,
-                zipcode = driverOwn.zipcode.HasValue ? (int?)driverOwn.zipcode.Value : null,
+                zipcode = driverOwn.zipcode,
                 phone = driverOwn.phone,
                 profile_Image = string.IsNullOrEmpty(driverOwn.profile_Image)
                     ? null
@@ -815,7 +810,7 @@ namespace BusinessRepository.Services.Trip_Driver
                     company_address2 = serviceDetails.company_address2,
                     company_city = serviceDetails.company_city,
                     company_state = serviceDetails.company_state,
-                    company_zipcode = serviceDetails.company_zipcode.HasValue ? (int?)serviceDetails.company_zipcode.Value : null
+                    company_zipcode = serviceDetails.company_zipcode
                 } : null
             };
 
