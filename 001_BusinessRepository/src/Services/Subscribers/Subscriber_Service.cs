@@ -102,10 +102,9 @@ namespace BusinessRepository.Services.Subscribers
 
                 }
             }
-            var user = await _truckDbContext.LannobexUser_Creations
+            var currentUsermain = await _truckDbContext.LannobexUser_Creations
                  .Where(u => u.user_id == subscription_Create.userId)
                  .FirstOrDefaultAsync();
-            var currentUsermain = user;
             var lastSubscriptionss = await _truckDbContext.Subscription_Systems.OrderByDescending(t => t.id).FirstOrDefaultAsync();
             string newSubscriptionRefIds = lastSubscriptionss == null ? "SUB-1" : $"SUB-{lastSubscriptionss.id + 1}";
 
@@ -461,8 +460,7 @@ namespace BusinessRepository.Services.Subscribers
            
                 var lastSubscription = await _truckDbContext.Marketplace_Subscriptions.OrderByDescending(t => t.id).FirstOrDefaultAsync();
             string newSubscriptionRefId = lastSubscription == null ? "MAR-1" : $"MAR-{lastSubscription.id + 1}";
-            var user = await _truckDbContext.LannobexUser_Creations.Where(u => u.user_id == subscription_Create.user_id).FirstOrDefaultAsync();
-            var currentUser = user;
+            var currentUser = await _truckDbContext.LannobexUser_Creations.Where(u => u.user_id == subscription_Create.user_id).FirstOrDefaultAsync();
 
             CreateCustomerResource customerResource = new CreateCustomerResource
             {
