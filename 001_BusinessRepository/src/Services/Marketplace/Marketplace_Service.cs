@@ -461,10 +461,10 @@ namespace BusinessRepository.Services.Marketplace
             var subscribedUser = await _truckDbContext.Subscription_Systems.Where(u => u.course_admin_id == productAdminId && u.user_id == userId).FirstOrDefaultAsync();
 
 
-            // status is cast to int before it is compared with 1. Each category name comes from a
+            // status is compared with Status.Active. Each category name comes from a
             // subquery on Product_Catagories by prod_categoryid and is null when no category
             // matches. productsCount counts all product rows, unlike TotalProductCount.
-            var products = _truckDbContext.Product_Creations.Where(cc => cc.courseadmin_id == productAdminId && (int)cc.status == 1 && cc.Is_deleted == false).Select(cc => new MarketPlaceProduct
+            var products = _truckDbContext.Product_Creations.Where(cc => cc.courseadmin_id == productAdminId && cc.status == Status.Active && cc.Is_deleted == false).Select(cc => new MarketPlaceProduct
             {
                 courseadmin_id = cc.courseadmin_id,
                 prod_refid = cc.prod_refid,
@@ -502,7 +502,7 @@ namespace BusinessRepository.Services.Marketplace
             response.course_fee = courseAdmin.course_fee;
             response.logo = string.IsNullOrEmpty(courseAdmin.company_logo) ? null : baseUrl + courseAdmin.company_logo;
             response.profile_Image = string.IsNullOrEmpty(courseAdmin.profile_Image) ? null : baseUrl + courseAdmin.profile_Image;
-            response.TotalProductCount = _truckDbContext.Product_Creations.Count(course => course.courseadmin_id == productAdminId && course.Is_deleted == false && (int)course.status == 1);
+            response.TotalProductCount = _truckDbContext.Product_Creations.Count(course => course.courseadmin_id == productAdminId && course.Is_deleted == false && course.status == Status.Active);
             // The currency is always "$" here, unlike the country-based choice made for course
             // providers.
             response.currency = "$";

@@ -358,7 +358,7 @@ namespace BusinessRepository.Services.PricingPlan_Service
         public async Task<int> GetActivePlanCountAsync()
         {
             return await _truckDbContext.pricing_plans
-                .CountAsync(plan => (int)plan.status == 1 && plan.Is_deleted == false);
+                .CountAsync(plan => plan.status == Status.Active && plan.Is_deleted == false);
         }
 
         public async Task<IEnumerable<Priceplan_All>> GetActivePricePlansAsync()
@@ -366,7 +366,7 @@ namespace BusinessRepository.Services.PricingPlan_Service
             // The projection runs inside the query and copies only pricing fields. drivers,
             // fleet_manager, service_manager and vehicle are left unset in the result.
             var plans = await _truckDbContext.pricing_plans
-                .Where(p => (int)p.status == 1 && p.Is_deleted == false)
+                .Where(p => p.status == Status.Active && p.Is_deleted == false)
                 .Select(p => new Priceplan_All
                 {
                     plan_id = p.plan_id,

@@ -238,7 +238,7 @@ namespace BusinessRepository.Services.Subscribers
                                CourseCount = _truckDbContext.Course_Creations
     .Count(course => course.courseadmin_id == x.courseAdmin.courseadmin_id && course.status == 1 && course.Is_deleted == false),
                                ProductCount = _truckDbContext.Product_Creations
-    .Count(p => p.courseadmin_id == x.courseAdmin.courseadmin_id && (int)p.status == 1 && p.Is_deleted == false),
+    .Count(p => p.courseadmin_id == x.courseAdmin.courseadmin_id && p.status == DataLayer.Models.Enums.Status.Active && p.Is_deleted == false),
                           }
 
 
