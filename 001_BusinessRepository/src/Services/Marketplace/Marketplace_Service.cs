@@ -369,8 +369,8 @@ namespace BusinessRepository.Services.Marketplace
             {
                 // Follows the same comma-separated, trimmed, exact-match rule as the country
                 // filter. When both filters are given, a provider must pass both.
-                var FilterCitys = queryParameters.CityFilter.Split(',').Select(s => s.Trim()).ToList();
-                query = query.Where(ca => ca.CompanyCity != null && FilterCitys.Contains(ca.CompanyCity));
+                var filterCities = queryParameters.CityFilter.Split(',').Select(s => s.Trim()).ToList();
+                query = query.Where(ca => ca.CompanyCity != null && filterCities.Contains(ca.CompanyCity));
 
             }
 
