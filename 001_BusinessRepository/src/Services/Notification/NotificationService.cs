@@ -133,7 +133,7 @@ namespace BusinessRepository.Services.Notification
         .FirstOrDefaultAsync();
             if (entry == null)
                 throw new KeyNotFoundException("Company not found");
-            using var _child_Dbcontext = _childDbContextFactory.CreateDbContext(entry.connection_string); var notification = new Notification_Creation
+            using var childDbContext = _childDbContextFactory.CreateDbContext(entry.connection_string); var notification = new Notification_Creation
             {
                 from_user = create_Mobnotification.from_user,
                 to_user = create_Mobnotification.to_user,
@@ -142,8 +142,8 @@ namespace BusinessRepository.Services.Notification
                 status = 1,
                 notif_date = DateTime.UtcNow
             };
-            _child_Dbcontext.Notification_Creations.Add(notification);
-            await _child_Dbcontext.SaveChangesAsync();
+            childDbContext.Notification_Creations.Add(notification);
+            await childDbContext.SaveChangesAsync();
             return new Notification_Creation
             {
                 notification_id = notification.notification_id,
@@ -165,12 +165,12 @@ namespace BusinessRepository.Services.Notification
 
             if (entry == null)
                 throw new KeyNotFoundException("Company not found");
-            using var _child_Dbcontext = _childDbContextFactory.CreateDbContext(entry.connection_string);
+            using var childDbContext = _childDbContextFactory.CreateDbContext(entry.connection_string);
 
-            var notifications = await _child_Dbcontext.Notification_Creations
+            var notifications = await childDbContext.Notification_Creations
                 .Where(n => n.to_user == toUserId)
                 .Join(
-                    _child_Dbcontext.user_creations.AsNoTracking(),
+                    childDbContext.user_creations.AsNoTracking(),
                     n => n.from_user,
                     u => u.user_id,
                     (n, u) => new { n, u })
@@ -203,9 +203,9 @@ namespace BusinessRepository.Services.Notification
         .FirstOrDefaultAsync();
             if (entry == null)
                 throw new KeyNotFoundException("Company not found");
-            using var _child_Dbcontext = _childDbContextFactory.CreateDbContext(entry.connection_string);
+            using var childDbContext = _childDbContextFactory.CreateDbContext(entry.connection_string);
             // Fetch all notifications where to_user is userId
-            var notifications = await _child_Dbcontext.Notification_Creations
+            var notifications = await childDbContext.Notification_Creations
                 .Where(n => n.to_user == userId)
                 .ToListAsync();
 
@@ -222,7 +222,7 @@ namespace BusinessRepository.Services.Notification
             }
 
             // Save changes at once for all updates
-            await _child_Dbcontext.SaveChangesAsync();
+            await childDbContext.SaveChangesAsync();
 
             return true;
         }
