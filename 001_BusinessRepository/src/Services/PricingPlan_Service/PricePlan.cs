@@ -286,9 +286,9 @@ namespace BusinessRepository.Services.PricingPlan_Service
         /// </summary>
         public async Task<bool> UpdatePlanStatus(Update_Status update_Status)
         {
-            var Price = await _truckDbContext.pricing_plans.FindAsync(update_Status.Id);
+            var pricingPlan = await _truckDbContext.pricing_plans.FindAsync(update_Status.Id);
 
-            if (Price == null)
+            if (pricingPlan == null)
             {
                 return false;
             }
@@ -296,7 +296,7 @@ namespace BusinessRepository.Services.PricingPlan_Service
             // Enum.IsDefined stops the cast below from storing a number that no Status member has.
             if (Enum.IsDefined(typeof(Status), update_Status.isActive))
             {
-                Price.status = (Status)update_Status.isActive;
+                pricingPlan.status = (Status)update_Status.isActive;
 
                 await _truckDbContext.SaveChangesAsync();
 

@@ -240,14 +240,14 @@ namespace BusinessRepository.Services.Subscription_Plan
 
         public async Task<bool> UpdatePlanStatus(Update_Status update_Status)
         {
-            var Price = await _truckDbContext.Subscriptionsubplan_OwnDrivers.FindAsync(update_Status.Id);
-            if (Price == null)
+            var pricingPlan = await _truckDbContext.Subscriptionsubplan_OwnDrivers.FindAsync(update_Status.Id);
+            if (pricingPlan == null)
             {
                 return false;
             }
             if (Enum.IsDefined(typeof(DataLayer.Models.Enums.Status), update_Status.isActive))
             {
-                Price.status = (DataLayer.Models.Enums.Status)update_Status.isActive;
+                pricingPlan.status = (DataLayer.Models.Enums.Status)update_Status.isActive;
 
                 await _truckDbContext.SaveChangesAsync();
                 return true;
