@@ -166,12 +166,12 @@ namespace BusinessRepository.Services.Subscription_Plan
 
             int totalCount = await query.CountAsync();
 
-            var Drivers = await query
+            var drivers = await query
                 .Skip((queryParameters.PageNumber - 1) * queryParameters.PageSize)
                 .Take(queryParameters.PageSize)
                 .ToListAsync();
 
-            return (Drivers, totalCount);
+            return (drivers, totalCount);
         }
 
 
