@@ -202,7 +202,7 @@ namespace BusinessRepository.Services.Subscription_Plan
             };
             _truckDbContext.Subscriptionsubplan_OwnDrivers.Add(SubPricePlanEntity);
             await _truckDbContext.SaveChangesAsync();
-            return SubPricePlanEntity; ;
+            return SubPricePlanEntity;
         }
         public async Task<Subscriptionsubplan_OwnDriver> GetByPlanId(Price_GetId price_GetId)
         {
