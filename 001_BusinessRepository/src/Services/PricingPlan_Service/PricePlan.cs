@@ -286,9 +286,9 @@ namespace BusinessRepository.Services.PricingPlan_Service
         /// </summary>
         public async Task<bool> UpdatePlanStatus(Update_Status update_Status)
         {
-            var Price = await _truckDbContext.pricing_plans.FindAsync(update_Status.Id);
+            var pricingPlan = await _truckDbContext.pricing_plans.FindAsync(update_Status.Id);
 
-            if (Price == null)
+            if (pricingPlan == null)
             {
                 return false;
             }
@@ -296,7 +296,7 @@ namespace BusinessRepository.Services.PricingPlan_Service
             // Enum.IsDefined stops the cast below from storing a number that no Status member has.
             if (Enum.IsDefined(typeof(Status), update_Status.isActive))
             {
-                Price.status = (Status)update_Status.isActive;
+                pricingPlan.status = (Status)update_Status.isActive;
 
                 await _truckDbContext.SaveChangesAsync();
 
@@ -358,7 +358,7 @@ namespace BusinessRepository.Services.PricingPlan_Service
         public async Task<int> GetActivePlanCountAsync()
         {
             return await _truckDbContext.pricing_plans
-                .CountAsync(plan => (int)plan.status == 1 && plan.Is_deleted == false);
+                .CountAsync(plan => plan.status == Status.Active && plan.Is_deleted == false);
         }
 
         public async Task<IEnumerable<Priceplan_All>> GetActivePricePlansAsync()
@@ -366,7 +366,7 @@ namespace BusinessRepository.Services.PricingPlan_Service
             // The projection runs inside the query and copies only pricing fields. drivers,
             // fleet_manager, service_manager and vehicle are left unset in the result.
             var plans = await _truckDbContext.pricing_plans
-                .Where(p => (int)p.status == 1 && p.Is_deleted == false)
+                .Where(p => p.status == Status.Active && p.Is_deleted == false)
                 .Select(p => new Priceplan_All
                 {
                     plan_id = p.plan_id,

@@ -102,10 +102,9 @@ namespace BusinessRepository.Services.Subscribers
 
                 }
             }
-            var user = await _truckDbContext.LannobexUser_Creations
+            var currentUsermain = await _truckDbContext.LannobexUser_Creations
                  .Where(u => u.user_id == subscription_Create.userId)
                  .FirstOrDefaultAsync();
-            var currentUsermain = user;
             var lastSubscriptionss = await _truckDbContext.Subscription_Systems.OrderByDescending(t => t.id).FirstOrDefaultAsync();
             string newSubscriptionRefIds = lastSubscriptionss == null ? "SUB-1" : $"SUB-{lastSubscriptionss.id + 1}";
 
@@ -239,7 +238,7 @@ namespace BusinessRepository.Services.Subscribers
                                CourseCount = _truckDbContext.Course_Creations
     .Count(course => course.courseadmin_id == x.courseAdmin.courseadmin_id && course.status == 1 && course.Is_deleted == false),
                                ProductCount = _truckDbContext.Product_Creations
-    .Count(p => p.courseadmin_id == x.courseAdmin.courseadmin_id && (int)p.status == 1 && p.Is_deleted == false),
+    .Count(p => p.courseadmin_id == x.courseAdmin.courseadmin_id && p.status == DataLayer.Models.Enums.Status.Active && p.Is_deleted == false),
                           }
 
 
@@ -461,8 +460,7 @@ namespace BusinessRepository.Services.Subscribers
            
                 var lastSubscription = await _truckDbContext.Marketplace_Subscriptions.OrderByDescending(t => t.id).FirstOrDefaultAsync();
             string newSubscriptionRefId = lastSubscription == null ? "MAR-1" : $"MAR-{lastSubscription.id + 1}";
-            var user = await _truckDbContext.LannobexUser_Creations.Where(u => u.user_id == subscription_Create.user_id).FirstOrDefaultAsync();
-            var currentUser = user;
+            var currentUser = await _truckDbContext.LannobexUser_Creations.Where(u => u.user_id == subscription_Create.user_id).FirstOrDefaultAsync();
 
             CreateCustomerResource customerResource = new CreateCustomerResource
             {

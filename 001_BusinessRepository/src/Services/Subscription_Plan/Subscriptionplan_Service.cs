@@ -166,12 +166,12 @@ namespace BusinessRepository.Services.Subscription_Plan
 
             int totalCount = await query.CountAsync();
 
-            var Drivers = await query
+            var drivers = await query
                 .Skip((queryParameters.PageNumber - 1) * queryParameters.PageSize)
                 .Take(queryParameters.PageSize)
                 .ToListAsync();
 
-            return (Drivers, totalCount);
+            return (drivers, totalCount);
         }
 
 
@@ -202,7 +202,7 @@ namespace BusinessRepository.Services.Subscription_Plan
             };
             _truckDbContext.Subscriptionsubplan_OwnDrivers.Add(SubPricePlanEntity);
             await _truckDbContext.SaveChangesAsync();
-            return SubPricePlanEntity; ;
+            return SubPricePlanEntity;
         }
         public async Task<Subscriptionsubplan_OwnDriver> GetByPlanId(Price_GetId price_GetId)
         {
@@ -240,14 +240,14 @@ namespace BusinessRepository.Services.Subscription_Plan
 
         public async Task<bool> UpdatePlanStatus(Update_Status update_Status)
         {
-            var Price = await _truckDbContext.Subscriptionsubplan_OwnDrivers.FindAsync(update_Status.Id);
-            if (Price == null)
+            var pricingPlan = await _truckDbContext.Subscriptionsubplan_OwnDrivers.FindAsync(update_Status.Id);
+            if (pricingPlan == null)
             {
                 return false;
             }
             if (Enum.IsDefined(typeof(DataLayer.Models.Enums.Status), update_Status.isActive))
             {
-                Price.status = (DataLayer.Models.Enums.Status)update_Status.isActive;
+                pricingPlan.status = (DataLayer.Models.Enums.Status)update_Status.isActive;
 
                 await _truckDbContext.SaveChangesAsync();
                 return true;
