@@ -47,9 +47,8 @@ namespace BusinessRepository.Services.Checklist
 
             await _childDbContext.SaveChangesAsync();
 
-            var existingtrip = await _childDbContext.Trip_Creations
+            var trip = await _childDbContext.Trip_Creations
                 .FirstOrDefaultAsync(uc => uc.trip_id == inspection_Start.tripid);
-            var trip = existingtrip;
             trip.inspection_status = InspectionStatus.InProgress;
             await _childDbContext.SaveChangesAsync();
 
