@@ -154,7 +154,7 @@ namespace BusinessRepository.Services.Checklist
                 )
                 .SelectMany(
                     x => x.trips.DefaultIfEmpty(),
-                    (inspectionVehicleUser, trip) => new { inspectionVehicleUser.inspection, inspectionVehicleUser.user, inspectionVehicleUser.vehicle, trip, InspectionDate = (DateTime?)inspectionVehicleUser.inspection.inspection_date }
+                    (inspectionVehicleUser, trip) => new { inspectionVehicleUser.inspection, inspectionVehicleUser.user, inspectionVehicleUser.vehicle, trip, InspectionDate = inspectionVehicleUser.inspection.inspection_date }
                 );
 
             var data = await query.ToListAsync();
