@@ -22,15 +22,15 @@ namespace BusinessRepository.Services.Checklist
         {
             var companyName = $"{domainname}.mom";
 
-            var truckDbContext = await _truckDbContext.company
+            var company = await _truckDbContext.company
                 .Where(c => c.domain_name == companyName)
                 .Select(c => new { c.connection_string })
                 .FirstOrDefaultAsync();
 
-            if (truckDbContext == null)
+            if (company == null)
                 throw new KeyNotFoundException("Company not found");
 
-            using var childDbContext = _childDbContextFactory.CreateDbContext(truckDbContext.connection_string);
+            using var childDbContext = _childDbContextFactory.CreateDbContext(company.connection_string);
 
             var jsonDataList = await childDbContext.Inspection_Creations
                 .Where(i => i.inspection_refid == inspRefId)
@@ -159,15 +159,15 @@ namespace BusinessRepository.Services.Checklist
         {
             var companyName = $"{domainname}.mom";
 
-            var truckDbContext = await _truckDbContext.company
+            var company = await _truckDbContext.company
                 .Where(c => c.domain_name == companyName)
                 .Select(c => new { c.connection_string })
                 .FirstOrDefaultAsync();
 
-            if (truckDbContext == null)
+            if (company == null)
                 throw new KeyNotFoundException("Company not found");
 
-            using var childDbContext = _childDbContextFactory.CreateDbContext(truckDbContext.connection_string);
+            using var childDbContext = _childDbContextFactory.CreateDbContext(company.connection_string);
 
             var jsonDataList = await childDbContext.Inspection_Creations
                 .Where(i => i.inspection_refid == inspRefId)
