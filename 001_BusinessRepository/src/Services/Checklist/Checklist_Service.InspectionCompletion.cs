@@ -158,20 +158,20 @@ namespace BusinessRepository.Services.Checklist
 var user = await childDbContext.user_creations
     .Where(uc => uc.user_id == inspectionRecord.user_id)
     .FirstOrDefaultAsync();
-string c_type = user?.user_id.ToString();
+string userId = user?.user_id.ToString();
 string notificationMessage = "Inspection completed successfully.";
                 try
                 {
-                    if (c_type != null)
+                    if (userId != null)
                     {
-                        await _hubContext.Clients.User(c_type).SendAsync($"{c_type}_ReceiveNotification", notificationMessage);
+                        await _hubContext.Clients.User(userId).SendAsync($"{userId}_ReceiveNotification", notificationMessage);
 
-                        Console.WriteLine($"Notification sent to user {c_type} successfully! 🎉");
+                        Console.WriteLine($"Notification sent to user {userId} successfully! 🎉");
 
                         var notificationEntry = new Notification_Creation
                         {
                             from_user = inspectionRecord.user_id,
-                            to_user = int.Parse(c_type),
+                            to_user = int.Parse(userId),
                             notif_message = notificationMessage,
                             is_read = false,
                             status = 1,
@@ -184,7 +184,7 @@ string notificationMessage = "Inspection completed successfully.";
                 catch (Exception notificationEx)
                 {
                     // Log the SignalR error but don't fail the main operation
-                    Console.WriteLine($"Notification failed to send to user {c_type}. Error: {notificationEx.Message} 😞");
+                    Console.WriteLine($"Notification failed to send to user {userId}. Error: {notificationEx.Message} 😞");
                 }
                 return success;
             }
