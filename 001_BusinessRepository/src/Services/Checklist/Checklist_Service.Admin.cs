@@ -119,12 +119,12 @@ namespace BusinessRepository.Services.Checklist
                         var inspection = root["inspection"]?.Children<Newtonsoft.Json.Linq.JObject>();
                         if (inspection != null)
                         {
-                            foreach (var array in inspection)
+                            foreach (var checklist in inspection)
                             {
-                                int ck_id = (int)array["ck_id"];
-                                string ck_title = (string)array["ck_title"];
-                                string ck_description = (string)array["ck_description"];
-                                string ck_icon = (string)array["ck_icon"];
+                                int ck_id = (int)checklist["ck_id"];
+                                string ck_title = (string)checklist["ck_title"];
+                                string ck_description = (string)checklist["ck_description"];
+                                string ck_icon = (string)checklist["ck_icon"];
 
                                 // Initialize count variables for each inspection
                                 int noIssuesCount = 0;
@@ -134,7 +134,7 @@ namespace BusinessRepository.Services.Checklist
                                 bool checklistCompleted = true; // Assume true, set to false if any item is incomplete
 
                                 // Parse items inside each inspection
-                                var items = array["items"]?.Children<Newtonsoft.Json.Linq.JObject>();
+                                var items = checklist["items"]?.Children<Newtonsoft.Json.Linq.JObject>();
                                 if (items != null)
                                 {
                                     foreach (var item in items)
@@ -258,10 +258,10 @@ namespace BusinessRepository.Services.Checklist
                         if (string.IsNullOrEmpty(ckJson))
                             continue;
                         var json = Newtonsoft.Json.JsonConvert.DeserializeObject<Newtonsoft.Json.Linq.JObject>(ckJson);
-                var subItems = json["inspection"]?.Children();
-                if (subItems != null)
+                var checklists = json["inspection"]?.Children();
+                if (checklists != null)
                 {
-                    foreach (var inspectionItem in subItems)
+                    foreach (var inspectionItem in checklists)
                     {
                         int ckId = (int)inspectionItem["ck_id"];
                         var items = inspectionItem["items"]?.Children<Newtonsoft.Json.Linq.JObject>();
