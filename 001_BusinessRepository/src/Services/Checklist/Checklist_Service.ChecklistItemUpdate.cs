@@ -153,7 +153,7 @@ namespace BusinessRepository.Services.Checklist
             }
 
 
-            var responseNew = false;
+            var recordUpdated = false;
             int noIssuesCount = 0, majorCount = 0, minorCount = 0;
             foreach (var matchingInspection in matchingInspections)
             {
@@ -210,7 +210,7 @@ namespace BusinessRepository.Services.Checklist
                                 var subItemId = subItem["sub_item_id"]?.ToObject<int>();
                                 if (subItemId == updateDto.subItemId)
                                 {
-                                    responseNew = true;
+                                    recordUpdated = true;
                                     if (!string.IsNullOrEmpty(updateDto.answer))
                                     {
                                         // If the answer is "-1", update the subItem and mark as incomplete
@@ -285,16 +285,16 @@ namespace BusinessRepository.Services.Checklist
                         minorCount += minorItemsCount;
 
                         // Update the database record
-                        if (responseNew)
+                        if (recordUpdated)
                         {
-                            var version = json.ToString();
+                            var updatedJson = json.ToString();
                             var inspectionRecord = await _context.Inspection_Creations.FindAsync(matchingInspection.Inspec_Id);
                             if (inspectionRecord != null)
                             {
-                                inspectionRecord.ck_json = version;
+                                inspectionRecord.ck_json = updatedJson;
 
                                 // Calculate and update the VehicleOnRoadStatus
-                                var (goodCount, severeCount, warningCount, criticalCount) = CalculateCountsFromJson(version);
+                                var (goodCount, severeCount, warningCount, criticalCount) = CalculateCountsFromJson(updatedJson);
                                 if (severeCount > 0)
                                 {
                                     inspectionRecord.vehicleonroad_status = VehicleOnroadStatus.CriticalOffRoad;
@@ -327,7 +327,7 @@ namespace BusinessRepository.Services.Checklist
                 }
             }
 
-            return responseNew;
+            return recordUpdated;
         }
     }
 }
