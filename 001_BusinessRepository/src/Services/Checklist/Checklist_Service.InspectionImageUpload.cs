@@ -33,7 +33,7 @@ namespace BusinessRepository.Services.Checklist
         {
             string uploadedFilePath = string.Empty;
             var filePaths = new List<string>();
-            string combinedPath = string.Empty;
+            string videoPath = string.Empty;
 
             if (fileType == "image")
             {
@@ -134,8 +134,8 @@ namespace BusinessRepository.Services.Checklist
                                 await uploadedFiles.CopyToAsync(stream);
                             }
 
-                            // Assign the video path to the combinedPath variable
-                            combinedPath = $"/Tutorial_Videos/{uniqueFileName}";
+                            // Assign the video path to the videoPath variable
+                            videoPath = $"/Tutorial_Videos/{uniqueFileName}";
                             break;
                         }
                         catch (IOException ex)
@@ -252,10 +252,10 @@ namespace BusinessRepository.Services.Checklist
                                                 imagesArray.Insert(0, filePath);
                                             }
                                         }
-                                        if (!string.IsNullOrEmpty(combinedPath))
+                                        if (!string.IsNullOrEmpty(videoPath))
                                         {
                                             updated = true;
-                                            fetchSubItem["video"] = combinedPath;
+                                            fetchSubItem["video"] = videoPath;
                                         }
                                     }
                                 }
@@ -264,10 +264,10 @@ namespace BusinessRepository.Services.Checklist
                             if (updated)
                             {
                                 var updatedckJson = fetchJson.ToString();
-                                var checklist = await childDbContext.Inspection_Creations.FindAsync(result.Inspec_Id);
-                                if (checklist != null)
+                                var inspectionRecord = await childDbContext.Inspection_Creations.FindAsync(result.Inspec_Id);
+                                if (inspectionRecord != null)
                                 {
-                                    checklist.ck_json = updatedckJson;
+                                    inspectionRecord.ck_json = updatedckJson;
                                     await childDbContext.SaveChangesAsync();
                                 }
                             }
@@ -280,7 +280,7 @@ namespace BusinessRepository.Services.Checklist
                     }
                 }
 
-                if (filePaths.Any() || !string.IsNullOrEmpty(combinedPath))
+                if (filePaths.Any() || !string.IsNullOrEmpty(videoPath))
                 {
                     var responseBuilder = new System.Text.StringBuilder();
                     if (filePaths.Any())
@@ -290,9 +290,9 @@ namespace BusinessRepository.Services.Checklist
                             responseBuilder.AppendLine(filePath);
                         }
                     }
-                    if (!string.IsNullOrEmpty(combinedPath))
+                    if (!string.IsNullOrEmpty(videoPath))
                     {
-                        responseBuilder.AppendLine(combinedPath);
+                        responseBuilder.AppendLine(videoPath);
                     }
 
                     return responseBuilder.ToString();
