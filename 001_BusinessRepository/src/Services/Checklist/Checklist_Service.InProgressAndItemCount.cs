@@ -129,11 +129,11 @@ namespace BusinessRepository.Services.Checklist
                 return (itemCounts, validCount);
             }
 
-            foreach (var score in checklists)
+            foreach (var checklistJson in checklists)
             {
                 try
                 {
-                    var jsonA = JObject.Parse(score);
+                    var jsonA = JObject.Parse(checklistJson);
                     var catAnswer = jsonA["categ_answered"] as JArray;
 
                     if (catAnswer == null) continue;
