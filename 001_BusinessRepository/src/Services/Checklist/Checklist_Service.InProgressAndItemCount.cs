@@ -47,9 +47,8 @@ namespace BusinessRepository.Services.Checklist
 
             await _childDbContext.SaveChangesAsync();
 
-            var existingtrip = await _childDbContext.Trip_Creations
+            var trip = await _childDbContext.Trip_Creations
                 .FirstOrDefaultAsync(uc => uc.trip_id == inspection_Start.tripid);
-            var trip = existingtrip;
             trip.inspection_status = InspectionStatus.InProgress;
             await _childDbContext.SaveChangesAsync();
 
@@ -130,11 +129,11 @@ namespace BusinessRepository.Services.Checklist
                 return (itemCounts, validCount);
             }
 
-            foreach (var score in checklists)
+            foreach (var checklistJson in checklists)
             {
                 try
                 {
-                    var jsonA = JObject.Parse(score);
+                    var jsonA = JObject.Parse(checklistJson);
                     var catAnswer = jsonA["categ_answered"] as JArray;
 
                     if (catAnswer == null) continue;
