@@ -138,7 +138,7 @@ namespace BusinessRepository.Services.Quiz
 
         public async Task<(List<QuizWithCategory> data, int TotalCount, List<int> CourseIds)> GetQuizAsync(Product_pagiingReqeust queryParameters)
         {
-            // Step 1: Base query for active quizzes
+            // Base query for active quizzes
             IQueryable<QuizWithCategory> query = from q in _truckDbContext.Quiz_Creations
                                            join qt in _truckDbContext.Quiz_Categories
                                            on q.quiz_categoryid equals qt.quiz_typeid
@@ -161,7 +161,7 @@ namespace BusinessRepository.Services.Quiz
                                                created_at = q.created_at
                                            };
 
-            // Step 2: Apply filters
+            // Apply filters
             if (!String.IsNullOrEmpty(queryParameters.created_date))
             {
                 var createdDate = DateTime.Parse(queryParameters.created_date, System.Globalization.CultureInfo.InvariantCulture);
@@ -181,16 +181,16 @@ namespace BusinessRepository.Services.Quiz
                 }
             }
 
-            // Step 3: Get course IDs (before pagination)
+            // Get course IDs (before pagination)
             var quizIds = await query.Select(p => p.quiz_categoryid).ToListAsync();
 
-            // Step 4: Calculate total count
+            // Calculate total count
             var totalCount = await query.CountAsync();
 
-            // Step 5: Apply pagination
+            // Apply pagination
             query = query.Paginate(queryParameters);
 
-            // Step 6: Execute and return as list
+            // Execute and return as list
             var quiz = await query.ToListAsync();
             return (quiz, totalCount, quizIds);
         }
@@ -224,21 +224,21 @@ namespace BusinessRepository.Services.Quiz
 
         public async Task<List<Quiz_CategoryDto>> GetAllQuizAsync(int courseAdminId)
         {
-            // Step 1: Get quiz categories already used by a quiz that is not deleted
+            // Get quiz categories already used by a quiz that is not deleted
             var existingQuizTypeIds = await _truckDbContext.Quiz_Creations
                 .Where(qc => qc.Is_deleted == false)
                 .Select(qc => qc.quiz_categoryid)
                 .Distinct()
                 .ToListAsync();
 
-            // Step 2: Filter quiz categories that match the course admin
+            // Filter quiz categories that match the course admin
             var availableQuizCategoriesQuery = _truckDbContext.Quiz_Categories
                 .Where(qc => qc.status == Status.Active  // Active categories
                              && qc.Course_Creation.courseadmin_id == courseAdminId
                              && qc.Course_Creation.status == (int)Status.Active
                              && !existingQuizTypeIds.Contains(qc.quiz_typeid));
 
-            // Step 3: Project the result
+            // Project the result
             var availableQuizCategories = await availableQuizCategoriesQuery
                 .Select(qc => new Quiz_CategoryDto
                 {
@@ -275,14 +275,14 @@ namespace BusinessRepository.Services.Quiz
 
         public async Task<QuizSubmission> CreateQuizSubmission(QuizSubmission_Create quizSubmission_create,string domainname)
         {
-            // Step 1: Fetch Connection String
+            // Fetch Connection String
             string companyName = domainname+".mom";
             var conn = await _truckDbContext.company
             .Where(c => c.domain_name == companyName)
             .Select(c => new  { connection_string = c.connection_string })
             .FirstOrDefaultAsync();
 
-            // Step 2: Fetch Quiz and validate
+            // Fetch Quiz and validate
             var quiz = await _truckDbContext.Quiz_Creations
                 .FirstOrDefaultAsync(q => q.quiz_id == quizSubmission_create.quiz_id);
 
@@ -292,7 +292,7 @@ namespace BusinessRepository.Services.Quiz
             var quizQuestions = JsonConvert.DeserializeObject<List<QuizQuestion>>(quiz.quiz_questions);
             int correctCount = 0;
 
-            // Step 3: Calculate Score
+            // Calculate Score
             for (int i = 0; i < quizQuestions.Count; i++)
             {
                 if (i < quizSubmission_create.Answers.Count && quizQuestions[i].CorrectAnswer == quizSubmission_create.Answers[i])
@@ -305,7 +305,7 @@ namespace BusinessRepository.Services.Quiz
                            quizSubmission_mark >= 60 ? "Intermediate" :
                            quizSubmission_mark >= 40 ? "Beginner" : "Fail";
 
-            // Step 4: Check if Submission Exists
+            // Check if Submission Exists
             var existingSubmission = await _truckDbContext.Quiz_Submissions
                 .FirstOrDefaultAsync(qs => qs.user_id == quizSubmission_create.user_id
                                         && qs.quiz_id == quizSubmission_create.quiz_id
@@ -345,7 +345,7 @@ namespace BusinessRepository.Services.Quiz
                 quizSubmission = newQuizSubmission;
             }
 
-            // Step 5: Save changes
+            // Save changes
             await _truckDbContext.SaveChangesAsync();
 
             return quizSubmission;
