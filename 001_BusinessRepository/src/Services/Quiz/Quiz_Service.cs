@@ -103,15 +103,15 @@ namespace BusinessRepository.Services.Quiz
 
         public async Task<bool> UpdateQuizStatus(Update_Status update_Status)
         {
-            var tutorial = await _truckDbContext.Quiz_Creations.FindAsync(update_Status.Id);
-            if (tutorial == null)
+            var quiz = await _truckDbContext.Quiz_Creations.FindAsync(update_Status.Id);
+            if (quiz == null)
             {
                 return false;
             }
 
             if (Enum.IsDefined(typeof(Status), update_Status.isActive))
             {
-                tutorial.status = (Status)update_Status.isActive;
+                quiz.status = (Status)update_Status.isActive;
                 await _truckDbContext.SaveChangesAsync();
                 return true;
             }
@@ -121,16 +121,16 @@ namespace BusinessRepository.Services.Quiz
 
         public async Task<bool> DeleteQuiz(int id, int deleted_by)
         {
-            var tutorial = await _truckDbContext.Quiz_Creations.FindAsync(id);
-            if (tutorial == null)
+            var quiz = await _truckDbContext.Quiz_Creations.FindAsync(id);
+            if (quiz == null)
             {
                 return false;
             }
 
-            tutorial.Is_deleted = true;
-            tutorial.deleted_by = deleted_by;
-            tutorial.deleted_at = DateTime.UtcNow;
-            _truckDbContext.Quiz_Creations.Update(tutorial);
+            quiz.Is_deleted = true;
+            quiz.deleted_by = deleted_by;
+            quiz.deleted_at = DateTime.UtcNow;
+            _truckDbContext.Quiz_Creations.Update(quiz);
             await _truckDbContext.SaveChangesAsync();
 
             return true;
