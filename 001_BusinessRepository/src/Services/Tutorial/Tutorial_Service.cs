@@ -136,9 +136,7 @@ namespace BusinessRepository.Services.Tutorial
         {
 
             // Loads every row with no filter or ordering.
-            var gettutorial = await _truckDbContext.tutorials.ToListAsync();
-
-            return gettutorial;
+            return await _truckDbContext.tutorials.ToListAsync();
 
         }
 
@@ -146,9 +144,7 @@ namespace BusinessRepository.Services.Tutorial
         {
             // FindAsync looks up by primary key and can return an already tracked entity without a
             // query; it yields null when no row matches.
-            var gettutorialbyid = await _truckDbContext.tutorials.FindAsync(tutorialId.tutorial_Id);
-
-            return gettutorialbyid;
+            return await _truckDbContext.tutorials.FindAsync(tutorialId.tutorial_Id);
 
         }
 
@@ -268,9 +264,7 @@ namespace BusinessRepository.Services.Tutorial
         /// </summary>
         public async Task<tutorial> GetByTutorialIdNormal(int id)
         {
-            var gettutorialbyid = await _truckDbContext.tutorials.FindAsync(id);
-
-            return gettutorialbyid;
+            return await _truckDbContext.tutorials.FindAsync(id);
 
         }
 
@@ -308,12 +302,12 @@ namespace BusinessRepository.Services.Tutorial
             if (!string.IsNullOrWhiteSpace(queryParameters.SortBy))
             {
                 var sort_by = queryParameters.SortBy.Trim().ToLower();
-                var ascending_desending = queryParameters.SortDescending;
+                var sortDescending = queryParameters.SortDescending;
                 switch (sort_by)
                 {
 
                     case "created_at":
-                        tutorial = ascending_desending ?
+                        tutorial = sortDescending ?
                             tutorial.OrderByDescending(c => c.created_at) :
                             tutorial.OrderBy(c => c.created_at);
                         break;
@@ -321,14 +315,14 @@ namespace BusinessRepository.Services.Tutorial
 
 
                     case "tutorial_video":
-                        tutorial = ascending_desending ?
+                        tutorial = sortDescending ?
                             tutorial.OrderByDescending(c => c.tutorial_video) :
                             tutorial.OrderBy(c => c.tutorial_video);
                         break;
 
                     case "description":
 
-                        tutorial = ascending_desending ?
+                        tutorial = sortDescending ?
                             tutorial.OrderByDescending(c => c.description) :
                             tutorial.OrderBy(c => c.description);
                         break;
@@ -341,26 +335,25 @@ namespace BusinessRepository.Services.Tutorial
 
             // Counted after filtering and before Skip/Take, so the total covers all matching rows
             // across pages.
-            var returnValue = await tutorial.CountAsync();
-            var totalCount = returnValue;
+            var totalCount = await tutorial.CountAsync();
 
             // A PageSize of -1 returns every matching row and ignores PageNumber.
             if (queryParameters.PageSize == -1)
             {
-                var ser = await tutorial
+                var tutorials = await tutorial
                     .ToListAsync();
-                return (ser, totalCount);
+                return (tutorials, totalCount);
             }
 
             else
             {
                 // PageNumber is 1-based: PageNumber 3 with PageSize 10 skips 20 rows and takes 10,
                 // returning rows 21 to 30.
-                var services = await tutorial
+                var tutorials = await tutorial
                 .Skip((queryParameters.PageNumber - 1) * queryParameters.PageSize)
                   .Take(queryParameters.PageSize)
                     .ToListAsync();
-                return (services, totalCount);
+                return (tutorials, totalCount);
             }
         }
 
