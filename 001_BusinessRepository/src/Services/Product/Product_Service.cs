@@ -75,7 +75,7 @@ namespace BusinessRepository.Services.Product
           .FirstOrDefaultAsync();
             string newProductRefId = lastProduct == null ? "PR0-1" : $"PR0-{(lastProduct.prod_id + 1)}";
 
-            string courseimagesJson = JsonConvert.SerializeObject(product_Create.ProductImages);
+            string productImagesJson = JsonConvert.SerializeObject(product_Create.ProductImages);
 
             var newProduct = new Product_Creation
             {
@@ -84,7 +84,7 @@ namespace BusinessRepository.Services.Product
                 prod_title = product_Create.prod_title,
                 prod_categoryid = product_Create.prod_categoryid,
                 product_desc = product_Create.ProductDesc,
-                product_image = courseimagesJson,
+                product_image = productImagesJson,
                 contact_email = product_Create.contact_email,
                 contact_number = product_Create.contact_number,
                 contact_address = product_Create.contact_address,
@@ -108,14 +108,14 @@ namespace BusinessRepository.Services.Product
                 throw new Exception("Product not found.");
             }
 
-            string courseimagesJson = JsonConvert.SerializeObject(product_Update.ProductImages);
+            string productImagesJson = JsonConvert.SerializeObject(product_Update.ProductImages);
             existingProduct.prod_title = product_Update.prod_title;
             existingProduct.prod_categoryid = product_Update.prod_categoryid;
             existingProduct.contact_email = product_Update.contact_email;
             existingProduct.contact_number = product_Update.contact_number;
             existingProduct.contact_address = product_Update.contact_address;
             existingProduct.product_desc = product_Update.ProductDesc;
-            existingProduct.product_image = courseimagesJson;
+            existingProduct.product_image = productImagesJson;
             existingProduct.status = product_Update.status;
             existingProduct.updated_by = product_Update.updated_by;
             existingProduct.updated_at = DateTime.UtcNow;
