@@ -55,13 +55,13 @@ namespace BusinessRepository.Services.Invoice
             {
                 // Soft-deleted invoices (Isdeleted true) are skipped even when their reference
                 // matches.
-                var vechile_Informations = await context.Invoice_Creations
+                var invoice = await context.Invoice_Creations
                     .FirstOrDefaultAsync(mf => mf.invoice_refid == invoiceRefNo
                         && mf.Isdeleted == false);
 
                 // The context is disposed when the using block exits, so the caller gets an entity
                 // that is no longer tracked.
-                return vechile_Informations; // Return null if no data found
+                return invoice; // Return null if no data found
             }
         }
 
@@ -90,7 +90,7 @@ namespace BusinessRepository.Services.Invoice
             using (var context = _childDbContextFactory.CreateDbContext(connectionString.connection_string))
             {
                 // Query Invoice_Creation and join with Repair_System and User_Creation for mechanic details
-                var tripSystem = await context.Invoice_Creations
+                var invoiceDetails = await context.Invoice_Creations
                     .Where(invoice => invoice.invoice_Id == invoice_id && invoice.Isdeleted == false)
                     .Join(
                         context.Repair_Systems,
@@ -120,11 +120,11 @@ namespace BusinessRepository.Services.Invoice
                 // Both joins above are inner joins, so an invoice whose repair_Id has no
                 // Repair_System row, or whose repair's user_id has no user, gives null here and
                 // skips the component queries.
-                if (tripSystem != null)
+                if (invoiceDetails != null)
                 {
                     // Query for repair component names based on invoice_id
                     var repairComponents = await context.Invoice_RepairComponents
-                        .Where(repairComponent => repairComponent.invoice_Id == tripSystem.invoice_Id)
+                        .Where(repairComponent => repairComponent.invoice_Id == invoiceDetails.invoice_Id)
                         .Join(
                             context.Repair_Components,
                             invoice_repair => invoice_repair.repcomponent_Id,
@@ -139,7 +139,7 @@ namespace BusinessRepository.Services.Invoice
                         .ToListAsync();
 
                     // Assign the list of repair component names to the repair_list field
-                    tripSystem.RepairComponentList = repairComponents;
+                    invoiceDetails.RepairComponentList = repairComponents;
 
                     //list of repair component list
                     var repairComponentList = await context.Repair_Components.Where(a => a.Isdeleted == false).Select(repair => new Invoice_RepairComponent_GetById
@@ -155,12 +155,12 @@ namespace BusinessRepository.Services.Invoice
                     // amount and total set to 0. RepairComponentList holds only this invoice's
                     // lines with their stored values. The component lines' join does not filter on
                     // Isdeleted, so lines that point at deleted components still appear there.
-                    tripSystem.RepairComponent = repairComponentList;
+                    invoiceDetails.RepairComponent = repairComponentList;
                 }
 
                 // Returns null when the invoice was not found, or the invoice with both component
                 // lists filled.
-                return tripSystem; // Return the invoice with the repair component names
+                return invoiceDetails; // Return the invoice with the repair component names
             }
         }
 
