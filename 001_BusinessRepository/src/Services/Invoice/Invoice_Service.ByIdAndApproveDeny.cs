@@ -186,19 +186,19 @@ namespace BusinessRepository.Services.Invoice
             {
                 // The invoice is loaded through the tracked context, so the status change made to
                 // it below is written by the second SaveChangesAsync.
-                var invoiceStatus = await context.Invoice_Creations
+                var invoice = await context.Invoice_Creations
                     .FirstOrDefaultAsync(status => status.invoice_Id == invoice_Status.invoiceid && status.Isdeleted == false);
 
-                if (invoiceStatus == null)
+                if (invoice == null)
                     throw new KeyNotFoundException("Invoice id not found.");
 
                 // This checks that the mechanic_id sent in the request is an active user. It is a
                 // separate check from the invoice's own created_by, which the notification and FCM
                 // token lookup use.
-                var mechanicId = await context.User_Creations
+                var mechanicUser = await context.User_Creations
                     .FirstOrDefaultAsync(mechanic => mechanic.user_id == invoice_Status.mechanic_id && mechanic.Isdeleted == false);
 
-                if (mechanicId == null)
+                if (mechanicUser == null)
                     throw new KeyNotFoundException("Mechanic id not found.");
 
                 // The log takes the decision and comments from the request and copies the audit
@@ -207,13 +207,13 @@ namespace BusinessRepository.Services.Invoice
                 {
                     invoice_Id = invoice_Status.invoiceid,
                     mechanic_id = invoice_Status.mechanic_id,
-                    repair_id = invoiceStatus.repair_Id,
+                    repair_id = invoice.repair_Id,
                     status = invoice_Status.status,
                     comments = invoice_Status.rejection_comments,
-                    created_by = invoiceStatus.created_by,
-                    created_at = invoiceStatus.created_at,
-                    Updatedon = invoiceStatus.updated_at,
-                    Isdeleted = invoiceStatus.Isdeleted
+                    created_by = invoice.created_by,
+                    created_at = invoice.created_at,
+                    Updatedon = invoice.updated_at,
+                    Isdeleted = invoice.Isdeleted
                 };
                 // This first save commits only the log row, so the log remains even if a later
                 // step throws. Saving here also lets EF Core fill a store-generated invlogs_Id
@@ -225,13 +225,13 @@ namespace BusinessRepository.Services.Invoice
                 if (invoice_Status.status == Inovice_Status.Approved)
                 {
                     // Approved is stored as the invoice's new status.
-                    invoiceStatus.invoice_status = Inovice_Status.Approved;
+                    invoice.invoice_status = Inovice_Status.Approved;
                 }
                 // Rejected is stored as is. Any other status leaves invoice_status
                 // unchanged.
                 if (invoice_Status.status == Inovice_Status.Rejected)
                 {
-                    invoiceStatus.invoice_status = invoice_Status.status;
+                    invoice.invoice_status = invoice_Status.status;
                 }
 
                 //repair status
@@ -240,7 +240,7 @@ namespace BusinessRepository.Services.Invoice
                     // The repair is looked up through the invoice's repair_Id, not any id from the
                     // request.
                     var repairStatus = await context.Repair_Systems
-                        .FirstOrDefaultAsync(status => status.repair_Id == invoiceStatus.repair_Id && status.is_deleted == false);
+                        .FirstOrDefaultAsync(status => status.repair_Id == invoice.repair_Id && status.is_deleted == false);
 
                     if (repairStatus == null)
                         throw new KeyNotFoundException("Repair id not found.");
@@ -253,7 +253,7 @@ namespace BusinessRepository.Services.Invoice
                     // Every status other than Approved lands here, so a repair is set to
                     // Cancelled even when the invoice status was left unchanged.
                     var repairStatus = await context.Repair_Systems
-                        .FirstOrDefaultAsync(status => status.repair_Id == invoiceStatus.repair_Id && status.is_deleted == false);
+                        .FirstOrDefaultAsync(status => status.repair_Id == invoice.repair_Id && status.is_deleted == false);
 
                     if (repairStatus == null)
                         throw new KeyNotFoundException("Repair id not found.");
@@ -267,8 +267,8 @@ namespace BusinessRepository.Services.Invoice
                 var notification = new Notification_Creation
                 {
                     type = "invoice",
-                    mechanic_id = invoiceStatus.created_by,
-                    user_id = mechanicId.user_id,
+                    mechanic_id = invoice.created_by,
+                    user_id = mechanicUser.user_id,
                     issend = true,
                     is_userorvendor = false,
                     reference_id = invoiceLog.invlogs_Id,
@@ -282,7 +282,7 @@ namespace BusinessRepository.Services.Invoice
                     notification.title = $"Invoice has been {invoice_Status.status}";
                     // The text includes invoice_refid so the mechanic can tell which invoice is
                     // meant.
-                    notification.content = $"Your Invoice with reference ID: {invoiceStatus.invoice_refid} has been {invoice_Status.status}. please proceed further.";
+                    notification.content = $"Your Invoice with reference ID: {invoice.invoice_refid} has been {invoice_Status.status}. please proceed further.";
                 }
                 else
                 {
@@ -290,7 +290,7 @@ namespace BusinessRepository.Services.Invoice
                     notification.title = $"Invoice has been deny";
                     // Here the content carries the raw request status, for example "... has been
                     // Rejected.".
-                    notification.content = $"Your Invoice with reference ID: {invoiceStatus.invoice_refid} has been {invoice_Status.status}.";
+                    notification.content = $"Your Invoice with reference ID: {invoice.invoice_refid} has been {invoice_Status.status}.";
                 }
 
                 // mechanic_id comes from the invoice, and user_id comes from the request's
@@ -301,8 +301,8 @@ namespace BusinessRepository.Services.Invoice
                 await context.SaveChangesAsync();
 
                 //fcm token
-                var fcmTokenlist = await context.User_Creations
-                    .Where(a => a.Isdeleted == false && a.user_id == invoiceStatus.created_by)
+                var fcmToken = await context.User_Creations
+                    .Where(a => a.Isdeleted == false && a.user_id == invoice.created_by)
                     .Select(a => a.fcmtoken)
                     .FirstOrDefaultAsync();
 
@@ -314,13 +314,13 @@ namespace BusinessRepository.Services.Invoice
                 {
                     message = new
                     {
-                        token = fcmTokenlist,
+                        token = fcmToken,
                         android = new
                         {
                             notification = new
                             {
-                                title = $"Invoice has been {invoiceStatus.invoice_status}",
-                                body = $"Your Invoice with reference ID: {invoiceStatus.invoice_refid} has been {invoiceStatus.invoice_status}",
+                                title = $"Invoice has been {invoice.invoice_status}",
+                                body = $"Your Invoice with reference ID: {invoice.invoice_refid} has been {invoice.invoice_status}",
                                 sound = "default",
                             }
                         }
@@ -335,7 +335,7 @@ namespace BusinessRepository.Services.Invoice
                 {
                     message = new
                     {
-                        token = fcmTokenlist, // iOS device token
+                        token = fcmToken, // iOS device token
                         apns = new // Add APNS specific details
                         {
                             payload = new
@@ -344,8 +344,8 @@ namespace BusinessRepository.Services.Invoice
                                 {
                                     alert = new
                                     {
-                                        title = $"Invoice has been {invoiceStatus.invoice_status}",
-                                        body = $"Your Invoice with reference ID: {invoiceStatus.invoice_refid} has been {invoiceStatus.invoice_status}",
+                                        title = $"Invoice has been {invoice.invoice_status}",
+                                        body = $"Your Invoice with reference ID: {invoice.invoice_refid} has been {invoice.invoice_status}",
                                     },
                                     sound = "default", // Play sound for notification
                                     badge = 0        // Add badge if needed, e.g., 1
@@ -362,10 +362,10 @@ namespace BusinessRepository.Services.Invoice
                 try
                 {
                     // The Android payload is sent first. If it throws, the iOS send is skipped.
-                    var result = await SendFCMv1($"{_config["Firebase:ProjectId"]}", messageInvoiceAndroid);
+                    await SendFCMv1($"{_config["Firebase:ProjectId"]}", messageInvoiceAndroid);
                     // By this point both database saves are done, so a push failure does not undo
                     // the log or the status changes.
-                    var result1 = await SendFCMv1($"{_config["Firebase:ProjectId"]}", messageInvoiceIos);
+                    await SendFCMv1($"{_config["Firebase:ProjectId"]}", messageInvoiceIos);
                 }
                 catch (Exception ex)
                 {
@@ -375,7 +375,7 @@ namespace BusinessRepository.Services.Invoice
 
                 // The returned entity already carries the new invoice_status that the second save
                 // wrote.
-                return invoiceStatus;
+                return invoice;
             }
         }
     }
