@@ -37,7 +37,7 @@ namespace BusinessRepository.Services.Invoice
             {
 
                 var Query = childdb.Invoice_Creations
-                        .Where(invoice => invoice.Isdeleted == false && invoice.send_to == (int?)queryParameters.user_Id)
+                        .Where(invoice => invoice.Isdeleted == false && invoice.send_to == queryParameters.user_Id)
                         .Join(childdb.repair_Systems,
                               invoice => invoice.repair_Id,
                               repair => repair.repair_Id,
@@ -122,8 +122,8 @@ namespace BusinessRepository.Services.Invoice
                         repair_refid = c.repair.repair_refid,
                         repair_name = c.repair.repair_name,
                         repair_type = c.repair.type_of_repair.HasValue
-                                     ? ((int)c.repair.type_of_repair.Value == 1 ? "Normal"
-                                     : (int)c.repair.type_of_repair.Value == 2 ? "Inspection Service"
+                                     ? (c.repair.type_of_repair.Value == 1 ? "Normal"
+                                     : c.repair.type_of_repair.Value == 2 ? "Inspection Service"
                                      : c.repair.type_of_repair.Value.ToString()) : null,
                         send_to = c.invoice.send_to,
                         bill_to = c.invoice.bill_to,
