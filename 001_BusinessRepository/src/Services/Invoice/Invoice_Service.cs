@@ -155,13 +155,10 @@ namespace BusinessRepository.Services.Invoice
 
         public async Task<bool> Update_InvoiceStatus(int id, string domainname)
         {
-            var companyRef = new
-            {
-                companyName = domainname + ".mom"
-            };
+            var companyName = domainname + ".mom";
 
             var companyResult = await _truckContext.company
-                .Where(c => c.domain_name == companyRef.companyName)
+                .Where(c => c.domain_name == companyName)
                 .Select(c => new { c.connection_string })
                 .FirstOrDefaultAsync();
 
