@@ -80,12 +80,12 @@ namespace BusinessRepository.Services.Invoice
 
             using var _childDbContext = _childDbContextFactory.CreateDbContext(companyResult.connection_string);
 
-            var sendname = await _childDbContext.user_creations
+            var creator = await _childDbContext.user_creations
                 .Where(c => c.user_id == invoice_comp.invoice_Create.created_by)
                 .Select(c => new { c.firstname, c.profile_signature })
                 .FirstOrDefaultAsync();
 
-            var invCount = new Invoice_Creation
+            var newInvoice = new Invoice_Creation
             {
                 invoice_refid = invoice_comp.invoice_Create.invoice_refid,
                 repair_Id = invoice_comp.invoice_Create.repair_Id,
@@ -102,22 +102,22 @@ namespace BusinessRepository.Services.Invoice
                 invoice_status = invoice_comp.invoice_Create.invoice_status,
                 created_by = invoice_comp.invoice_Create.created_by,
                 created_at = DateTime.UtcNow,
-                authorised_sign = sendname.profile_signature,
+                authorised_sign = creator.profile_signature,
             };
          
-            _childDbContext.Invoice_Creations.Add(invCount);
+            _childDbContext.Invoice_Creations.Add(newInvoice);
             await _childDbContext.SaveChangesAsync();
 
-            var cnt = await _childDbContext.Invoice_Logs
+            var lastLog = await _childDbContext.Invoice_Logs
                 .OrderByDescending(t => t.invlogs_Id)
                 .FirstOrDefaultAsync();
 
-            string newref = cnt == null ? "TLog-1" : $"TLog-{cnt.invlogs_Id + 1}";
+            string newref = lastLog == null ? "TLog-1" : $"TLog-{lastLog.invlogs_Id + 1}";
 
             var invoice_log = new Invoice_Log
             {
                 invlogs_refid = newref,
-                invoice_Id = invCount.invoice_Id,
+                invoice_Id = newInvoice.invoice_Id,
                 label = "Invoice Sent",
                 description = $"Created on {DateTime.UtcNow:MM-dd-yyyy hh:mm tt}",
                 icons = Icons.Mail,
@@ -131,7 +131,7 @@ namespace BusinessRepository.Services.Invoice
 
             var accInv = new Invoice_Creation
             {
-                invoice_Id = invCount.invoice_Id,
+                invoice_Id = newInvoice.invoice_Id,
                 invoice_refid = invoice_comp.invoice_Create.invoice_refid,
                 repair_Id = invoice_comp.invoice_Create.repair_Id,
                 send_to = invoice_comp.invoice_Create.send_to,
@@ -147,7 +147,7 @@ namespace BusinessRepository.Services.Invoice
                 invoice_status = invoice_comp.invoice_Create.invoice_status,
                 created_by = invoice_comp.invoice_Create.created_by,
                 created_at = DateTime.UtcNow,
-                authorised_sign = sendname.profile_signature
+                authorised_sign = creator.profile_signature
             };
 
             return accInv;
