@@ -55,8 +55,7 @@ namespace BusinessRepository.Services.Invoice
             using (var _childDbcontext = _childDbContextFactory.CreateDbContext(result.connection_string))
             {
                 //search for invoice
-                Invoice_Creation? search_invoice = await _childDbcontext.Invoice_Creations.Where(uc => uc.invoice_Id == invoiceid).FirstOrDefaultAsync();
-                return search_invoice;
+                return await _childDbcontext.Invoice_Creations.Where(uc => uc.invoice_Id == invoiceid).FirstOrDefaultAsync();
 
 
             }
