@@ -142,21 +142,21 @@ namespace BusinessRepository.Services.Invoice
                         service_manager_profile = c.serviceManager.profile_Image
                     });
 
-                List<Invoice_GetAll> Invoice_GetAll;
+                List<Invoice_GetAll> invoices;
 
                 if (queryParameters.PageSize != -1) // A PageSize of -1 returns all records
                 {
-                    Invoice_GetAll = await invoice_Get
+                    invoices = await invoice_Get
                         .Skip((queryParameters.PageNumber - 1) * queryParameters.PageSize)
                         .Take(queryParameters.PageSize)
                         .ToListAsync();
                 }
                 else
                 {
-                    Invoice_GetAll = await invoice_Get.ToListAsync();
+                    invoices = await invoice_Get.ToListAsync();
                 }
 
-                return (Invoice_GetAll, totalRecord);
+                return (invoices, totalRecord);
             }
             finally
             {

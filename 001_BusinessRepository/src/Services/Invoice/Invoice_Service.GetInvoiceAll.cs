@@ -114,21 +114,21 @@ namespace BusinessRepository.Services.Invoice
                 invoice_status = c.invoice.invoice_status != null ? c.invoice.invoice_status.Value.ToString() : null,
             });
 
-            List<Invoice_GetAll> Invoice_GetAll;
+            List<Invoice_GetAll> invoices;
 
             if (queryParameters.PageSize == -1)
             {
-                Invoice_GetAll = await result.ToListAsync();
+                invoices = await result.ToListAsync();
             }
             else
             {
-                Invoice_GetAll = await result
+                invoices = await result
                     .Skip((queryParameters.PageNumber - 1) * queryParameters.PageSize)
                     .Take(queryParameters.PageSize)
                     .ToListAsync();
             }
 
-            return (Invoice_GetAll, totalItems);
+            return (invoices, totalItems);
         }
 
     }
