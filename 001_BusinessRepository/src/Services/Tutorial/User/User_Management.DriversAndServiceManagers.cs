@@ -52,7 +52,7 @@ namespace BusinessRepository.Services.Tutorial.User
             // Throw exception if company is not found
             if (company == null)
                 throw new KeyNotFoundException("Company not found");
-            // Step 2: Create DbContext using the connection string
+            // Create DbContext using the connection string
             using var context = _childDbContextFactory.CreateDbContext(company.connection_string);
 
 
@@ -98,7 +98,7 @@ namespace BusinessRepository.Services.Tutorial.User
             if (company == null)
                 throw new KeyNotFoundException("Company not found");
 
-            // Step 2: Create DbContext using the connection string
+            // Create DbContext using the connection string
             var context = _childDbContextFactory.CreateDbContext(company.connection_string);
 
             string rolename = "Driver";
@@ -178,13 +178,13 @@ namespace BusinessRepository.Services.Tutorial.User
             // Throw exception if company is not found
             if (company == null)
                 throw new KeyNotFoundException("Company not found");
-            // Step 2: Create DbContext using the connection string
+            // Create DbContext using the connection string
             var context = _childDbContextFactory.CreateDbContext(company.connection_string);
             string rolename = "Driver";
 
 
 
-            // Step 2: Fetch filtered data from the database           
+            // Fetch filtered data from the database           
             var query = context.Set<User_Creation>()
          .Include(user => user.UserSetting) // Include the related UserSetting
          .Where(user => user.roles == 4) // Filter for roles equal to 4

@@ -36,10 +36,10 @@ namespace BusinessRepository.Services.Tutorial.User
             if (company == null)
                 throw new KeyNotFoundException("Company not found");
 
-            // Step 2: Create DbContext using the connection string
+            // Create DbContext using the connection string
             using var _childDbContext = _childDbContextFactory.CreateDbContext(company.connection_string);
 
-            // Step 3: Get Company (only fields needed)
+            // Get Company (only fields needed)
             var domainsearch = user_Request.domain_name + ".mom";
             var com = await _truckContext.company
                 .Where(c => c.domain_name == domainsearch)
@@ -59,7 +59,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 })
                 .FirstOrDefaultAsync();
 
-            // Step 4: Get User
+            // Get User
             var user = await _childDbContext.user_creations
                 .Where(u => u.user_id == user_Request.UserId)
                 .Select(u => new
@@ -80,7 +80,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 .FirstOrDefaultAsync();
 
 
-            // 🔁 Step 4: Get Subscription
+            // Get Subscription
             var subscription = await _truckContext.Fleetdriver_Marketsubscriptions
      .Where(s => s.user_id == user_Request.UserId)
      .Select(s => new DataLayer.Models.Master.Plans.Fleetdriver_Marketsubscription
@@ -107,7 +107,7 @@ namespace BusinessRepository.Services.Tutorial.User
      market_subscribed = false, // 👈 final default
  };
 
-            // Step 5: Map to response classes
+            // Map to response classes
             var companyDetail = new CompanyDetail
             {
                 CompanyId = com?.id ?? 0,
