@@ -223,7 +223,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 using var _childDbContext = _childDbContextFactory.CreateDbContext(companyDb.connection_string);
 
                 var existingUser = await _childDbContext.user_creations
-                    .FirstOrDefaultAsync(u => (u.email == email || u.phone == phone) && u.user_id != userid && u.roles == (int)(Roles) roleid);
+                    .FirstOrDefaultAsync(u => (u.email == email || u.phone == phone) && u.user_id != userid && u.roles == roleid);
 
                 return existingUser;
 

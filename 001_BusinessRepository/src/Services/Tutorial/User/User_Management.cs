@@ -1674,7 +1674,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 user.state = request.state;
                 user.city = request.city;
                 user.street_address = request.address;
-                user.zipcode = (int?)request.zipcode;
+                user.zipcode = request.zipcode;
                 user.profile_url = user.profile_url;
                 user.updated_at = _databaseConnectionService.GetCurrentIST();
                 user.updated_by = request.id;
@@ -1736,7 +1736,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 driver.state = request.state;
                 driver.city = request.city;
                 driver.street_address = request.address;
-                driver.zipcode = (int?)request.zipcode;
+                driver.zipcode = request.zipcode;
                 driver.profile_url = driver.profile_url;
                 driver.updated_at = _databaseConnectionService.GetCurrentIST();
                 driver.updated_by = request.id;
