@@ -119,9 +119,8 @@ public partial class User_Management : IUser_Management
             {
                if (await _childDbContext.user_creations.AnyAsync(c => c.phone == userResponse.phone)) throw new Exception("Phone  number already exists");
                if (await _childDbContext.user_creations.AnyAsync(c => c.email == userResponse.email)) throw new Exception("Email address already exists");
-               var lastIdentifier=await _childDbContext.user_creations.CountAsync(u=>u.roles==3);
-               var number=lastIdentifier;
-               var generateId = $"FM0-{number+1}";
+               var roleCount=await _childDbContext.user_creations.CountAsync(u=>u.roles==3);
+               var generateId = $"FM0-{roleCount+1}";
                var randompassword = GenerateRandomPassword();
 
                var hashedpassword= BCrypt.Net.BCrypt.HashPassword(randompassword);

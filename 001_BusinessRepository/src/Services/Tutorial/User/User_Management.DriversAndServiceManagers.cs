@@ -68,7 +68,7 @@ namespace BusinessRepository.Services.Tutorial.User
             int inActive_vehicle_count = await context.Set<Vehicle_Creation>().CountAsync(u => u.status == Status.Active && u.assigned_status == false);
             int outofservice_vehicle_count = await context.Set<Vehicle_Creation>().CountAsync(u => u.status == Status.Active && u.outofservice == true);
 
-            var result = (
+            return (
       total_driver_count,
       active_driver_count,
       inActive_driver_count,
@@ -78,8 +78,6 @@ namespace BusinessRepository.Services.Tutorial.User
       active_vehicle_count,
       (inActive_vehicle_count, outofservice_vehicle_count)
   );
-
-            return result;
         }
 
 
@@ -101,7 +99,6 @@ namespace BusinessRepository.Services.Tutorial.User
             // Create DbContext using the connection string
             var context = _childDbContextFactory.CreateDbContext(company.connection_string);
 
-            string rolename = "Driver";
 
 
             var query = context.Set<User_Creation>()
@@ -180,7 +177,6 @@ namespace BusinessRepository.Services.Tutorial.User
                 throw new KeyNotFoundException("Company not found");
             // Create DbContext using the connection string
             var context = _childDbContextFactory.CreateDbContext(company.connection_string);
-            string rolename = "Driver";
 
 
 

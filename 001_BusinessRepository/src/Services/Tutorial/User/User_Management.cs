@@ -357,7 +357,7 @@ namespace BusinessRepository.Services.Tutorial.User
             //save this to the company table
             using var childDb = _childDbContextFactory.CreateDbContext(domainname);
             childDb.drivers.Add(driver);
-            int result = childDb.SaveChanges();
+            childDb.SaveChanges();
 
             confirm_Mail_driver(userResponse.data.FullName, userResponse.data.Email, userResponse.data.Password);
 
@@ -442,7 +442,7 @@ namespace BusinessRepository.Services.Tutorial.User
             //save this to the company table
             using var childDb = _childDbContextFactory.CreateDbContext(domainname);
             childDb.servicemangers.Add(servicemanager);
-            int result = childDb.SaveChanges();
+            childDb.SaveChanges();
 
             confirm_Mail_driver(userResponse.data.FullName, userResponse.data.Email, userResponse.data.Password);
 
@@ -527,7 +527,7 @@ namespace BusinessRepository.Services.Tutorial.User
             //save this to the company table
             using var childDb = _childDbContextFactory.CreateDbContext(domainname);
             childDb.servicemangers.Add(servicemanager);
-            int result = childDb.SaveChanges();
+            childDb.SaveChanges();
 
             confirm_Mail_driver(userResponse.data.FullName, userResponse.data.Email, userResponse.data.Password);
 
@@ -1213,7 +1213,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 // Save the changes to the database
                 using var childDb = _childDbContextFactory.CreateDbContext(domainname);
                 childDb.drivers.Update(userdata);
-                int result = childDb.SaveChanges();
+                childDb.SaveChanges();
 
                 return new User_Creation
                 {
@@ -1326,7 +1326,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 // Save the changes to the database
                 using var childDb = _childDbContextFactory.CreateDbContext(domainname);
                 childDb.drivers.Update(userdata);
-                int result = childDb.SaveChanges();
+                childDb.SaveChanges();
 
                 return new User_Creation
                 {
@@ -1428,7 +1428,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 // Save the changes to the database
                 using var childDb = _childDbContextFactory.CreateDbContext(domainname);
                 childDb.servicemangers.Update(userdata);
-                int result = childDb.SaveChanges();
+                childDb.SaveChanges();
 
                 return new User_Creation
                 {
@@ -2076,8 +2076,7 @@ namespace BusinessRepository.Services.Tutorial.User
 .CountAsync();
             var completedService = await _childDbContextFactory.CreateDbContext(domainname)
 .mobilerepairs.CountAsync(x => x.status == 6);
-            var repairstatus = new DataLayer.Models.Response.Repair.RepairStatusCounts();
-            repairstatus =  await _childDbContextFactory.CreateDbContext(domainname)
+            var repairstatus = await _childDbContextFactory.CreateDbContext(domainname)
 .mobilerepairs
 .Select(r => new
 {
