@@ -199,11 +199,11 @@ namespace BusinessRepository.Services.UserManagement
 
         public async Task<bool> UpdateUserStatus(int UserId, bool isActive)
         {
-            var user = await _truckContext.Truck_Details.FindAsync(UserId);
-            if (user == null)
+            var truck = await _truckContext.Truck_Details.FindAsync(UserId);
+            if (truck == null)
                 return false;
 
-            user.Truck_Status = isActive;
+            truck.Truck_Status = isActive;
             await _truckContext.SaveChangesAsync();
 
             return true; 

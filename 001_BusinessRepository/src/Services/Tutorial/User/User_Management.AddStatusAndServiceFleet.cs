@@ -77,13 +77,13 @@ namespace BusinessRepository.Services.Tutorial.User
 
             using var _childContext = _childDbContextFactory.CreateDbContext(connectionString.connection_string);
 
-            var equipment = await _childContext.user_creations
+            var user = await _childContext.user_creations
 .FirstOrDefaultAsync(x => x.user_id == request.id);
 
 
 
             string uniqueFileName = null;
-            if (equipment != null && request.profile_image != null && request.profile_image.Length > 0)
+            if (user != null && request.profile_image != null && request.profile_image.Length > 0)
             {
                 var uploadsFolder = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
                 uniqueFileName = Guid.NewGuid().ToString() + GetImageExtension(request.profile_image);
@@ -97,32 +97,32 @@ namespace BusinessRepository.Services.Tutorial.User
                     await request.profile_image.CopyToAsync(fileStream);
                 }
 
-                equipment.profile_Image = "/Images/" + uniqueFileName;
+                user.profile_Image = "/Images/" + uniqueFileName;
             }
 
 
 
 
-            if (equipment != null)
+            if (user != null)
             {
-                equipment.firstname = request.name;
-                equipment.email = request.email;
-                equipment.phone = request.phone;
-                equipment.profile_Image = equipment.profile_Image;
-                equipment.updated_at = DateTime.UtcNow;
-                equipment.updated_by = request.id;
+                user.firstname = request.name;
+                user.email = request.email;
+                user.phone = request.phone;
+                user.profile_Image = user.profile_Image;
+                user.updated_at = DateTime.UtcNow;
+                user.updated_by = request.id;
                 await _childContext.SaveChangesAsync();
 
 
                 var userDto = new User_Creation
                 {
-                    user_id = equipment.user_id,
-                    firstname = equipment.firstname,
-                    email = equipment.email,
-                    phone = equipment.phone,
-                    profile_Image = string.IsNullOrEmpty(equipment.profile_Image) ? null : $"{baseUrl}{equipment.profile_Image}",
-                    updated_at = equipment.updated_at,
-                    updated_by = equipment.updated_by
+                    user_id = user.user_id,
+                    firstname = user.firstname,
+                    email = user.email,
+                    phone = user.phone,
+                    profile_Image = string.IsNullOrEmpty(user.profile_Image) ? null : $"{baseUrl}{user.profile_Image}",
+                    updated_at = user.updated_at,
+                    updated_by = user.updated_by
                 };
 
                 return userDto; // Return DTO instead of raw entity

@@ -95,18 +95,18 @@ namespace BusinessRepository.Services.Tutorial.User
 
             var companyName = domainname + ".mom";
 
-            var _context = await _truckContext.company.Where(c => c.domain_name == companyName)
+            var company = await _truckContext.company.Where(c => c.domain_name == companyName)
             .Select(c => new
             {
                 connection_string = c.connection_string
             }).FirstOrDefaultAsync();
 
-            if (_context == null)
+            if (company == null)
             {
                 throw new KeyNotFoundException("Company not found");
             }
 
-            using var _childDbContext = _childDbContextFactory.CreateDbContext(_context.connection_string);
+            using var _childDbContext = _childDbContextFactory.CreateDbContext(company.connection_string);
             if (await _childDbContext.user_creations.AnyAsync(c => c.phone == userResponse.phone)) throw new Exception("Phone  number already exists");
             if (await _childDbContext.user_creations.AnyAsync(c => c.email == userResponse.email)) throw new Exception("Email address already exists");
 

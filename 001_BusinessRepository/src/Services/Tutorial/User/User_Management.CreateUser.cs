@@ -124,7 +124,7 @@ public partial class User_Management : IUser_Management
                var randompassword = GenerateRandomPassword();
 
                var hashedpassword= BCrypt.Net.BCrypt.HashPassword(randompassword);
-               var trucksCreation = new User_Creation
+               var user = new User_Creation
                {
                 firstname=userResponse.firstname,
                 email= userResponse.email,
@@ -144,12 +144,12 @@ public partial class User_Management : IUser_Management
                 user_refid=generateId,
                 assigned_status=false
                 };
-               _childDbContext.user_creations.Add(trucksCreation);
+               _childDbContext.user_creations.Add(user);
                await _childDbContext.SaveChangesAsync();
 
                var rolesByUser = new roles_by_user{
-                user_id=trucksCreation.user_id,
-                role_id=trucksCreation.roles
+                user_id=user.user_id,
+                role_id=user.roles
                };
                _childDbContext.Roles_By_Users.Add(rolesByUser);
                await _childDbContext.SaveChangesAsync();
@@ -157,22 +157,22 @@ public partial class User_Management : IUser_Management
                confirm_Mail(userResponse.firstname,userResponse.email,randompassword,domainname);
                
                var result= new User_Creation{
-                          user_id=trucksCreation.user_id,
-                          user_refid=trucksCreation.user_refid,
-                          firstname=trucksCreation.firstname,
-                          email= trucksCreation.email,
-                          phone=trucksCreation.phone,
-                          address=trucksCreation.address,
-                          address2=trucksCreation.address2,
-                          city=trucksCreation.city,
-                          state= trucksCreation.state,
-                          zipcode=trucksCreation.zipcode,
+                          user_id=user.user_id,
+                          user_refid=user.user_refid,
+                          firstname=user.firstname,
+                          email= user.email,
+                          phone=user.phone,
+                          address=user.address,
+                          address2=user.address2,
+                          city=user.city,
+                          state= user.state,
+                          zipcode=user.zipcode,
                           profile_Image=imageUploadPath,
                           profile_signature=imageUploadPath1,
-                          roles=trucksCreation.roles,
-                          status=trucksCreation.status,
-                          created_by=trucksCreation.created_by,
-                          created_at=trucksCreation.created_at.Value
+                          roles=user.roles,
+                          status=user.status,
+                          created_by=user.created_by,
+                          created_at=user.created_at.Value
                };
 
                return result;

@@ -16,13 +16,13 @@ namespace BusinessRepository.Services.Tutorial.User
             var companyName = domainname + ".mom";
 
             // Fetch the company and retrieve the connection string in one query
-            var connection_string = await _truckContext.company
+            var company = await _truckContext.company
                 .Where(c => c.domain_name == companyName)
                 .Select(c => new { c.connection_string })
                 .FirstOrDefaultAsync()
                 ?? throw new KeyNotFoundException("Company not found");
 
-            using var dbContext = _childDbContextFactory.CreateDbContext(connection_string.connection_string);
+            using var dbContext = _childDbContextFactory.CreateDbContext(company.connection_string);
 
             var data_user = await dbContext.user_creations
                 .Where(uc => uc.status == Status.Active && uc.roles == 4)
@@ -44,13 +44,13 @@ namespace BusinessRepository.Services.Tutorial.User
             var companyName = domainname + ".mom";
 
             // Fetch the company and retrieve the connection string in one query
-            var first_data = await _truckContext.company
+            var company = await _truckContext.company
                 .Where(c => c.domain_name == companyName)
                 .Select(c => new { c.connection_string })
                 .FirstOrDefaultAsync()
                 ?? throw new KeyNotFoundException("Company not found");
 
-            using var dbContext = _childDbContextFactory.CreateDbContext(first_data.connection_string);
+            using var dbContext = _childDbContextFactory.CreateDbContext(company.connection_string);
 
             var data_user = await dbContext.user_creations.FirstOrDefaultAsync(u => u.user_id == user_Request.usertid && u.roles == user_Request.roleid);
 

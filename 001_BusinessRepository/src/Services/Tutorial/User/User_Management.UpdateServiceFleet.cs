@@ -17,18 +17,18 @@ namespace BusinessRepository.Services.Tutorial.User
 
         {
             /// Get the connection string for the company
-            var conn = await _truckContext.company
+            var company = await _truckContext.company
             .Where(c => c.domain_name == $"{domainname}.mom")
             .Select(c => new { c.connection_string })
             .FirstOrDefaultAsync();
 
-            if (conn == null)
+            if (company == null)
             {
                 throw new KeyNotFoundException("Company not found");
             }
 
             // Create the child context using the connection string from the result
-            using var childDbContext = _childDbContextFactory.CreateDbContext(conn.connection_string);
+            using var childDbContext = _childDbContextFactory.CreateDbContext(company.connection_string);
 
             var existingUser = await childDbContext.user_creations
                 .FirstOrDefaultAsync(uc => uc.user_id == user.user_id
