@@ -113,8 +113,8 @@ namespace BusinessRepository.Services.Tutorial.User
             // Get the count of users with role '2'
             var roleCount = await _childDbContext.user_creations.CountAsync(u => u.roles == 2);
 
-            // Generate model_id with incrementing count
-            var model_id = $"DR0-{roleCount + 1}";
+            // Generate refId with incrementing count
+            var refId = $"DR0-{roleCount + 1}";
 
             var plainTextPassword = GenerateRandomPassword(); // Generate a random password
             var hashedPassword = BCrypt.Net.BCrypt.HashPassword(plainTextPassword); // Hash the password
@@ -134,7 +134,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 roles = 2,
                 status = userResponse.status,
                 created_at = DateTime.UtcNow,
-                user_refid = model_id,
+                user_refid = refId,
                 assigned_status = false,
                 created_by = userResponse.created_by
             };

@@ -78,13 +78,13 @@ public partial class User_Management : IUser_Management
                 }
             }
 
-            string imageUploadPath1 = null;
+            string signatureUploadPath = null;
             if (userResponse.profile_signature != null && userResponse.profile_signature.Length > 0)
             {
-                imageUploadPath1 = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
+                signatureUploadPath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
                 var uniqueFileName = Guid.NewGuid().ToString() + GetImageExtension(userResponse.profile_signature);
-                var filePath = Path.Combine(imageUploadPath1, uniqueFileName);
-                Directory.CreateDirectory(imageUploadPath1);
+                var filePath = Path.Combine(signatureUploadPath, uniqueFileName);
+                Directory.CreateDirectory(signatureUploadPath);
 
                 for (int i = 0; i < 3; i++) // Retry up to 3 times
                 {
@@ -94,7 +94,7 @@ public partial class User_Management : IUser_Management
                         {
                             await userResponse.profile_signature.CopyToAsync(stream);
                         }
-                        imageUploadPath1 = $"/Images/{uniqueFileName}";
+                        signatureUploadPath = $"/Images/{uniqueFileName}";
                         break;
                     }
                     catch (IOException ex) when (i < 2)
@@ -136,7 +136,7 @@ public partial class User_Management : IUser_Management
                 zipcode=userResponse.zipcode,
                 password_hash= hashedpassword,
                 profile_Image=imageUploadPath,
-                profile_signature=imageUploadPath1,
+                profile_signature=signatureUploadPath,
                 roles=3,
                 status=userResponse.status,
                 created_by=userResponse.created_by,
@@ -168,7 +168,7 @@ public partial class User_Management : IUser_Management
                           state= user.state,
                           zipcode=user.zipcode,
                           profile_Image=imageUploadPath,
-                          profile_signature=imageUploadPath1,
+                          profile_signature=signatureUploadPath,
                           roles=user.roles,
                           status=user.status,
                           created_by=user.created_by,

@@ -130,13 +130,13 @@ namespace BusinessRepository.Services.Tutorial.User
             {
                 if (await _childDbContext.user_creations.AnyAsync(c => c.phone == userResponse.phone)) throw new Exception("Phone  number already exists");
                 if (await _childDbContext.user_creations.AnyAsync(c => c.email == userResponse.email)) throw new Exception("Email address already exists");
-                int maxuinumber = await _childDbContext.user_creations
+                int roleCount = await _childDbContext.user_creations
                        .Where(u => u.roles == 4)
                        .CountAsync();
 
-                string refff = $"SM0-{maxuinumber + 1}";
-                string GenaratePass = GenerateRandomPassword();
-                string hashedPassword = BCrypt.Net.BCrypt.HashPassword(GenaratePass);
+                string refId = $"SM0-{roleCount + 1}";
+                string randomPassword = GenerateRandomPassword();
+                string hashedPassword = BCrypt.Net.BCrypt.HashPassword(randomPassword);
 
                 var user = new User_Creation
                 {
@@ -155,7 +155,7 @@ namespace BusinessRepository.Services.Tutorial.User
                     status = userResponse.status,
                     created_by = userResponse.created_by,
                     created_at = DateTime.UtcNow,
-                    user_refid = refff,
+                    user_refid = refId,
                     assigned_status = false
                 };
 
@@ -163,7 +163,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 // Add the user to the context and save changes
                 _childDbContext.user_creations.Add(user);
                 await _childDbContext.SaveChangesAsync();
-                confirm_Mail(userResponse.firstname, userResponse.email, GenaratePass, domainname);
+                confirm_Mail(userResponse.firstname, userResponse.email, randomPassword, domainname);
 
                 var roles = new roles_by_user
                 {

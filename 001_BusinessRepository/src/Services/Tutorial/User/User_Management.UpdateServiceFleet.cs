@@ -75,8 +75,8 @@ namespace BusinessRepository.Services.Tutorial.User
             {
                 var imagesFolder = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
 
-                var uniqueFileName1 = Guid.NewGuid().ToString() + GetImageExtension(user.profile_signature);
-                var filePath1 = Path.Combine(imagesFolder, uniqueFileName1);
+                var uniqueFileName = Guid.NewGuid().ToString() + GetImageExtension(user.profile_signature);
+                var filePath = Path.Combine(imagesFolder, uniqueFileName);
 
                 Directory.CreateDirectory(imagesFolder);
 
@@ -85,7 +85,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 {
                     try
                     {
-                        await using var fileStream = new FileStream(filePath1, FileMode.Create, FileAccess.Write, FileShare.None);
+                        await using var fileStream = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.None);
                         await user.profile_signature.CopyToAsync(fileStream);
                         break;
                     }
@@ -99,7 +99,7 @@ namespace BusinessRepository.Services.Tutorial.User
                     }
                 }
 
-                profileImageUrl = $"/Images/{uniqueFileName1}";
+                profileImageUrl = $"/Images/{uniqueFileName}";
                 existingUser.profile_signature = profileImageUrl;
             }
             existingUser.firstname = user.firstname;

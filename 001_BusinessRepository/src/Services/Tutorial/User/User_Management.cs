@@ -1999,13 +1999,13 @@ namespace BusinessRepository.Services.Tutorial.User
             List<int> assigndFleetcount = new List<int>();
             foreach (var list in totalFleet)
             {
-                int totalFleetcount1 = await _childDbContextFactory.CreateDbContext(domainname)
+                int fleetCount = await _childDbContextFactory.CreateDbContext(domainname)
                 .drivers.CountAsync(x => x.role_id == list.id);
                 int totalFleetassigned = await _childDbContextFactory.CreateDbContext(domainname)
                 .direct_asign_driver.CountAsync(x => x.RoleId == list.id && (x.AssignDriver == 2 || x.AssignDriver == 3));
                 int totalFleetavailable = await _childDbContextFactory.CreateDbContext(domainname)
                 .direct_asign_driver.CountAsync(x => x.RoleId == list.id && (x.AssignDriver == 1));
-                totalFleetcount.Add(totalFleetcount1);
+                totalFleetcount.Add(fleetCount);
                 availableFleetcount.Add(totalFleetavailable);
                 assigndFleetcount.Add(totalFleetassigned);
 
@@ -2019,15 +2019,15 @@ namespace BusinessRepository.Services.Tutorial.User
             List<int> assigndServicecount = new List<int>();
             foreach (var list in totalService)
             {
-                int totalServicecount1 = await _childDbContextFactory.CreateDbContext(domainname)
+                int serviceCount = await _childDbContextFactory.CreateDbContext(domainname)
                 .drivers.CountAsync(x => x.role_id == list.id);
-                int totalServicemangerausigned = await _childDbContextFactory.CreateDbContext(domainname)
+                int totalServiceassigned = await _childDbContextFactory.CreateDbContext(domainname)
                 .direct_asign_driver.CountAsync(x => x.RoleId == list.id && (x.AssignDriver == 2 || x.AssignDriver == 3));
-                int totalServicemangerausigne = await _childDbContextFactory.CreateDbContext(domainname)
+                int totalServiceavailable = await _childDbContextFactory.CreateDbContext(domainname)
                 .direct_asign_driver.CountAsync(x => x.RoleId == list.id && (x.AssignDriver == 1));
-                totalServicecount.Add(totalServicecount1);
-                availableServicecount.Add(totalServicemangerausigne);
-                assigndServicecount.Add(totalServicemangerausigned);
+                totalServicecount.Add(serviceCount);
+                availableServicecount.Add(totalServiceavailable);
+                assigndServicecount.Add(totalServiceassigned);
 
             }
             var availableFleet = availableFleetcount.Sum();
