@@ -357,7 +357,7 @@ namespace BusinessRepository.Services.Tutorial.User
             //save this to the company table
             using var childDb = _childDbContextFactory.CreateDbContext(domainname);
             childDb.drivers.Add(driver);
-            int result = childDb.SaveChanges();
+            childDb.SaveChanges();
 
             confirm_Mail_driver(userResponse.data.FullName, userResponse.data.Email, userResponse.data.Password);
 
@@ -442,7 +442,7 @@ namespace BusinessRepository.Services.Tutorial.User
             //save this to the company table
             using var childDb = _childDbContextFactory.CreateDbContext(domainname);
             childDb.servicemangers.Add(servicemanager);
-            int result = childDb.SaveChanges();
+            childDb.SaveChanges();
 
             confirm_Mail_driver(userResponse.data.FullName, userResponse.data.Email, userResponse.data.Password);
 
@@ -527,7 +527,7 @@ namespace BusinessRepository.Services.Tutorial.User
             //save this to the company table
             using var childDb = _childDbContextFactory.CreateDbContext(domainname);
             childDb.servicemangers.Add(servicemanager);
-            int result = childDb.SaveChanges();
+            childDb.SaveChanges();
 
             confirm_Mail_driver(userResponse.data.FullName, userResponse.data.Email, userResponse.data.Password);
 
@@ -1213,7 +1213,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 // Save the changes to the database
                 using var childDb = _childDbContextFactory.CreateDbContext(domainname);
                 childDb.drivers.Update(userdata);
-                int result = childDb.SaveChanges();
+                childDb.SaveChanges();
 
                 return new User_Creation
                 {
@@ -1326,7 +1326,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 // Save the changes to the database
                 using var childDb = _childDbContextFactory.CreateDbContext(domainname);
                 childDb.drivers.Update(userdata);
-                int result = childDb.SaveChanges();
+                childDb.SaveChanges();
 
                 return new User_Creation
                 {
@@ -1428,7 +1428,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 // Save the changes to the database
                 using var childDb = _childDbContextFactory.CreateDbContext(domainname);
                 childDb.servicemangers.Update(userdata);
-                int result = childDb.SaveChanges();
+                childDb.SaveChanges();
 
                 return new User_Creation
                 {
@@ -1674,7 +1674,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 user.state = request.state;
                 user.city = request.city;
                 user.street_address = request.address;
-                user.zipcode = (int?)request.zipcode;
+                user.zipcode = request.zipcode;
                 user.profile_url = user.profile_url;
                 user.updated_at = _databaseConnectionService.GetCurrentIST();
                 user.updated_by = request.id;
@@ -1736,7 +1736,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 driver.state = request.state;
                 driver.city = request.city;
                 driver.street_address = request.address;
-                driver.zipcode = (int?)request.zipcode;
+                driver.zipcode = request.zipcode;
                 driver.profile_url = driver.profile_url;
                 driver.updated_at = _databaseConnectionService.GetCurrentIST();
                 driver.updated_by = request.id;
@@ -1999,13 +1999,13 @@ namespace BusinessRepository.Services.Tutorial.User
             List<int> assigndFleetcount = new List<int>();
             foreach (var list in totalFleet)
             {
-                int totalFleetcount1 = await _childDbContextFactory.CreateDbContext(domainname)
+                int fleetCount = await _childDbContextFactory.CreateDbContext(domainname)
                 .drivers.CountAsync(x => x.role_id == list.id);
                 int totalFleetassigned = await _childDbContextFactory.CreateDbContext(domainname)
                 .direct_asign_driver.CountAsync(x => x.RoleId == list.id && (x.AssignDriver == 2 || x.AssignDriver == 3));
                 int totalFleetavailable = await _childDbContextFactory.CreateDbContext(domainname)
                 .direct_asign_driver.CountAsync(x => x.RoleId == list.id && (x.AssignDriver == 1));
-                totalFleetcount.Add(totalFleetcount1);
+                totalFleetcount.Add(fleetCount);
                 availableFleetcount.Add(totalFleetavailable);
                 assigndFleetcount.Add(totalFleetassigned);
 
@@ -2019,15 +2019,15 @@ namespace BusinessRepository.Services.Tutorial.User
             List<int> assigndServicecount = new List<int>();
             foreach (var list in totalService)
             {
-                int totalServicecount1 = await _childDbContextFactory.CreateDbContext(domainname)
+                int serviceCount = await _childDbContextFactory.CreateDbContext(domainname)
                 .drivers.CountAsync(x => x.role_id == list.id);
-                int totalServicemangerausigned = await _childDbContextFactory.CreateDbContext(domainname)
+                int totalServiceassigned = await _childDbContextFactory.CreateDbContext(domainname)
                 .direct_asign_driver.CountAsync(x => x.RoleId == list.id && (x.AssignDriver == 2 || x.AssignDriver == 3));
-                int totalServicemangerausigne = await _childDbContextFactory.CreateDbContext(domainname)
+                int totalServiceavailable = await _childDbContextFactory.CreateDbContext(domainname)
                 .direct_asign_driver.CountAsync(x => x.RoleId == list.id && (x.AssignDriver == 1));
-                totalServicecount.Add(totalServicecount1);
-                availableServicecount.Add(totalServicemangerausigne);
-                assigndServicecount.Add(totalServicemangerausigned);
+                totalServicecount.Add(serviceCount);
+                availableServicecount.Add(totalServiceavailable);
+                assigndServicecount.Add(totalServiceassigned);
 
             }
             var availableFleet = availableFleetcount.Sum();
@@ -2076,8 +2076,7 @@ namespace BusinessRepository.Services.Tutorial.User
 .CountAsync();
             var completedService = await _childDbContextFactory.CreateDbContext(domainname)
 .mobilerepairs.CountAsync(x => x.status == 6);
-            var repairstatus = new DataLayer.Models.Response.Repair.RepairStatusCounts();
-            repairstatus =  await _childDbContextFactory.CreateDbContext(domainname)
+            var repairstatus = await _childDbContextFactory.CreateDbContext(domainname)
 .mobilerepairs
 .Select(r => new
 {

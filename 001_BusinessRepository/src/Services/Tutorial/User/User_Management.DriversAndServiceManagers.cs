@@ -52,7 +52,7 @@ namespace BusinessRepository.Services.Tutorial.User
             // Throw exception if company is not found
             if (company == null)
                 throw new KeyNotFoundException("Company not found");
-            // Step 2: Create DbContext using the connection string
+            // Create DbContext using the connection string
             using var context = _childDbContextFactory.CreateDbContext(company.connection_string);
 
 
@@ -68,7 +68,7 @@ namespace BusinessRepository.Services.Tutorial.User
             int inActive_vehicle_count = await context.Set<Vehicle_Creation>().CountAsync(u => u.status == Status.Active && u.assigned_status == false);
             int outofservice_vehicle_count = await context.Set<Vehicle_Creation>().CountAsync(u => u.status == Status.Active && u.outofservice == true);
 
-            var result = (
+            return (
       total_driver_count,
       active_driver_count,
       inActive_driver_count,
@@ -78,8 +78,6 @@ namespace BusinessRepository.Services.Tutorial.User
       active_vehicle_count,
       (inActive_vehicle_count, outofservice_vehicle_count)
   );
-
-            return result;
         }
 
 
@@ -98,10 +96,9 @@ namespace BusinessRepository.Services.Tutorial.User
             if (company == null)
                 throw new KeyNotFoundException("Company not found");
 
-            // Step 2: Create DbContext using the connection string
+            // Create DbContext using the connection string
             var context = _childDbContextFactory.CreateDbContext(company.connection_string);
 
-            string rolename = "Driver";
 
 
             var query = context.Set<User_Creation>()
@@ -178,13 +175,12 @@ namespace BusinessRepository.Services.Tutorial.User
             // Throw exception if company is not found
             if (company == null)
                 throw new KeyNotFoundException("Company not found");
-            // Step 2: Create DbContext using the connection string
+            // Create DbContext using the connection string
             var context = _childDbContextFactory.CreateDbContext(company.connection_string);
-            string rolename = "Driver";
 
 
 
-            // Step 2: Fetch filtered data from the database           
+            // Fetch filtered data from the database           
             var query = context.Set<User_Creation>()
          .Include(user => user.UserSetting) // Include the related UserSetting
          .Where(user => user.roles == 4) // Filter for roles equal to 4

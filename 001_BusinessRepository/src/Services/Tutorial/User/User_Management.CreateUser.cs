@@ -78,13 +78,13 @@ public partial class User_Management : IUser_Management
                 }
             }
 
-            string imageUploadPath1 = null;
+            string signatureUploadPath = null;
             if (userResponse.profile_signature != null && userResponse.profile_signature.Length > 0)
             {
-                imageUploadPath1 = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
+                signatureUploadPath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
                 var uniqueFileName = Guid.NewGuid().ToString() + GetImageExtension(userResponse.profile_signature);
-                var filePath = Path.Combine(imageUploadPath1, uniqueFileName);
-                Directory.CreateDirectory(imageUploadPath1);
+                var filePath = Path.Combine(signatureUploadPath, uniqueFileName);
+                Directory.CreateDirectory(signatureUploadPath);
 
                 for (int i = 0; i < 3; i++) // Retry up to 3 times
                 {
@@ -94,7 +94,7 @@ public partial class User_Management : IUser_Management
                         {
                             await userResponse.profile_signature.CopyToAsync(stream);
                         }
-                        imageUploadPath1 = $"/Images/{uniqueFileName}";
+                        signatureUploadPath = $"/Images/{uniqueFileName}";
                         break;
                     }
                     catch (IOException ex) when (i < 2)
@@ -119,13 +119,12 @@ public partial class User_Management : IUser_Management
             {
                if (await _childDbContext.user_creations.AnyAsync(c => c.phone == userResponse.phone)) throw new Exception("Phone  number already exists");
                if (await _childDbContext.user_creations.AnyAsync(c => c.email == userResponse.email)) throw new Exception("Email address already exists");
-               var lastIdentifier=await _childDbContext.user_creations.CountAsync(u=>u.roles==3);
-               var number=lastIdentifier;
-               var generateId = $"FM0-{number+1}";
+               var roleCount=await _childDbContext.user_creations.CountAsync(u=>u.roles==3);
+               var generateId = $"FM0-{roleCount+1}";
                var randompassword = GenerateRandomPassword();
 
                var hashedpassword= BCrypt.Net.BCrypt.HashPassword(randompassword);
-               var trucksCreation = new User_Creation
+               var user = new User_Creation
                {
                 firstname=userResponse.firstname,
                 email= userResponse.email,
@@ -137,7 +136,7 @@ public partial class User_Management : IUser_Management
                 zipcode=userResponse.zipcode,
                 password_hash= hashedpassword,
                 profile_Image=imageUploadPath,
-                profile_signature=imageUploadPath1,
+                profile_signature=signatureUploadPath,
                 roles=3,
                 status=userResponse.status,
                 created_by=userResponse.created_by,
@@ -145,12 +144,12 @@ public partial class User_Management : IUser_Management
                 user_refid=generateId,
                 assigned_status=false
                 };
-               _childDbContext.user_creations.Add(trucksCreation);
+               _childDbContext.user_creations.Add(user);
                await _childDbContext.SaveChangesAsync();
 
                var rolesByUser = new roles_by_user{
-                user_id=trucksCreation.user_id,
-                role_id=trucksCreation.roles
+                user_id=user.user_id,
+                role_id=user.roles
                };
                _childDbContext.Roles_By_Users.Add(rolesByUser);
                await _childDbContext.SaveChangesAsync();
@@ -158,22 +157,22 @@ public partial class User_Management : IUser_Management
                confirm_Mail(userResponse.firstname,userResponse.email,randompassword,domainname);
                
                var result= new User_Creation{
-                          user_id=trucksCreation.user_id,
-                          user_refid=trucksCreation.user_refid,
-                          firstname=trucksCreation.firstname,
-                          email= trucksCreation.email,
-                          phone=trucksCreation.phone,
-                          address=trucksCreation.address,
-                          address2=trucksCreation.address2,
-                          city=trucksCreation.city,
-                          state= trucksCreation.state,
-                          zipcode=trucksCreation.zipcode,
+                          user_id=user.user_id,
+                          user_refid=user.user_refid,
+                          firstname=user.firstname,
+                          email= user.email,
+                          phone=user.phone,
+                          address=user.address,
+                          address2=user.address2,
+                          city=user.city,
+                          state= user.state,
+                          zipcode=user.zipcode,
                           profile_Image=imageUploadPath,
-                          profile_signature=imageUploadPath1,
-                          roles=trucksCreation.roles,
-                          status=trucksCreation.status,
-                          created_by=trucksCreation.created_by,
-                          created_at=trucksCreation.created_at.Value
+                          profile_signature=signatureUploadPath,
+                          roles=user.roles,
+                          status=user.status,
+                          created_by=user.created_by,
+                          created_at=user.created_at.Value
                };
 
                return result;

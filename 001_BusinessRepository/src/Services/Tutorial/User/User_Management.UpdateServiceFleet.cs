@@ -17,18 +17,18 @@ namespace BusinessRepository.Services.Tutorial.User
 
         {
             /// Get the connection string for the company
-            var conn = await _truckContext.company
+            var company = await _truckContext.company
             .Where(c => c.domain_name == $"{domainname}.mom")
             .Select(c => new { c.connection_string })
             .FirstOrDefaultAsync();
 
-            if (conn == null)
+            if (company == null)
             {
                 throw new KeyNotFoundException("Company not found");
             }
 
             // Create the child context using the connection string from the result
-            using var childDbContext = _childDbContextFactory.CreateDbContext(conn.connection_string);
+            using var childDbContext = _childDbContextFactory.CreateDbContext(company.connection_string);
 
             var existingUser = await childDbContext.user_creations
                 .FirstOrDefaultAsync(uc => uc.user_id == user.user_id
@@ -75,8 +75,8 @@ namespace BusinessRepository.Services.Tutorial.User
             {
                 var imagesFolder = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
 
-                var uniqueFileName1 = Guid.NewGuid().ToString() + GetImageExtension(user.profile_signature);
-                var filePath1 = Path.Combine(imagesFolder, uniqueFileName1);
+                var uniqueFileName = Guid.NewGuid().ToString() + GetImageExtension(user.profile_signature);
+                var filePath = Path.Combine(imagesFolder, uniqueFileName);
 
                 Directory.CreateDirectory(imagesFolder);
 
@@ -85,7 +85,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 {
                     try
                     {
-                        await using var fileStream = new FileStream(filePath1, FileMode.Create, FileAccess.Write, FileShare.None);
+                        await using var fileStream = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.None);
                         await user.profile_signature.CopyToAsync(fileStream);
                         break;
                     }
@@ -99,7 +99,7 @@ namespace BusinessRepository.Services.Tutorial.User
                     }
                 }
 
-                profileImageUrl = $"/Images/{uniqueFileName1}";
+                profileImageUrl = $"/Images/{uniqueFileName}";
                 existingUser.profile_signature = profileImageUrl;
             }
             existingUser.firstname = user.firstname;

@@ -95,26 +95,26 @@ namespace BusinessRepository.Services.Tutorial.User
 
             var companyName = domainname + ".mom";
 
-            var _context = await _truckContext.company.Where(c => c.domain_name == companyName)
+            var company = await _truckContext.company.Where(c => c.domain_name == companyName)
             .Select(c => new
             {
                 connection_string = c.connection_string
             }).FirstOrDefaultAsync();
 
-            if (_context == null)
+            if (company == null)
             {
                 throw new KeyNotFoundException("Company not found");
             }
 
-            using var _childDbContext = _childDbContextFactory.CreateDbContext(_context.connection_string);
+            using var _childDbContext = _childDbContextFactory.CreateDbContext(company.connection_string);
             if (await _childDbContext.user_creations.AnyAsync(c => c.phone == userResponse.phone)) throw new Exception("Phone  number already exists");
             if (await _childDbContext.user_creations.AnyAsync(c => c.email == userResponse.email)) throw new Exception("Email address already exists");
 
             // Get the count of users with role '2'
             var roleCount = await _childDbContext.user_creations.CountAsync(u => u.roles == 2);
 
-            // Generate model_id with incrementing count
-            var model_id = $"DR0-{roleCount + 1}";
+            // Generate refId with incrementing count
+            var refId = $"DR0-{roleCount + 1}";
 
             var plainTextPassword = GenerateRandomPassword(); // Generate a random password
             var hashedPassword = BCrypt.Net.BCrypt.HashPassword(plainTextPassword); // Hash the password
@@ -134,7 +134,7 @@ namespace BusinessRepository.Services.Tutorial.User
                 roles = 2,
                 status = userResponse.status,
                 created_at = DateTime.UtcNow,
-                user_refid = model_id,
+                user_refid = refId,
                 assigned_status = false,
                 created_by = userResponse.created_by
             };
