@@ -40,7 +40,7 @@ namespace BusinessRepository.Services.Checklist
                 throw new KeyNotFoundException("Company not found");
             }
 
-            using TruckPlus_Truck_Inspection_Migrated_V1Context _context = _childDbContextFactory.CreateDbContext(connectStr.connection_string);
+            using var _context = _childDbContextFactory.CreateDbContext(connectStr.connection_string);
             var matchingInspections = await _context.Inspection_Creations
                 .Where(i => i.inspection_refid == updateDto.inspRefId)
                 .Select(i => new

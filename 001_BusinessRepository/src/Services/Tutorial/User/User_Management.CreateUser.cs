@@ -22,7 +22,7 @@ public partial class User_Management : IUser_Management
     private readonly IWebHostEnvironment environment;
     private readonly IHttpContextAccessor _httpContextAccessor;
     private readonly IDataProtectionProvider _dataProtectionProvider;
-    public User_Management(MasterDBContext truck_service,UserManager<Usermodel> userManager,IWebHostEnvironment environment,IHttpContextAccessor httpContextAccessor,IDataProtectionProvider dataProtectionProvider,ChildDbContextFactory childDbContextFactory){
+    public User_Management(TruckDbContext truck_service,UserManager<Usermodel> userManager,IWebHostEnvironment environment,IHttpContextAccessor httpContextAccessor,IDataProtectionProvider dataProtectionProvider,ChildDbContextFactory childDbContextFactory){
         _truckContext=truck_service;
         _userManager = userManager;
         this.environment = environment;
