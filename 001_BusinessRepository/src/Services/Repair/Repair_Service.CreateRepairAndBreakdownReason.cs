@@ -38,7 +38,7 @@ namespace BusinessRepository.Services.Repair
 
         public async Task<Repair_System> Create_Repair(Repair_Create repair_Create, string domainname)
         {
-            // 1. DATABASE SETUP
+            // Database setup
             var companyName = domainname + ".mom";
 
 
@@ -57,7 +57,7 @@ namespace BusinessRepository.Services.Repair
 
 
             string repairRefId = existingRepair == null ? "RE0-1" : $"RE0-{existingRepair.repair_Id + 1}";
-            // 4. CREATE REPAIR
+            // Create repair
             var components = JsonConvert.SerializeObject(repair_Create.components);
             var newRepair = new Repair_System
             {
@@ -103,7 +103,7 @@ namespace BusinessRepository.Services.Repair
             await _childDbContext.SaveChangesAsync();
 
 
-            // 5. LOG HISTORY
+            // Log history
             var latestRepairLogs = await _childDbContext.Repair_Logs
                .OrderByDescending(t => t.repairlogs_Id)
                .FirstOrDefaultAsync();
@@ -173,7 +173,7 @@ namespace BusinessRepository.Services.Repair
 
         public async Task<Breakdown_Reason> breakdownreason(Breakdown_Create breakdown_Create, string domainname)
         {
-            // 1. DATABASE SETUP
+            // Database setup
             var companyName = domainname + ".mom";
 
 
