@@ -102,7 +102,7 @@ namespace BusinessRepository.Services.Repair
             {
                 // Check for active (incomplete) repair components of the same repair
                 var hasIncompleteRepairComponent = await _child_Dbcontext.repair_Components
-                    .Where(p => p.repair_id == repair_Create.repairid && (int)p.status != 2)
+                    .Where(p => p.repair_id == repair_Create.repairid && p.status != RepairComponentStatus.COMPLETED)
                     .ToListAsync();
 
                 if (hasIncompleteRepairComponent.Count > 0)
@@ -608,7 +608,7 @@ namespace BusinessRepository.Services.Repair
             using (var _child_Dbcontext = _childDbContextFactory.CreateDbContext(connectionString.connection_string))
             {
                 var repaircomponent = await _child_Dbcontext.repair_Components
-                    .Where(p => p.repair_id == repair_id && (int)p.status != 2)
+                    .Where(p => p.repair_id == repair_id && p.status != RepairComponentStatus.COMPLETED)
                     .ToListAsync();
                 return repaircomponent.Count > 0;
             }
