@@ -53,6 +53,7 @@ using DataLayer.Models.Child.Trip;
 using DataLayer.Models.Child.Vehicle;
 using DataLayer.Models.Child.User;
 using DataLayer.Models.Response.Repair;
+using DataLayer.Models.Enum;
 
 namespace BusinessRepository.Services.Repair
 {
@@ -98,15 +99,15 @@ namespace BusinessRepository.Services.Repair
                                               service_managerimage = string.IsNullOrEmpty(c.user.profile_Image) ? null : $"{baseUrl}{c.user.profile_Image}",
                                               service_managersignature = string.IsNullOrEmpty(c.user.profile_signature) ? null : $"{baseUrl}{c.user.profile_signature}",
                                               InspectionStatus = c.insp.inspection_status.HasValue
-                                                          ? ((int)c.insp.inspection_status.Value == 1 ? "To Do" :
-                                                             (int)c.insp.inspection_status.Value == 2 ? "In Progress" :
-                                                             (int)c.insp.inspection_status.Value == 3 ? "Completed" :
+                                                          ? (c.insp.inspection_status.Value == InspectionStatus.ToDo ? "To Do" :
+                                                             c.insp.inspection_status.Value == InspectionStatus.InProgress ? "In Progress" :
+                                                             c.insp.inspection_status.Value == InspectionStatus.Completed ? "Completed" :
                                                              c.insp.inspection_status.Value.ToString())
                                                           : null,
                                               status = c.insp.vehicleonroad_status.HasValue
-                                                   ? ((int)c.insp.vehicleonroad_status.Value == 1 ? "No Issues" :
-                                                      (int)c.insp.vehicleonroad_status.Value == 3 ? "Major" :
-                                                      (int)c.insp.vehicleonroad_status.Value == 2 ? "Minor" :
+                                                   ? (c.insp.vehicleonroad_status.Value == VehicleOnroadStatus.NoIssues ? "No Issues" :
+                                                      c.insp.vehicleonroad_status.Value == VehicleOnroadStatus.Major ? "Major" :
+                                                      c.insp.vehicleonroad_status.Value == VehicleOnroadStatus.Minor ? "Minor" :
                                                       c.insp.vehicleonroad_status.Value.ToString())
                                                    : null,
                                               repair_name = c.repair.repair_name,

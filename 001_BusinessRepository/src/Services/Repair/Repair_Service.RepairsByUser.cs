@@ -2,6 +2,7 @@ using BusinessRepository.IServices.IRepair;
 using DataLayer.Models.Master.Company;
 using DataLayer.Models.Request.Paging;
 using DataLayer.Models.Request.Company;
+using DataLayer.Models.Enum;
 using DataLayer.Models.Response.Repair;
 using Microsoft.EntityFrameworkCore;
 using System;
@@ -118,15 +119,15 @@ public partial class Repair_Service : IRepair_service
                 created_by_image = string.IsNullOrEmpty(c.createdByUser.profile_Image) ? null : $"{baseUrl}{c.createdByUser.profile_Image}",
                 created_by_address = c.createdByUser.address,
                 InspectionStatus = c.insp.inspection_status.HasValue
-                    ? ((int)c.insp.inspection_status.Value == 1 ? "To Do"
-                        : (int)c.insp.inspection_status.Value == 2 ? "In Progress"
-                        : (int)c.insp.inspection_status.Value == 3 ? "Completed"
+                    ? (c.insp.inspection_status.Value == InspectionStatus.ToDo ? "To Do"
+                        : c.insp.inspection_status.Value == InspectionStatus.InProgress ? "In Progress"
+                        : c.insp.inspection_status.Value == InspectionStatus.Completed ? "Completed"
                         : c.insp.inspection_status.Value.ToString())
                     : null,
                 status = c.insp.vehicleonroad_status.HasValue
-                    ? ((int)c.insp.vehicleonroad_status.Value == 1 ? "no issues"
-                        : (int)c.insp.vehicleonroad_status.Value == 3 ? "major"
-                        : (int)c.insp.vehicleonroad_status.Value == 2 ? "minor"
+                    ? (c.insp.vehicleonroad_status.Value == VehicleOnroadStatus.NoIssues ? "no issues"
+                        : c.insp.vehicleonroad_status.Value == VehicleOnroadStatus.Major ? "major"
+                        : c.insp.vehicleonroad_status.Value == VehicleOnroadStatus.Minor ? "minor"
                         : c.insp.vehicleonroad_status.Value.ToString())
                     : null,
                 Repair_System = new Repair_all
@@ -138,18 +139,18 @@ public partial class Repair_Service : IRepair_service
                     components = c.repair.components,
                     completed_message = c.repair.completed_message,
                     type_of_repair = c.repair.type_of_repair.HasValue
-                        ? ((int)c.repair.type_of_repair.Value == 1 ? "Normal"
-                            : (int)c.repair.type_of_repair.Value == 2 ? "Inspection Service"
+                        ? (c.repair.type_of_repair.Value == 1 ? "Normal"
+                            : c.repair.type_of_repair.Value == 2 ? "Inspection Service"
                             : c.repair.type_of_repair.Value.ToString())
                         : null,
                     repair_enddate = c.repair.repair_enddate,
                     repair_startdate = c.repair.repair_startdate,
                     repair_status = c.repair.repair_status.HasValue
-                        ? ((int)c.repair.repair_status.Value == 0 ? "Initiated"
-                            : (int)c.repair.repair_status.Value == 3 ? "In Progress"
-                            : (int)c.repair.repair_status.Value == 1 ? "Parts Ordered"
-                            : (int)c.repair.repair_status.Value == 2 ? "Parts Received"
-                            : (int)c.repair.repair_status.Value == 4 ? "Completed"
+                        ? (c.repair.repair_status.Value == RepairStatus.pending ? "Initiated"
+                            : c.repair.repair_status.Value == RepairStatus.serviceInprogress ? "In Progress"
+                            : c.repair.repair_status.Value == RepairStatus.partsOrdered ? "Parts Ordered"
+                            : c.repair.repair_status.Value == RepairStatus.repairReceived ? "Parts Received"
+                            : c.repair.repair_status.Value == RepairStatus.serviceCompleted ? "Completed"
                             : c.repair.repair_status.Value.ToString())
                         : null
                 }
