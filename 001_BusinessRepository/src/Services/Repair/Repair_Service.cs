@@ -175,7 +175,7 @@ namespace BusinessRepository.Services.Repair
                         fcmDevice = repair_Create.fcmDevice, // FCM device for push notifications
                     };
 
-                    var result1 = await Createbreakdown(breakdown_Create, domainname);
+                    await Createbreakdown(breakdown_Create, domainname);
                 }
 
                 // Create Repair component
@@ -255,7 +255,7 @@ namespace BusinessRepository.Services.Repair
                                 serviceid = repair_Create.service_id,
                                 repair_id = repairComponents.repair_Id,
                                 trip_id = repair_Create.tripid??0,
-                                status = 0, // 0 new 1 progress 2 complete 3 rejected
+                                status = RepairComponentStatus.OPEN, // 0 new 1 progress 2 complete 3 rejected
                                 startTime = DateTime.UtcNow,
                                 image=checklist.image,
                                 createby = repair_Create.repair_officer,
