@@ -289,27 +289,27 @@ namespace BusinessRepository.Services.Repair
                                 // Send notifications via FCM (sends to mobile app)
                                 if (driverdevice.Count != 0)
                                 {
-                                    foreach (var item1 in driverdevice)
+                                    foreach (var device in driverdevice)
                                     {
                                         NotificationController notify = new NotificationController();
-                                        await notify.Sendmsgfcm(new List<FcmDevice_Create> { item1 }, true, false, false, repair_Create.createdby, repair_Create.tripid, notification.title, notification.text, domainname, item1.devicetype, "driver");
+                                        await notify.Sendmsgfcm(new List<FcmDevice_Create> { device }, true, false, false, repair_Create.createdby, repair_Create.tripid, notification.title, notification.text, domainname, device.devicetype, "driver");
 
-                                        Notification_Creation obj = new Notification_Creation
+                                        Notification_Creation userNotification = new Notification_Creation
                                         {
-                                            userId = uint.Parse(item1.userId),
+                                            userId = uint.Parse(device.userId),
                                             tripId = repair_Create.tripid,
                                             companyname = domainname,
                                             title = notification.title,
                                             text = notification.text,
                                             type = notification.type,
-                                            deviceType = item1.devicetype,
+                                            deviceType = device.devicetype,
                                             sentas = notification.sentas,
                                             date = DateTime.UtcNow,
                                             viewed = false,
                                             usertype = "User"
                                         };
 
-                                        _child_Dbcontext.notification_.Add(obj);
+                                        _child_Dbcontext.notification_.Add(userNotification);
                                         await _child_Dbcontext.SaveChangesAsync();
                                     }
                                 }
@@ -849,7 +849,7 @@ namespace BusinessRepository.Services.Repair
                         NotificationController notify = new NotificationController();
                         List<FcmDevice_Create> driverdevice = summaryRepair.fcmDevice;
                         await notify.Sendmsgfcm(summaryRepair.fcmDevice, true, false, false, summaryRepair.createdby, 0, notification.title, notification.text, domainname, driverdevice.FirstOrDefault().devicetype, "driver");
-                            Notification_Creation obj = new Notification_Creation
+                            Notification_Creation userNotification = new Notification_Creation
                             {
                                 userId = uint.Parse(driverdevice.FirstOrDefault().userId),
                                 tripId = 0,
@@ -864,7 +864,7 @@ namespace BusinessRepository.Services.Repair
                                 usertype = "User"
                             };
 
-                            _child_Dbcontext.notification_.Add(obj);
+                            _child_Dbcontext.notification_.Add(userNotification);
                             await _child_Dbcontext.SaveChangesAsync();
                         
                     }
@@ -986,7 +986,7 @@ namespace BusinessRepository.Services.Repair
                         {
                             NotificationController notify = new NotificationController();
                             await notify.Sendmsgfcm(repairComponent_update.fcmDevice, true, false, false, repairComponent_update.createdby, 0, notification.title, notification.text, domainname, driverdevice.FirstOrDefault().devicetype, "driver");
-                            Notification_Creation obj = new Notification_Creation
+                            Notification_Creation userNotification = new Notification_Creation
                             {
                                 userId = uint.Parse(driverdevice.FirstOrDefault().userId),
                                 tripId = 0,
@@ -1001,7 +1001,7 @@ namespace BusinessRepository.Services.Repair
                                 usertype = "User"
                             };
 
-                            _child_Dbcontext.notification_.Add(obj);
+                            _child_Dbcontext.notification_.Add(userNotification);
                             await _child_Dbcontext.SaveChangesAsync();
                         }
                     }
