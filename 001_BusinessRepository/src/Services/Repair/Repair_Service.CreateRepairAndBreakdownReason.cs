@@ -112,7 +112,7 @@ namespace BusinessRepository.Services.Repair
             string repairlogsRef = latestRepairLogs == null ? "RLog-1" : $"RLog-{latestRepairLogs.repairlogs_Id + 1}";
 
 
-            var repair_logOwnerState = new DataLayer.Models.Child.Repair.Repair_Logs
+            var repair_log = new DataLayer.Models.Child.Repair.Repair_Logs
             {
                 repairlogs_refid = repairlogsRef,
                 repair_id = newRepair.repair_Id,
@@ -123,7 +123,7 @@ namespace BusinessRepository.Services.Repair
                 created_at = DateTime.UtcNow,
                 created_by = newRepair.created_by
             };
-            _childDbContext.Repair_Logs.Add(repair_logOwnerState);
+            _childDbContext.Repair_Logs.Add(repair_log);
             await _childDbContext.SaveChangesAsync();
 
             foreach (var row in repair_Create.components)
@@ -134,21 +134,21 @@ namespace BusinessRepository.Services.Repair
 
 
 
-            var notifyvehicle = $"{repair_Create.user_id}";
-            var driverchangers = $"This vehicle has been moved to repair management.";
+            var to_userId = $"{repair_Create.user_id}";
+            var notification_message = $"This vehicle has been moved to repair management.";
 
             try
             {
-                if (notifyvehicle != null)
+                if (to_userId != null)
                 {
-                    await _hubContext.Clients.User(notifyvehicle).SendAsync($"{notifyvehicle}_ReceiveNotification", driverchangers);
-                    Console.WriteLine($"Notification sent to user {notifyvehicle} successfully! 🎉");
+                    await _hubContext.Clients.User(to_userId).SendAsync($"{to_userId}_ReceiveNotification", notification_message);
+                    Console.WriteLine($"Notification sent to user {to_userId} successfully! 🎉");
 
                     var Notification_Data = new Notification_Creation()
                     {
                         from_user = repair_Create.created_by ?? 0,
-                        to_user = int.Parse(notifyvehicle),
-                        notif_message = driverchangers,
+                        to_user = int.Parse(to_userId),
+                        notif_message = notification_message,
 
                         is_read = false,
 
@@ -163,7 +163,7 @@ namespace BusinessRepository.Services.Repair
             }
             catch (Exception ex)
             {
-                Console.WriteLine($"Notification failed to send to user {notifyvehicle}. Error: {ex.Message} 😞");
+                Console.WriteLine($"Notification failed to send to user {to_userId}. Error: {ex.Message} 😞");
             }
 
 
@@ -208,7 +208,7 @@ namespace BusinessRepository.Services.Repair
 
 
             {
-                var trip = new DataLayer.Models.Child.Logs.Trip_Logs
+                var tripLog = new DataLayer.Models.Child.Logs.Trip_Logs
                 {
                     trip_id = breakdown_Create.trip_id,
                     event_type = "Trip Interrupted",
@@ -218,7 +218,7 @@ namespace BusinessRepository.Services.Repair
                     current_latitude = breakdown_Create.current_latitude,
                     current_longitude = breakdown_Create.current_longitude
                 };
-                _childDbContext.Trip_Logs.Add(trip);
+                _childDbContext.Trip_Logs.Add(tripLog);
             }
 
 
