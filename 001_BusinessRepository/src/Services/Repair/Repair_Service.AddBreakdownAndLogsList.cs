@@ -26,17 +26,17 @@ namespace BusinessRepository.Services.Repair
         public async Task<Breakdown_Reason> Add_Breakdown(Breakdown_Create breakdown_Create, string domainname)
         {
             var companyName = domainname + ".mom";
-            var comp = await _truckContext.company
+            var company = await _truckContext.company
                                    .Where(c => c.domain_name == companyName)
                                    .Select(c => new { c.connection_string })
                                    .FirstOrDefaultAsync();
 
-            if (comp == null)
+            if (company == null)
                 throw new KeyNotFoundException("Company not found");
 
-            using (var _childDbContext = _childDbContextFactory.CreateDbContext(comp.connection_string))
+            using (var _childDbContext = _childDbContextFactory.CreateDbContext(company.connection_string))
             {
-                var brks = new Breakdown_Reason()
+                var breakdown = new Breakdown_Reason()
                 {
                     trip_id = breakdown_Create.trip_id,
                     latitude = breakdown_Create.latitude,
@@ -46,7 +46,7 @@ namespace BusinessRepository.Services.Repair
                     created_at = DateTime.UtcNow,
                 };
 
-                _childDbContext.Breakdown_Reasons.Add(brks);
+                _childDbContext.Breakdown_Reasons.Add(breakdown);
                 await _childDbContext.SaveChangesAsync();
 
                 var existingtrip = await _childDbContext.Trip_Creations
@@ -86,7 +86,7 @@ namespace BusinessRepository.Services.Repair
                                                           .Where(log => log.trip_id == breakdown_Create.trip_id && log.label == "Breakdown")
                                                           .FirstOrDefaultAsync();
 
-                var Trip_Logs = new Trip_Logs
+                var tripLog = new Trip_Logs
                 {
                     trip_id = breakdown_Create.trip_id ?? 0,
                     label = "Breakdown",
@@ -96,9 +96,9 @@ namespace BusinessRepository.Services.Repair
                     created_at = DateTime.UtcNow
                 };
 
-                _childDbContext.Trip_Logs.Add(Trip_Logs);
+                _childDbContext.Trip_Logs.Add(tripLog);
                 await _childDbContext.SaveChangesAsync();
-                return brks;
+                return breakdown;
             }
         }
 
