@@ -31,18 +31,18 @@ namespace BusinessRepository.Services.Repair
         {
             string companyName = domainname + ".mom";
            
-            var companys= await _truckContext.company
+            var company = await _truckContext.company
                 .Where(c => c.domain_name == companyName)
                 .Select(c => new
                 {
                     c.connection_string
                 }).FirstOrDefaultAsync();
 
-            if (companys == null)
+            if (company == null)
             {
                 throw new KeyNotFoundException("Company not found");
             }
-            using var _context = _childDbContextFactory.CreateDbContext(companys.connection_string);
+            using var _context = _childDbContextFactory.CreateDbContext(company.connection_string);
 
             var query = _context.repair_Systems
                 .Join(_context.Inspection_Creations,
