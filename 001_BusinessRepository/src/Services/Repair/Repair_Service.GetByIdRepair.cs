@@ -126,10 +126,10 @@ namespace BusinessRepository.Services.Repair
                         .ToListAsync();
 
                     repairSystem.repairComponents = components;
-                    var Ckdetails = await childDbContext.Inspection_Creations.Where(i => i.Inspec_Id == repairSystem.Inspec_Id).Select(i => i.ck_json).FirstOrDefaultAsync();
-                    if (Ckdetails != null)
+                    var ckJson = await childDbContext.Inspection_Creations.Where(i => i.Inspec_Id == repairSystem.Inspec_Id).Select(i => i.ck_json).FirstOrDefaultAsync();
+                    if (ckJson != null)
                     {
-                        dynamic inspection = JsonConvert.DeserializeObject<dynamic>(Ckdetails);
+                        dynamic inspection = JsonConvert.DeserializeObject<dynamic>(ckJson);
                         if (inspection != null)
                         {
                             int noissue = 0, minor = 0, major = 0, empty = 0;
