@@ -262,9 +262,6 @@ namespace BusinessRepository.Services.Repair
                     throw new KeyNotFoundException("Company not found");
                 }
 
-                // Get connection string for the company
-                var connectionString = fct.connection_string;
-
                 using var child_dbcontext = _childDbContextFactory.CreateDbContext(fct.connection_string);
                 var delete_repair_component = await child_dbcontext.repair_Systems.
                      Where(ddc => ddc.repair_Id == repair_delete.repair_id)
