@@ -23,14 +23,14 @@ namespace BusinessRepository.Services.Repair
             try
             {
                 var companyname = domainname + ".mom";
-                var fct = await _truckContext.company.Where(c => c.domain_name == companyname).
+                var company = await _truckContext.company.Where(c => c.domain_name == companyname).
                 Select(fc => new { connection_string = fc.connection_string }).FirstOrDefaultAsync();
-                if (fct == null)
+                if (company == null)
                 {
                     throw new KeyNotFoundException("Company not found");
                 }
 
-                using var child_dbcontext = _childDbContextFactory.CreateDbContext(fct.connection_string);
+                using var child_dbcontext = _childDbContextFactory.CreateDbContext(company.connection_string);
                 return await child_dbcontext.Breakdown_Reasons.FirstOrDefaultAsync(u => u.trip_id == tripid);
 
             }
@@ -44,14 +44,14 @@ namespace BusinessRepository.Services.Repair
             try
             {
                 var companyname = domainname + ".mom";
-                var fct = await _truckContext.company.Where(c => c.domain_name == companyname).
+                var company = await _truckContext.company.Where(c => c.domain_name == companyname).
                 Select(fc => new { connection_string = fc.connection_string }).FirstOrDefaultAsync();
-                if (fct == null)
+                if (company == null)
                 {
                     throw new KeyNotFoundException("Company not found");
                 }
 
-                using var child_dbcontext = _childDbContextFactory.CreateDbContext(fct.connection_string);
+                using var child_dbcontext = _childDbContextFactory.CreateDbContext(company.connection_string);
                 var repair_update = await child_dbcontext.repair_Systems.
                                     FirstOrDefaultAsync(uc => uc.repair_Id == summaryRepair.repair_id);
                 if (repair_update == null) return null;
@@ -77,14 +77,14 @@ namespace BusinessRepository.Services.Repair
             try
             {
                 var companyname = domainname + ".mom";
-                var fct = await _truckContext.company.Where(c => c.domain_name == companyname).
+                var company = await _truckContext.company.Where(c => c.domain_name == companyname).
                 Select(fc => new { connection_string = fc.connection_string }).FirstOrDefaultAsync();
-                if (fct == null)
+                if (company == null)
                 {
                     throw new KeyNotFoundException("Company not found");
                 }
 
-                using var child_dbcontext = _childDbContextFactory.CreateDbContext(fct.connection_string);
+                using var child_dbcontext = _childDbContextFactory.CreateDbContext(company.connection_string);
                 var repair_user_update = await child_dbcontext.repair_Systems.
                                     FirstOrDefaultAsync(uc => uc.repair_Id == repair_update.repair_id);
                 if (repair_user_update == null) return null;
@@ -124,14 +124,14 @@ namespace BusinessRepository.Services.Repair
             try
             {
                 var companyname = domainname + ".mom";
-                var fct = await _truckContext.company.Where(c => c.domain_name == companyname).
+                var company = await _truckContext.company.Where(c => c.domain_name == companyname).
                 Select(fc => new { connection_string = fc.connection_string }).FirstOrDefaultAsync();
-                if (fct == null)
+                if (company == null)
                 {
                     throw new KeyNotFoundException("Company not found");
                 }
 
-                using var child_dbcontext = _childDbContextFactory.CreateDbContext(fct.connection_string);
+                using var child_dbcontext = _childDbContextFactory.CreateDbContext(company.connection_string);
                 var repair_update = await child_dbcontext.repair_Systems.
                                     FirstOrDefaultAsync(uc => uc.repair_Id == repairComponent_update.repair_id
                                  && uc.is_deleted == false);
@@ -255,14 +255,14 @@ namespace BusinessRepository.Services.Repair
             {
                 // Access company connection string from TruckDBContext
                 var companyname = domainname + ".mom";
-                var fct = await _truckContext.company.Where(c => c.domain_name == companyname)
+                var company = await _truckContext.company.Where(c => c.domain_name == companyname)
                                                     .FirstOrDefaultAsync();
-                if (fct == null)
+                if (company == null)
                 {
                     throw new KeyNotFoundException("Company not found");
                 }
 
-                using var child_dbcontext = _childDbContextFactory.CreateDbContext(fct.connection_string);
+                using var child_dbcontext = _childDbContextFactory.CreateDbContext(company.connection_string);
                 var delete_repair_component = await child_dbcontext.repair_Systems.
                      Where(ddc => ddc.repair_Id == repair_delete.repair_id)
                      .FirstOrDefaultAsync();
@@ -304,14 +304,14 @@ namespace BusinessRepository.Services.Repair
             try
             {
                 var companyname = domainname + ".mom";
-                var fct = await _truckContext.company.Where(c => c.domain_name == companyname)
+                var company = await _truckContext.company.Where(c => c.domain_name == companyname)
                     .Select(fc => new { connection_string = fc.connection_string }).FirstOrDefaultAsync();
-                if (fct == null)
+                if (company == null)
                 {
                     throw new KeyNotFoundException("Company not found");
                 }
 
-                using var child_dbcontext = _childDbContextFactory.CreateDbContext(fct.connection_string);
+                using var child_dbcontext = _childDbContextFactory.CreateDbContext(company.connection_string);
                 var repaircomponent_update = await child_dbcontext.repair_Systems.FirstOrDefaultAsync(uc => uc.repair_Id == summaryRepair.repair_id);
                 if (repaircomponent_update == null) return null;
                 repaircomponent_update.repair_Id = summaryRepair.repair_id;
