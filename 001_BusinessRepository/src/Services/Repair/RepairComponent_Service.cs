@@ -134,17 +134,17 @@ namespace BusinessRepository.Services.Repair
             using (var _child_Dbcontext = _childDbContextFactory.CreateDbContext(conn.connection_string))
             {
 
-                var LastUsercomponent = await _child_Dbcontext.Invoice_Repaircomponents
+                var lastInvoiceComponent = await _child_Dbcontext.Invoice_Repaircomponents
                      .OrderByDescending(t => t.inv_repairid)
                      .FirstOrDefaultAsync();
 
-                string nextUsercomprefid = LastUsercomponent == null
+                string nextInvoiceComponentRefid = lastInvoiceComponent == null
                     ? "INVREPCOMP-1"
-                    : $"INVREPCOMP-{LastUsercomponent.inv_repairid + 1}";
+                    : $"INVREPCOMP-{lastInvoiceComponent.inv_repairid + 1}";
 
                 var repairinvoicecomp = new Invoice_repaircomponents
                 {
-                    inv_repairRefid = nextUsercomprefid,
+                    inv_repairRefid = nextInvoiceComponentRefid,
                     component = create_Invoicerepaicomp.component,
                     amount = create_Invoicerepaicomp.amount,
                     cost = create_Invoicerepaicomp.cost,
