@@ -304,7 +304,7 @@ namespace BusinessRepository.Services.Checklist
                 }
             }
 
-            // Update the trip entity
+            // Update the inspection entity
             var inspection = await _childDbContext.Inspection_Creations
                 .Where(t => t.inspection_refid == inspectionRefId)
                 .SingleOrDefaultAsync();

@@ -181,7 +181,7 @@ namespace BusinessRepository.Services.Quiz
                 }
             }
 
-            // Get course IDs (before pagination)
+            // Get quiz category IDs (before pagination)
             var quizIds = await query.Select(p => p.quiz_categoryid).ToListAsync();
 
             // Calculate total count
