@@ -108,7 +108,6 @@ namespace BusinessRepository.Services.Tutorial.User
                 user.firstname = request.name;
                 user.email = request.email;
                 user.phone = request.phone;
-                user.profile_Image = user.profile_Image;
                 user.updated_at = DateTime.UtcNow;
                 user.updated_by = request.id;
                 await _childContext.SaveChangesAsync();

@@ -110,8 +110,6 @@ namespace BusinessRepository.Services.Tutorial.User
             existingUser.city = user.city;
             existingUser.state = user.state;
             existingUser.zipcode = user.zipcode;
-            existingUser.profile_Image = existingUser.profile_Image;
-            existingUser.profile_signature = existingUser.profile_signature;
             existingUser.status = user.status;
             existingUser.updated_by = user.updated_by;
             existingUser.updated_at = DateTime.UtcNow;

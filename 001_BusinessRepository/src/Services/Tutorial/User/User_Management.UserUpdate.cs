@@ -64,7 +64,6 @@ namespace BusinessRepository.Services.Tutorial.User
                     checkuser_id.firstname = request.name;
                     checkuser_id.email = request.email;
                     checkuser_id.phone = request.phone;
-                    checkuser_id.profile_Image = checkuser_id.profile_Image;
                     checkuser_id.address = request.address;
                     checkuser_id.driving_licenceno = request.driving_licenceno;
                     checkuser_id.updated_at = DateTime.UtcNow;
@@ -195,8 +194,6 @@ namespace BusinessRepository.Services.Tutorial.User
                 checkuser_id.address = user.address;
                 checkuser_id.dateofbirth = user.dateofbirth;
                 checkuser_id.driving_licenceno = user.driving_licenceno;
-                checkuser_id.profile_Image = checkuser_id.profile_Image;
-                checkuser_id.profile_signature = checkuser_id.profile_signature;
                 checkuser_id.status = user.status;
                 checkuser_id.updated_by = user.updated_by;
                 checkuser_id.updated_at = DateTime.UtcNow;

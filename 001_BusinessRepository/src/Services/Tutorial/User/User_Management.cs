@@ -233,7 +233,6 @@ namespace BusinessRepository.Services.Tutorial.User
                 user.name = request.name;
                 user.email = request.email;
                 user.phone_number = request.phone;
-                user.profile_url = user.profile_url;
                 user.updated_at = DateTime.UtcNow;
                 user.updated_by = request.id;
 
@@ -1675,7 +1674,6 @@ namespace BusinessRepository.Services.Tutorial.User
                 user.city = request.city;
                 user.street_address = request.address;
                 user.zipcode = request.zipcode;
-                user.profile_url = user.profile_url;
                 user.updated_at = _databaseConnectionService.GetCurrentIST();
                 user.updated_by = request.id;
 
@@ -1737,7 +1735,6 @@ namespace BusinessRepository.Services.Tutorial.User
                 driver.city = request.city;
                 driver.street_address = request.address;
                 driver.zipcode = request.zipcode;
-                driver.profile_url = driver.profile_url;
                 driver.updated_at = _databaseConnectionService.GetCurrentIST();
                 driver.updated_by = request.id;
 
