@@ -1149,7 +1149,7 @@ namespace BusinessRepository.Services.Tutorial.User
                         .FirstOrDefaultAsync(c => c.phone_number == updatedPhoneNumber && c.phon_country == user.phone_code);
 
                     // Allow if the phone number matches the current user's phone number
-                    if (existingUser.id != user.Id && await _truckContext.superadmin.FirstOrDefaultAsync(c => c.phone_number == updatedPhoneNumber && c.phon_country == user.phone_code) is not null)
+                    if (existingUser.id != user.Id)
                     {
                         throw new Exception("Phone number already exists");
                     }
@@ -1275,7 +1275,7 @@ namespace BusinessRepository.Services.Tutorial.User
                         .FirstOrDefaultAsync(c => c.phone_number == updatedPhoneNumber && c.phon_country == user.phone_code);
 
                     // Allow if the phone number matches the current user's phone number
-                    if (existingUser.id != user.Id && await _truckContext.superadmin.FirstOrDefaultAsync(c => c.phone_number == updatedPhoneNumber && c.phon_country == user.phone_code) is not null)
+                    if (existingUser.id != user.Id)
                     {
                         throw new Exception("Phone number already exists");
                     }
@@ -1377,7 +1377,7 @@ namespace BusinessRepository.Services.Tutorial.User
                         .FirstOrDefaultAsync(c => c.phone_number == updatedPhoneNumber && c.phon_country == user.phone_code);
 
                     // Allow if the phone number matches the current user's phone number
-                    if (existingUser.id != user.Id && await _truckContext.superadmin.FirstOrDefaultAsync(c => c.phone_number == updatedPhoneNumber && c.phon_country == user.phone_code) is not null)
+                    if (existingUser.id != user.Id)
                     {
                         throw new Exception("Phone number already exists");
                     }
